@@ -1,0 +1,17 @@
+namespace RefitInternalGenerated
+{
+    /// <summary>
+    /// Marker attribute whose members carry no logic here; it only tags code elements, and
+    /// AllMembers and Conditional are plain public flags read by whatever inspects it.
+    /// </summary>
+    [global::System.AttributeUsage (global::System.AttributeTargets.Class | global::System.AttributeTargets.Struct | global::System.AttributeTargets.Enum | global::System.AttributeTargets.Constructor | global::System.AttributeTargets.Method | global::System.AttributeTargets.Property | global::System.AttributeTargets.Field | global::System.AttributeTargets.Event | global::System.AttributeTargets.Interface | global::System.AttributeTargets.Delegate)]
+    sealed class PreserveAttribute : global::System.Attribute
+    {
+        //
+        // Fields
+        //
+        public bool AllMembers;
+        
+        public bool Conditional;
+    }
+}

@@ -1,0 +1,8 @@
+using DorleVan.Shared.Models.CustomEventArgs;
+
+namespace DorleVan.Shared.Models.Signals;
+
+/// <summary>
+/// Forwards the scroll arguments unchanged to whichever screen listens.
+/// </summary>
+public sealed record ContentItemScrolledSignal(ScrolledEventArgs Scroll);

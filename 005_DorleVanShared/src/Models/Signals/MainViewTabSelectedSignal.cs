@@ -1,0 +1,8 @@
+using DorleVan.Shared.Models.Tabs;
+
+namespace DorleVan.Shared.Models.Signals;
+
+/// <summary>
+/// Sent after a tab is selected and carries the selected Tab.
+/// </summary>
+public sealed record MainViewTabSelectedSignal(Tab Tab);

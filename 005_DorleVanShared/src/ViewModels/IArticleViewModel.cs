@@ -1,0 +1,27 @@
+using System;
+using DorleVan.Shared.Models;
+using DorleVan.Shared.Models.Articles;
+
+namespace DorleVan.Shared.ViewModels
+{
+    public interface IArticleViewModel : IWebTextViewModel
+    {
+        bool IsPreview { get; }
+
+        bool IsTextSelectable { get; }
+
+        bool IsDarkModeEnabled { get; }
+
+        Article? Article { get; }
+
+        /// <summary>
+        /// The function receives a (baseUrl, url) pair and returns whether to intercept.
+        /// </summary>
+        Func<(string baseUrl, string url), bool> ShouldInterceptUrlFunc { get; }
+
+        /// <summary>
+        /// Stream elements may be null.
+        /// </summary>
+        IObservable<UrlInterception?> UrlInterceptions { set; }
+    }
+}

@@ -1,0 +1,48 @@
+using DorleVan.Shared.Extensions;
+using DorleVan.Shared.Utils;
+using DorleVan.UI.Resources;
+
+// ReSharper disable once CheckNamespace
+namespace DorleVan.Shared.Views;
+
+/// <summary>
+/// A view element to display a single list item.
+/// </summary>
+public partial class KioskFileItemView
+{
+    /// <summary>
+    /// Standard constructor for the <see cref="KioskFileItemView"/>.
+    /// </summary>
+    public KioskFileItemView()
+    {
+        InitializeComponent();
+
+        InitColors();
+        SetupAccessibility();
+    }
+
+    private void InitColors()
+    {
+        // StartWith emits once immediately so the colours are applied at construction, then again
+        // on each theme change; the StaticResource values in XAML only set the first paint and
+        // would not follow later changes.
+        ColorsDictionary.ColorChangedSignals.StartWith(Unit.Default)
+            .ObserveOn(Schedulers.MainScheduler)
+            .SubscribeSafe(_ =>
+            {
+                Icon.TintColor = ColorsDictionary.KioskFileIcon;
+                TitleLabel.TextColor = ColorsDictionary.KioskFileNameText;
+                DescriptionLabel.TextColor = ColorsDictionary.KioskFileDescriptionText;
+                TypeAndSizeLabel.TextColor = ColorsDictionary.KioskFileTypeAndSizeText;
+                Divider.BackgroundColor = ColorsDictionary.KioskFileDivider;
+            });
+    }
+
+    private void SetupAccessibility()
+    {
+        Container.AutomationId = "KioskFileCell";
+        // The inner button is hidden from the accessibility tree, so the whole row is read as one
+        // element with this hint.
+        Container.SetAccessibilityHint(Translations.acc_hint_kiosk_file);
+    }
+}

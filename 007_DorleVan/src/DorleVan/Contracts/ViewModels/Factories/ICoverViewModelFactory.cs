@@ -1,0 +1,11 @@
+using DorleVan.Models.Covers;
+using DorleVan.Models.Editions;
+using DorleVan.Models.Editions.Pages;
+
+namespace DorleVan.Contracts.ViewModels.Factories
+{
+    /// <summary>
+    /// index is the item position; the selection state is passed in so that it can be shared.
+    /// </summary>
+    public delegate ICoverViewModel CoverViewModelFactory(Cover cover, int index, ISelectableViewModel selectableViewModel);
+}

@@ -1,0 +1,6 @@
+using DorleVan.Models.KioskFiles;
+
+namespace DorleVan.Contracts.ViewModels.Factories
+{
+    public delegate IKioskFileItemViewModel KioskFileItemViewModelFactory(KioskFile kioskFile);
+}

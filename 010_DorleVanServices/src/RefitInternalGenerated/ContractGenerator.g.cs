@@ -1,0 +1,14 @@
+namespace RefitInternalGenerated
+{
+
+    #pragma warning disable
+    [global::System.AttributeUsage (global::System.AttributeTargets.Class | global::System.AttributeTargets.Struct | global::System.AttributeTargets.Enum | global::System.AttributeTargets.Constructor | global::System.AttributeTargets.Method | global::System.AttributeTargets.Property | global::System.AttributeTargets.Field | global::System.AttributeTargets.Event | global::System.AttributeTargets.Interface | global::System.AttributeTargets.Delegate)]
+    internal sealed class PreserveAttribute : global::System.Attribute
+    {
+        // Fields
+        public bool AllMembers;
+
+        public bool Conditional;
+    }
+    #pragma warning restore
+}

@@ -1,0 +1,16 @@
+using Genesis.Logging.Abstractions;
+
+#nullable enable
+
+namespace DorleVan.UI.Controls
+{
+    /// <summary>
+    /// Sealed subclass of WebViewPro that adds no members of its own.
+    /// </summary>
+    public sealed class NestedWebViewPro : WebViewPro
+    {
+        public NestedWebViewPro()
+        {
+        }
+    }
+}
