@@ -1,4 +1,4 @@
-namespace DorleVan.Models
+namespace System
 {
     /// <summary>
     /// Provides a way for a type to create a copy of itself, used instead of cloning to facilitate work with framework that don't have DeepClone (i.e. Realm)
