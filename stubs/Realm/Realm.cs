@@ -66,9 +66,10 @@ namespace Realms
             if (File.Exists(_path)) Load();
         }
 
-        /// <summary>One instance per file; after Dispose the next call loads the file again.</summary>
+        /// <summary>One instance per file (null: the default configuration); after Dispose the next call loads the file again.</summary>
         public static Realm GetInstance(RealmConfiguration config)
         {
+            config ??= new RealmConfiguration();
             lock (Open)
             {
                 var path = Path.GetFullPath(config.DatabasePath);
