@@ -1,0 +1,188 @@
+// Stand-in for the Android platform's parts of MAUI, ReactiveUI (AndroidX, view events), Plugin.CurrentActivity, Plugin.Firebase and FFImageLoading.
+using System.ComponentModel;
+using System.IO;
+using System.Reactive.Linq;
+using Android.App;
+using Android.Content;
+using Android.Graphics;
+using Android.Graphics.Drawables;
+using Android.OS;
+using Android.Views;
+using Android.Widget;
+using Microsoft.Maui;
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Hosting;
+using AView = Android.Views.View;
+using MColor = Microsoft.Maui.Graphics.Color;
+
+namespace Microsoft.Maui.Controls.Compatibility.Platform.Android
+{
+	public static class ColorExtensions { public static global::Android.Graphics.Color ToAndroid(this MColor self) => self == null ? global::Android.Graphics.Color.Transparent : new global::Android.Graphics.Color(self.ToInt()); }
+}
+namespace Microsoft.Maui.Platform
+{
+	public static class AndroidColorExtensions { public static global::Android.Graphics.Color ToPlatform(this MColor self) => self == null ? global::Android.Graphics.Color.Transparent : new global::Android.Graphics.Color(self.ToInt()); }
+	public static class AndroidViewExtensions { public static void RemoveFromParent(this AView view) => (view?.Parent as ViewGroup)?.RemoveView(view); }
+}
+namespace Microsoft.Maui.Controls.Platform
+{
+	public static class ViewExtensions { public static void SetBackground(AView view, Drawable background) => view.SetBackground(background); }
+}
+namespace Microsoft.Maui.ApplicationModel
+{
+	public static class AndroidPlatformExtensions { extension(Platform) { public static void Init(global::Android.App.Application application) { } } }
+}
+namespace Microsoft.Maui.Controls.Embedding
+{
+	/// <summary>A MAUI context for views embedded in an activity.</summary>
+	public class EmbeddedMauiContext : MauiContext { public EmbeddedMauiContext(IServiceProvider services, global::Android.App.Activity activity) : base(services) { Activity = activity; } public global::Android.App.Activity Activity { get; } }
+	/// <summary>An Android view that stands for an embedded MAUI element (nothing is drawn).</summary>
+	public class MauiViewHost : FrameLayout { public MauiViewHost(Context context, VisualElement element) : base(context) { Element = element; } public VisualElement Element { get; } }
+	public static class AndroidEmbeddingExtensions
+	{
+		public static IMauiContext CreateEmbeddedWindowContext(this MauiApp mauiApp, global::Android.App.Activity activity) => new EmbeddedMauiContext(mauiApp.Services, activity);
+		public static AView ToPlatformEmbedded(this VisualElement element, IMauiContext context) => new MauiViewHost((context as EmbeddedMauiContext)?.Activity ?? global::Android.App.Application.Context, element);
+	}
+}
+namespace Microsoft.Maui.Controls.Handlers.Compatibility
+{
+	using Microsoft.Maui.Controls.Platform;
+	/// <summary>A Xamarin.Forms style renderer: a view group that holds the native control for its element and tells the element's changes.</summary>
+	public abstract class ViewRenderer<TElement, TNativeView> : FrameLayout, IViewHandler where TElement : Microsoft.Maui.Controls.View where TNativeView : AView
+	{
+		protected ViewRenderer(Context context) : base(context) { }
+		public TElement Element { get; private set; }
+		public TNativeView Control { get; private set; }
+		protected IMauiContext MauiContext { get; private set; }
+		protected void SetNativeControl(TNativeView control) { if (Control != null) RemoveView(Control); Control = control; if (control != null) AddView(control); }
+		protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e) { }
+		protected virtual void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e) { }
+		void Changed(object sender, PropertyChangedEventArgs e) => OnElementPropertyChanged(sender, e);
+		public void SetVirtualView(IElement view)
+		{
+			var old = Element; if (old != null) old.PropertyChanged -= Changed;
+			Element = (TElement)view; if (Element != null) Element.PropertyChanged += Changed;
+			OnElementChanged(new ElementChangedEventArgs<TElement>(old, Element));
+		}
+		public void SetMauiContext(IMauiContext mauiContext) => MauiContext = mauiContext;
+		public void UpdateValue(string property) => OnElementPropertyChanged(Element, new PropertyChangedEventArgs(property));
+		public void Invoke(string command, object args = null) { }
+		public void DisconnectHandler() => SetVirtualView(null);
+		object IElementHandler.PlatformView => this;
+		IElement IElementHandler.VirtualView => Element;
+		IMauiContext IElementHandler.MauiContext => MauiContext;
+		bool IViewHandler.HasContainer { get; set; }
+		object IViewHandler.ContainerView => null;
+		IView IViewHandler.VirtualView => Element;
+		Microsoft.Maui.Graphics.Size IViewHandler.GetDesiredSize(double widthConstraint, double heightConstraint) => new(widthConstraint, heightConstraint);
+		void IViewHandler.PlatformArrange(Microsoft.Maui.Graphics.Rect frame) => Layout((int)frame.Left, (int)frame.Top, (int)frame.Right, (int)frame.Bottom);
+	}
+}
+
+namespace ReactiveUI.AndroidX
+{
+	public class ReactiveRecyclerViewViewHolder<TViewModel> : global::AndroidX.RecyclerView.Widget.RecyclerView.ViewHolder, IViewFor<TViewModel>, INotifyPropertyChanged where TViewModel : class
+	{
+		TViewModel _viewModel;
+		protected ReactiveRecyclerViewViewHolder(AView view) : base(view) { }
+		public event PropertyChangedEventHandler PropertyChanged;
+		public TViewModel ViewModel { get => _viewModel; set { if (ReferenceEquals(_viewModel, value)) return; _viewModel = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(ViewModel))); } }
+		object IViewFor.ViewModel { get => ViewModel; set => ViewModel = (TViewModel)value; }
+	}
+}
+namespace Android.Views
+{
+	/// <summary>A view's events as observables (view.Events().Click).</summary>
+	public class RxViewEvents
+	{
+		readonly View _view;
+		public RxViewEvents(View view) { _view = view; }
+		public IObservable<EventArgs> Click => Observable.FromEvent<EventHandler, EventArgs>(h => (_, e) => h(e), h => _view.Click += h, h => _view.Click -= h);
+		public IObservable<View.LongClickEventArgs> LongClick => Observable.FromEvent<EventHandler<View.LongClickEventArgs>, View.LongClickEventArgs>(h => (_, e) => h(e), h => _view.LongClick += h, h => _view.LongClick -= h);
+		public IObservable<View.TouchEventArgs> Touch => Observable.FromEvent<EventHandler<View.TouchEventArgs>, View.TouchEventArgs>(h => (_, e) => h(e), h => _view.Touch += h, h => _view.Touch -= h);
+	}
+	public static class EventsMixin { public static RxViewEvents Events(this View item) => new(item); }
+}
+namespace Android.Widget
+{
+	public class RxTextViewEvents : RxViewEvents
+	{
+		readonly TextView _view;
+		public RxTextViewEvents(TextView view) : base(view) { _view = view; }
+		public IObservable<TextView.EditorActionEventArgs> EditorAction => Observable.FromEvent<EventHandler<TextView.EditorActionEventArgs>, TextView.EditorActionEventArgs>(h => (_, e) => h(e), h => _view.EditorAction += h, h => _view.EditorAction -= h);
+		public IObservable<Android.Text.TextChangedEventArgs> TextChanged => Observable.FromEvent<EventHandler<Android.Text.TextChangedEventArgs>, Android.Text.TextChangedEventArgs>(h => (_, e) => h(e), h => _view.TextChanged += h, h => _view.TextChanged -= h);
+	}
+	public static class EventsMixin { public static RxTextViewEvents Events(this TextView item) => new(item); }
+}
+
+namespace Plugin.CurrentActivity
+{
+	public interface ICurrentActivity { global::Android.App.Activity Activity { get; set; } Context AppContext { get; } }
+	/// <summary>The activity in front, as the app's lifecycle callbacks set it.</summary>
+	public static class CrossCurrentActivity
+	{
+		public static ICurrentActivity Current { get; } = new CurrentActivityImplementation();
+		sealed class CurrentActivityImplementation : ICurrentActivity { public global::Android.App.Activity Activity { get; set; } public Context AppContext => global::Android.App.Application.Context; }
+	}
+}
+
+namespace Plugin.Firebase.Android
+{
+	public static class AndroidCrossFirebaseExtensions { extension(CrossFirebase) { /// <summary>There is no Firebase project here: nothing to set up.</summary>
+		public static void Initialize(Context context) { } } }
+}
+namespace Plugin.Firebase.Analytics
+{
+	public static class AndroidFirebaseAnalyticsExtensions { extension(FirebaseAnalyticsImplementation) { public static void Initialize(Context context) { } } }
+}
+namespace Plugin.Firebase.CloudMessaging
+{
+	public static class AndroidFirebaseCloudMessagingExtensions
+	{
+		/// <summary>An intent opened from a notification (it carries "google.message_id") counts as a tap on that notification.</summary>
+		public static void OnNewIntent(this FirebaseCloudMessagingImplementation messaging, Intent intent)
+		{
+			var extras = intent?.Extras;
+			if (extras == null || !extras.ContainsKey("google.message_id")) return;
+			messaging.OnNotificationTapped(new FCMNotification(data: extras.KeySet().Where(k => extras.Get(k) is string).ToDictionary(k => k, k => extras.GetString(k))));
+		}
+	}
+}
+namespace Plugin.Firebase.DynamicLinks
+{
+	public static class AndroidFirebaseDynamicLinksExtensions
+	{
+		extension(FirebaseDynamicLinksImplementation)
+		{
+			/// <summary>An intent that opens a link hands the link on.</summary>
+			public static Task HandleDynamicLinkAsync(Intent intent) { if (intent?.Data != null) FirebaseDynamicLinksImplementation.HandleDynamicLink(intent.Data.ToString()); return Task.CompletedTask; }
+		}
+	}
+}
+
+namespace FFImageLoading
+{
+	using FFImageLoading.Work;
+	public static class AndroidTaskParameterExtensions
+	{
+		/// <summary>Loads the image (its size is read from PNG/JPEG data; other data, e.g. SVG, gets the resolver's size) and shows it in the view on the loop.</summary>
+		public static void Into(this TaskParameter parameters, ImageView imageView, IImageService imageService) =>
+			_ = Task.Run(async () => { try { var d = await parameters.AsBitmapDrawableAsync(imageService); Looper.MainLooper.Post(() => imageView.SetImageDrawable(d), 0); } catch (Exception) { } });
+		public static async Task<BitmapDrawable> AsBitmapDrawableAsync(this TaskParameter parameters, IImageService imageService)
+		{
+			using var stream = await parameters.LoadStreamAsync();
+			var bitmap = BitmapFactory.DecodeStream(stream);
+			if (bitmap == null && parameters.CustomDataResolver is Svg.Platform.SvgDataResolver<ImageView> svg && (svg.VectorWidth > 0 || svg.VectorHeight > 0))
+				bitmap = Bitmap.CreateBitmap(Math.Max(svg.VectorWidth, 1), Math.Max(svg.VectorHeight, 1), Bitmap.Config.Argb8888);
+			return new BitmapDrawable(bitmap ?? throw new IOException("Image data could not be decoded: " + parameters.Path));
+		}
+	}
+}
+namespace FFImageLoading.Transformations
+{
+	public static class AndroidBlurredTransformationExtensions
+	{
+		/// <summary>Pixels are not kept: the blurred bitmap is a new bitmap of the same size.</summary>
+		extension(BlurredTransformation) { public static Bitmap ToBlurred(Bitmap source, Context context, float radius) => Bitmap.CreateBitmap(source.Width, source.Height, source.BitmapConfig); }
+	}
+}
