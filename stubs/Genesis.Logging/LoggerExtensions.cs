@@ -15,6 +15,8 @@ namespace Genesis.Logging
 
         public static void Warn(this ILogger logger, string message, Exception exception) => logger.Log(LogLevel.Warn, message, exception);
 
+        public static void Warn(this ILogger logger, Exception exception, string format, params object[] args) => logger.Log(LogLevel.Warn, string.Format(format, args), exception);
+
         public static void Error(this ILogger logger, Exception exception, string message) => logger.Log(LogLevel.Error, message, exception);
 
         /// <summary>

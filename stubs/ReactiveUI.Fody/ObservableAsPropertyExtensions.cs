@@ -13,6 +13,7 @@ namespace ReactiveUI.Fody.Helpers
             TObj source,
             Expression<Func<TObj, TRet>> property,
             TRet initialValue = default,
+            bool deferSubscription = false,
             IScheduler scheduler = null)
             where TObj : ReactiveObject
         {
@@ -32,7 +33,7 @@ namespace ReactiveUI.Fody.Helpers
                 },
                 _ => source.RaisePropertyChanging(name),
                 initialValue,
-                false,
+                deferSubscription,
                 scheduler);
         }
 
@@ -46,6 +47,6 @@ namespace ReactiveUI.Fody.Helpers
             TRet initialValue = default,
             IScheduler scheduler = null)
             where TObj : ReactiveObject =>
-            item.ToPropertyEx(source, property, initialValue, scheduler);
+            item.ToPropertyEx(source, property, initialValue, scheduler: scheduler);
     }
 }

@@ -48,7 +48,12 @@ namespace DorleVan.Shared.Models
         SingleJpg = 0,
         DoubleJpg = 1,
         SinglePdf = 2,
-        DoublePdf = 3
+        DoublePdf = 3,
+        // The names PageModeService uses: HTML pages are the JPG ones.
+        Html = SingleJpg,
+        DoublePageHtml = DoubleJpg,
+        Pdf = SinglePdf,
+        DoublePagePdf = DoublePdf
     }
 
     public enum SelectionMode
@@ -56,7 +61,13 @@ namespace DorleVan.Shared.Models
         None = 0,
         SharePdf = 1,
         Deletion = 2,
-        ShareDynamicLink = 3
+        ShareDynamicLink = 3,
+        // The names the Android views use.
+        Normal = None,
+        SingleSelect = None,
+        Removing = Deletion,
+        PdfShare = SharePdf,
+        DeeplinkShare = ShareDynamicLink
     }
 
     /// <summary>
@@ -73,7 +84,13 @@ namespace DorleVan.Shared.Models
         UserCovers = 6,
         WebView = 7,
         Files = 8,
-        Chatbot = 9
+        Chatbot = 9,
+        // The names the main view model and the Android adapters use.
+        None = Unknown,
+        Topic = Topics,
+        DownloadedCovers = Downloads,
+        KioskFiles = Files,
+        Protocol = Articles
     }
 
     public static class ViewIdentifier
@@ -227,7 +244,13 @@ namespace DorleVan.Shared.Models.TORDENIA
         /// None is 8, not 0, so default(TORDENIADataType) and any unset field read as User. Compare
         /// against None explicitly instead of relying on the default.
         /// </summary>
-        None = 8
+        None = 8,
+        AllProfiles = 9,
+        SpecialConfig = 10,
+        // Profile, branding and colours come with the profile settings.
+        Profile = ProfileSettings,
+        BrandingSettings = ProfileSettings,
+        Colors = ProfileSettings
     }
 }
 
@@ -356,7 +379,7 @@ namespace DorleVan.Shared.Services.Billing
         /// Each signal pairs a verified receipt with the plugin's ItemType. Subscribers tell in-app
         /// purchases and subscriptions apart by the second item.
         /// </summary>
-        global::System.IObservable<global::System.ValueTuple<global::DorleVan.Shared.Models.Billing.PurchaseReceipt, global::Plugin.InAppBilling.ItemType>> VerifiedReceiptSignals { get; }
+        global::System.IObservable<(global::DorleVan.Shared.Models.Billing.PurchaseReceipt receipt, global::Plugin.InAppBilling.ItemType itemType)> VerifiedReceiptSignals { get; }
         global::System.IObservable<global::DorleVan.Shared.Models.Billing.RestoreResult> FinishedRestoreSignals { get; }
         global::System.IObservable<global::System.Reactive.Unit> PurchaseSingleProduct(System.String productId);
         global::System.IObservable<global::System.Collections.Generic.IList<DorleVan.Shared.Models.Subscriptions.PurchasedSubscription>> PurchaseSubscription(System.String productId);
@@ -592,7 +615,7 @@ namespace DorleVan.Shared.Repositories
         global::System.IObservable<global::System.Collections.Generic.IList<DorleVan.Shared.Models.Promotions.PromotionItem>> GetPromotionItems();
         global::System.IObservable<global::System.Int32> GetSwipeInterval();
         global::System.IObservable<global::System.Boolean> HasPromotionItems();
-        global::System.IObservable<global::System.ValueTuple<global::System.Single, global::System.Single, global::System.Single>> GetBannerRatios();
+        global::System.IObservable<(global::System.Single landscapeRatio, global::System.Single protraitRatio, global::System.Single phoneRatio)> GetBannerRatios();
         global::System.IObservable<global::System.Reactive.Unit> UpdatePromotions();
         void SetCurrentArticleCategoryNode(global::TreeMenuView.Shared.Models.TreeNode<global::DorleVan.Shared.Models.Categories.ArticleCategory, global::System.Int64> node);
         void SetCurrentCoverCategoryNode(global::TreeMenuView.Shared.Models.TreeNode<global::DorleVan.Shared.Models.Categories.CoverCategory, global::System.Int64> node);

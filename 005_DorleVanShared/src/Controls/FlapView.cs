@@ -55,7 +55,7 @@ public class FlapView : Grid
         Children.Add(TitleLabel);
     }
 
-    private void HandleTitleSizeChanged(object sender, EventArgs args)
+    private void HandleTitleSizeChanged(object sender, System.EventArgs args)
     {
         // Shifts the centered arrow by half the title width so it sits just to the right of the
         // centered text.
@@ -155,12 +155,12 @@ public class FlapView : Grid
         };
         BackgroundView.TouchBegan += HandleBackgroundTouched;
 
-        SetRow(BackgroundView, 1);
+        Grid.SetRow(BackgroundView, 1);
 
         Children.Add(BackgroundView);
     }
 
-    private async void HandleBackgroundTouched(object sender, EventArgs e)
+    private async void HandleBackgroundTouched(object sender, System.EventArgs e)
     {
         await CloseAsync();
     }
@@ -176,7 +176,7 @@ public class FlapView : Grid
             _contentView.HeightRequest = DeviceDisplay.MainDisplayInfo.Height / DeviceDisplay.MainDisplayInfo.Density;
             _contentView.SizeChanged += HandleInitialContentSize;
             _contentView.ZIndex = 1;
-            SetRow(_contentView, 1);
+            Grid.SetRow(_contentView, 1);
 
             Children.Add(_contentView);
         }
@@ -187,7 +187,7 @@ public class FlapView : Grid
     /// </summary>
     /// <param name="sender">The object</param>
     /// <param name="args">The event arguments</param>
-    private void HandleInitialContentSize(object sender, EventArgs args)
+    private void HandleInitialContentSize(object sender, System.EventArgs args)
     {
         ContentHeight = _contentView.Height;
         _contentView.TranslationY = -ContentHeight;

@@ -5,7 +5,6 @@ using DorleVan.Shared.Models.Products;
 using DorleVan.Shared.Models.Settings;
 using DorleVan.Shared.Services.TORDENIA;
 using DorleVan.Utility;
-using DorleVan.Utility.Reactive;
 using Realms;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;

@@ -1,3 +1,4 @@
+using Page = DorleVan.Shared.Models.Editions.Pages.Page;
 using Realms;
 using System.Collections.Specialized;
 using System.Net;

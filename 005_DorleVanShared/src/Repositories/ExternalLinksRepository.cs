@@ -1,3 +1,4 @@
+using Realms;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -35,7 +36,7 @@ public sealed class ExternalLinksRepository : ReactiveObject, IExternalLinksRepo
     {
         // Deferred so the realm is opened and queried on the realm scheduler at subscription time,
         // not on the constructor's thread.
-        CurrentExternalLinks = Observable.Defer(() =>
+        Observable.Defer(() =>
             {
                 var observable = _realmProvider()
                     .All<ExternalLink>()

@@ -1,3 +1,4 @@
+using Page = DorleVan.Shared.Models.Editions.Pages.Page;
 using System.Reactive.Linq;
 using DorleVan.Shared.Models.Editions.Pages;
 using Realms;

@@ -3,7 +3,6 @@ using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
-using DorleVan.Shared.Logic.Utility;
 using DorleVan.Shared.Models.Products;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;

@@ -8,7 +8,6 @@ using DorleVan.Shared.Models.Categories;
 using DorleVan.Shared.Models.Categories.Topics;
 using DorleVan.Shared.Models.Covers;
 using DorleVan.Shared.Models.Products;
-using DorleVan.Shared.Providers;
 using DorleVan.Shared.Utils;
 using Realms;
 using TreeMenuView.Shared.Models;

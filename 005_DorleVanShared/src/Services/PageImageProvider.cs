@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Reactive;
-using System.Reactive.Interfaces;
 using System.Reactive.Linq;
 using DorleVan.Shared.Services.File;
 using DorleVan.Shared.Services.Scheduler;

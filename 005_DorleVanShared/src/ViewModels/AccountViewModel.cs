@@ -1,3 +1,4 @@
+using Splat;
 using System.Reactive;
 using System.Reactive.Concurrency;
 using System.Reactive.Disposables;

@@ -79,7 +79,7 @@ public sealed class ArticleCarouselViewModel : ViewModelBase, IArticleCarouselVi
             .FirstAsync()
             .Select(x => x
                 .Select(y => _articleViewModelFactory.Invoke(y))
-                .ToList())
+                .ToList<IWebTextViewModel>())
             .ObserveOn(_bindingScheduler)
             .ToPropertyEx(this, x => x.ViewModels)
             .DisposeWith(disposables);

@@ -145,7 +145,7 @@ public sealed class ArticleViewModel : ViewModelBase, IArticleViewModel
             return;
         }
 
-        _userInteractionService.ShowErrorDialogAsync(Translations.error_default, exception: e);
+        _userInteractionService.ShowErrorDialogAsync(Translations.error_default, e: e);
     }
 
     /// <summary>
@@ -153,7 +153,7 @@ public sealed class ArticleViewModel : ViewModelBase, IArticleViewModel
     /// execution starts a new share rather than reusing one from construction.
     /// </summary>
     IObservable<Unit> Share() => Observable.Defer(() => _sharingService.ShareArticle(Article))
-        .DoOnError(e => _userInteractionService.ShowErrorDialogAsync(Translations.error_default, exception: e))
+        .DoOnError(e => _userInteractionService.ShowErrorDialogAsync(Translations.error_default, e: e))
         .CatchAndLogException();
 
     /// <summary>

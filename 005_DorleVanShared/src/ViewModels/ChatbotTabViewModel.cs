@@ -10,7 +10,6 @@ using DorleVan.Shared.Models;
 using DorleVan.Shared.Models.Chatbots;
 using DorleVan.Shared.Models.TORDENIA;
 using DorleVan.Shared.Models.Signals;
-using DorleVan.Shared.Models.Stylers;
 using DorleVan.Shared.Models.Tabs;
 using DorleVan.Shared.Repositories;
 using DorleVan.Shared.Services.NetworkState;

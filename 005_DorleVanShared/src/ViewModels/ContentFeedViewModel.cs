@@ -199,7 +199,7 @@ public sealed class ContentFeedViewModel : ViewModelBase, IContentFeedViewModel
         {
             // FromItemUrl may throw on a malformed URL; the catch turns that into an error dialog
             // rather than a crash.
-            _navigationService.NavigateToContentsCarouselView(ContentItem.FromItemUrl(itemUrl), doPop: false);
+            _navigationService.NavigateToContentsCarouselView(ContentItem.FromItemUrl(itemUrl), asModal: false);
         }
         catch (Exception e)
         {

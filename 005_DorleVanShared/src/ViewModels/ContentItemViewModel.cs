@@ -82,7 +82,7 @@ public sealed class ContentItemViewModel : ViewModelBase, IContentItemViewModel
 
     private void InitCommands()
     {
-        NavigateToContentsCarouselViewCommand = ReactiveCommand.Create(() => _navigationService.NavigateToContentsCarouselView(ContentItem, doPop: false));
+        NavigateToContentsCarouselViewCommand = ReactiveCommand.Create(() => _navigationService.NavigateToContentsCarouselView(ContentItem, asModal: false));
         ShareCommand = ReactiveCommand.CreateFromObservable(() => _sharingService.ShareContentItem(ContentItem));
     }
 
@@ -183,8 +183,8 @@ public sealed class ContentItemViewModel : ViewModelBase, IContentItemViewModel
     {
         try
         {
-            // doPop: false keeps this article on the navigation stack under the opened one.
-            _navigationService.NavigateToContentsCarouselView(ContentItem.FromItemUrl(itemUrl), doPop: false);
+            // asModal: false opens it as a normal screen, so this article stays under the opened one.
+            _navigationService.NavigateToContentsCarouselView(ContentItem.FromItemUrl(itemUrl), asModal: false);
         }
         catch (Exception e)
         {

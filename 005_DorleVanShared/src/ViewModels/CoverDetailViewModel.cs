@@ -8,7 +8,6 @@ using DorleVan.Shared.Models.Analytics;
 using DorleVan.Shared.Models.Billing;
 using DorleVan.Shared.Models.Covers;
 using DorleVan.Shared.Models.Editions;
-using DorleVan.Shared.Models.FeatureFlags;
 using DorleVan.Shared.Models.Storage;
 using DorleVan.Shared.Models.UserInteraction;
 using DorleVan.Shared.Repositories;

@@ -1,5 +1,6 @@
 #region
 
+using System.Reactive.Disposables;
 using System;
 using System.Reactive;
 using System.Reactive.Concurrency;

@@ -1,3 +1,4 @@
+using SelectionMode = DorleVan.Shared.Models.SelectionMode;
 using System;
 using System.Linq;
 using System.Reactive;
@@ -125,7 +126,7 @@ namespace DorleVan.Shared.ViewModels
 
         private void InitDeleteEditionFolderCommand()
         {
-            DeleteEditionFolder = ReactiveCommand.CreateFromObservable(HandleEditionDeleteFolder, scheduler: _mainScheduler);
+            DeleteEditionFolder = ReactiveCommand.CreateFromObservable(HandleEditionDeleteFolder, outputScheduler: _mainScheduler);
         }
 
         private IObservable<Unit> HandleEditionDeleteFolder()

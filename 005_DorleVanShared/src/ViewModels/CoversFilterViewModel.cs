@@ -1,4 +1,3 @@
-using Genesis.Observables;
 using DorleVan.Shared.Models.Categories;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;

@@ -1,3 +1,4 @@
+using SelectionMode = DorleVan.Shared.Models.SelectionMode;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,7 +17,6 @@ using DorleVan.Shared.Repositories;
 using DorleVan.Shared.Services.Categories;
 using DorleVan.Shared.Services.Email;
 using DorleVan.Shared.Services.Navigation;
-using DorleVan.Shared.Services.Onboarding;
 using DorleVan.Shared.Services.TORDENIA;
 using DorleVan.Shared.Services.Scheduler;
 using DorleVan.Shared.Services.Selection;

@@ -1,3 +1,5 @@
+using Splat;
+
 namespace DorleVan.Shared.ViewModels
 {
     using DorleVan.Shared.Services.Analytics;

@@ -1,3 +1,7 @@
+using ILogger = Genesis.Logging.ILogger;
+using PointF = System.Drawing.PointF;
+using Page = DorleVan.Shared.Models.Editions.Pages.Page;
+using Splat;
 using System.Drawing;
 using System.Reactive;
 using System.Reactive.Concurrency;
@@ -190,6 +194,19 @@ namespace DorleVan.Shared.ViewModels
 		public override string ToString()
 		{
 			return $"[HotzonesViewModel: Page={_pages[0]}]";
+		}
+
+		/// <summary>
+		/// A tap goes to the first zone it hits (zones come ordered by priority); a tap outside
+		/// every zone does nothing.
+		/// </summary>
+		public IDisposable SetTappedCenter(IObservable<PointF> tappedCenter)
+		{
+			return tappedCenter
+				.Select(point => HotzoneViewModels?.FirstOrDefault(x => IsHotzoneHit(x, point)))
+				.Where(x => x != null)
+				.SelectMany(CreateWidgetSignal)
+				.SubscribeSafe(x => _widgetSignals.OnNext(x));
 		}
 
 		private bool IsHotzoneHit(IHotzoneViewModel hotzoneViewModel, PointF point)

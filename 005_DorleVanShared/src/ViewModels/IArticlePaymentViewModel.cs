@@ -13,7 +13,7 @@ namespace DorleVan.Shared.ViewModels
 
         int TextZoom { get; }
 
-        (bool backVisible, bool adjustZoomVisible, bool shareVisible) ButtonVisibilities { get; }
+        (bool purchaseButton, bool signInButton, bool voucherButton) ButtonVisibilities { get; }
 
         /// <summary>
         /// Each command yields the navigation IDisposable, and the subscriber owns it.

@@ -17,7 +17,7 @@ namespace DorleVan.Shared.ViewModels
         /// <summary>
         /// The function receives a (baseUrl, url) pair and returns whether to intercept.
         /// </summary>
-        Func<(string baseUrl, string url), bool> ShouldInterceptUrlFunc { get; }
+        Func<(string Url, string Html), bool> ShouldInterceptUrlFunc { get; }
 
         /// <summary>
         /// Stream elements may be null.

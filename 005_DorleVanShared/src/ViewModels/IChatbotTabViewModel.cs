@@ -17,5 +17,5 @@ public interface IChatbotTabViewModel : IReactiveObject, IEnableLogger, IMainTab
     /// Gets the scheme and host of a requested URL, either of which may be null, and returns
     /// whether the app handles it instead of the web view.
     /// </summary>
-    public Func<(string? scheme, string? host), bool> ShouldInterceptUrlFunc { get; }
+    public Func<(string Url, string InterceptionUrl), bool> ShouldInterceptUrlFunc { get; }
 }

@@ -28,7 +28,7 @@ public interface IContentFeedViewModel : IReactiveObject, IEnableLogger, IDispos
     /// Receives a possibly null scheme and host; true means the URL is routed to
     /// HandleUrlInterception rather than loaded.
     /// </summary>
-    public Func<(string? scheme, string? host), bool> ShouldInterceptFunc { get; }
+    public Func<(string Url, string FrameName), bool> ShouldInterceptFunc { get; }
 
     public ReactiveCommand<Unit, Unit> NavigateBackToKioskCommand { get; }
 

@@ -23,7 +23,7 @@ public interface IContentItemViewModel : IReactiveObject, IEnableLogger, IDispos
 
     public bool IsDarkModeEnabled { get; }
 
-    public Func<(string? scheme, string? host), bool> ShouldInterceptUrlFunc { get; }
+    public Func<(string Url, string FrameName), bool> ShouldInterceptUrlFunc { get; }
 
     /// <summary>
     /// Write-only: the view supplies the stream of intercepted URLs it detected for this item.

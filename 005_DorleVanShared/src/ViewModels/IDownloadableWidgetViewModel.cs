@@ -1,5 +1,4 @@
 using Genesis.Logging;
-using DorleVan.Shared.Models.Files;
 using ReactiveUI;
 using Splat;
 using System;

@@ -1,5 +1,4 @@
 using Genesis.Logging;
-using DorleVan.Shared.Models.Files;
 using DorleVan.Utility;
 using ReactiveUI;
 using System.IO;

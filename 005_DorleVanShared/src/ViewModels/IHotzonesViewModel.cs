@@ -1,3 +1,4 @@
+using PointF = System.Drawing.PointF;
 using DynamicData;
 using DorleVan.Shared.Models.Signals;
 using ReactiveUI;

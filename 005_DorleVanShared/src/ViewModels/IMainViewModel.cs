@@ -1,3 +1,5 @@
+using Tab = DorleVan.Shared.Models.Tabs.Tab;
+using SelectionMode = DorleVan.Shared.Models.SelectionMode;
 using DorleVan.Shared.Models;
 using DorleVan.Shared.Models.Settings;
 using DorleVan.Shared.Models.Subscriptions;

@@ -1,3 +1,4 @@
+using SelectionMode = DorleVan.Shared.Models.SelectionMode;
 using DorleVan.Shared.Models;
 using System;
 

@@ -10,7 +10,6 @@ using DorleVan.Shared.Repositories;
 using DorleVan.Shared.Services.Analytics;
 using DorleVan.Shared.Services.Download;
 using DorleVan.Shared.Services.Navigation;
-using DorleVan.Shared.ViewModels.Interfaces;
 using DorleVan.Shared.Services.Scheduler;
 using Splat;
 

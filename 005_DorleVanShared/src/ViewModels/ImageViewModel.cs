@@ -4,7 +4,6 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using ReactiveUI;
 using DorleVan.Shared.Models.Analytics;
-using DorleVan.Shared.Models.Ciphers;
 using DorleVan.Shared.Models.Editions.Widgets;
 using DorleVan.Shared.Repositories;
 using DorleVan.Shared.Services.Accessibility;
@@ -12,7 +11,6 @@ using DorleVan.Shared.Services.Analytics;
 using DorleVan.Shared.Services.Download;
 using DorleVan.Shared.Services.Encryption;
 using DorleVan.Shared.Services.File;
-using DorleVan.Shared.ViewModels.Interfaces;
 using DorleVan.Shared.Services.Scheduler;
 using Splat;
 

@@ -16,19 +16,12 @@ using DorleVan.Shared.Services.Categories;
 using DorleVan.Shared.Services.TORDENIA;
 using DorleVan.Shared.Services.Scheduler;
 using DorleVan.Shared.Services.UserInteraction;
-using DorleVan.Shared.Services.KioskFiles;
 using ReactiveUI;
 using Splat;
-using DorleVan.Shared.ViewModels.Collections;
 using DorleVan.Shared.ViewModels.Factories;
 
 namespace DorleVan.Shared.ViewModels
 {
-    public interface IKioskFilesViewModel : IMainTabViewModel
-    {
-        IList<IKioskFileItemViewModel> KioskFileItemViewModels { get; }
-    }
-
     public sealed class KioskFilesViewModel : ViewModelBase, IKioskFilesViewModel
     {
         private readonly KioskFileItemViewModelFactory _kioskFileItemViewModelFactory;

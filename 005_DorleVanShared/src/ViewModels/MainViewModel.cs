@@ -1,3 +1,5 @@
+using Tab = DorleVan.Shared.Models.Tabs.Tab;
+using SelectionMode = DorleVan.Shared.Models.SelectionMode;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,7 +11,6 @@ using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using System.Threading.Tasks;
 using Genesis.Logging;
-using Genesis.Observables;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Graphics;
 using Plugin.Firebase.CloudMessaging;
@@ -275,7 +276,7 @@ namespace DorleVan.Shared.ViewModels
 
             NavigateToProductsViewCommand = CreateNavigationCommand(() =>
             {
-                _productsRepository.SetCurrentProduct();
+                _productsRepository.SetCurrentProduct(null);
                 _navigationService.NavigateToProductsView();
             },
                 AnalyticsEvents.KioskShowProducts());

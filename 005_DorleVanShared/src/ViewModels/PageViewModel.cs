@@ -1,12 +1,10 @@
-using Genesis.Observables;
+using Page = DorleVan.Shared.Models.Editions.Pages.Page;
 using DorleVan.Shared.Models.Analytics;
-using DorleVan.Shared.Models.ApiAccess;
 using DorleVan.Shared.Models.Contents;
 using DorleVan.Shared.Models.Covers;
 using DorleVan.Shared.Models.Download;
 using DorleVan.Shared.Models.Editions.Pages;
 using DorleVan.Shared.Models.Editions.Widgets;
-using DorleVan.Shared.Models.NavigationArgs;
 using DorleVan.Shared.Models.Settings;
 using DorleVan.Shared.Models.Signals;
 using DorleVan.Shared.Models.Storage;
@@ -189,7 +187,7 @@ namespace DorleVan.Shared.ViewModels
 			// Its errors are shown and logged inside the fetch.
 			FetchContentItemsAsync().Ignore();
 
-			_navigationService.NavigateToContentsCarouselView(new ContentItem { Content = signal.Widget.Content, EditionToken = EditionToken });
+			_navigationService.NavigateToContentsCarouselView(new ContentItem(content: signal.Widget.Content, editionToken: EditionToken));
 		}
 
 		Task FetchContentItemsAsync()

@@ -1,7 +1,6 @@
 using DorleVan.Shared.Models.Products;
 using DorleVan.Shared.Models.UserInteraction;
 using DorleVan.Shared.Repositories;
-using DorleVan.Shared.Resources;
 using DorleVan.Shared.Services.Navigation;
 using DorleVan.Shared.Services.UserInteraction;
 using ReactiveUI;

@@ -1,9 +1,9 @@
+using DeviceInfo = DorleVan.Shared.Models.Device.DeviceInfo;
 using DynamicData;
 using DorleVan.Shared.Models.Device;
 using DorleVan.Shared.Models.Products;
 using DorleVan.Shared.Models.UserInteraction;
 using DorleVan.Shared.Repositories;
-using DorleVan.Shared.Resources;
 using DorleVan.Shared.Services.UserInteraction;
 using DorleVan.Shared.ViewModels.Factories;
 using ReactiveUI;

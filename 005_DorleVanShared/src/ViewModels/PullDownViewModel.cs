@@ -241,7 +241,8 @@ public sealed class PullDownViewModel : ViewModelBase, IPullDownViewModel
             .Merge(_jumpedFromPageIndexes
                 .Connect()
                 .ToCollection()
-                .Where(x => !x.Any() || x.LastOrDefault() != x.First()))
+                .Where(x => !x.Any() || x.LastOrDefault() != x.First())
+                .ToSignal())
             .Do(_ => ResetEditionsJumpedFromPageIndex())
             .Select(_ => Observable.Timer(TimeSpan.FromSeconds(1)))
             .Switch()

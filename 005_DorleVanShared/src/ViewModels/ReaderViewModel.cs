@@ -10,12 +10,10 @@ using System.Threading.Tasks;
 using Flurl.Http;
 using DorleVan.Shared.Models;
 using DorleVan.Shared.Models.Analytics;
-using DorleVan.Shared.Models.Analytics.Extensions;
 using DorleVan.Shared.Models.Covers;
 using DorleVan.Shared.Models.Download;
 using DorleVan.Shared.Models.Editions;
 using DorleVan.Shared.Models.Editions.Pages;
-using DorleVan.Shared.Models.Extensions;
 using DorleVan.Shared.Models.Signals;
 using DorleVan.Shared.Models.Storage;
 using DorleVan.Shared.Models.UserInteraction;
@@ -110,7 +108,7 @@ namespace DorleVan.Shared.ViewModels
             HelpForNavigationInteraction = new Interaction<Unit, Unit>(_mainScheduler);
             HelpForPageJumpUndoInteraction = new Interaction<Unit, Unit>(_mainScheduler);
 
-            CloseNavigationViewsCommand = ReactiveCommand.CreateFromObservable(() => Observables.Unit, scheduler: _mainScheduler);
+            CloseNavigationViewsCommand = ReactiveCommand.CreateFromObservable(() => Observables.Unit, outputScheduler: _mainScheduler);
 
             Initialize();
         }
@@ -171,6 +169,19 @@ namespace DorleVan.Shared.ViewModels
             _editionsRepository.GetCurrentPageIndexOfEdition(_cover.Id)
                                .ToPropertyEx(this, x => x.CurrentPageIndex, initialValue: -1)
                                .DisposeWith(disposables);
+        }
+
+        private void InitInitialPagePosition(CompositeDisposable disposables)
+        {
+            // Once the pages have loaded, the edition's stored page index becomes the first page
+            // position shown.
+            this.WhenAnyValue(x => x.CurrentPageIndex)
+                .WhereGreaterEqualZero()
+                .CombineLatest(this.WhenAnyValue(x => x.Pages).WhereHasItems(), (index, _) => index)
+                .FirstAsync()
+                .Select(TransformPageIndexToPagePosition)
+                .SubscribeSafe(x => _initialPagePositionSubject.OnNext(x))
+                .DisposeWith(disposables);
         }
 
         private int TransformPageIndexToPagePosition(int pageIndex)
@@ -261,7 +272,7 @@ namespace DorleVan.Shared.ViewModels
                 .Take(1)
                 .Delay(TimeSpan.FromSeconds(2), _bindingScheduler)
                 .SelectMany(_ => HelpForNavigationInteraction.Handle(Unit.Default))
-                .SelectMany(_ => _userSettingsRepository.SetShouldShowHelpForReaderNavigation(shouldShowHelpForReaderNavigation: false))
+                .SelectMany(_ => _userSettingsRepository.SetShouldShowHelpForReaderNavigation(shouldShow: false))
                 .SubscribeSafe()
                 .DisposeWith(disposables);
 
@@ -272,7 +283,7 @@ namespace DorleVan.Shared.ViewModels
                 .Take(1)
                 .Delay(TimeSpan.FromSeconds(1), _bindingScheduler)
                 .SelectMany(_ => HelpForPageJumpUndoInteraction.Handle(Unit.Default))
-                .SelectMany(_ => _userSettingsRepository.SetShouldShowHelpForReaderPageJumpUndo(shouldShowHelpForReaderPageJumpUndo: false))
+                .SelectMany(_ => _userSettingsRepository.SetShouldShowHelpForReaderPageJumpUndo(shouldShow: false))
                 .SubscribeSafe()
                 .DisposeWith(disposables);
         }
@@ -282,7 +293,7 @@ namespace DorleVan.Shared.ViewModels
             this.WhenAnyObservable(x => x.SelectedPagePosition)
                 .Select(TransformPagePositionToPageIndex)
                 .Merge(GetJumpBackSignals())
-                .SubscribeSafe(x => _editionsRepository.SetCurrentPageIndexOfEdition(_cover.Id, x, shouldSyncWithWidgets: false))
+                .SubscribeSafe(x => _editionsRepository.SetCurrentPageIndexOfEdition(_cover.Id, x, isJump: false))
                 .DisposeWith(disposables);
         }
 
@@ -458,7 +469,7 @@ namespace DorleVan.Shared.ViewModels
         public ReactiveCommand<Unit, Unit> CloseNavigationViewsCommand { get; private set; }
 
         public ReactiveCommand<Unit, Unit> CloseReaderCommand =>
-            ReactiveCommand.CreateFromTask(_ => CloseReaderAsync(), scheduler: _mainScheduler);
+            ReactiveCommand.CreateFromTask(_ => CloseReaderAsync(), outputScheduler: _mainScheduler);
 
         private async Task CloseReaderAsync()
         {

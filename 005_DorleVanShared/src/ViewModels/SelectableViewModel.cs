@@ -1,3 +1,4 @@
+using SelectionMode = DorleVan.Shared.Models.SelectionMode;
 using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;

@@ -4,7 +4,6 @@ using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using Genesis.Logging;
-using Genesis.Observables;
 using DorleVan.Shared.Models.Categories;
 using DorleVan.Shared.Models.Subscriptions;
 using DorleVan.Shared.Repositories;

@@ -6,7 +6,6 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using DynamicData;
 using Genesis.Logging;
-using Genesis.Observables;
 using DorleVan.Shared.Models.Editions.Widgets;
 using DorleVan.Shared.Repositories;
 using DorleVan.Shared.Services.Scheduler;

@@ -1,3 +1,4 @@
+using ILogger = Genesis.Logging.ILogger;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -79,7 +80,7 @@ public sealed class TextWidgetViewModel : ViewModelBase, ITextWidgetViewModel
     /// <summary>
     /// Every URL is intercepted, so no tapped link navigates inside the article's own web view.
     /// </summary>
-    public Func<(string Url, bool IsText), bool> ShouldInterceptUrlFunc { get; } = _ => true;
+    public Func<(string, string), bool> ShouldInterceptUrlFunc { get; } = _ => true;
     [Reactive] public IObservable<UrlInterception>? UrlInterceptions { private get; set; }
 
     [ObservableAsProperty] private IEnumerable<(string ImgSrc, string ImgPath)>? ImageTagAdaptions { get; }

@@ -1,3 +1,7 @@
+using ReactiveUI;
+using Splat;
+using System.Reactive;
+using System.Reactive.Concurrency;
 using DorleVan.Utility;
 
 namespace DorleVan.Shared.ViewModels;

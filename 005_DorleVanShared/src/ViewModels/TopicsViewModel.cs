@@ -1,3 +1,10 @@
+using ReactiveUI;
+using ReactiveUI.Fody.Helpers;
+using Splat;
+using System.Reactive.Concurrency;
+using System.Reactive.Disposables;
+using System.Reactive.Linq;
+
 namespace DorleVan.Shared.ViewModels;
 #nullable disable
 

@@ -1,3 +1,7 @@
+using Splat;
+using System.Reactive;
+using System.Reactive.Concurrency;
+
 namespace DorleVan.Shared.ViewModels;
 #nullable disable
 

@@ -1,3 +1,10 @@
+using Genesis.Logging;
+using ReactiveUI;
+using Splat;
+using System.Reactive.Concurrency;
+using System.Reactive.Disposables;
+using ILogger = Genesis.Logging.ILogger;
+
 namespace DorleVan.Shared.ViewModels;
 #nullable disable
 

@@ -1,3 +1,8 @@
+using Genesis.Logging;
+using ReactiveUI;
+using System.Reactive.Disposables;
+using ILogger = Genesis.Logging.ILogger;
+
 namespace DorleVan.Shared.ViewModels;
 #nullable disable
 

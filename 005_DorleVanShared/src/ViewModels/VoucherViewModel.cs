@@ -1,3 +1,21 @@
+using DorleVan.Shared.Models.Analytics;
+using DorleVan.Shared.Models.UserInteraction;
+using DorleVan.Shared.Models.Voucher;
+using DorleVan.Shared.Repositories;
+using DorleVan.Shared.Services.Analytics;
+using DorleVan.Shared.Services.Navigation;
+using DorleVan.Shared.Services.Scheduler;
+using DorleVan.Shared.Services.UserInteraction;
+using DorleVan.Shared.Services.Voucher;
+using ReactiveUI;
+using ReactiveUI.Fody.Helpers;
+using Splat;
+using System.Net;
+using System.Reactive;
+using System.Reactive.Concurrency;
+using System.Reactive.Disposables;
+using System.Reactive.Linq;
+
 namespace DorleVan.Shared.ViewModels;
 
 public sealed class VoucherViewModel : ViewModelBase, IVoucherViewModel

@@ -1,3 +1,4 @@
+using ScrolledEventArgs = DorleVan.Shared.Models.CustomEventArgs.ScrolledEventArgs;
 using System;
 using System.Drawing;
 using System.Reactive;
@@ -13,7 +14,6 @@ using DorleVan.Shared.Models.Signals;
 using DorleVan.Shared.Utils;
 using DorleVan.Shared.ViewModels;
 using DorleVan.Shared.Views.Base;
-using DorleVan.UI.Helpers;
 using DorleVan.UI.Resources;
 using ReactiveUI;
 using ReactiveUI.Maui;

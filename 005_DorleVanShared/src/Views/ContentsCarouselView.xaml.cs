@@ -13,7 +13,6 @@ using static DorleVan.Shared.Utils.Schedulers;
 namespace DorleVan.Shared.Views;
 
 [XamlCompilation(XamlCompilationOptions.Compile)]
-[XamlFilePath("Views/ContentFeed/ContentsCarouselView.xaml")]
 public partial class ContentsCarouselView : ContentViewBase<ViewModels.IContentsCarouselViewModel>
 {
     private IDisposable _colorsDisposable = default!;
@@ -31,7 +30,15 @@ public partial class ContentsCarouselView : ContentViewBase<ViewModels.IContents
         {
             // On each activation the carousel is moved to the current post.
             DelayOnce.Do(this, GoToCurrentPost);
+            RegisterScrollToTopBarBinding(disposable);
         });
+    }
+
+    private void GoToCurrentPost()
+    {
+        // The carousel may have been laid out before its items arrived; this puts it back on the
+        // view model's position.
+        if (ViewModel != null) Carousel.SetPositionSafe(ViewModel.CarouselPosition);
     }
 
     private void InitColors()

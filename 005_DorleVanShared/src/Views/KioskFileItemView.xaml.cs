@@ -1,3 +1,5 @@
+using System.Reactive;
+using System.Reactive.Linq;
 using DorleVan.Shared.Extensions;
 using DorleVan.Shared.Utils;
 using DorleVan.UI.Resources;

@@ -10,7 +10,6 @@ using DorleVan.Shared.Services.Categories;
 using DorleVan.Shared.Utils;
 using DorleVan.Shared.ViewModels;
 using DorleVan.Shared.Views.Base;
-using DorleVan.Utility.Localization;
 
 namespace DorleVan.Shared.Views;
 

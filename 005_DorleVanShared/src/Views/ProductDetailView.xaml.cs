@@ -1,23 +1,14 @@
 using DorleVan.Shared.ViewModels;
-using DorleVan.Shared.ViewModels.Printing;
-using DorleVan.Shared.Views.KioskManager;
-using DorleVan.Shared.Views.Overlays;
-using DorleVan.Shared.Views.Printing;
-using DorleVan.Shared.Views.SelectOptions;
-using DorleVan.Shared.Views.Preference;
 using ReactiveUI;
 using System.Reactive.Linq;
 using DorleVan.Shared.Views.Base;
-using DorleVan.Shared.ViewModels.Products;
 using DorleVan.Shared.Models.Settings;
-using DorleVan.Shared.Helpers;
 using Microsoft.Maui.Layouts;
 using Microsoft.Maui.Controls.Shapes;
 using DorleVan.Shared.Models;
 using DorleVan.Shared.Models.Products;
 using static DorleVan.Shared.ViewModels.ProductsViewModel;
 using Font = Microsoft.Maui.Font;
-using DorleVan.UI.Resources.Buttons;
 
 namespace DorleVan.Shared.Views;
 

@@ -1,8 +1,6 @@
 using System.Reactive.Disposables;
-using DorleVan.Shared.Services.Localization;
 using static DorleVan.Shared.Utils.Schedulers;
 using Splat;
-using DorleVan.Shared.Utils.Extensions;
 using System.Reactive;
 using System.Reactive.Linq;
 using DorleVan.Shared.ViewModels;

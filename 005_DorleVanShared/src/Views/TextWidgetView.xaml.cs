@@ -8,7 +8,6 @@ using DorleVan.Shared.Utils;
 using DorleVan.Shared.Views.Base;
 using Microsoft.Maui.Devices;
 using DorleVan.Shared.ViewModels;
-using DorleVan.Shared.ViewModels.Base;
 
 namespace DorleVan.Shared.Views;
 

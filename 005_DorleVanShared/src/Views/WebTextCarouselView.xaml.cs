@@ -207,9 +207,12 @@ namespace DorleVan.Shared.Views
         }
 
         /// <summary>
-        /// Without a running application there is no persistent store, so a fresh throwaway
-        /// dictionary is returned and any stored position is lost at once.
+        /// Kept for the life of the process while an application runs (MAUI has no
+        /// Application.Properties). Without a running application a fresh throwaway dictionary is
+        /// returned and any stored position is lost at once.
         /// </summary>
-        private IDictionary<string, object> AppProperties => Application.Current != null ? LegacyApplication.Current.Properties : new Dictionary<string, object>();
+        private IDictionary<string, object> AppProperties => Application.Current != null ? ApplicationProperties : new Dictionary<string, object>();
+
+        private static readonly Dictionary<string, object> ApplicationProperties = new();
     }
 }

@@ -7,7 +7,6 @@ using DorleVan.Shared.Repositories;
 using DorleVan.Shared.Services.DynamicLink;
 using DorleVan.Shared.Services.Navigation;
 using DorleVan.Shared.Services.Web;
-using DorleVan.Shared.Utilities;
 using DorleVan.Utility;
 using Splat;
 

@@ -1,7 +1,7 @@
+using DeviceInfo = DorleVan.Shared.Models.Device.DeviceInfo;
 using System;
 using System.Net.Http;
 using Genesis.Logging;
-using Genesis.Observables;
 using Plugin.Firebase.Analytics;
 using Plugin.Firebase.CloudMessaging;
 using Plugin.Firebase.DynamicLinks;
@@ -10,7 +10,6 @@ using DorleVan.Shared.Models.Categories.Topics;
 using DorleVan.Shared.Models.Device;
 using DorleVan.Shared.Models.Products;
 using DorleVan.Shared.Models.Promotions;
-using DorleVan.Shared.Models.Widgets;
 using DorleVan.Shared.Repositories;
 using DorleVan.Shared.Services.Accessibility;
 using DorleVan.Shared.Services.Analytics;
@@ -38,7 +37,6 @@ using DorleVan.Shared.Services.TextToSpeech;
 using DorleVan.Shared.Services.UserInteraction;
 using DorleVan.Shared.Services.Voucher;
 using DorleVan.Shared.Services.Web;
-using DorleVan.Shared.Setup;
 using DorleVan.Shared.ViewModels;
 using DorleVan.Shared.ViewModels.Factories;
 using DorleVan.UI.Resources;
@@ -415,7 +413,7 @@ namespace DorleVan.UI
             // would re-enter that Lazy's own factory, and Lazy throws InvalidOperationException
             // when its factory reads its own Value.
             return LoggedCreation(() => new TORDENIAEndpointsService(
-                useTestEndpoint: () => _appSettingsRepository.Value.BuildSettings.IsDebugEnabled || IsShowcaseMultiKioskApp(),
+                isPreviewApp: () => _appSettingsRepository.Value.BuildSettings.IsDebugEnabled || IsShowcaseMultiKioskApp(),
                 CreateHttpMessageHandler,
                 ResolveETagCache(),
                 _tordeniaEndpointsRepository.Value,

@@ -1,3 +1,5 @@
+using DeviceInfo = DorleVan.Shared.Models.Device.DeviceInfo;
+using ILogger = Genesis.Logging.ILogger;
 using Genesis.Logging;
 using Plugin.Firebase.Analytics;
 using Plugin.Firebase.CloudMessaging;

@@ -1,3 +1,4 @@
+using DeviceInfo = DorleVan.Shared.Models.Device.DeviceInfo;
 using DorleVan.Shared.Models.Billing;
 using DorleVan.Shared.Models.Contents;
 using DorleVan.Shared.Models.Covers;

@@ -1,3 +1,4 @@
+using DeviceInfo = DorleVan.Shared.Models.Device.DeviceInfo;
 using Newtonsoft.Json;
 using DorleVan.Shared.Models.Device;
 

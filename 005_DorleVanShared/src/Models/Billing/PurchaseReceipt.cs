@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using Plugin.InAppBilling;
 using DorleVan.Shared.Models.Subscriptions;
-using DorleVan.Shared.Tools.Extensions;
 
 namespace DorleVan.Shared.Models.Billing
 {

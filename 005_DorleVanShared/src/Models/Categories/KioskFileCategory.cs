@@ -1,3 +1,4 @@
+using Realms.Exceptions;
 using Newtonsoft.Json;
 using DorleVan.Shared.Models.Categories.Topics;
 using Realms;

@@ -1,3 +1,4 @@
+using DynamicData;
 using System;
 using System.Collections;
 using System.Collections.Generic;

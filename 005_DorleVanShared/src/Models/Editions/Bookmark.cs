@@ -1,3 +1,4 @@
+using Page = DorleVan.Shared.Models.Editions.Pages.Page;
 using DorleVan.Shared.Models.Covers;
 using DorleVan.Shared.Models.Editions.Pages;
 using DorleVan.Utility;

@@ -1,4 +1,5 @@
 #nullable enable
+using DynamicData;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,3 +1,4 @@
+using Page = DorleVan.Shared.Models.Editions.Pages.Page;
 using System;
 using Newtonsoft.Json;
 using DorleVan.Shared.Models.Articles;

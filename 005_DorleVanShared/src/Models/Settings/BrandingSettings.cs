@@ -1,3 +1,4 @@
+using Tab = DorleVan.Shared.Models.Tabs.Tab;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;

@@ -1,3 +1,4 @@
+using ScrolledEventArgs = DorleVan.Shared.Models.CustomEventArgs.ScrolledEventArgs;
 using DorleVan.Shared.Models.CustomEventArgs;
 
 namespace DorleVan.Shared.Models.Signals;

@@ -1,3 +1,4 @@
+using Tab = DorleVan.Shared.Models.Tabs.Tab;
 using DorleVan.Shared.Models.Tabs;
 
 namespace DorleVan.Shared.Models.Signals;

@@ -1,4 +1,5 @@
 using System;
+using System.Reactive.Disposables;
 using System.Reactive.Subjects;
 using DorleVan.Shared.Models.Analytics;
 using DorleVan.Shared.Services.Lifecycle;
@@ -25,7 +26,24 @@ public sealed class AnalyticsEventTimer : IAnalyticsEventTimer
     public IObservable<AnalyticsEventType> EventSignals => _eventSignalsSubject.DistinctUntilChanged();
 
     /// <summary>
-    /// Nothing in this class calls this; it only feeds the signal subject.
+    /// Starts timing: BeginTimed now, EndTimed while the app is in the background and BeginTimed
+    /// when it returns. Disposing the result ends the timing with EndTimed.
+    /// </summary>
+    public IDisposable Begin()
+    {
+        _eventSignalsSubject.OnNext(AnalyticsEventType.BeginTimed);
+        var subscription = _lifecycleService.IsInBackground
+            .Select(x => x ? AnalyticsEventType.EndTimed : AnalyticsEventType.BeginTimed)
+            .Subscribe(_eventSignalsSubject.OnNext);
+        return Disposable.Create(() =>
+        {
+            subscription.Dispose();
+            EndEvent();
+        });
+    }
+
+    /// <summary>
+    /// Called when a timing ends; it only feeds the signal subject.
     /// </summary>
     private void EndEvent() => _eventSignalsSubject.OnNext(AnalyticsEventType.EndTimed);
 }

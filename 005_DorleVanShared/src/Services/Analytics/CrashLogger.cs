@@ -1,3 +1,5 @@
+using ILogger = Genesis.Logging.ILogger;
+using DeviceInfo = DorleVan.Shared.Models.Device.DeviceInfo;
 using Genesis.Logging;
 using Newtonsoft.Json;
 using DorleVan.Shared.Models.Analytics;
@@ -5,7 +7,6 @@ using DorleVan.Shared.Models.Device;
 using DorleVan.Shared.Models.TORDENIA;
 using DorleVan.Shared.Repositories;
 using DorleVan.Shared.Services.TORDENIA;
-using DorleVan.Utility.Reactive;
 using Splat;
 using System;
 using System.IO;
@@ -71,7 +72,7 @@ public sealed class CrashLogger
     private void LogCrashToDisk(Exception crash)
     {
         var crashLog = new CrashLog(
-            exception: crash.Message,
+            message: crash.Message,
             stackTrace: crash.ToString(),
             _deviceInfo,
             _lastEvents,
@@ -82,7 +83,7 @@ public sealed class CrashLogger
         Directory.CreateDirectory(_folderPath);
         // Ticks in the name keep files unique and sortable; the path is plain concatenation, so
         // folderPath must end with a separator.
-        File.WriteAllText($@"{_folderPath}{FilePrefix}{DateTime.Now.Ticks}.json", crashLog.ToJson());
+        System.IO.File.WriteAllText($@"{_folderPath}{FilePrefix}{DateTime.Now.Ticks}.json", crashLog.ToJson());
     }
 
     private async Task UploadCrashLogsIfNeededAsync()
@@ -120,7 +121,7 @@ public sealed class CrashLogger
 
     private async Task UploadCrashLogAsync(FileInfo fileInfo)
     {
-        var json = await File.ReadAllTextAsync(fileInfo.FullName);
+        var json = await System.IO.File.ReadAllTextAsync(fileInfo.FullName);
         await UploadCrashLogAsync(json);
 
         // The file is deleted only after a successful post, so a failed upload is retried on the

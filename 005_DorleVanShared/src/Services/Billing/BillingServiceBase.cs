@@ -24,7 +24,7 @@ public abstract class BillingServiceBase : IBillingService
 
     private readonly IPMXEndpointsService _tordeniaEndpointsService;
 
-    private readonly ISubject<(PurchaseReceipt Receipt, ItemType ItemType)> _verifiedReceiptSubject;
+    private readonly ISubject<(PurchaseReceipt receipt, ItemType itemType)> _verifiedReceiptSubject;
 
     private readonly ISubject<RestoreResult> _finishedRestoreSubject;
 
@@ -33,7 +33,7 @@ public abstract class BillingServiceBase : IBillingService
         _billing = billing;
         _tordeniaEndpointsService = tordeniaEndpointsService;
 
-        _verifiedReceiptSubject = new Subject<(PurchaseReceipt Receipt, ItemType ItemType)>();
+        _verifiedReceiptSubject = new Subject<(PurchaseReceipt receipt, ItemType itemType)>();
         _finishedRestoreSubject = new Subject<RestoreResult>();
     }
 
@@ -164,11 +164,26 @@ public abstract class BillingServiceBase : IBillingService
             .FirstAsync();
     }
 
-    public IObservable<(PurchaseReceipt Receipt, ItemType ItemType)> VerifiedReceiptSignals
+    public IObservable<(PurchaseReceipt receipt, ItemType itemType)> VerifiedReceiptSignals
         => _verifiedReceiptSubject.AsObservable();
 
     public IObservable<RestoreResult> FinishedRestoreSignals
         => _finishedRestoreSubject.AsObservable();
+
+    /// <summary>
+    /// Every result also goes to FinishedRestoreSignals; a failure comes back as a result carrying
+    /// the exception.
+    /// </summary>
+    public IObservable<RestoreResult> RestorePurchases()
+    {
+        return RestorePurchasesImpl()
+            .Do(x => _finishedRestoreSubject.OnNext(x))
+            .Catch<RestoreResult, Exception>(e =>
+            {
+                OnError(e);
+                return Observable.Return(new RestoreResult(null, e));
+            });
+    }
 
     protected abstract IObservable<RestoreResult> RestorePurchasesImpl();
 

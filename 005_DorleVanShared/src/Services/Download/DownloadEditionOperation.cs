@@ -1,3 +1,4 @@
+using Page = DorleVan.Shared.Models.Editions.Pages.Page;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -204,12 +205,13 @@ namespace DorleVan.Shared.Services.Download
 
         /// <summary>
         /// Defer delays starting each download until Merge subscribes to it; a failed file is
-        /// logged and skipped without ending the others.
+        /// logged and skipped without ending the others. Edition files download in the background
+        /// (not by the user); the file carries its own URL.
         /// </summary>
         private IObservable<IDownloadableFile> DownloadFile(IDownloadableFile file)
         {
             return Observable.Defer(() => _downloadFileService
-                .DownloadFile(file, _downloadArgs.Authorization, _downloadArgs.Subdomain, DownloadType.Background))
+                .DownloadFile(file, byUser: false))
                 .CatchAndLogException();
         }
 

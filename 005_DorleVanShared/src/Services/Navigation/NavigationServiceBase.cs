@@ -1,3 +1,4 @@
+using SelectionMode = DorleVan.Shared.Models.SelectionMode;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,7 +23,6 @@ using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Reactive.Threading.Tasks;
 using DorleVan.Shared.Repositories;
-using DorleVan.Utility.Paths;
 using DorleVan.Utility;
 using Splat;
 

@@ -41,6 +41,15 @@ namespace DorleVan.Shared.Services.PushNotification
             InitPostingPushTokenToServer();
         }
 
+        private void InitNotificationTappedSignals()
+        {
+            // Every tap on a notification is passed on; the subject keeps the latest one.
+            Observable.FromEventPattern<FCMNotificationTappedEventArgs>(_firebaseCloudMessaging, "NotificationTapped")
+                .Select(x => x.EventArgs.Notification)
+                .SubscribeSafe(x => _notificationTappedSubject.OnNext(x))
+                .DisposeWith(_disposables);
+        }
+
         private void InitPostingPushTokenToServer()
         {
             // The token is posted only after profile settings have arrived once. After that,

@@ -1,3 +1,4 @@
+using SelectionMode = DorleVan.Shared.Models.SelectionMode;
 using System;
 using System.Reactive;
 using ReactiveUI;

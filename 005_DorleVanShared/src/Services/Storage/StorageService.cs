@@ -11,7 +11,6 @@ using DorleVan.Shared.Models.Storage;
 using DorleVan.Shared.Repositories;
 using DorleVan.Shared.Services.File;
 using DorleVan.Shared.Services.Navigation;
-using DorleVan.Shared.Utilities;
 using ReactiveUI;
 
 namespace DorleVan.Shared.Services.Storage;

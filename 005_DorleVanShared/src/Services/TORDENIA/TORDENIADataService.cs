@@ -1,3 +1,5 @@
+using Tab = DorleVan.Shared.Models.Tabs.Tab;
+using DeviceInfo = DorleVan.Shared.Models.Device.DeviceInfo;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -24,7 +26,6 @@ using DorleVan.Shared.Services.File;
 using DorleVan.Shared.Services.Migration;
 using DorleVan.Shared.Services.UserInteraction;
 using DorleVan.Shared.Services.Voucher;
-using DorleVan.Utility.Collections;
 using ReactiveUI;
 
 namespace DorleVan.Shared.Services.TORDENIA
@@ -73,7 +74,6 @@ namespace DorleVan.Shared.Services.TORDENIA
                               IUserSettingsRepository userSettingsRepository,
                               IUsersRepository usersRepository,
                               
-                              [Ext.Property(IoC.BACKGROUND_SCHEDULER, Required = Ext.Required.Property)]
                               System.Reactive.Concurrency.IScheduler ioScheduler,
                               
                               ILogger logger)

@@ -69,6 +69,15 @@ public sealed class TextToSpeechService : ITextToSpeechService, IDisposable
     private static async Task<Locale?> GetLocale(string locale) => (await Microsoft.Maui.Media.TextToSpeech.GetLocalesAsync())
         .FirstOrDefault(x => x.Language.StartsWith(locale));
 
+    /// <summary>
+    /// Starts speaking and returns at once. A finished text goes to SpeechCompletedSignals, a
+    /// failure to ThrownExceptions; a cancelled one to neither.
+    /// </summary>
+    public void Speak(string text, string locale) =>
+        _speakCommand.Execute((text, locale))
+            .Subscribe(OnSpeechCompleted, _thrownExceptionsSubject.OnNext)
+            .DisposeWith(_disposables);
+
     public void Cancel() => _cancelSubject.OnNext(Unit.Default);
 
     public void Dispose()

@@ -34,6 +34,18 @@ namespace DorleVan.Shared.Services.Voucher
         }
 
         /// <summary>
+        /// Redeems the code at the backend; the details also go to RedeemedVoucherSignals. Errors
+        /// reach the caller.
+        /// </summary>
+        public IObservable<VoucherDetails> RedeemVoucher(string voucherCode)
+        {
+            return _tordeniaEndpointsService
+                .RedeemVoucher(new VoucherCode(voucherCode))
+                .SelectMany(response => HandleVoucherResponseAsync(voucherCode, response))
+                .Do(_redeemedVoucherSubject.OnNext);
+        }
+
+        /// <summary>
         /// The cover is stored before refreshing so it exists locally when the details are shown. A
         /// 304 Not Modified from either refresh still leads to the details.
         /// </summary>

@@ -1,3 +1,4 @@
+using DeviceInfo = DorleVan.Shared.Models.Device.DeviceInfo;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

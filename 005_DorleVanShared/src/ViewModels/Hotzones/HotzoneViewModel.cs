@@ -5,7 +5,6 @@ using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
-using DorleVan.Shared.Logging;
 using DorleVan.Shared.Models.Editions.Widgets;
 using DorleVan.Shared.Models.Signals;
 using DorleVan.Shared.Services.Scheduler;

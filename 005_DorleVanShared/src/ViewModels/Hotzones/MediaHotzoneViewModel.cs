@@ -106,6 +106,13 @@ namespace DorleVan.Shared.ViewModels.Hotzones {
                    .Select(_ =>  CreateMediaWidgetSignal(!IsPlaying));
         }
 
+        /// <summary>
+        /// A download the user asked for by tapping; emits once the file is on disk.
+        /// </summary>
+        private IObservable<System.Reactive.Unit> DownloadFileByUser() {
+            return _downloadFileService.DownloadFile(_downloadableFile, byUser: true).ToSignal();
+        }
+
         private MediaWidgetSignal CreateMediaWidgetSignal(bool shouldShow) {
             return new MediaWidgetSignal(Widget, shouldShow);
         }

@@ -1,3 +1,4 @@
+using Page = DorleVan.Shared.Models.Editions.Pages.Page;
 using System;
 using System.Drawing;
 using System.Reactive.Concurrency;

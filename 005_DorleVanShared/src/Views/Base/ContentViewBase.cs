@@ -1,3 +1,4 @@
+using Splat;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -98,7 +99,7 @@ namespace DorleVan.Shared.Views.Base
             var firstContentViewParent = this
                 .GetParents()
                 .LastOrDefault();
-            if (Parent is not (null or Window))
+            if (Parent is not (null or Microsoft.Maui.Controls.Window))
             {
                 return firstContentViewParent is ContentView { IsVisible: false };
             }

@@ -10,9 +10,9 @@ using Microsoft.Maui.Controls.Xaml;
 using Microsoft.Maui.Graphics;
 using DorleVan.Shared.Models.Settings;
 using DorleVan.Shared.Repositories;
-using Xamarin.Forms;
 using ReactiveUI;
 using Splat;
+using DorleVan.UI.Utils;
 
 using Color = Microsoft.Maui.Graphics.Color;
 using Microsoft.Maui.ApplicationModel;

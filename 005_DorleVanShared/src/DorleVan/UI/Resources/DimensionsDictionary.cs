@@ -8,7 +8,6 @@ using DorleVan.Shared.Services.Dimensions;
 namespace DorleVan.UI.Resources
 {
     [Preserve(AllMembers = true)]
-    [XamlFilePath("Resources/DimensionsDictionary.xaml")]
     public partial class DimensionsDictionary : ResourceDictionary, IDimensionsDictionary
     {
         public static readonly DimensionsDictionary Instance = new DimensionsDictionary();

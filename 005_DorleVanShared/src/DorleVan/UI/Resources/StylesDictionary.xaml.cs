@@ -55,6 +55,6 @@ public partial class StylesDictionary
         // Matches only the first platform listed in each On entry; unmatched platforms yield null.
         return (this[fontName] as OnPlatform<string>)?.Platforms
             ?.FirstOrDefault(x => x.Platform?.FirstOrDefault() == DeviceInfo.Platform.ToString())
-            ?.Value;
+            ?.Value as string;
     }
 }

@@ -1,7 +1,5 @@
 using System;
 using Newtonsoft.Json;
-using DorleVan.Shared.Tools;
-using DorleVan.Shared.Tools.DataStorage;
 using PropertyChanged;
 using Realms;
 

@@ -1,7 +1,6 @@
 using System;
 using Microsoft.Maui.Devices;
 using Newtonsoft.Json;
-using DorleVan.Shared.Tools;
 using PropertyChanged;
 using Realms;
 

@@ -1,6 +1,5 @@
 using System;
 using Newtonsoft.Json;
-using DorleVan.Shared.Tools;
 using PropertyChanged;
 using Realms;
 

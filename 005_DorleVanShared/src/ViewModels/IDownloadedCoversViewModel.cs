@@ -1,0 +1,5 @@
+namespace DorleVan.Shared.ViewModels;
+
+public interface IDownloadedCoversViewModel : ICoversViewModel
+{
+}

@@ -1,0 +1,7 @@
+using ReactiveUI;
+
+namespace DorleVan.Shared.ViewModels;
+
+public interface IRatingViewModel : IReactiveObject, IDisposable, IActivatableViewModel
+{
+}

@@ -1,0 +1,7 @@
+using ReactiveUI;
+
+namespace DorleVan.Shared.ViewModels;
+
+public interface IRestoreViewModel : IReactiveObject, IDisposable, IActivatableViewModel
+{
+}
