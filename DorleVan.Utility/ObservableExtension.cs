@@ -241,6 +241,9 @@ namespace System
         public static IObservable<double> WhereGreaterZero(this IObservable<double> source) =>
             source.Where(x => x > 0);
 
+        public static IObservable<float> WhereGreaterZero(this IObservable<float> source) =>
+            source.Where(x => x > 0);
+
         public static IObservable<int> WhereGreaterEqualZero(this IObservable<int> source) =>
             source.Where(x => x >= 0);
 
@@ -328,7 +331,7 @@ namespace System
         /// The first value at once, later ones throttled.
         /// </summary>
         public static IObservable<T> ThrottleAfterFirst<T>(this IObservable<T> source, TimeSpan dueTime, IScheduler scheduler) =>
-            source.Publish(x => x.Take(1).Concat(x.Skip(1).Throttle(dueTime, scheduler)));
+            source.Publish(x => x.Take(1).Concat(x.Throttle(dueTime, scheduler)));
 
         #endregion
 

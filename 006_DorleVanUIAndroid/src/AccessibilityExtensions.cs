@@ -1,7 +1,9 @@
 using System;
 using Android.Views;
 using Android.Views.Accessibility;
+using AndroidX.Core.View;
 using AndroidX.Fragment.App;
+using DorleVan.UI.Android.ViewUtils;
 using Genesis.Logging;
 using AContext = Android.Content.Context;
 using AView = Android.Views.View;
@@ -37,6 +39,22 @@ public static class AccessibilityExtensions
         catch (Exception e)
         {
             LoggerService.GetLogger("AccessibilityExtensions").Warn(e, "Setting accessibility label failed: ");
+        }
+    }
+
+    /// <summary>
+    /// The hints name what a tap and a long tap do; a null or empty hint keeps that gesture's
+    /// default announcement. Failures are logged as warnings and swallowed.
+    /// </summary>
+    public static void SetAccessibilityHint(this AView view, string clickHint, string longClickHint = null)
+    {
+        try
+        {
+            ViewCompat.SetAccessibilityDelegate(view, new AccessibilityDelegateCompatPro(clickHint, longClickHint));
+        }
+        catch (Exception e)
+        {
+            LoggerService.GetLogger("AccessibilityExtensions").Warn(e, "Setting accessibility hint failed: ");
         }
     }
 

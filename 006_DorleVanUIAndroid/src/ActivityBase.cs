@@ -37,6 +37,8 @@ namespace DorleVan.UI.Android
 
         protected abstract int LayoutResId { get; }
 
+        protected Genesis.Logging.ILogger Logger => LoggerService.Current.GetLogger(GetType());
+
         protected ActivityBase()
         {
             _uiDisposables = new CompositeDisposable();

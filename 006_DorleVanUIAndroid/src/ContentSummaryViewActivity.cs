@@ -22,6 +22,9 @@ public sealed partial class ContentSummaryViewActivity : TransparentMauiContaine
     public ContentSummaryViewActivity(IntPtr handle, JniHandleOwnership ownership)
     { }
 
+    protected override PopupPage GetContentPage(Action closeAction)
+        => new PopupPage(new PopupPageConfig(new ContentSummaryView(Intent!.GetStringExtra(IntentKeySummary)!), closeAction));
+
     protected override void OnCreate(Bundle? savedInstanceState)
     {
         // The transparent status bar is applied after the base has set the status bar color, so it

@@ -21,4 +21,12 @@ public sealed partial class CoverDetailViewActivity : TransparentMauiContainerAc
     { }
     public CoverDetailViewActivity(IntPtr handle, JniHandleOwnership ownership)
     { }
+
+    protected override PopupPage GetContentPage(Action closeAction)
+    {
+        var cover = Shared.Models.Covers.Cover.FromJson(Intent!.GetStringExtra(IntentKeyCover)!);
+        var authorizationJson = Intent.GetStringExtra(IntentKeyAuthorization);
+        var authorization = authorizationJson == null ? null : Shared.Models.Editions.EditionAuthorizeResponse.FromJson(authorizationJson);
+        return new PopupPage(new PopupPageConfig(new CoverDetailView(cover!, authorization), closeAction));
+    }
 }

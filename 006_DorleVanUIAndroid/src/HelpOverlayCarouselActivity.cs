@@ -15,5 +15,8 @@ namespace DorleVan.UI.Android
         public HelpOverlayCarouselActivity(IntPtr handle, global::Android.Runtime.JniHandleOwnership ownership)
             : base(handle, ownership)
         {}
+
+        protected override HelpOverlayCarouselPage GetContentPage(Action closeAction)
+            => new HelpOverlayCarouselPage(closeAction);
     }
 }

@@ -108,7 +108,7 @@ namespace DorleVan.UI.Android
 			{
 				// While not loading the spinner becomes Invisible rather than Gone, so it still
 				// takes its place in the layout.
-				ViewModel.IsLoading.ToVisibility(ViewStates.Invisible)
+				this.WhenAnyValue(x => x.ViewModel.ShowProgressIndicator).ToVisibility(ViewStates.Invisible)
 					.ObserveOn(Schedulers.MainScheduler)
 					.SubscribeSafe(x => _progressIndicator.Visibility = x)
 					.DisposeWith(disposables);

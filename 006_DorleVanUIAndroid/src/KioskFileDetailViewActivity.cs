@@ -18,5 +18,11 @@ namespace DorleVan.UI.Android
 
         public KioskFileDetailViewActivity() { }
         public KioskFileDetailViewActivity(System.IntPtr handle, global::Android.Runtime.JniHandleOwnership ownership) { }
+
+        protected override PopupPage GetContentPage(System.Action closeAction)
+        {
+            var kioskFile = Shared.Models.KioskFiles.KioskFile.FromJson(Intent.GetStringExtra(IntentKeyKioskFile));
+            return new PopupPage(new PopupPageConfig(new KioskFileDetailView(kioskFile), closeAction));
+        }
     }
 }

@@ -63,6 +63,7 @@ using Task = System.Threading.Tasks.Task;
 
 namespace DorleVan.UI.Android
 {
+    [global::Android.App.Activity(Label = "@string/app_name", MainLauncher = true)]
     public class MainActivity : ActivityBase<IMainViewModel>
     {
         const string InstanceStateKeyViewPageIndex = "instance_state_key_view_pager_index";

@@ -23,6 +23,9 @@ namespace DorleVan.UI.Android
 
 		#endregion
 
+		protected ModalActivityBase() { }
+		protected ModalActivityBase(IntPtr handle, global::Android.Runtime.JniHandleOwnership ownership) { }
+
 		#region Override Methods
 
 		protected override void OnCreate(Bundle savedInstanceState)

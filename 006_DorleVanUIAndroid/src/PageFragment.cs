@@ -228,12 +228,12 @@ namespace DorleVan.UI.Android
 
     private static Bitmap GetThumbnailImage(IList<string> thumbnailPaths)
     {
-      return thumbnailPaths.GetMergedBitmap(useBlurEffect: false);
+      return thumbnailPaths.GetMergedBitmap(isEncrypted: false);
     }
 
     protected virtual Bitmap GetEntirePageImage(IList<string> pagePaths)
     {
-      return pagePaths.GetMergedBitmap(useBlurEffect: true);
+      return pagePaths.GetMergedBitmap(isEncrypted: true);
     }
 
     /// <summary>

@@ -20,5 +20,11 @@ namespace DorleVan.UI.Android
         public ProductDetailViewActivity(IntPtr handle, global::Android.Runtime.JniHandleOwnership ownership)
             : base(handle, ownership)
         {}
+
+        protected override PopupPage GetContentPage(Action closeAction)
+        {
+            var product = Shared.Models.Products.Product.FromJson(Intent.GetStringExtra(IntentKeyProduct));
+            return new PopupPage(new PopupPageConfig(new ProductDetailView(product), closeAction));
+        }
     }
 }

@@ -344,7 +344,7 @@ namespace DorleVan.UI.Android
             if (string.IsNullOrEmpty(_singlePurchaseDisclaimerLabel.Text))
             {
                 _singlePurchaseDisclaimerLabel.Visibility = ViewStates.Gone;
-                _singlePurchaseButton.SetMargins(marginBottom: 32);
+                _singlePurchaseButton.SetMargins(bottom: 32);
                 return;
             }
 

@@ -214,58 +214,60 @@ namespace DorleVan.UI.Android
             {
                 // With a screen reader running, the bars are never animated and keep their current
                 // position.
-                ViewModel.AnimateNavigationViews
+                this.WhenAnyValue(x => x.ViewModel.ShowNavigationViews)
                     .Where(_ => !this.IsVoiceOverRunning())
                     .Subscribe(AnimateNavigationViews)
                     .DisposeWith(disposables);
 
-                ViewModel.Pages
+                this.WhenAnyValue(x => x.ViewModel.Pages)
+                    .WhereNotNull()
                     .Subscribe(SetPages)
                     .DisposeWith(disposables);
 
-                ViewModel.CurrentPagePosition
+                this.WhenAnyValue(x => x.ViewModel.JumpedPagePosition)
+                    .WhereGreaterEqualZero()
                     .Select(x => x + 1)
                     .Select(x => (float)x / Math.Max(_adapter.Count, x))
                     .Select(x => (int)(x * 100))
                     .BindTo(BottomNavigationView, x => x.PageSeekBarProgress)
                     .DisposeWith(disposables);
 
-                ViewModel.CurrentPagePosition
+                this.WhenAnyValue(x => x.ViewModel.JumpedPagePosition)
+                    .WhereGreaterEqualZero()
                     .Subscribe(x => ViewPager.Post(() =>
                     {
                         ViewPager.SetCurrentItem(x, false);
                     }))
                     .DisposeWith(disposables);
 
-                ViewModel.EditionIsLoading
+                this.WhenAnyValue(x => x.ViewModel.IsBackgroundWhite)
                     .Select(x => x ? Color.White : Color.Black)
-                    .BindTo(PullDownView, x => x.TextColor)
+                    .Subscribe(x => ViewPager.Post(() => ViewPager.SetBackgroundColor(x)))
                     .DisposeWith(disposables);
 
-                ViewModel.EditionIsLoading
+                this.WhenAnyValue(x => x.ViewModel.ShowProgressIndicator)
                     .ToVisibility()
                     .BindTo(ProgressIndicator, x => x.Visibility)
                     .DisposeWith(disposables);
 
-                ViewModel.EditionIsDownloading
+                this.WhenAnyValue(x => x.ViewModel.ShowDownloadBar)
                     .ToVisibility()
                     .BindTo(DownloadBar, x => x.Visibility)
                     .DisposeWith(disposables);
 
-                ViewModel.FinishSignal
+                ViewModel.CloseSignals
                     .Subscribe(_ => Finish())
                     .DisposeWith(disposables);
 
-                // Overlays are shown one per signal through SelectMany. Overlapping signals can
-                // stack overlays.
-                ViewModel.ShowNavigationHelpOverlaySignal
-                    .SelectMany(_ => ShowHelpOverlayAsync(Translations.help_overlay_text_reader_navigation, Resource.Drawable.ic_interactive_guide_tap))
-                    .Subscribe()
+                // Each help interaction shows its overlay and completes once the overlay is closed.
+                ViewModel.HelpForNavigationInteraction
+                    .RegisterHandler(x => ShowHelpOverlayAsync(Translations.help_overlay_text_reader_navigation, Resource.Drawable.ic_interactive_guide_tap)
+                        .ToObservable().Do(_ => x.SetOutput(System.Reactive.Unit.Default)))
                     .DisposeWith(disposables);
 
-                ViewModel.ShowPageJumpUndoHelpOverlaySignal
-                    .SelectMany(_ => ShowHelpOverlayAsync(Translations.help_overlay_text_reader_page_jump_undo, Resource.Drawable.ic_interactive_guide_undo))
-                    .Subscribe()
+                ViewModel.HelpForPageJumpUndoInteraction
+                    .RegisterHandler(x => ShowHelpOverlayAsync(Translations.help_overlay_text_reader_page_jump_undo, Resource.Drawable.ic_interactive_guide_undo)
+                        .ToObservable().Do(_ => x.SetOutput(System.Reactive.Unit.Default)))
                     .DisposeWith(disposables);
             });
         }

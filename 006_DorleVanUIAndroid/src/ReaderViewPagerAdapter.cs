@@ -30,8 +30,8 @@ public class ReaderViewPagerAdapter : FragmentStatePagerAdapter
         var (pageMode, pages) = _pageModeService.GetPagesForIndex(position);
         return pageMode switch
         {
-            PageMode.SinglePage or PageMode.SinglePageWithViewMode => PageFragment.InstantiateWithPages(_context, pages.Cast<Page>().ToArray()),
-            PageMode.Double or PageMode.TextView => PDFPageFragment.InstantiateWithPages(_context, pages.Cast<Page>().ToArray()),
+            PageMode.SingleJpg or PageMode.DoubleJpg => PageFragment.InstantiateWithPages(_context, pages.Cast<Page>().ToArray()),
+            PageMode.SinglePdf or PageMode.DoublePdf => PDFPageFragment.InstantiateWithPages(_context, pages.Cast<Page>().ToArray()),
             _ => throw new ArgumentException("Couldn't create Fragment with given arguments"),
         };
     }

@@ -146,8 +146,8 @@ public class SignInActivity : ModalActivityBase<ISignInViewModel>
 
             this.BindCommand(
                     viewModel: ViewModel!,
-                    viewModelCommand: x => x.ResetPasswordCommand,
-                    control: x => x.PasswordResetButton)
+                    propertyName: x => x.ResetPasswordCommand,
+                    controlName: x => x.PasswordResetButton)
                 .DisposeWith(disposables);
 			
             EmailInput.TextChangedObservable()

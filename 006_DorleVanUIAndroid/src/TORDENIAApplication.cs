@@ -11,7 +11,7 @@ using Microsoft.Maui.Controls.Hosting;
 using Microsoft.Maui.Hosting;
 using DorleVan.Shared;
 using DorleVan.Shared.Controls;
-using DorleVan.Shared.Effects.ViewEffects;
+using static DorleVan.Shared.Effects.ViewEffects;
 using DorleVan.Shared.Handlers;
 using DorleVan.Shared.Models;
 using DorleVan.Shared.Models.Categories;

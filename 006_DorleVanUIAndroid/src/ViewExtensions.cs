@@ -439,7 +439,7 @@ namespace DorleVan.UI.Android
                 MainActivity => "kiosk",
                 KioskFileDetailViewActivity => "kiosk_file_detail",
                 SignInActivity => "login",
-                Views.ProductsActivity => "products",
+                Containers.ProductsActivity => "products",
                 ProductDetailViewActivity => "product_detail",
                 PurchaseActivity => "purchase",
                 ReaderActivity => "reader",

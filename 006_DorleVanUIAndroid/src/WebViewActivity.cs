@@ -52,7 +52,7 @@ namespace DorleVan.UI.Android
             if (ShouldUseSlideTransition())
             {
                 // Only when the caller asks for it. The default is the platform transition.
-                OverridePendingTransition(Animation.SlideFromRight, Animation.SlideToRight);
+                OverridePendingTransition(Resource.Animation.slide_from_right, Resource.Animation.slide_to_right);
             }
         }
 
@@ -74,6 +74,18 @@ namespace DorleVan.UI.Android
             {
                 LoggerService.Current.GetLogger(nameof(WebViewActivity)).Warn(ex, "Exception caught when replacing fragment: ");
             }
+        }
+
+        /// <summary>
+        /// The web page of the intent's URL, or else of its HTML content; closing it finishes the
+        /// activity.
+        /// </summary>
+        private WebviewView CreateMauiView()
+        {
+            var url = Intent.GetStringExtra(IntentKeyUrl);
+            return url != null
+                ? WebviewView.CreateWithUrl(url, Finish)
+                : WebviewView.CreateWithHtml(Intent.GetStringExtra(IntentKeyHtmlContent), Finish);
         }
     }
 }

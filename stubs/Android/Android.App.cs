@@ -46,6 +46,9 @@ namespace Android.App
 		Window _window;
 		public Activity() { }
 		protected Activity(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
+		public void RequestPermissions(string[] permissions, int requestCode) => global::AndroidX.Core.App.ActivityCompat.RequestPermissions(this, permissions, requestCode);
+		/// <summary>The stand-in user has never turned a request down, so no rationale is due.</summary>
+		public bool ShouldShowRequestPermissionRationale(string permission) => false;
 		public Intent Intent { get; set; } = new();
 		public Window Window => _window ??= new Window(this);
 		public LayoutInflater LayoutInflater => LayoutInflater.From(this);
@@ -61,6 +64,7 @@ namespace Android.App
 		public View FindViewById(int id) => Window.DecorView.FindViewById(id);
 		public void SetContentView(int layoutResId) => SetContentView(LayoutInflater.Inflate(layoutResId, null, false));
 		public void SetContentView(View view) { var content = Window.Content; content.RemoveAllViews(); content.AddView(view); }
+		public void AddContentView(View view, ViewGroup.LayoutParams @params) => Window.Content.AddView(view, @params);
 		public void SetResult(Result resultCode, Intent data = null) { ResultCode = resultCode; ResultData = data; }
 		public void StartActivityForResult(Type activityType, int requestCode) => StartActivityForResult(new Intent(this, activityType), requestCode);
 		public void StartActivityForResult(Intent intent, int requestCode) => (ActivityStarter ?? throw new InvalidOperationException("No host starts activities."))(this, intent, requestCode);
@@ -112,6 +116,7 @@ namespace Android.App
 		public void SetContentView(int layoutResId) => SetContentView(LayoutInflater.From(Context).Inflate(layoutResId, null, false));
 		public void SetContentView(View view) { Window.Content.RemoveAllViews(); Window.Content.AddView(view); }
 		public virtual void SetTitle(Java.Lang.ICharSequence title) => Title = title?.ToString();
+		public void SetTitle(string title) => SetTitle(title == null ? null : new Java.Lang.String(title));
 		public virtual void Show() { IsShowing = true; lock (Showing) Showing.Add(this); }
 		public virtual void Dismiss() { if (!IsShowing) return; IsShowing = false; lock (Showing) Showing.Remove(this); OnDetachedFromWindow(); DismissListener?.OnDismiss(this); }
 		public void Cancel() => Dismiss();

@@ -27,6 +27,7 @@ namespace Android.Content
 		public virtual Context ApplicationContext => Android.App.Application.Context;
 		public virtual Resources Resources => Resources.System;
 		public virtual Resources.Theme Theme => Resources.System.DefaultTheme;
+		public PM.Permission CheckSelfPermission(string permission) => global::AndroidX.Core.Content.ContextCompat.CheckSelfPermission(this, permission);
 		public AssetManager Assets => Resources.Assets;
 		public virtual PackageManager PackageManager => PackageManager.Instance;
 		public ContentResolver ContentResolver { get; } = new();

@@ -231,7 +231,7 @@ namespace Android.Webkit
 	}
 	public interface IValueCallback : IJavaObject { void OnReceiveValue(Java.Lang.Object value); }
 	public interface IWebResourceRequest : IJavaObject { Android.Net.Uri Url { get; } bool IsForMainFrame { get; } string Method { get; } }
-	public class WebResourceError : Java.Lang.Object { public WebResourceError(Java.Lang.ICharSequence description, int errorCode) { Description = description; ErrorCode = errorCode; } public Java.Lang.ICharSequence Description { get; } public int ErrorCode { get; } }
+	public class WebResourceError : Java.Lang.Object { public WebResourceError(Java.Lang.ICharSequence description, int errorCode) { DescriptionFormatted = description; ErrorCode = errorCode; } public Java.Lang.ICharSequence DescriptionFormatted { get; } public string Description => DescriptionFormatted?.ToString(); public int ErrorCode { get; } }
 	public class SslErrorHandler : Java.Lang.Object { public bool? Proceeded { get; private set; } public void Proceed() => Proceeded = true; public void Cancel() => Proceeded = false; }
 	public class WebViewClient : Java.Lang.Object
 	{
@@ -245,6 +245,15 @@ namespace Android.Webkit
 	public class WebChromeClient : Java.Lang.Object { public virtual void OnProgressChanged(WebView view, int newProgress) { } }
 }
 namespace Android.Net.Http { public class SslError : Java.Lang.Object { public string Url { get; set; } } }
+namespace Android.Speech.Tts
+{
+	public abstract class UtteranceProgressListener : Java.Lang.Object
+	{
+		public abstract void OnStart(string utteranceId);
+		public abstract void OnDone(string utteranceId);
+		public abstract void OnError(string utteranceId);
+	}
+}
 
 namespace Android.Provider
 {

@@ -231,7 +231,7 @@ namespace Android.Views
 		LayoutInflater(Context context) { Context = context; }
 		public Context Context { get; }
 		public static LayoutInflater From(Context context) => new(context);
-		public View Inflate(int resource, ViewGroup root) => Inflate(resource, root, root != null);
+		public View Inflate(int resource, ViewGroup rootView) => Inflate(resource, rootView, rootView != null);
 		public View Inflate(int resource, ViewGroup root, bool attachToRoot)
 		{
 			var view = (Builder ?? throw new InvalidOperationException("No layout builder: the host sets LayoutInflater.Builder."))(Context, resource, root);

@@ -71,6 +71,7 @@ namespace AndroidX.Fragment.App
 		public void StartActivity(Intent intent) => Activity.StartActivity(intent);
 		public void StartActivityForResult(Intent intent, int requestCode) => Activity.StartActivityForResult(intent, requestCode);
 		public string GetString(int resId) => Resources.GetString(resId);
+		public void RequestPermissions(string[] permissions, int requestCode) => Activity.RequestPermissions(permissions, requestCode);
 		public virtual void OnAttach(Context context) { }
 		public virtual void OnCreate(Bundle savedInstanceState) { }
 		public virtual View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) => null;
@@ -173,7 +174,7 @@ namespace AndroidX.RecyclerView.Widget
 	/// <summary>Lays nothing out: every item gets a bound holder, as children in order; changes rebuild them on the next loop turn.</summary>
 	public class RecyclerView : ViewGroup
 	{
-		Adapter _adapter; bool _pending; readonly List<ItemDecoration> _decorations = new(); readonly List<OnScrollListener> _scroll = new(); readonly List<IOnItemTouchListener> _touch = new();
+		Adapter _adapter; bool _pending; int _laidOut; readonly List<ItemDecoration> _decorations = new(); readonly List<OnScrollListener> _scroll = new(); readonly List<IOnItemTouchListener> _touch = new();
 		readonly Dictionary<View, ViewHolder> _holders = new();
 		public RecyclerView(Context context) : base(context) { }
 		public RecyclerView(Context context, IAttributeSet attrs) : base(context, attrs) { }
@@ -214,6 +215,8 @@ namespace AndroidX.RecyclerView.Widget
 				if (h.ItemView.Parent is ViewGroup p) p.RemoveView(h.ItemView);
 				AddView(h.ItemView); _holders[h.ItemView] = h;
 			}
+			// As after a layout pass: the listeners hear of it when the visible items changed (here: every item is visible).
+			if (_laidOut == (_laidOut = _adapter?.ItemCount ?? 0)) return;
 			foreach (var l in _scroll.ToList()) l.OnScrolled(this, 0, 0);
 		}
 
@@ -252,7 +255,14 @@ namespace AndroidX.RecyclerView.Widget
 			public int BindingAdapterPosition => AdapterPosition;
 			public int ItemViewType { get; internal set; }
 		}
-		public abstract class LayoutManager : Java.Lang.Object { internal RecyclerView Owner; public int ItemCount => Owner?.GetAdapter()?.ItemCount ?? 0; }
+		public abstract class LayoutManager : Java.Lang.Object
+		{
+			internal RecyclerView Owner;
+			protected LayoutManager() { }
+			protected LayoutManager(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
+			public int ItemCount => Owner?.GetAdapter()?.ItemCount ?? 0;
+			public virtual bool SupportsPredictiveItemAnimations() => false;
+		}
 		public abstract class ItemDecoration : Java.Lang.Object
 		{
 			public virtual void GetItemOffsets(Rect outRect, View view, RecyclerView parent, State state) => outRect.Set(0, 0, 0, 0);
@@ -272,7 +282,9 @@ namespace AndroidX.RecyclerView.Widget
 	public class LinearLayoutManager : RecyclerView.LayoutManager
 	{
 		public const int Horizontal = 0, Vertical = 1;
+		protected LinearLayoutManager(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
 		public LinearLayoutManager(Context context) { }
+		public LinearLayoutManager(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes) { }
 		public LinearLayoutManager(Context context, int orientation, bool reverseLayout) { Orientation = orientation; }
 		public int Orientation { get; set; } = Vertical;
 		public int FindFirstVisibleItemPosition() => ItemCount > 0 ? 0 : -1;
@@ -419,6 +431,34 @@ namespace AndroidX.Core.Content
 		public static Permission CheckSelfPermission(Context context, string permission) { lock (Granted) return Granted.Contains(permission) ? Permission.Granted : Permission.Denied; }
 		public static int GetColor(Context context, int id) => context.Resources.GetColor(id, null);
 		public static Drawable GetDrawable(Context context, int id) => new ResourceDrawable(id);
+	}
+}
+namespace AndroidX.Core.Graphics
+{
+	public static class ColorUtils
+	{
+		/// <summary>Hue (0-360), saturation and lightness (0-1) of an ARGB colour.</summary>
+		public static void ColorToHSL(int color, float[] outHsl)
+		{
+			float r = ((color >> 16) & 0xFF) / 255f, g = ((color >> 8) & 0xFF) / 255f, b = (color & 0xFF) / 255f;
+			float max = Math.Max(r, Math.Max(g, b)), min = Math.Min(r, Math.Min(g, b)), d = max - min, l = (max + min) / 2;
+			float h = 0, s = 0;
+			if (d != 0)
+			{
+				s = d / (1 - Math.Abs(2 * l - 1));
+				h = max == r ? 60 * (((g - b) / d) % 6) : max == g ? 60 * ((b - r) / d + 2) : 60 * ((r - g) / d + 4);
+				if (h < 0) h += 360;
+			}
+			outHsl[0] = h; outHsl[1] = s; outHsl[2] = l;
+		}
+	}
+}
+namespace AndroidX.Core.Widget
+{
+	public class NestedScrollView : Android.Widget.FrameLayout
+	{
+		public NestedScrollView(Context context) : base(context) { }
+		public bool FillViewport { get; set; }
 	}
 }
 namespace AndroidX.Core.Graphics.Drawable

@@ -62,6 +62,7 @@ namespace Google.Android.Material.TextField
 		public TextInputLayout(Context context) : base(context) { Orientation = global::Android.Widget.Orientation.Vertical; }
 		public TextInputLayout(Context context, IAttributeSet attrs) : base(context, attrs) { Orientation = global::Android.Widget.Orientation.Vertical; }
 		public EditText EditText => Children.OfType<EditText>().FirstOrDefault();
+		public int MinWidth { get; set; }
 		public string Hint { get; set; }
 		public string Error { get; set; }
 		public ColorStateList HintTextColor { get; set; }

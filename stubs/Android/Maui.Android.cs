@@ -23,6 +23,12 @@ namespace Microsoft.Maui.Platform
 {
 	public static class AndroidColorExtensions { public static global::Android.Graphics.Color ToPlatform(this MColor self) => self == null ? global::Android.Graphics.Color.Transparent : new global::Android.Graphics.Color(self.ToInt()); }
 	public static class AndroidViewExtensions { public static void RemoveFromParent(this AView view) => (view?.Parent as ViewGroup)?.RemoveView(view); }
+	/// <summary>The web view client MAUI's Android web view handler sets; it keeps the handler it serves.</summary>
+	public class MauiWebViewClient : global::Android.Webkit.WebViewClient
+	{
+		public MauiWebViewClient(Microsoft.Maui.Handlers.WebViewHandler handler) { Handler = handler; }
+		protected Microsoft.Maui.Handlers.WebViewHandler Handler { get; }
+	}
 }
 namespace Microsoft.Maui.Controls.Platform
 {
@@ -30,7 +36,7 @@ namespace Microsoft.Maui.Controls.Platform
 }
 namespace Microsoft.Maui.ApplicationModel
 {
-	public static class AndroidPlatformExtensions { extension(Platform) { public static void Init(global::Android.App.Application application) { } } }
+	public static class AndroidPlatformExtensions { extension(Platform) { public static void Init(global::Android.App.Application application) => AndroidDeviceEssentials.Install(application); } }
 }
 namespace Microsoft.Maui.Controls.Embedding
 {
@@ -51,6 +57,7 @@ namespace Microsoft.Maui.Controls.Handlers.Compatibility
 	public abstract class ViewRenderer<TElement, TNativeView> : FrameLayout, IViewHandler where TElement : Microsoft.Maui.Controls.View where TNativeView : AView
 	{
 		protected ViewRenderer(Context context) : base(context) { }
+		protected ViewRenderer(Context context, IPropertyMapper mapper, CommandMapper commandMapper = null) : base(context) { }
 		public TElement Element { get; private set; }
 		public TNativeView Control { get; private set; }
 		protected IMauiContext MauiContext { get; private set; }

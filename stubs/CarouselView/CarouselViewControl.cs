@@ -63,6 +63,14 @@ namespace CarouselView.Abstractions {
             set => SetValue(AutoplayIntervalProperty, value);
         }
 
+        /// <summary>
+        /// Whether moving to a new position is animated.
+        /// </summary>
+        public bool AnimateTransition {
+            get => IsScrollAnimated;
+            set => IsScrollAnimated = value;
+        }
+
         public event EventHandler<PositionSelectedEventArgs> PositionSelected;
 
         protected override void OnPositionChanged(PositionChangedEventArgs args) {

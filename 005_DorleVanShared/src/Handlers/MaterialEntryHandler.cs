@@ -141,6 +141,11 @@ public class MaterialEntryHandler : ViewHandler<MaterialEntry, TextInputLayout>
     /// Creates the native view.
     /// </summary>
     /// <returns>Our view with the editable hint.</returns>
+    /// <summary>
+    /// The Android context of the embedding activity (MAUI's handler has none on plain .NET).
+    /// </summary>
+    private Android.Content.Context Context => WebViewProHandler.GetContext(MauiContext);
+
     protected override TextInputLayout CreatePlatformView()
     {
         // The inner EditText is added as a child so TextInputLayout adopts it as its EditText,

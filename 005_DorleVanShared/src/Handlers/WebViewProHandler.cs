@@ -30,9 +30,9 @@ public class WebViewProHandler : WebViewHandler
     {
         [nameof(WebViewPro.Source)] = MapSource,
         [nameof(WebViewPro.UserAgent)] = MapUserAgent,
-        [nameof(WebViewPro.WebViewClient)] = MapWebViewClient,
-        [nameof(WebViewPro.WebChromeClient)] = MapWebChromeClient,
-        [nameof(WebViewPro.Settings)] = MapWebViewSettings,
+        [nameof(WebViewClient)] = MapWebViewClient,
+        [nameof(WebChromeClient)] = MapWebChromeClient,
+        [nameof(global::Android.Webkit.WebView.Settings)] = MapWebViewSettings,
         [nameof(WebViewPro.TextZoom)] = MapTextZoom,
     };
 
@@ -43,6 +43,24 @@ public class WebViewProHandler : WebViewHandler
     public WebViewProHandler() : base(PropertyMapper)
     {
     }
+
+    /// <summary>
+    /// The Android web view of a handler: on plain .NET, MAUI types a web view handler's platform
+    /// view as object.
+    /// </summary>
+    protected static global::Android.Webkit.WebView Native(IWebViewHandler handler) =>
+        (global::Android.Webkit.WebView)handler.PlatformView;
+
+    /// <summary>
+    /// The Android context of the embedding activity (MAUI's handler has none on plain .NET).
+    /// </summary>
+    internal static Android.Content.Context GetContext(IMauiContext mauiContext) =>
+        (mauiContext as Microsoft.Maui.Controls.Embedding.EmbeddedMauiContext)?.Activity ?? Android.App.Application.Context;
+
+    protected Android.Content.Context Context => GetContext(MauiContext);
+
+    private static void MapWebChromeClient(IWebViewHandler handler, IWebView webView) =>
+        Native(handler).SetWebChromeClient(new WebChromeClient());
 
     private static string GetTordeniaUserAgent()
     {
@@ -76,12 +94,12 @@ public class WebViewProHandler : WebViewHandler
     {
         // Duplicate header names throw an ArgumentException from ToDictionary.
         var headers = headersSource.Headers.ToDictionary(x => x.Item1, x => x.Item2);
-        handler.PlatformView!.LoadUrl(headersSource.Url, headers);
+        Native(handler).LoadUrl(headersSource.Url, headers);
         
         // Back and forward state is read right after LoadUrl starts, before the new page has
         // loaded.
-        handler.VirtualView.CanGoBack = handler.PlatformView!.CanGoBack();
-        handler.VirtualView.CanGoForward = handler.PlatformView!.CanGoForward();
+        handler.VirtualView.CanGoBack = Native(handler).CanGoBack();
+        handler.VirtualView.CanGoForward = Native(handler).CanGoForward();
     }
 
     /// <summary>
@@ -96,11 +114,11 @@ public class WebViewProHandler : WebViewHandler
         // "DefaultUA" gives "DefaultUA; " followed by the device agent.
         if (webView.UserAgent == null)
         {
-            webView.UserAgent = handler.PlatformView!.Settings.UserAgentString + "; " + GetTordeniaUserAgent();
+            webView.UserAgent = Native(handler).Settings.UserAgentString + "; " + GetTordeniaUserAgent();
         }
         else
         {
-            handler.PlatformView!.Settings.UserAgentString = webView.UserAgent;
+            Native(handler).Settings.UserAgentString = webView.UserAgent;
         }
     }
 
@@ -113,7 +131,7 @@ public class WebViewProHandler : WebViewHandler
     {
         if (handler is WebViewHandler webViewHandler)
         {
-            handler.PlatformView!.SetWebViewClient(new WebViewProWebViewClient(webViewHandler));
+            Native(handler).SetWebViewClient(new WebViewProWebViewClient(webViewHandler));
         }
     }
 
@@ -124,14 +142,14 @@ public class WebViewProHandler : WebViewHandler
     /// <param name="webView">Our webview.</param>
     public static void MapWebViewSettings(IWebViewHandler handler, IWebView webView)
     {
-        var webSettings = handler.PlatformView!.Settings;
+        var webSettings = Native(handler).Settings;
         // Basic Configuration
         webSettings.JavaScriptEnabled = true;
         webSettings.DomStorageEnabled = true;
         webSettings.SetSupportMultipleWindows(false);
 
         // Cache
-        webSettings.DatabasePath = handler.PlatformView!.Context?.GetDir
+        webSettings.DatabasePath = Native(handler).Context?.GetDir
             ("webview_cache_database", FileCreationMode.Private)?.Path;
 
         // Fix/Zoom
@@ -147,7 +165,7 @@ public class WebViewProHandler : WebViewHandler
         // other origins.
         webSettings.AllowUniversalAccessFromFileURLs = false;
         // Scale 1 together with overview mode and wide viewport lets the page fit the view width.
-        handler.PlatformView.SetInitialScale(1);
+        Native(handler).SetInitialScale(1);
     }
 
     /// <summary>
@@ -158,7 +176,7 @@ public class WebViewProHandler : WebViewHandler
     public static void MapTextZoom(IWebViewHandler handler, IWebView webView)
     {
         // The cast throws if this mapper is used with a view that is not WebViewPro.
-        handler.PlatformView!.Settings.TextZoom = ((WebViewPro)webView).TextZoom;
+        Native(handler).Settings.TextZoom = ((WebViewPro)webView).TextZoom;
     }
 
     /// <summary>
@@ -185,10 +203,10 @@ public class WebViewProHandler : WebViewHandler
     /// Called to connect the platform view.
     /// </summary>
     /// <param name="nativeWebView"></param>
-    protected override void ConnectHandler(global::Android.Webkit.WebView nativeWebView)
+    protected override void ConnectHandler(object nativeWebView)
     {
         base.ConnectHandler(nativeWebView);
-        nativeWebView.ScrollChange += OnScrolledOnAndroid;
+        ((global::Android.Webkit.WebView)nativeWebView).ScrollChange += OnScrolledOnAndroid;
     }
 
     private void OnScrolledOnAndroid(object sender, global::Android.Views.View.ScrollChangeEventArgs e)
@@ -225,13 +243,13 @@ public class WebViewProHandler : WebViewHandler
     /// Unsubscribe.
     /// </summary>
     /// <param name="nativeWebView"></param>
-    protected override void DisconnectHandler(global::Android.Webkit.WebView nativeWebView)
+    protected override void DisconnectHandler(object nativeWebView)
     {
         base.DisconnectHandler(nativeWebView);
-        nativeWebView.ScrollChange -= OnScrolledOnAndroid;
+        ((global::Android.Webkit.WebView)nativeWebView).ScrollChange -= OnScrolledOnAndroid;
         // The native view and the control are disposed here, so the control cannot be reused after
         // disconnect.
-        nativeWebView.Dispose();
+        ((global::Android.Webkit.WebView)nativeWebView).Dispose();
 
         (VirtualView as WebViewPro)?.Dispose();
     }
@@ -251,12 +269,12 @@ public class NestedWebViewProHandler : WebViewProHandler
         base.SetupContainer();
         // The web view is moved from its parent into a NestedScrollView, which is then added to
         // that parent, so nested scrolling works.
-        var parent = (Android.Views.ViewGroup)PlatformView.Parent;
-        PlatformView.RemoveFromParent();
+        var parent = (Android.Views.ViewGroup)Native(this).Parent;
+        Native(this).RemoveFromParent();
 
         var containingScrollView =
             new NestedScrollView(Context) { ClipToOutline = true, FillViewport = true };
-        containingScrollView.AddView(PlatformView);
+        containingScrollView.AddView(Native(this));
         parent.AddView(containingScrollView);
     }
 }

@@ -137,6 +137,12 @@ public sealed class FlapView : RelativeLayout
     }
 
     public void SetAccessibilityHint(string? hint) => _titleBackgroundView!.SetAccessibilityHint(hint);
+
+    public string? Title
+    {
+        get => _titleLabel!.Text;
+        set => _titleLabel!.Text = value;
+    }
     
     protected override void Dispose(bool disposing)
     {

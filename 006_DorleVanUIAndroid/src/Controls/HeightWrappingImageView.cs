@@ -34,7 +34,7 @@ public sealed class HeightWrappingImageView : ImageView
         base.SetImageDrawable(drawable);
     }
 
-    public override void SetImageURI(Uri? uri)
+    public override void SetImageURI(global::Android.Net.Uri? uri)
     {
         LayoutParameters!.Height = -2;
         base.SetImageURI(uri);

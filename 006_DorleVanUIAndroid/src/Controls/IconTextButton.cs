@@ -53,7 +53,7 @@ public class IconTextButton : LinearLayout
     private void Initialize(Context context)
     {
         Inflate(context, Resource.Layout.icon_text_button, this);
-        Orientation = Orientation.Vertical;
+        Orientation = global::Android.Widget.Orientation.Vertical;
         SetGravity(GravityFlags.Center);
         Clickable = true;
         InitIconView();

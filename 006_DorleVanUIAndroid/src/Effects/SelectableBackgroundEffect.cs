@@ -22,7 +22,7 @@ public class SelectableBackgroundEffect : PlatformEffect
 
     protected override void OnAttached()
     {
-        var view = Control ?? Container;
+        var view = (global::Android.Views.View)(Control ?? Container);
         var backgroundColor = ViewEffects.GetSelectableBackgroundColor(Element).ToAndroid();
         // A single empty state set matches every state, so the ripple uses this one colour
         // whatever the view's state.

@@ -22,7 +22,7 @@ public class ShadowEffect : PlatformEffect
 
     protected override void OnAttached()
     {
-        var view = Container ?? Control;
+        var view = (global::Android.Views.View)(Container ?? Control);
 
         if (view is not null)
         {
@@ -45,14 +45,14 @@ public class ShadowEffect : PlatformEffect
 
     protected override void OnDetached()
     {
-        var view = Container ?? Control;
+        var view = (global::Android.Views.View)(Container ?? Control);
 
         if (view is not null)
         {
             // Background is cleared to transparent on detach, including one the view had before
             // attaching.
             view.SetBackgroundColor(Color.Transparent);
-            ViewCompat.SetElevation(Container, 0);
+            ViewCompat.SetElevation((global::Android.Views.View)Container, 0);
         }
     }
 }

@@ -1,4 +1,6 @@
+using Android.Views;
 using Microsoft.Maui.Controls.Handlers.Compatibility;
+using Microsoft.Maui.Controls.Platform;
 using DorleVan.Shared.Controls;
 using View = Android.Views.View;
 

@@ -24,7 +24,7 @@ namespace DorleVan.UI.Android.Renderers
     /// Bridges the shared MAUI tree menu element to the native Android tree menu, forwarding
     /// selection and background taps back to the element.
     /// </summary>
-    public class TreeMenuViewRenderer<TData, TKey> : Microsoft.Maui.Controls.Handlers.Compatibility.ViewRenderer<TreeMenuView<TData, TKey>, TreeMenuView.Android.TreeMenuView<TData, TKey>>
+    public class TreeMenuViewRenderer<TData, TKey> : Microsoft.Maui.Controls.Handlers.Compatibility.ViewRenderer<DorleVan.Shared.Controls.TreeMenuView<TData, TKey>, TreeMenuView.Android.TreeMenuView<TData, TKey>>
         where TData : ITreeMenuCellData<TKey>
     {
         TreeMenuView.Android.TreeMenuView<TData, TKey> _view;
@@ -35,7 +35,7 @@ namespace DorleVan.UI.Android.Renderers
         public TreeMenuViewRenderer(Context context, [NotNull] IPropertyMapper mapper, global::Microsoft.Maui.CommandMapper commandMapper = null) : base(context, mapper, commandMapper)
         {
         }
-        protected override void OnElementChanged(ElementChangedEventArgs<TreeMenuView<TData, TKey>> e)
+        protected override void OnElementChanged(ElementChangedEventArgs<DorleVan.Shared.Controls.TreeMenuView<TData, TKey>> e)
         {
             base.OnElementChanged(e);
 

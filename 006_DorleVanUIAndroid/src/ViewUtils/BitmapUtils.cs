@@ -5,13 +5,13 @@ using Splat;
 
 namespace DorleVan.UI.Android.ViewUtils
 {
-  public class BitmapUtils
+  public static class BitmapUtils
   {
     /// <summary>
     /// Returns a single page unchanged, or the first two pages drawn side by side. Paths after the
     /// second are ignored.
     /// </summary>
-    public static global::Android.Graphics.Bitmap GetMergedBitmap(IList<string> imagePaths,
+    public static global::Android.Graphics.Bitmap GetMergedBitmap(this IList<string> imagePaths,
                                                                   bool isEncrypted = false)
     {
       if (imagePaths.Count == 1)

@@ -55,7 +55,7 @@ public static class UiUtils
         }
     }
 
-    public static void SetStatusAndNavigationBarColor(Activity activity, Microsoft.Maui.Graphics.Color color)
+    public static void SetStatusAndNavigationBarColor(this Activity activity, Microsoft.Maui.Graphics.Color color)
     {
         var window = activity.Window;
         if (window != null)
@@ -73,7 +73,7 @@ public static class UiUtils
         }
     }
 
-    public static void SetStatusBarColor(Activity activity, Microsoft.Maui.Graphics.Color color)
+    public static void SetStatusBarColor(this Activity activity, Microsoft.Maui.Graphics.Color color)
     {
         var window = activity.Window;
         if (window != null)
@@ -96,7 +96,7 @@ public static class UiUtils
         }
     }
 
-    public static void SetNavigationBarColor(Activity activity, Microsoft.Maui.Graphics.Color color)
+    public static void SetNavigationBarColor(this Activity activity, Microsoft.Maui.Graphics.Color color)
     {
         var window = activity.Window;
         if (window != null)
@@ -119,7 +119,7 @@ public static class UiUtils
         return hsv[2] > 0.5f;
     }
 
-    public static void OptOutOfEdgeToEdgeEnforcement(Context context)
+    public static void OptOutOfEdgeToEdgeEnforcement(this Context context)
     {
         if (context != null)
         {
@@ -337,7 +337,7 @@ public static class UiUtils
         return AndroidContent.PM.ScreenOrientation.User;
     }
 
-    public static void ApplyKioskScreenOrientation(AndroidApp.Activity activity)
+    public static void ApplyKioskScreenOrientation(this AndroidApp.Activity activity)
     {
         activity.RequestedOrientation = GetKioskScreenOrientation(activity);
     }

@@ -1,3 +1,5 @@
+using Android.Content.Res;
+using Android.Views;
 using AndroidX.RecyclerView.Widget;
 using AndroidX.SwipeRefreshLayout.Widget;
 using Microsoft.Maui.Controls.Compatibility.Platform.Android;
@@ -262,7 +264,7 @@ public class BookmarksOverviewView : FrameLayoutBase<IBookmarksViewModel>
         _sectionsAdapter!.SectionIndexes = translatedIndexes;
     }
 
-    private void TryApplySectionItems(IEnumerable<IGrouping<long, Models.Editions.Bookmark>> groups)
+    private void TryApplySectionItems(IEnumerable<IGrouping<long, Shared.Models.Editions.Bookmark>> groups)
     {
         try
         {
@@ -274,11 +276,11 @@ public class BookmarksOverviewView : FrameLayoutBase<IBookmarksViewModel>
         }
     }
 
-    private void ApplySectionItems(IEnumerable<IGrouping<long, Models.Editions.Bookmark>> groups)
+    private void ApplySectionItems(IEnumerable<IGrouping<long, Shared.Models.Editions.Bookmark>> groups)
     {
         // Each section shows the image of the first bookmark in its group; an empty group throws
         // and is logged by the caller.
-        _sectionsAdapter!.SectionItems = groups.Select(x => x.Select(Models.BlurredImageItem.From).First()).ToArray();
+        _sectionsAdapter!.SectionItems = groups.Select(x => x.Select(Shared.Models.BlurredImageItem.From).First()).ToArray();
         _adapter!.NotifyDataSetChanged();
     }
 

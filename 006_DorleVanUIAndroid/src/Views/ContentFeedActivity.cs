@@ -46,8 +46,8 @@ namespace DorleVan.UI.Android.Views
 			return new ContentFeedView(
 				viewModel: new ContentFeedViewModel(cover: cover,
 													openedFrom: openedFrom,
-													initialContentItemToken: initialContentItemToken),
-				animatedFinish: FinishAnimated
+													contentItemToken: initialContentItemToken),
+				closeAction: FinishAnimated
 			);
 		}
 

@@ -51,7 +51,7 @@ namespace DorleVan.UI.Android.Views
 
 			return new ContentsCarouselView(
 				viewModel: new ContentsCarouselViewModel(viewModelFactory, contentItem, openedFrom),
-				animatedFinish: FinishAnimated
+				closeAction: FinishAnimated
 			);
 		}
 

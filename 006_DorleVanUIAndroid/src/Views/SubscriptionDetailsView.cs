@@ -1,8 +1,8 @@
 #nullable disable
 
 using DorleVan.Shared.Models.Subscriptions;
-using DorleVan.UI.Android.ViewUtils.WebView;
-using WebViewExtensions = DorleVan.UI.Android.ViewUtils.WebView.WebViewExtensions;
+using WebViewExtensions = DorleVan.UI.Android.WebViewExtensions;
+using Color = Android.Graphics.Color;
 
 namespace DorleVan.UI.Android.Views;
 

@@ -100,15 +100,15 @@ namespace DorleVan.UI.Android.Views
             var editionLanguage = Intent.GetStringExtra(IntentKeyEditionLanguage);
 
             return new WebTextCarouselView(
-                viewModel: new TextWidgetCarouselViewModel(
+                carouselViewModel: new TextWidgetCarouselViewModel(
                     widget: widget,
                     new TextWidgetViewModelFactory(
                         textWidget =>
                             new TextWidgetViewModel(
                                 widget: textWidget,
-                                editionLanguage: editionLanguage))),
+                                language: editionLanguage))),
 
-                finish: FinishAnimated);
+                closeAction: FinishAnimated);
         }
 
         #endregion

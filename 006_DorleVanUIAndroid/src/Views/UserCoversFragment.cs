@@ -44,8 +44,8 @@ namespace DorleVan.UI.Android.Views
         {
             var fragment = (UserCoversFragment)CoversFragment.InstantiateDefault(context, Class.FromType(typeof(UserCoversFragment)).Name);
             fragment._categorySelector = new CoverCategorySelector(
-                categoryId: categoryId,
-                repository: Locator.Current.GetService<UserCoverCategoriesRepository>());
+                rootCategoryId: categoryId,
+                categoriesRepository: Locator.Current.GetService<UserCoverCategoriesRepository>());
 
             return fragment;
         }

@@ -45,7 +45,7 @@ public sealed class BillingService : BillingServiceBase
     {
         var signedData = new AndroidPurchaseSignedData(purchase).ToJson();
         // Marked as restoring, so verification treats it as a restore, not a new purchase.
-        return new PurchaseReceipt(signedData, isRestoringPurchases: true);
+        return new PurchaseReceipt(signedData, isRestore: true);
     }
 
     private IObservable<IList<PurchasedSubscription>> RestoreSubscriptionPurchases()

@@ -78,7 +78,7 @@ namespace DorleVan.UI.Android.Views.Search
 		void Initialize(Context context)
 		{
 			Inflate(context, Resource.Layout.SearchResultsView, this);
-			Orientation = Orientation.Vertical;
+			Orientation = global::Android.Widget.Orientation.Vertical;
 		}
 
 		/// <summary>

@@ -1,0 +1,43 @@
+// Stand-in for the Android device's side of MAUI Essentials that Maui.Essentials.cs leaves out: the display, and the share/mail/dialer/speech sheets (handed on as outside intents).
+using System.Reflection;
+using Android.Content;
+using Android.Content.Res;
+using Microsoft.Maui.ApplicationModel;
+using Microsoft.Maui.ApplicationModel.Communication;
+using Microsoft.Maui.ApplicationModel.DataTransfer;
+using Microsoft.Maui.Devices;
+using Microsoft.Maui.Media;
+using System.Threading;
+
+namespace DeviceStandIn
+{
+	/// <summary>A portrait display of Resources.DisplayMetrics; shares, mails and calls go out as intents; speech is silent.</summary>
+	sealed class Essentials : IDeviceDisplay, IShare, IEmail, IPhoneDialer, ITextToSpeech
+	{
+		/// <summary>Makes these the Essentials' current implementations (their SetCurrent is internal).</summary>
+		internal static void Install()
+		{
+			var e = new Essentials();
+			foreach (var owner in new[] { typeof(DeviceDisplay), typeof(Share), typeof(Email), typeof(PhoneDialer), typeof(TextToSpeech) })
+				owner.GetMethod("SetCurrent", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)?.Invoke(null, new object[] { e });
+		}
+		static void Outside(Intent intent) { lock (Device.External) Device.External.Add(intent); }
+
+		public bool KeepScreenOn { get; set; }
+		public DisplayInfo MainDisplayInfo { get { var m = Resources.System.DisplayMetrics; return new(m.WidthPixels, m.HeightPixels, m.Density, DisplayOrientation.Portrait, DisplayRotation.Rotation0); } }
+		public event EventHandler<DisplayInfoChangedEventArgs> MainDisplayInfoChanged { add { } remove { } }
+
+		public Task RequestAsync(ShareTextRequest request) { Outside(new Intent("android.intent.action.SEND").PutExtra(Intent.ExtraText, request.Text ?? request.Uri)); return Task.CompletedTask; }
+		public Task RequestAsync(ShareFileRequest request) { Outside(new Intent("android.intent.action.SEND").PutExtra(Intent.ExtraText, request.File?.FullPath)); return Task.CompletedTask; }
+		public Task RequestAsync(ShareMultipleFilesRequest request) { Outside(new Intent("android.intent.action.SEND_MULTIPLE").PutExtra(Intent.ExtraText, string.Join(" ", request.Files.Select(f => f.FullPath)))); return Task.CompletedTask; }
+
+		public bool IsComposeSupported => true;
+		public Task ComposeAsync(EmailMessage message) { Outside(new Intent(Intent.ActionSendto, Android.Net.Uri.Parse("mailto:" + string.Join(",", message?.To ?? new List<string>()))).PutExtra(Intent.ExtraSubject, message?.Subject).PutExtra(Intent.ExtraText, message?.Body)); return Task.CompletedTask; }
+
+		public bool IsSupported => true;
+		public void Open(string number) => Outside(new Intent("android.intent.action.DIAL", Android.Net.Uri.Parse("tel:" + number)));
+
+		public Task<IEnumerable<Locale>> GetLocalesAsync() => Task.FromResult(Enumerable.Empty<Locale>());
+		public Task SpeakAsync(string text, SpeechOptions options = null, CancellationToken cancelToken = default) => Task.CompletedTask;
+	}
+}

@@ -1,0 +1,210 @@
+// Stand-in for the Android device's screen and touch: the front activity's visible views as text lines, and input by view id or text (tap, hold, type, submit, back).
+using System.Collections.Concurrent;
+using Stopwatch = System.Diagnostics.Stopwatch;
+using System.IO;
+using System.Text;
+using System.Threading;
+using Android.App;
+using Android.Graphics.Drawables;
+using Android.Views;
+using Android.Views.InputMethods;
+using Android.Widget;
+using AndroidX.AppCompat.Widget;
+using AndroidX.DrawerLayout.Widget;
+using AndroidX.ViewPager.Widget;
+using Google.Android.Material.Navigation;
+using Microsoft.Maui.Controls.Embedding;
+using MauiControls = Microsoft.Maui.Controls;
+
+namespace DeviceStandIn
+{
+	/// <summary>The text screen: one line per visible view that has an id, a text or a tap; input names a line by its id or text (and the nth match).</summary>
+	public static class Screen
+	{
+		/// <summary>A line of the screen: the name it is found by, what it shows, and what a tap on it does.</summary>
+		public sealed record Line(string Name, string Text, int Depth, object Target);
+
+		const string Help = "commands: tap NAME [n] | hold NAME [n] | type NAME TEXT | submit NAME | home | back | wait NAME [seconds] | screen | quit";
+
+		/// <summary>The lines of the front window: the top dialog if one shows, else the front activity.</summary>
+		public static List<Line> Lines()
+		{
+			var lines = new List<Line>();
+			Dialog dialog; lock (Dialog.Showing) dialog = Dialog.Showing.LastOrDefault();
+			if (dialog != null) Walk(dialog.Window.DecorView, 0, lines);
+			else if (Device.Current is { } activity) Walk(activity.Window.DecorView, 0, lines);
+			return lines;
+		}
+
+		/// <summary>The screen as text: the front activity, its lines, and what happened since (toasts, opened links, errors).</summary>
+		public static string Render()
+		{
+			var s = new StringBuilder();
+			var activity = Device.Current;
+			s.Append("==== ").Append(activity?.GetType().Name ?? "(no activity)");
+			lock (Dialog.Showing) if (Dialog.Showing.LastOrDefault() is { } d) s.Append(" + dialog ").Append(d.Title);
+			s.AppendLine(" ====");
+			foreach (var l in Lines()) s.Append(' ', l.Depth * 2).Append(l.Name == "" ? "-" : l.Name).Append("  ").AppendLine(l.Text);
+			lock (Toast.Shown) foreach (var t in Toast.Shown.Skip(_seen[0])) s.Append("toast: ").AppendLine(t);
+			lock (Device.External) foreach (var i in Device.External.Skip(_seen[1])) s.Append("opened outside the app: ").Append(i.Action).Append(' ').AppendLine(i.Data?.ToString());
+			lock (Device.Errors) foreach (var e in Device.Errors.Skip(_seen[2])) s.Append("error: ").AppendLine(e.GetType().Name + ": " + e.Message);
+			return s.ToString();
+		}
+
+		/// <summary>How many toasts, outside intents and errors the user has seen (they show until the next input).</summary>
+		static readonly int[] _seen = new int[3];
+		static void Seen() { lock (Toast.Shown) _seen[0] = Toast.Shown.Count; lock (Device.External) _seen[1] = Device.External.Count; lock (Device.Errors) _seen[2] = Device.Errors.Count; }
+
+		static void Walk(View v, int depth, List<Line> lines)
+		{
+			if (v.Visibility != ViewStates.Visible) return;
+			if (v is NavigationView nav)
+			{
+				if (v.Parent is DrawerLayout drawer && !drawer.IsDrawerOpen(AndroidX.Core.View.GravityCompat.Start)) return;
+				for (var i = 0; i < nav.Menu.Size(); i++)
+					if (nav.Menu.GetItem(i) is { IsVisible: true } entry) lines.Add(new(Name(entry.ItemId), Describe(entry), depth, (Action)(() => nav.SelectItem(entry))));
+			}
+			var name = Name(v.Id);
+			var text = Describe(v);
+			var listItem = v.Parent is AndroidX.RecyclerView.Widget.RecyclerView list ? $"item {list.IndexOfChild(v) + 1} " : "";
+			var shown = listItem != "" || text != "" || v.Clickable || v is EditText || (name != "" && v is not (ViewGroup or TextView) && v.GetType() != typeof(View));
+			if (shown) lines.Add(new(name, $"{listItem}{v.GetType().Name} {text}".TrimEnd(), depth, v));
+			var d = shown ? depth + 1 : depth;
+			if (v is Toolbar toolbar)
+			{
+				if (toolbar.NavigationIcon != null) lines.Add(new("home", $"navigation {toolbar.NavigationContentDescription}".TrimEnd(), d, "home"));
+				for (var i = 0; toolbar.Menu != null && i < toolbar.Menu.Size(); i++)
+					if (toolbar.Menu.GetItem(i) is { IsVisible: true } item && item.ActionView?.Visibility is null or ViewStates.Visible) lines.Add(new(Name(item.ItemId), "menu " + Describe(item), d, item));
+			}
+			if (v is MauiViewHost host) { WalkMaui(host.Element, d, lines); return; }
+			if (v is not ViewGroup group) return;
+			var children = group.Children;
+			if (v is ViewPager pager && pager.GetPage(pager.CurrentItem) is AndroidX.Fragment.App.Fragment { View: { } page }) children = new[] { page };
+			foreach (var c in children) Walk(c, d, lines);
+		}
+
+		static string Name(int id) => id != -1 && AppResources.IdNames.TryGetValue(id, out var n) ? n : "";
+		static string Describe(IMenuItem item) => item.TitleFormatted?.ToString() is { Length: > 0 } t ? t : item.ActionView is { } a ? Describe(a) + " " + string.Join(" ", (a as ViewGroup)?.Children.Select(Describe) ?? []) : "";
+		static string Describe(View v)
+		{
+			var parts = new List<string>();
+			if (v is EditText edit) parts.Add($"[{edit.Text}]" + (edit.Text == "" && edit.Hint != null ? $" ({edit.Hint})" : ""));
+			else if (v is TextView text && text.Text != "") parts.Add($"\"{text.Text}\"");
+			if (v is CompoundButton check) parts.Add(check.Checked ? "[on]" : "[off]");
+			if (v is ImageView image && image.Drawable != null) parts.Add(image.Drawable is BitmapDrawable { Bitmap: { } b } ? $"[image {b.Width}x{b.Height}]" : "[image]");
+			if (v is ProgressBar { Indeterminate: false } bar and not SeekBar) parts.Add($"[{bar.Progress}/{bar.Max}]");
+			if (v.ContentDescription is { Length: > 0 } cd && parts.Count == 0) parts.Add($"({cd})");
+			if (v.Selected) parts.Add("*selected*");
+			if (!v.Enabled) parts.Add("(disabled)");
+			return string.Join(" ", parts).Trim();
+		}
+
+		/// <summary>An embedded MAUI view: its labels, buttons and entries.</summary>
+		static void WalkMaui(MauiControls.Element element, int depth, List<Line> lines)
+		{
+			if (element is MauiControls.VisualElement { IsVisible: false }) return;
+			var text = element switch { MauiControls.Label l => l.Text ?? l.FormattedText?.ToString(), MauiControls.Button b => b.Text, MauiControls.Entry e => $"[{e.Text}]", _ => null };
+			var taps = element is MauiControls.Button || (element as MauiControls.View)?.GestureRecognizers.OfType<MauiControls.TapGestureRecognizer>().Any() == true;
+			if (!string.IsNullOrEmpty(text) || taps) lines.Add(new(element.AutomationId ?? "", $"{element.GetType().Name} {text}".TrimEnd(), depth, element));
+			foreach (var child in ((Microsoft.Maui.IVisualTreeElement)element).GetVisualChildren().OfType<MauiControls.Element>()) WalkMaui(child, depth + 1, lines);
+			if (element.GetType().GetProperty("ItemsSource")?.GetValue(element) is System.Collections.IEnumerable items && element.GetType().GetProperty("ItemTemplate")?.GetValue(element) is MauiControls.DataTemplate template)
+			{
+				var made = _items.GetOrCreateValue(element);
+				foreach (var item in items.Cast<object>().ToList())
+				{
+					if (!made.TryGetValue(item, out var view))
+					{
+						var t = template is MauiControls.DataTemplateSelector selector ? selector.SelectTemplate(item, element) : template;
+						made[item] = view = t.CreateContent() as MauiControls.Element;
+						if (view != null) view.BindingContext = item;
+					}
+					if (view != null) WalkMaui(view, depth + 1, lines);
+				}
+			}
+		}
+		/// <summary>The item views made for a MAUI items view, by item (the stand-in's views have no handlers that make them).</summary>
+		static readonly System.Runtime.CompilerServices.ConditionalWeakTable<MauiControls.Element, Dictionary<object, MauiControls.Element>> _items = new();
+
+		/// <summary>The nth line (from 1) whose name or text is the given one.</summary>
+		static Line Find(string name, int nth)
+		{
+			var all = Lines().Where(l => l.Name.Equals(name, StringComparison.OrdinalIgnoreCase) || l.Text.Contains($"\"{name}\"", StringComparison.OrdinalIgnoreCase) || l.Text.EndsWith(" " + name, StringComparison.OrdinalIgnoreCase)).ToList();
+			return nth >= 1 && nth <= all.Count ? all[nth - 1] : throw new ArgumentException($"no '{name}' #{nth} on the screen ({all.Count} found)");
+		}
+
+		/// <summary>Runs one input line on the main thread; returns what to tell the user, or null.</summary>
+		public static string Input(string line)
+		{
+			var words = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+			if (words.Length == 0) return null;
+			int Nth() => words.Length > 2 && int.TryParse(words[2], out var n) ? n : 1;
+			var activity = Device.Current;
+			switch (words[0].ToLowerInvariant())
+			{
+				case "tap" when words.Length > 1: Tap(Find(words[1], Nth()).Target, activity); return null;
+				case "hold" when words.Length > 1: if (Find(words[1], Nth()).Target is View h) for (var v = h; v != null && !v.PerformLongClick(); v = v.Parent as View) { } return null;
+				case "type" when words.Length > 1: { if (Find(words[1], 1).Target is not TextView t) return "not a text field"; t.RequestFocus(); t.Text = words.Length > 2 ? words[2] : ""; return null; }
+				case "submit" when words.Length > 1: { if (Find(words[1], 1).Target is not TextView t) return "not a text field"; t.OnEditorAction(t.ImeOptions is ImeAction.Unspecified or ImeAction.None ? ImeAction.Done : t.ImeOptions); return null; }
+				case "home": Tap("home", activity); return null;
+				case "back":
+					Dialog dialog; lock (Dialog.Showing) dialog = Dialog.Showing.LastOrDefault();
+					if (dialog != null) { if (dialog.Cancelable) dialog.Cancel(); }
+					else if (activity?.FindViewById(AppResources.IdNames.FirstOrDefault(p => p.Value == "drawer_layout").Key) is DrawerLayout drawer && drawer.IsDrawerOpen(AndroidX.Core.View.GravityCompat.Start)) drawer.CloseDrawers();
+					else activity?.OnBackPressed();
+					return null;
+				case "screen": return "";
+				default: return Help;
+			}
+		}
+
+		static void Tap(object target, Activity activity)
+		{
+			switch (target)
+			{
+				case Action action: action(); break;
+				case "home": activity?.OnOptionsItemSelected(new MenuItem(activity, 0, Android.Resource.Id.Home, 0)); break;
+				case IMenuItem item: if (item.ActionView is { } av) av.PerformClick(); else activity?.OnOptionsItemSelected(item); break;
+				case MauiControls.Button button: ((Microsoft.Maui.IButton)button).Clicked(); break;
+				case MauiControls.View mv: foreach (var g in mv.GestureRecognizers.OfType<MauiControls.TapGestureRecognizer>()) g.Command?.Execute(g.CommandParameter); break;
+				case View view:
+					for (var v = view; v != null; v = v.Parent as View) if (v.Enabled && v.PerformClick()) return;
+					view.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, 0, 0, 0));
+					view.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Up, 0, 0, 0));
+					break;
+			}
+		}
+
+		/// <summary>Runs the main loop with the screen and input until quit, the end of input or no activity is left: prints the screen when it has changed and held still for a moment, and takes the next input line once the screen holds still (or, after "wait NAME", once NAME shows).</summary>
+		public static void Run(TextReader input, TextWriter output)
+		{
+			var commands = new BlockingCollection<string>();
+			new Thread(() => { string l; while ((l = input.ReadLine()) != null) commands.Add(l); commands.CompleteAdding(); }) { IsBackground = true }.Start();
+			string shown = null, last = null; var still = Stopwatch.StartNew();
+			(string Name, Stopwatch Since, double Seconds)? waiting = null;
+			Device.Pump();
+			while (Device.Current != null)
+			{
+				Device.Pump();
+				var screen = Render();
+				if (screen != last) { last = screen; still.Restart(); }
+				if (screen != shown && still.ElapsedMilliseconds > 300) { output.Write(screen); output.Flush(); shown = screen; }
+				if (waiting is { } w)
+				{
+					if (Lines().Any(l => l.Name.Equals(w.Name, StringComparison.OrdinalIgnoreCase) || l.Text.Contains($"\"{w.Name}\"", StringComparison.OrdinalIgnoreCase))) { if (screen != shown) { Thread.Sleep(20); continue; } waiting = null; }
+					else if (w.Since.Elapsed.TotalSeconds > w.Seconds) { output.WriteLine($"'{w.Name}' did not show in {w.Seconds} s"); waiting = null; }
+					else { Thread.Sleep(20); continue; }
+				}
+				if (still.ElapsedMilliseconds < 500 || screen != shown) { Thread.Sleep(20); continue; }
+				if (!commands.TryTake(out var command, 20)) { if (commands.IsCompleted) break; continue; }
+				output.WriteLine("> " + command);
+				Seen();
+				var words = command.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+				if (words.FirstOrDefault() is "quit" or "exit") break;
+				if (words.FirstOrDefault() == "wait" && words.Length > 1) { waiting = (words[1], Stopwatch.StartNew(), words.Length > 2 && double.TryParse(words[2], out var s) ? s : 30); continue; }
+				try { if (Input(command) is { } reply) { if (reply == "") shown = null; else output.WriteLine(reply); } }
+				catch (Exception e) { output.WriteLine(e is ArgumentException ? e.Message : $"error: {e.GetType().Name}: {e.Message}"); }
+				still.Restart();
+			}
+		}
+	}
+}

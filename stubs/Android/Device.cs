@@ -1,0 +1,125 @@
+// Stand-in for the Android device: one main looper that the Rx main-thread scheduler and the MAUI dispatcher post to, and the activity stack (start, lifecycle, results, finish, back).
+using System.IO;
+using System.Reactive.Concurrency;
+using System.Reactive.Disposables;
+using Android.App;
+using Android.Content;
+using Android.Content.Res;
+using Android.OS;
+using Microsoft.Maui.Dispatching;
+using ReactiveUI;
+
+namespace DeviceStandIn
+{
+	/// <summary>The device: the host installs it on its main thread, then creates the application and starts the launcher activity.</summary>
+	public static class Device
+	{
+		static readonly List<(Activity Activity, Activity Caller, int RequestCode)> _stack = new();
+		/// <summary>Intents that no activity of the app handles (a link to open, a mail to write), newest last.</summary>
+		public static readonly List<Intent> External = new();
+		/// <summary>Errors that reached the main loop, newest last.</summary>
+		public static readonly List<Exception> Errors = new();
+
+		/// <summary>The activity in front, or null when none is left.</summary>
+		public static Activity Current { get { lock (_stack) return _stack.Count == 0 ? null : _stack[^1].Activity; } }
+
+		/// <summary>Makes the calling thread the main thread; reads the app's folder (manifest, Resources/, Assets/); files go under dataDir. Sets the Rx main-thread scheduler and the MAUI dispatcher to the main looper.</summary>
+		public static void Install(string appFolder, Type resourceConstant, string dataDir, string assetsDir = null)
+		{
+			Looper.MainLooper.RunPending();
+			Context.DataDirectory = Path.GetFullPath(dataDir);
+			AssetManager.Root = assetsDir ?? Path.Combine(appFolder, "Assets");
+			AppResources.Load(appFolder, resourceConstant);
+			RxApp.MainThreadScheduler = new LooperScheduler();
+			DispatcherProvider.SetCurrent(new LooperDispatcher());
+			Essentials.Install();
+			Context.ActivityStarter = (context, intent, requestCode) => Looper.MainLooper.Post(() => Launch(context as Activity, intent, requestCode), 0);
+		}
+
+		/// <summary>Starts an activity as the launcher does.</summary>
+		public static void Start(Type activity) => Context.ActivityStarter(Application.Context, new Intent(Application.Context, activity) { Action = "android.intent.action.MAIN" }, -1);
+
+		static void Launch(Activity caller, Intent intent, int requestCode)
+		{
+			if (intent.ComponentType == null) { lock (External) External.Add(intent); return; }
+			var previous = Current;
+			var activity = (Activity)Activator.CreateInstance(intent.ComponentType);
+			activity.Intent = intent;
+			lock (_stack) _stack.Add((activity, caller, requestCode));
+			previous?.PerformPause();
+			activity.PerformCreate(null); activity.PerformStart(); activity.PerformResume();
+			previous?.PerformStop();
+		}
+
+		/// <summary>Runs what is due on the main looper and ends the activities that finished; errors are kept in Errors.</summary>
+		public static void Pump()
+		{
+			while (true)
+			{
+				try { Looper.MainLooper.RunPending(); if (!EndFinished()) return; }
+				catch (Exception e) { lock (Errors) Errors.Add(e); }
+			}
+		}
+
+		/// <summary>Ends the finished activities; the one below a finished front activity gets its result and comes back to the front.</summary>
+		static bool EndFinished()
+		{
+			(Activity Activity, Activity Caller, int RequestCode) done;
+			bool front;
+			lock (_stack)
+			{
+				var i = _stack.FindLastIndex(e => e.Activity.IsFinishing);
+				if (i < 0) return false;
+				done = _stack[i]; front = i == _stack.Count - 1; _stack.RemoveAt(i);
+			}
+			if (front)
+			{
+				done.Activity.PerformPause();
+				if (done.RequestCode >= 0) done.Caller?.PerformActivityResult(done.RequestCode, done.Activity.ResultCode, done.Activity.ResultData);
+				if (Current is { } back) { back.PerformStart(); back.PerformResume(); }
+				done.Activity.PerformStop();
+			}
+			done.Activity.PerformDestroy();
+			return true;
+		}
+
+		/// <summary>Posts every action to the main looper, as Android's main-thread scheduler does.</summary>
+		sealed class LooperScheduler : LocalScheduler
+		{
+			public override IDisposable Schedule<TState>(TState state, TimeSpan dueTime, Func<IScheduler, TState, IDisposable> action)
+			{
+				var cancel = new BooleanDisposable(); var inner = new SingleAssignmentDisposable();
+				Looper.MainLooper.Post(() => { if (!cancel.IsDisposed) inner.Disposable = action(this, state); }, (long)Math.Max(0, dueTime.TotalMilliseconds));
+				return new CompositeDisposable(cancel, inner);
+			}
+		}
+
+		/// <summary>The MAUI dispatcher for every thread: it posts to the main looper.</summary>
+		sealed class LooperDispatcher : IDispatcherProvider, IDispatcher
+		{
+			public IDispatcher GetForCurrentThread() => this;
+			public bool IsDispatchRequired => !Looper.MainLooper.IsCurrentThread;
+			public bool Dispatch(Action action) { Looper.MainLooper.Post(action, 0); return true; }
+			public bool DispatchDelayed(TimeSpan delay, Action action) { Looper.MainLooper.Post(action, (long)delay.TotalMilliseconds); return true; }
+			public IDispatcherTimer CreateTimer() => new Timer();
+
+			sealed class Timer : IDispatcherTimer
+			{
+				int _run;
+				public TimeSpan Interval { get; set; }
+				public bool IsRepeating { get; set; } = true;
+				public bool IsRunning { get; private set; }
+				public event EventHandler Tick;
+				public void Start() { if (IsRunning) return; IsRunning = true; Next(++_run); }
+				public void Stop() { IsRunning = false; _run++; }
+				void Next(int run) => Looper.MainLooper.Post(() =>
+				{
+					if (run != _run) return;
+					if (!IsRepeating) IsRunning = false;
+					Tick?.Invoke(this, EventArgs.Empty);
+					if (IsRepeating && run == _run) Next(run);
+				}, (long)Interval.TotalMilliseconds);
+			}
+		}
+	}
+}
