@@ -2,7 +2,7 @@ using Android.Webkit;
 using Android.Content;
 using Android.Net;
 
-namespace DorleVan.UI.Droid
+namespace DorleVan.UI.Android
 {
 	public class InternalWebViewClient : WebViewClient
 	{

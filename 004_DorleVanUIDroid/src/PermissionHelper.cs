@@ -5,14 +5,15 @@ using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
-using DorleVan.Contracts.Services.UserInteraction;
-using DorleVan.Localization;
-using DorleVan.Models.UserInteraction;
-using DorleVan.UI.Droid.ViewUtils;
+using DorleVan.Shared.Services.UserInteraction;
+using DorleVan.Shared;
+using DorleVan.Shared.Models.UserInteraction;
+using DorleVan.UI.Android.ViewUtils;
 using Splat;
+using Fragment = AndroidX.Fragment.App.Fragment;
 #nullable enable
 
-namespace DorleVan.UI.Droid
+namespace DorleVan.UI.Android
 {
     /// <summary>
     /// Asks for one runtime permission at a time and raises PermissionGrantedEvent or
@@ -78,7 +79,7 @@ namespace DorleVan.UI.Droid
         /// </summary>
         public static bool IsPermissionGranted(Context context, string permission)
         {
-            return UiUtils.IsDeviceVersionBelowMarshmallow() ||
+            return global::Android.OS.Build.VERSION.SdkInt < global::Android.OS.BuildVersionCodes.M ||
                    context.CheckSelfPermission(permission) == Permission.Granted;
         }
 

@@ -1,18 +1,18 @@
 using Android.Content.Res;
 
-namespace DorleVan.UI.Droid
+namespace DorleVan.UI.Android
 {
     public static class
         ResourcesExtensions
     {
         public static int
-            GetInteger(this Resources @this, int resId, int defaultValue)
+            GetInteger(this global::Android.Content.Res.Resources @this, int resId, int defaultValue)
         {
             try
             {
                 return @this.GetInteger(resId);
             }
-            catch (Resources.NotFoundException)
+            catch (global::Android.Content.Res.Resources.NotFoundException)
             {
                 return defaultValue;
             }

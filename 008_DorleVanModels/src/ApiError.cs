@@ -22,12 +22,6 @@ namespace DorleVan.Models
             JsonConvert.DeserializeObject<ApiError>(json, Converter.Settings);
     }
 
-    public static class Serialize
-    {
-        public static string ToJson(this ApiError self) =>
-            JsonConvert.SerializeObject(self, Converter.Settings);
-    }
-
     public class Converter
     {
         /// <summary>

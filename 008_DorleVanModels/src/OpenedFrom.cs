@@ -1,4 +1,4 @@
-namespace DorleVan.Models
+namespace DorleVan.Shared.Models
 {
     /// <summary>
     /// Each constant names a place the reader can be opened from.

@@ -1,4 +1,4 @@
-namespace DorleVan.Models
+namespace DorleVan.Shared.Models
 {
     public class SelectionModeServiceFactoryKey
     {

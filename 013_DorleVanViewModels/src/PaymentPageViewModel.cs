@@ -1,12 +1,13 @@
-namespace DorleVan.ViewModels
+namespace DorleVan.Shared.ViewModels
 {
-    using DorleVan.Contracts.Services.Analytics;
-    using DorleVan.Contracts.Services.Navigation;
-    using DorleVan.Models.Analytics;
-    using DorleVan.Contracts.ViewModels;
-    using DorleVan.Models.Editions.Pages;
+    using DorleVan.Shared.Services.Analytics;
+    using DorleVan.Shared.Services.Navigation;
+    using DorleVan.Shared.Models.Analytics;
+    using DorleVan.Shared.ViewModels;
+    using DorleVan.Shared.Models.Editions.Pages;
     using ReactiveUI;
     using ReactiveUI.Fody.Helpers;
+    using Splat;
     using System;
     using System.Linq;
     using System.Reactive;
@@ -14,9 +15,9 @@ namespace DorleVan.ViewModels
     using System.Reactive.Disposables;
     using System.Reactive.Linq;
     using ValueType = System.ValueTuple<bool, bool, bool>;
-    using DorleVan.Models.Settings;
-    using DorleVan.Contracts.Repositories;
-    using DorleVan.Models.Billing;
+    using DorleVan.Shared.Models.Settings;
+    using DorleVan.Shared.Repositories;
+    using DorleVan.Shared.Models.Billing;
 
     /// <summary>
     /// Defines the <see cref="PaymentPageViewModel" />.
@@ -154,8 +155,8 @@ namespace DorleVan.ViewModels
             // false, true) counts 2, which gives true, while (false, true, false) counts 1, which
             // gives false. The property stays null until this first emits.
             this.WhenAnyValue(x => x.ButtonVisibilities)
-                .Select(x => new[] { x.Item1, x.Item2, x.Item3 }.WhereIsTrue().Aggregate(0, (c, _) => c + 1) > 1)
-                .ToNullable()
+                .Select(x => new[] { x.Item1, x.Item2, x.Item3 }.Where(b => b).Aggregate(0, (c, _) => c + 1) > 1)
+                .Select(x => (bool?)x)
                 .ToPropertyEx(this, x => x.IsImageTopAligned)
                 .DisposeWith(disposables);
         }
@@ -196,7 +197,7 @@ namespace DorleVan.ViewModels
             _analyticsService.TrackEvent(AnalyticsEvents.ReaderShowPurchaseView(_paymentPage.EditionId));
             // The purchase screen receives metadata built from this payment page, and the command
             // returns the disposable from navigation.
-            return _navigationService.NavigateToPurchaseView(new PurchaseMetaData(_paymentPage));
+            return _navigationService.NavigateToPurchaseView(new PurchaseMetaData(PurchaseType.Edition, _paymentPage.EditionId, _paymentPage.EditionProductId, _paymentPage.EditionAuthorizeUrl));
         }
 
         /// <summary>

@@ -1,20 +1,19 @@
-using DorleVan.Contracts.Repositories;
-using DorleVan.Contracts.ViewModels;
-using DorleVan.Models.Base;
-using DorleVan.Models.Stories;
-using DorleVan.Resources.Strings;
+using DorleVan.Shared.Repositories;
+using DorleVan.Shared.ViewModels;
+using DorleVan.Shared.Models.Stories;
 using DorleVan.Utility.Extensions;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
+using Splat;
 using System;
 using System.Linq;
 using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
-using Xamarin.Essentials;
+using Microsoft.Maui.ApplicationModel;
 using TreeMenuView.Shared.Models;
 
-namespace DorleVan.ViewModels
+namespace DorleVan.Shared.ViewModels
 {
     public sealed class StoriesFilterViewModel : ViewModelBase, IStoriesFilterViewModel
     {

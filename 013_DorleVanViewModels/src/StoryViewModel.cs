@@ -7,19 +7,21 @@ using System.Reactive.Linq;
 using System.Reactive.Threading.Tasks;
 using System.Threading.Tasks;
 using System.Web;
-using DorleVan.Contracts.Repositories;
-using DorleVan.Contracts.Services.DynamicLink;
-using DorleVan.Contracts.Services.Navigation;
-using DorleVan.Contracts.Services.UserInteraction;
-using DorleVan.Contracts.ViewModels;
-using DorleVan.Localization;
-using DorleVan.Models.Device;
+using HttpUtility = System.Web.HttpUtility;
+using DorleVan.Shared.Repositories;
+using DorleVan.Shared.Services.DynamicLink;
+using DorleVan.Shared.Services.Navigation;
+using DorleVan.Shared.Services.UserInteraction;
+using DorleVan.Shared.ViewModels;
+using DorleVan.Shared;
+using DorleVan.Shared.Models.Device;
+using DeviceInfo = DorleVan.Shared.Models.Device.DeviceInfo;
 using DorleVan.Utility;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using Splat;
 
-namespace DorleVan.ViewModels
+namespace DorleVan.Shared.ViewModels
 {
 	public sealed class StoryViewModel : ViewModelBase, IStoryViewModel
 	{

@@ -51,7 +51,7 @@ namespace Android.Content
 
 	public class Intent : Java.Lang.Object
 	{
-		public const string ActionSendto = "android.intent.action.SENDTO", ActionView = "android.intent.action.VIEW";
+		public const string ActionSend = "android.intent.action.SEND", ActionSendto = "android.intent.action.SENDTO", ActionView = "android.intent.action.VIEW";
 		public const string ExtraCc = "android.intent.extra.CC", ExtraEmail = "android.intent.extra.EMAIL", ExtraSubject = "android.intent.extra.SUBJECT", ExtraText = "android.intent.extra.TEXT";
 		Bundle _extras;
 		public Intent() { }
@@ -64,6 +64,8 @@ namespace Android.Content
 		public string Action { get; set; }
 		public Net.Uri Data { get; set; }
 		public ActivityFlags Flags { get; set; }
+		public string Type { get; set; }
+		public Intent SetType(string type) { Type = type; return this; }
 		public Bundle Extras => _extras;
 		Bundle E => _extras ??= new Bundle();
 		public Intent PutExtra(string name, string value) { E.Put(name, value); return this; }

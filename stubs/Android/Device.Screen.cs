@@ -13,6 +13,7 @@ using AndroidX.AppCompat.Widget;
 using AndroidX.DrawerLayout.Widget;
 using AndroidX.ViewPager.Widget;
 using Google.Android.Material.Navigation;
+using Microsoft.Maui;
 using Microsoft.Maui.Controls.Embedding;
 using MauiControls = Microsoft.Maui.Controls;
 
@@ -47,7 +48,7 @@ namespace DeviceStandIn
 			foreach (var l in Lines()) s.Append(' ', l.Depth * 2).Append(l.Name == "" ? "-" : l.Name).Append("  ").AppendLine(l.Text);
 			lock (Toast.Shown) foreach (var t in Toast.Shown.Skip(_seen[0])) s.Append("toast: ").AppendLine(t);
 			lock (Device.External) foreach (var i in Device.External.Skip(_seen[1])) s.Append("opened outside the app: ").Append(i.Action).Append(' ').AppendLine(i.Data?.ToString());
-			lock (Device.Errors) foreach (var e in Device.Errors.Skip(_seen[2])) s.Append("error: ").AppendLine(e.GetType().Name + ": " + e.Message);
+			lock (Device.Errors) foreach (var e in Device.Errors.Skip(_seen[2])) { var inner = e; while (inner.InnerException != null && inner is System.Reflection.TargetInvocationException or AggregateException) inner = inner.InnerException; s.Append("error: ").AppendLine(inner.GetType().Name + ": " + inner.Message); }
 			return s.ToString();
 		}
 
@@ -102,6 +103,7 @@ namespace DeviceStandIn
 		/// <summary>An embedded MAUI view: its labels, buttons and entries.</summary>
 		static void WalkMaui(MauiControls.Element element, int depth, List<Line> lines)
 		{
+			if (Environment.GetEnvironmentVariable("DUMP") != null) Console.Error.WriteLine($"DUMP {depth} {element.GetType().Name} vis={(element as MauiControls.VisualElement)?.IsVisible} h={(element as MauiControls.VisualElement)?.Height} items={element.GetType().GetProperty("ItemsSource")?.GetValue(element)}");
 			if (element is MauiControls.VisualElement { IsVisible: false }) return;
 			var text = element switch { MauiControls.Label l => l.Text ?? l.FormattedText?.ToString(), MauiControls.Button b => b.Text, MauiControls.Entry e => $"[{e.Text}]", _ => null };
 			var taps = element is MauiControls.Button || (element as MauiControls.View)?.GestureRecognizers.OfType<MauiControls.TapGestureRecognizer>().Any() == true;
@@ -117,6 +119,7 @@ namespace DeviceStandIn
 						var t = template is MauiControls.DataTemplateSelector selector ? selector.SelectTemplate(item, element) : template;
 						made[item] = view = t.CreateContent() as MauiControls.Element;
 						if (view != null) view.BindingContext = item;
+						if (view is MauiControls.VisualElement ve) { EmbeddedHandler.Attach(ve, (element as MauiControls.VisualElement)?.Handler?.MauiContext); foreach (var d in ve.GetVisualTreeDescendants().OfType<MauiControls.VisualElement>()) EmbeddedHandler.Attach(d, ve.Handler?.MauiContext); }
 					}
 					if (view != null) WalkMaui(view, depth + 1, lines);
 				}

@@ -57,7 +57,7 @@ namespace DeviceStandIn
 			while (true)
 			{
 				try { Looper.MainLooper.RunPending(); if (!EndFinished()) return; }
-				catch (Exception e) { lock (Errors) Errors.Add(e); }
+				catch (Exception e) { lock (Errors) Errors.Add(e); Console.Error.WriteLine($"{DateTime.Now:HH:mm:ss.fff} ERROR [main looper] {e}"); }
 			}
 		}
 

@@ -43,11 +43,57 @@ namespace Microsoft.Maui.Controls.Embedding
 	/// <summary>A MAUI context for views embedded in an activity.</summary>
 	public class EmbeddedMauiContext : MauiContext { public EmbeddedMauiContext(IServiceProvider services, global::Android.App.Activity activity) : base(services) { Activity = activity; } public global::Android.App.Activity Activity { get; } }
 	/// <summary>An Android view that stands for an embedded MAUI element (nothing is drawn).</summary>
-	public class MauiViewHost : FrameLayout { public MauiViewHost(Context context, VisualElement element) : base(context) { Element = element; } public VisualElement Element { get; } }
+	public class MauiViewHost : FrameLayout
+	{
+		/// <summary>The element and its descendants (also those added later) get a handler, as embedding gives them theirs.</summary>
+		public MauiViewHost(Context context, VisualElement element, IMauiContext mauiContext) : base(context)
+		{
+			Element = element;
+			EmbeddedHandler.Attach(element, mauiContext, this);
+			foreach (var e in element.GetVisualTreeDescendants().OfType<VisualElement>()) EmbeddedHandler.Attach(e, mauiContext);
+			element.DescendantAdded += (_, e) => EmbeddedHandler.Attach(e.Element as VisualElement, mauiContext);
+			// A layout pass: the element fills the display (in device-independent units).
+			Looper.MainLooper.Post(() =>
+			{
+				var m = Resources.DisplayMetrics; var (w, h) = (m.WidthPixels / m.Density, m.HeightPixels / m.Density);
+				((IView)element).Measure(w, h); ((IView)element).Arrange(new Microsoft.Maui.Graphics.Rect(0, 0, w, h));
+			}, 0);
+		}
+		public VisualElement Element { get; }
+	}
+	/// <summary>A handler whose platform view is a plain Android view: it tells that the element is shown (ReactiveUI activates a MAUI view while it has a handler) and gives platform effects their view.</summary>
+	sealed class EmbeddedHandler : IViewHandler
+	{
+		internal static void Attach(VisualElement element, IMauiContext mauiContext, AView platformView = null)
+		{
+			if (element == null || element.Handler != null) return;
+			var context = (mauiContext as EmbeddedMauiContext)?.Activity ?? global::Android.App.Application.Context;
+			element.Handler = new EmbeddedHandler { MauiContext = mauiContext, PlatformView = platformView ?? new FrameLayout(context) };
+		}
+		public object PlatformView { get; private set; }
+		public IElement VirtualView { get; private set; }
+		public IMauiContext MauiContext { get; private set; }
+		public bool HasContainer { get; set; }
+		public object ContainerView => null;
+		IView IViewHandler.VirtualView => VirtualView as IView;
+		public void SetMauiContext(IMauiContext mauiContext) => MauiContext = mauiContext;
+		public void SetVirtualView(IElement view) => VirtualView = view;
+		public void UpdateValue(string property) { }
+		public void Invoke(string command, object args = null) { }
+		public void DisconnectHandler() => VirtualView = null;
+		/// <summary>As a platform view does: a layout measures and arranges its children itself (nothing has a size of its own, so views fill what they are given).</summary>
+		public Microsoft.Maui.Graphics.Size GetDesiredSize(double widthConstraint, double heightConstraint) { (VirtualView as ICrossPlatformLayout)?.CrossPlatformMeasure(widthConstraint, heightConstraint); return new(double.IsInfinity(widthConstraint) ? 0 : widthConstraint, double.IsInfinity(heightConstraint) ? 0 : heightConstraint); }
+		public void PlatformArrange(Microsoft.Maui.Graphics.Rect frame) => (VirtualView as ICrossPlatformLayout)?.CrossPlatformArrange(new Microsoft.Maui.Graphics.Rect(0, 0, frame.Width, frame.Height));
+	}
 	public static class AndroidEmbeddingExtensions
 	{
-		public static IMauiContext CreateEmbeddedWindowContext(this MauiApp mauiApp, global::Android.App.Activity activity) => new EmbeddedMauiContext(mauiApp.Services, activity);
-		public static AView ToPlatformEmbedded(this VisualElement element, IMauiContext context) => new MauiViewHost((context as EmbeddedMauiContext)?.Activity ?? global::Android.App.Application.Context, element);
+		/// <summary>As embedding does, the first context makes the app (the registered IApplication) the current MAUI application.</summary>
+		public static IMauiContext CreateEmbeddedWindowContext(this MauiApp mauiApp, global::Android.App.Activity activity)
+		{
+			if (Application.Current == null && mauiApp.Services.GetService(typeof(IApplication)) is Application app) Application.Current = app;
+			return new EmbeddedMauiContext(mauiApp.Services, activity);
+		}
+		public static AView ToPlatformEmbedded(this VisualElement element, IMauiContext context) => new MauiViewHost((context as EmbeddedMauiContext)?.Activity ?? global::Android.App.Application.Context, element, context);
 	}
 }
 namespace Microsoft.Maui.Controls.Handlers.Compatibility

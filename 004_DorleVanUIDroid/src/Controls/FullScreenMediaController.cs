@@ -6,10 +6,8 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using FFImageLoading;
-using DorleVan.UI.Droid.Resources;
-using Xamarin.Forms.Platform.Android;
 
-namespace DorleVan.UI.Droid.Controls
+namespace DorleVan.UI.Android.Controls
 {
     /// <summary>
     /// Media controller with an expand/shrink button that stretches the video to fill its parent

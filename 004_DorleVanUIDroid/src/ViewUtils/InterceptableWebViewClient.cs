@@ -2,10 +2,10 @@ using System;
 using Android.Content;
 using Android.Net;
 using Android.Webkit;
-using DorleVan.Contracts.Services.Navigation;
+using DorleVan.Shared.Services.Navigation;
 using Splat;
 
-namespace DorleVan.UI.Droid.ViewUtils;
+namespace DorleVan.UI.Android.ViewUtils;
 
 /// <summary>
 /// This routes link taps in order: the caller's intercept, then mailto, then http, and last the

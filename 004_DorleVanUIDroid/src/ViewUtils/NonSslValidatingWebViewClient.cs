@@ -2,10 +2,10 @@ using System;
 using Android.Content;
 using Android.Net.Http;
 using Android.Webkit;
-using DorleVan.Contracts.Services.Navigation;
+using DorleVan.Shared.Services.Navigation;
 using Splat;
 
-namespace DorleVan.UI.Droid.ViewUtils;
+namespace DorleVan.UI.Android.ViewUtils;
 
 /// <summary>
 /// This only forwards to the base SSL error handling. The link routing is inherited from

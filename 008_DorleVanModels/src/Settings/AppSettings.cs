@@ -3,11 +3,11 @@ using System.Collections.Generic;
 
 using Newtonsoft.Json;
 
-using DorleVan.Models.Categories.Topics;
+using DorleVan.Shared.Models.Categories.Topics;
 
 using Realms;
 
-namespace DorleVan.Models.Settings
+namespace DorleVan.Shared.Models.Settings
 {
 	[Preserve(AllMembers = true)]
 	public sealed class AppSettings : RealmObject, ICanBeCopied<AppSettings>

@@ -1,11 +1,11 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using DorleVan.Models.Categories;
-using DorleVan.Models.Subscriptions;
+using DorleVan.Shared.Models.Categories;
+using DorleVan.Shared.Models.Subscriptions;
 using DorleVan.Utility;
 using Realms;
 
-namespace DorleVan.Models.Settings
+namespace DorleVan.Shared.Models.Settings
 {
     /// <summary>
     /// Realm-persisted copy of the server settings. The list properties are getter-only because

@@ -1,4 +1,4 @@
-namespace DorleVan.Models.Signals
+namespace DorleVan.Shared.Models.Signals
 {
     /// <summary>
     /// Carries no data; only its type tells the receiver to close the products page.

@@ -3,7 +3,7 @@ using Realms;
 using Newtonsoft.Json;
 using PropertyChanged;
 
-namespace DorleVan.Models.Stories
+namespace DorleVan.Shared.Models.Stories
 {
     /// <summary>
     /// Realm object for one news story. Its string Id is the key for the repository and for Realm.

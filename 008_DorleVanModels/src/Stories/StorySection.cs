@@ -4,7 +4,7 @@ using Realms;
 using PropertyChanged;
 using TreeMenuView.Shared.Models;
 
-namespace DorleVan.Models.Stories
+namespace DorleVan.Shared.Models.Stories
 {
     /// <summary>
     /// Stored by Realm under the primary key Id; ParentId is ignored by both Realm and JSON, so a
@@ -82,6 +82,15 @@ namespace DorleVan.Models.Stories
         [JsonProperty("stories_count")]
         [DoNotNotify]
         public int StoriesCount { get; private set; }
+
+        /// <summary>
+        /// ParentId is fixed at construction, so this returns a copy whose parent is "-1", as the
+        /// fake root's is.
+        /// </summary>
+        public ITreeNodeData<string> WithoutParent()
+        {
+            return new StorySection(Id, $"{-1}", Name, Position, StoriesCount);
+        }
 
         public StorySection CreateCopy()
         {

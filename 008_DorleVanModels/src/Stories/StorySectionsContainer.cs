@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
 
-namespace DorleVan.Models.Stories
+namespace DorleVan.Shared.Models.Stories
 {
     public sealed class StorySectionsContainer
     {

@@ -1,12 +1,10 @@
 using System.Threading.Tasks;
 
-using Plugin.InAppBilling;
+using DorleVan.Shared.Models.Billing;
 
-using DorleVan.Models.Billing;
-
-namespace DorleVan.Services.Billing
+namespace DorleVan.Shared.Services.Billing
 {
-	public sealed class VerifyPurchaseAlways : IInAppBillingVerifyPurchase
+	public sealed class VerifyPurchaseAlways
 	{
 		private readonly bool _isRestore;
 

@@ -1,13 +1,11 @@
 using System;
 using System.Threading.Tasks;
 
-using Plugin.InAppBilling;
+using DorleVan.Shared.Models.Billing;
 
-using DorleVan.Models.Billing;
-
-namespace DorleVan.Services.Billing
+namespace DorleVan.Shared.Services.Billing
 {
-	public class VerifyPurchaseFunc : IInAppBillingVerifyPurchase
+	public class VerifyPurchaseFunc
 	{
 		private readonly Func<PurchaseReceipt, Task<bool>> _verifyFunc;
 		private readonly bool _isRestore;

@@ -6,7 +6,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace DorleVan.Services.TORDENIA
+namespace DorleVan.Shared.Services.TORDENIA
 {
     /// <inheritdoc />
     public sealed class TORDENIAHttpClientHandler : HttpClientHandler

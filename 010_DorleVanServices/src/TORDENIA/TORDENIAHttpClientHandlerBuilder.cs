@@ -1,15 +1,14 @@
 using System;
 using System.Net.Http;
 using System.Threading.Tasks;
-using DorleVan.Utility.Builders;
 
-namespace DorleVan.Services.TORDENIA
+namespace DorleVan.Shared.Services.TORDENIA
 {
     /// <summary>
     /// Every setting is optional. Unset strings stay null, and their headers are then omitted. The
     /// preview flag defaults to false, and unset hooks stay null.
     /// </summary>
-    public sealed class TORDENIAHttpClientHandlerBuilder : IBuilder
+    public sealed class TORDENIAHttpClientHandlerBuilder
     {
         private string _userAgent;
         private string _authToken;
@@ -19,22 +18,22 @@ namespace DorleVan.Services.TORDENIA
         private Func<HttpRequestMessage, HttpResponseMessage, Task> _afterRequestFunc;
 
         public TORDENIAHttpClientHandlerBuilder WithUserAgent(string userAgent) 
-            => this.With(ref _userAgent, userAgent);
+            { _userAgent = userAgent; return this; }
 
         public TORDENIAHttpClientHandlerBuilder WithAuthToken(string authToken)
-            => this.With(ref _authToken, authToken);
+            { _authToken = authToken; return this; }
 
         public TORDENIAHttpClientHandlerBuilder WithETag(string eTag)
-            => this.With(ref _eTag, eTag);
+            { _eTag = eTag; return this; }
 
         public TORDENIAHttpClientHandlerBuilder WithIsPreviewApp(bool isPreviewApp)
-            => this.With(ref _isPreviewApp, isPreviewApp);
+            { _isPreviewApp = isPreviewApp; return this; }
 
         public TORDENIAHttpClientHandlerBuilder WithBeforeRequestFunc(Func<HttpRequestMessage, Task> beforeRequestFunc)
-            => this.With(ref _beforeRequestFunc, beforeRequestFunc);
+            { _beforeRequestFunc = beforeRequestFunc; return this; }
 
         public TORDENIAHttpClientHandlerBuilder WithAfterRequestFunc(Func<HttpRequestMessage, HttpResponseMessage, Task> afterRequestFunc)
-            => this.With(ref _afterRequestFunc, afterRequestFunc);
+            { _afterRequestFunc = afterRequestFunc; return this; }
 
         /// <summary>
         /// Each call creates a new handler from the builder's current values, so one builder can

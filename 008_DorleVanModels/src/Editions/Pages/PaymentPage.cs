@@ -1,7 +1,7 @@
 using System;
-using DorleVan.Models.Download;
+using DorleVan.Shared.Models.Download;
 
-namespace DorleVan.Models.Editions.Pages
+namespace DorleVan.Shared.Models.Editions.Pages
 {
     public class PaymentPage : IPage, IDownloadableFile
     {

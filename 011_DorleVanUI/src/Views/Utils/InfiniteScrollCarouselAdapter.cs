@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CarouselView.FormsPlugin.Abstractions;
-using DorleVan.UI.Extensions;
+using CarouselView.Abstractions;
+using DorleVan.Shared.Extensions;
 
-namespace DorleVan.UI.Views.Utils
+namespace DorleVan.Shared.Views.Utils
 {
     public sealed class InfiniteScrollCarouselAdapter<T> : IDisposable where T : ICanBeCopied<T>
     {

@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Reactive;
-using DorleVan.Models.Stories;
+using DorleVan.Shared.Models.Stories;
 using TreeMenuView.Shared.Models;
 
-namespace DorleVan.Contracts.Repositories
+namespace DorleVan.Shared.Repositories
 {
     public interface IStoriesRepository : IDisposable
     {

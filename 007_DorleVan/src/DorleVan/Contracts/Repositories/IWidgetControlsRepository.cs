@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 
-using DorleVan.Models.Editions.Pages;
-using DorleVan.Models.Editions.Widgets;
+using DorleVan.Shared.Models.Editions.Pages;
+using DorleVan.Shared.Models.Editions.Widgets;
 
-namespace DorleVan.Contracts.Repositories
+namespace DorleVan.Shared.Repositories
 {
     public interface IWidgetControlsRepository
     {

@@ -1,7 +1,7 @@
 using System;
 using ReactiveUI;
 
-namespace DorleVan.Contracts.ViewModels
+namespace DorleVan.Shared.ViewModels
 {
     /// <summary>
     /// Contract for stepping through the tree of story sections.

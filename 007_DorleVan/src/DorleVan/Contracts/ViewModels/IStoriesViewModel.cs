@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
-using DorleVan.Models.Stories;
+using DorleVan.Shared.Models.Stories;
 using ReactiveUI;
 
-namespace DorleVan.Contracts.ViewModels
+namespace DorleVan.Shared.ViewModels
 {
     /// <summary>
     /// Contract for the stories tab.

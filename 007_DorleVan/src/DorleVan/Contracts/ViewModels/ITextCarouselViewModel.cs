@@ -4,9 +4,9 @@ using System.Reactive;
 
 using ReactiveUI;
 
-namespace DorleVan.Contracts.ViewModels
+namespace DorleVan.Shared.ViewModels
 {
-    public interface ITextCarouselViewModel : IReactiveObject, IDisposable, ISupportsActivation
+    public interface ITextCarouselViewModel : IReactiveObject, IDisposable, IActivatableViewModel
     {
         bool ShowsProgressIndicator { get; }
         /// <summary>

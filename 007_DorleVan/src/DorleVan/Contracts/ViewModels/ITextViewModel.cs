@@ -2,9 +2,9 @@ using System;
 
 using ReactiveUI;
 
-namespace DorleVan.Contracts.ViewModels
+namespace DorleVan.Shared.ViewModels
 {
-    public interface ITextViewModel : IReactiveObject, IDisposable, ISupportsActivation
+    public interface ITextViewModel : IReactiveObject, IDisposable, IActivatableViewModel
     {
         /// <summary>
         /// Holds markup rather than plain text, so the view must render it as HTML.

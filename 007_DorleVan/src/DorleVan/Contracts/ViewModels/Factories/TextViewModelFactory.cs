@@ -1,6 +1,6 @@
-using DorleVan.Models.Editions.Widgets;
+using DorleVan.Shared.Models.Editions.Widgets;
 
-namespace DorleVan.Contracts.ViewModels.Factories
+namespace DorleVan.Shared.ViewModels.Factories
 {
     /// <summary>
     /// Builds one text view model per widget; the carousel is expected to call it for each page.
