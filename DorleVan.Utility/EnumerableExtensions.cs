@@ -91,7 +91,8 @@ namespace System
             list.TryRemoveLast(x => EqualityComparer<T>.Default.Equals(x, item), out removed);
 
         /// <summary>
-        /// The index of the first matching item, or -1.
+        /// The index of the first matching item, or the count when none matches (the place to
+        /// insert before the first match, as KioskFilesViewModel does).
         /// </summary>
         public static int FirstIndexOf<T>(this IEnumerable<T> source, Func<T, bool> predicate)
         {
@@ -106,7 +107,7 @@ namespace System
                 index++;
             }
 
-            return -1;
+            return index;
         }
 
         public static T[] ToSingleArray<T>(this T item) => new[] { item };

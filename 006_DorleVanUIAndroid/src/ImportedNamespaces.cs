@@ -3,7 +3,6 @@
 namespace DorleVan.Shared.Api { }
 namespace DorleVan.Shared.Constants { }
 namespace DorleVan.Shared.Services.Network { }
-namespace DorleVan.Shared.Services.ReactiveUI { }
 namespace DorleVan.Shared.Services.ReactiveUI.Extensions { }
 namespace DorleVan.Shared.Utility { }
 namespace DorleVan.Shared.Utils.Extensions { }
@@ -17,7 +16,5 @@ namespace DorleVan.UI.Android.Protocols { }
 namespace DorleVan.UI.Android.Utils { }
 namespace DorleVan.UI.Extensions { }
 namespace DorleVan.UI.Services { }
-namespace Android.Annotation { }
-namespace Android.Renderscripts { }
 namespace FFImageLoading.Extensions { }
 namespace DorleVan.Shared.Extensions.Device { }
