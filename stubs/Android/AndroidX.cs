@@ -38,7 +38,7 @@ namespace AndroidX.Fragment.App
 		internal FragmentManager(FragmentActivity activity) { Activity = activity; }
 		internal FragmentActivity Activity { get; }
 		public IList<Fragment> Fragments { get { lock (_fragments) return _fragments.ToList(); } }
-		internal void Each(Action<Fragment> call) { foreach (var f in Fragments) call(f); }
+		internal void Each(Action<Fragment> call) { foreach (var f in Fragments) if (!f.Disposed) call(f); }
 		internal View Add(Fragment fragment, ViewGroup container)
 		{
 			lock (_fragments) if (_fragments.Contains(fragment)) return fragment.View; else _fragments.Add(fragment);
@@ -52,7 +52,8 @@ namespace AndroidX.Fragment.App
 		internal void Remove(Fragment fragment)
 		{
 			lock (_fragments) if (!_fragments.Remove(fragment)) return;
-			fragment.OnPause(); fragment.OnStop(); fragment.OnDestroyView(); fragment.OnDestroy(); fragment.IsAdded = false;
+			if (!fragment.Disposed) { fragment.OnPause(); fragment.OnStop(); fragment.OnDestroyView(); fragment.OnDestroy(); }
+			fragment.IsAdded = false;
 			if (fragment.View?.Parent is ViewGroup p) p.RemoveView(fragment.View);
 		}
 	}
@@ -101,7 +102,8 @@ namespace AndroidX.Fragment.App
 			if (view != null && view.Parent == null) container.AddView(view);
 			return f;
 		}
-		public override void DestroyItem(ViewGroup container, int position, Java.Lang.Object @object) { if (@object is Fragment f && f.View?.Parent == container) container.RemoveView(f.View); }
+		/// <summary>The page's fragment leaves the pager (Android detaches it; here it is removed and not made again).</summary>
+		public override void DestroyItem(ViewGroup container, int position, Java.Lang.Object @object) { if (@object is not Fragment f) return; foreach (var k in _made.Where(p => p.Value == f).Select(p => p.Key).ToList()) _made.Remove(k); _fm.Remove(f); }
 	}
 	public abstract class FragmentStatePagerAdapter : ViewPager.Widget.PagerAdapter
 	{

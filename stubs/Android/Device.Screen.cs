@@ -103,12 +103,13 @@ namespace DeviceStandIn
 		/// <summary>An embedded MAUI view: its labels, buttons and entries.</summary>
 		static void WalkMaui(MauiControls.Element element, int depth, List<Line> lines)
 		{
-			if (Environment.GetEnvironmentVariable("DUMP") != null) Console.Error.WriteLine($"DUMP {depth} {element.GetType().Name} vis={(element as MauiControls.VisualElement)?.IsVisible} h={(element as MauiControls.VisualElement)?.Height} items={element.GetType().GetProperty("ItemsSource")?.GetValue(element)}");
 			if (element is MauiControls.VisualElement { IsVisible: false }) return;
 			var text = element switch { MauiControls.Label l => l.Text ?? l.FormattedText?.ToString(), MauiControls.Button b => b.Text, MauiControls.Entry e => $"[{e.Text}]", _ => null };
+			if (string.IsNullOrEmpty(text) && element is MauiControls.BindableObject o) text = MauiControls.SemanticProperties.GetDescription(o) ?? MauiControls.AutomationProperties.GetName(o);
 			var taps = element is MauiControls.Button || (element as MauiControls.View)?.GestureRecognizers.OfType<MauiControls.TapGestureRecognizer>().Any() == true;
-			if (!string.IsNullOrEmpty(text) || taps) lines.Add(new(element.AutomationId ?? "", $"{element.GetType().Name} {text}".TrimEnd(), depth, element));
-			foreach (var child in ((Microsoft.Maui.IVisualTreeElement)element).GetVisualChildren().OfType<MauiControls.Element>()) WalkMaui(child, depth + 1, lines);
+			var shown = !string.IsNullOrEmpty(text) || taps;
+			if (shown) lines.Add(new(element.AutomationId ?? "", $"{element.GetType().Name} {text}".TrimEnd(), depth++, element));
+			foreach (var child in ((Microsoft.Maui.IVisualTreeElement)element).GetVisualChildren().OfType<MauiControls.Element>()) WalkMaui(child, depth, lines);
 			if (element.GetType().GetProperty("ItemsSource")?.GetValue(element) is System.Collections.IEnumerable items && element.GetType().GetProperty("ItemTemplate")?.GetValue(element) is MauiControls.DataTemplate template)
 			{
 				var made = _items.GetOrCreateValue(element);
@@ -121,7 +122,7 @@ namespace DeviceStandIn
 						if (view != null) view.BindingContext = item;
 						if (view is MauiControls.VisualElement ve) { EmbeddedHandler.Attach(ve, (element as MauiControls.VisualElement)?.Handler?.MauiContext); foreach (var d in ve.GetVisualTreeDescendants().OfType<MauiControls.VisualElement>()) EmbeddedHandler.Attach(d, ve.Handler?.MauiContext); }
 					}
-					if (view != null) WalkMaui(view, depth + 1, lines);
+					if (view != null) WalkMaui(view, depth, lines);
 				}
 			}
 		}
@@ -167,8 +168,14 @@ namespace DeviceStandIn
 				case Action action: action(); break;
 				case "home": activity?.OnOptionsItemSelected(new MenuItem(activity, 0, Android.Resource.Id.Home, 0)); break;
 				case IMenuItem item: if (item.ActionView is { } av) av.PerformClick(); else activity?.OnOptionsItemSelected(item); break;
-				case MauiControls.Button button: ((Microsoft.Maui.IButton)button).Clicked(); break;
-				case MauiControls.View mv: foreach (var g in mv.GestureRecognizers.OfType<MauiControls.TapGestureRecognizer>()) g.Command?.Execute(g.CommandParameter); break;
+				case MauiControls.Element element:
+					// The element, or else the first of its descendants, that takes a tap.
+					switch (new[] { element }.Concat(element.GetVisualTreeDescendants().OfType<MauiControls.Element>()).FirstOrDefault(e => e is MauiControls.Button || (e as MauiControls.View)?.GestureRecognizers.OfType<MauiControls.TapGestureRecognizer>().Any() == true))
+					{
+						case MauiControls.Button button: ((IButton)button).Clicked(); break;
+						case MauiControls.View mv: foreach (var g in mv.GestureRecognizers.OfType<MauiControls.TapGestureRecognizer>()) g.Command?.Execute(g.CommandParameter); break;
+					}
+					break;
 				case View view:
 					for (var v = view; v != null; v = v.Parent as View) if (v.Enabled && v.PerformClick()) return;
 					view.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, 0, 0, 0));
@@ -178,7 +185,7 @@ namespace DeviceStandIn
 		}
 
 		/// <summary>Runs the main loop with the screen and input until quit, the end of input or no activity is left: prints the screen when it has changed and held still for a moment, and takes the next input line once the screen holds still (or, after "wait NAME", once NAME shows).</summary>
-		public static void Run(TextReader input, TextWriter output)
+		public static void Run(TextReader input, TextWriter output, bool echo = true)
 		{
 			var commands = new BlockingCollection<string>();
 			new Thread(() => { string l; while ((l = input.ReadLine()) != null) commands.Add(l); commands.CompleteAdding(); }) { IsBackground = true }.Start();
@@ -199,7 +206,7 @@ namespace DeviceStandIn
 				}
 				if (still.ElapsedMilliseconds < 500 || screen != shown) { Thread.Sleep(20); continue; }
 				if (!commands.TryTake(out var command, 20)) { if (commands.IsCompleted) break; continue; }
-				output.WriteLine("> " + command);
+				if (echo) output.WriteLine("> " + command);
 				Seen();
 				var words = command.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
 				if (words.FirstOrDefault() is "quit" or "exit") break;

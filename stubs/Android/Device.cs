@@ -28,6 +28,8 @@ namespace DeviceStandIn
 		{
 			Looper.MainLooper.RunPending();
 			Context.DataDirectory = Path.GetFullPath(dataDir);
+			// As on Android, the personal folder (where Realm keeps its default file) is the app's files folder.
+			Environment.SetEnvironmentVariable("HOME", Directory.CreateDirectory(Path.Combine(Context.DataDirectory, "files")).FullName);
 			AssetManager.Root = assetsDir ?? Path.Combine(appFolder, "Assets");
 			AppResources.Load(appFolder, resourceConstant);
 			RxApp.MainThreadScheduler = new LooperScheduler();

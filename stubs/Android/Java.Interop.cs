@@ -133,8 +133,10 @@ namespace Java.Lang
 		protected void SetHandle(IntPtr value, JniHandleOwnership transfer) { _handle = value; JNIEnv.Bind(value, this); }
 		public static T GetObject<T>(IntPtr handle, JniHandleOwnership transfer) where T : class => JNIEnv.Lookup(handle) as T;
 		public static T GetObject<T>(IntPtr jnienv, IntPtr handle, JniHandleOwnership transfer) where T : class => JNIEnv.Lookup(handle) as T;
-		public void Dispose() { Dispose(true); GC.SuppressFinalize(this); }
+		public void Dispose() { Dispose(true); Disposed = true; GC.SuppressFinalize(this); }
 		protected virtual void Dispose(bool disposing) { }
+		/// <summary>The managed peer was disposed: Android's calls to the object no longer reach it.</summary>
+		internal bool Disposed { get; private set; }
 		public static implicit operator Object(string value) => value == null ? null : new String(value);
 		public static implicit operator Object(int value) => new Integer(value);
 		public static implicit operator Object(long value) => new Long(value);

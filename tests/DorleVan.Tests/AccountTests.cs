@@ -1,0 +1,62 @@
+using System.Reactive.Linq;
+using DorleVan.Shared.Repositories;
+using DorleVan.Shared.ViewModels;
+using ReactiveUI;
+
+namespace DorleVan.Tests;
+
+[Collection("App")]
+public class AccountTests(AppFixture app)
+{
+    static SignInViewModel SignIn(string email, string password)
+    {
+        var signIn = new SignInViewModel("kiosk") { Email = email, Password = password, PasswordConfirm = password };
+        // Started once the branding has reached the screen.
+        AppFixture.Eventually(() => signIn.ShowsRegistrationButton);
+        return signIn;
+    }
+
+    [Fact]
+    public void A_reactive_property_and_an_observable_as_property_reach_WhenAnyValue_subscribers()
+    {
+        var signIn = new SignInViewModel("kiosk");
+        var emails = new List<string>();
+        var errors = new List<bool>();
+        signIn.WhenAnyValue(x => x.Email).Subscribe(emails.Add);
+        signIn.WhenAnyValue(x => x.ShowsEmailError).Subscribe(errors.Add);
+        AppFixture.Eventually(() => errors.LastOrDefault());
+
+        signIn.Email = "reader@example.org";
+
+        Assert.Equal(["", "reader@example.org"], emails);
+        AppFixture.Eventually(() => !errors.Last());
+    }
+
+    [Fact]
+    public void Registering_signs_the_user_in_and_a_wrong_password_is_refused_with_the_backends_message()
+    {
+        app.Synced();
+        var users = AppFixture.Get<IUsersRepository>();
+        var email = $"reader-{Guid.NewGuid():N}@example.org";
+        var register = SignIn(email, "secret");
+        register.HandleRegisterButtonTapCommand.Execute().Wait();
+        AppFixture.Eventually(() => register.ShowsRegistrationForm);
+        var finished = register.FinishViewSignals.FirstAsync().Replay();
+        finished.Connect();
+
+        register.HandleRegisterButtonTapCommand.Execute().Wait();
+
+        finished.Timeout(TimeSpan.FromSeconds(10)).Wait();
+        Assert.False(AppFixture.Wait(users.IsCurrentUserAnonymous(), _ => true));
+
+        var wrong = SignIn(email, "wrong");
+        wrong.LoginUserCommand.Execute().DefaultIfEmpty().Wait();
+        AppFixture.Eventually(() => app.Root.Dialogs.Shown.Any(x => x.Message?.Contains("E-mail address or password is wrong") == true));
+
+        var right = SignIn(email, "secret");
+        finished = right.FinishViewSignals.FirstAsync().Replay();
+        finished.Connect();
+        right.LoginUserCommand.Execute().Wait();
+        finished.Timeout(TimeSpan.FromSeconds(10)).Wait();
+    }
+}
