@@ -9,9 +9,12 @@ namespace Realms
 {
     public class RealmConfiguration
     {
-        /// <summary>A relative or missing path is taken in the personal folder, as "default.realm".</summary>
+        /// <summary>A relative or missing path is taken in the personal folder (the home folder where no such folder exists), as "default.realm".</summary>
         public RealmConfiguration(string optionalPath = null) =>
-            DatabasePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), optionalPath ?? "default.realm");
+            DatabasePath = Path.Combine(PersonalFolder, optionalPath ?? "default.realm");
+
+        static string PersonalFolder => Environment.GetFolderPath(Environment.SpecialFolder.Personal) is { Length: > 0 } personal
+            ? personal : Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
 
         public string DatabasePath { get; }
 

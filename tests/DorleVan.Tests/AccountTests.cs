@@ -19,17 +19,16 @@ public class AccountTests(AppFixture app)
     [Fact]
     public void A_reactive_property_and_an_observable_as_property_reach_WhenAnyValue_subscribers()
     {
-        var signIn = new SignInViewModel("kiosk");
-        var emails = new List<string>();
-        var errors = new List<bool>();
-        signIn.WhenAnyValue(x => x.Email).Subscribe(emails.Add);
-        signIn.WhenAnyValue(x => x.ShowsEmailError).Subscribe(errors.Add);
-        AppFixture.Eventually(() => errors.LastOrDefault());
+        var signIn = SignIn("", "");
+        var emails = new System.Collections.Concurrent.ConcurrentQueue<string>();
+        var errors = new System.Collections.Concurrent.ConcurrentQueue<bool>();
+        signIn.WhenAnyValue(x => x.Email).Subscribe(emails.Enqueue);
+        signIn.WhenAnyValue(x => x.ShowsEmailError).Subscribe(errors.Enqueue);
 
         signIn.Email = "reader@example.org";
 
         Assert.Equal(["", "reader@example.org"], emails);
-        AppFixture.Eventually(() => !errors.Last());
+        AppFixture.Eventually(() => errors.SequenceEqual([true, false]));
     }
 
     [Fact]

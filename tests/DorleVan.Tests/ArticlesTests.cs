@@ -35,6 +35,7 @@ public class ArticlesTests(AppFixture app)
         var free = new ArticleViewModel(articles.Single(x => x.Id == 501));
         var paid = new ArticleViewModel(articles.Single(x => x.Id == 504));
 
+        AppFixture.Eventually(() => free.TextZoom > 0 && paid.TextZoom > 0);
         free.LoadCommand.Execute().Wait();
         paid.LoadCommand.Execute().Wait();
 
@@ -74,7 +75,7 @@ public class KioskFilesTests(AppFixture app)
         AppFixture.Eventually(() => files.KioskFileItemViewModels?.Count == 2);
         files.KioskFileItemViewModels[0].NavigateToDetailViewCommand.Execute().Wait();
         var detail = new KioskFileDetailViewModel((Shared.Models.KioskFiles.KioskFile)app.Navigated("KioskFileDetailView")[0]);
-        AppFixture.Eventually(() => !detail.ShowsAuthorizationProgressIndicator && !detail.ShowsDownloadUnauthorizedText);
+        AppFixture.Wait(detail.DownloadKioskFileCommand.CanExecute, x => x);
 
         detail.DownloadKioskFileCommand.Execute().DefaultIfEmpty().Wait();
 
