@@ -112,6 +112,12 @@ namespace DorleVan.UI.Android
 					.ObserveOn(Schedulers.MainScheduler)
 					.SubscribeSafe(x => _progressIndicator.Visibility = x)
 					.DisposeWith(disposables);
+
+				this.WhenAnyValue(x => x.ViewModel.WidgetFilePath)
+					.WhereNotNull()
+					.ObserveOn(Schedulers.MainScheduler)
+					.SubscribeSafe(_webView.LoadHtmlFromFile)
+					.DisposeWith(disposables);
 			});
 		}
 

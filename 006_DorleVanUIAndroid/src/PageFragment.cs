@@ -172,6 +172,10 @@ namespace DorleVan.UI.Android
     protected override void OnViewModelAttached(CompositeDisposable disposables)
     {
       HotzonesContainerView.ViewModel = ViewModel.HotzonesViewModel;
+      HotzonesContainerView.SetSingleTaps(Observable.FromEventPattern<TappedEventArgs>(EntireImageView, nameof(EntireImageView.SingleTapped))).DisposeWith(disposables);
+      Observable.FromEventPattern<MatrixChangedEventArgs>(EntireImageView, nameof(EntireImageView.MatrixChanged))
+        .SubscribeSafe(x => HotzonesContainerView.ApplyMatrixChange(x.EventArgs))
+        .DisposeWith(disposables);
 
       // All bindings are set up on the binding scheduler. Every UI effect is marshalled back with
       // ObserveOn(MainScheduler), because views may only be touched from the main thread.

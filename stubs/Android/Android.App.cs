@@ -86,7 +86,7 @@ namespace Android.App
 		public virtual bool DispatchTouchEvent(MotionEvent ev) => Window.DecorView.DispatchTouchEvent(ev);
 		public void PerformCreate(Bundle savedInstanceState) { OnCreate(savedInstanceState); Application.Notify(c => c.OnActivityCreated(this, savedInstanceState)); }
 		public void PerformStart() { OnStart(); Application.Notify(c => c.OnActivityStarted(this)); }
-		public void PerformResume() { OnResume(); Application.Notify(c => c.OnActivityResumed(this)); }
+		public void PerformResume() { OnResume(); Application.Notify(c => c.OnActivityResumed(this)); Window.Attach(); }
 		public void PerformPause() { OnPause(); Application.Notify(c => c.OnActivityPaused(this)); }
 		public void PerformStop() { OnStop(); Application.Notify(c => c.OnActivityStopped(this)); }
 		public void PerformSaveInstanceState(Bundle outState) { OnSaveInstanceState(outState); Application.Notify(c => c.OnActivitySaveInstanceState(this, outState)); }
@@ -117,7 +117,7 @@ namespace Android.App
 		public void SetContentView(View view) { Window.Content.RemoveAllViews(); Window.Content.AddView(view); }
 		public virtual void SetTitle(Java.Lang.ICharSequence title) => Title = title?.ToString();
 		public void SetTitle(string title) => SetTitle(title == null ? null : new Java.Lang.String(title));
-		public virtual void Show() { IsShowing = true; lock (Showing) Showing.Add(this); }
+		public virtual void Show() { IsShowing = true; lock (Showing) Showing.Add(this); Window.Attach(); }
 		public virtual void Dismiss() { if (!IsShowing) return; IsShowing = false; lock (Showing) Showing.Remove(this); OnDetachedFromWindow(); DismissListener?.OnDismiss(this); }
 		public void Cancel() => Dismiss();
 		public virtual void OnDetachedFromWindow() { }

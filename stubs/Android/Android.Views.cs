@@ -50,7 +50,7 @@ namespace Android.Views
 		public Java.Lang.Object Tag { get; set; }
 		public IViewParent Parent { get; internal set; }
 		public ViewGroup.LayoutParams LayoutParameters { get; set; }
-		public ViewStates Visibility { get => _visibility; set { if (_visibility == value) return; _visibility = value; OnVisibilityChanged(this, value); } }
+		public ViewStates Visibility { get => _visibility; set { if (_visibility == value) return; _visibility = value; DispatchVisibilityChanged(this, value); } }
 		public virtual bool Enabled { get => _enabled; set => _enabled = value; }
 		public bool Selected { get; set; }
 		public bool Clickable { get; set; }
@@ -127,8 +127,14 @@ namespace Android.Views
 		public void SetX(float x) => TranslationX = x - Left;
 		public void SetY(float y) => TranslationY = y - Top;
 		public void GetLocationOnScreen(int[] location) { float x = 0, y = 0; for (var v = this; v != null; v = v.Parent as View) { x += v.GetX() - v.ScrollX; y += v.GetY() - v.ScrollY; } location[0] = (int)x; location[1] = (int)y; }
-		/// <summary>No layout pass: a view measures to its layout parameters' fixed size, or to the spec's size.</summary>
-		public void Measure(int widthMeasureSpec, int heightMeasureSpec) { MeasuredWidth = Size(LayoutParameters?.Width, widthMeasureSpec); MeasuredHeight = Size(LayoutParameters?.Height, heightMeasureSpec); }
+		/// <summary>No layout pass: a view measures to its layout parameters' fixed size, or to the spec's size; with no height to go by, one that wraps its content is a line (48dp) high, a group its visible children stacked.</summary>
+		public void Measure(int widthMeasureSpec, int heightMeasureSpec)
+		{
+			MeasuredWidth = Size(LayoutParameters?.Width, widthMeasureSpec);
+			MeasuredHeight = Size(LayoutParameters?.Height, heightMeasureSpec);
+			if (MeasuredHeight == 0 && LayoutParameters?.Height == ViewGroup.LayoutParams.WrapContent)
+				MeasuredHeight = this is ViewGroup g ? g.Children.Where(c => c.Visibility != ViewStates.Gone).Sum(c => { c.Measure(widthMeasureSpec, heightMeasureSpec); return c.MeasuredHeight; }) : (int)(48 * Context.Resources.DisplayMetrics.Density);
+		}
 		static int Size(int? fixedSize, int spec) => fixedSize > 0 ? fixedSize.Value : MeasureSpec.GetSize(spec);
 		public void Layout(int l, int t, int r, int b) { var changed = SetFrame(l, t, r, b); OnLayout(changed, l, t, r, b); }
 		protected virtual bool SetFrame(int l, int t, int r, int b) { var changed = l != Left || t != Top || r != Right || b != Bottom; Left = l; Top = t; Right = r; Bottom = b; return changed; }
@@ -149,7 +155,10 @@ namespace Android.Views
 		protected virtual void OnAttachedToWindow() { }
 		protected virtual void OnDetachedFromWindow() { }
 		protected virtual void OnConfigurationChanged(Configuration newConfig) { }
-		internal virtual void DispatchAttached(bool attached) { if (IsAttachedToWindow == attached) return; IsAttachedToWindow = attached; if (attached) OnAttachedToWindow(); else OnDetachedFromWindow(); }
+		/// <summary>As on Android, an attached view hears its own visibility at once.</summary>
+		internal virtual void DispatchAttached(bool attached) { if (IsAttachedToWindow == attached) return; IsAttachedToWindow = attached; if (attached) { OnAttachedToWindow(); OnVisibilityChanged(this, Visibility); } else OnDetachedFromWindow(); }
+		/// <summary>A visibility change reaches the view and every view under it.</summary>
+		internal virtual void DispatchVisibilityChanged(View changedView, ViewStates visibility) => OnVisibilityChanged(changedView, visibility);
 		internal virtual void DispatchConfigurationChanged(Configuration c) => OnConfigurationChanged(c);
 
 		public interface IOnClickListener : IJavaObject { void OnClick(View v); }
@@ -201,6 +210,7 @@ namespace Android.Views
 		internal void ClearFocusIn() { ClearFocus(); foreach (var c in Children) if (c is ViewGroup g) g.ClearFocusIn(); else c.ClearFocus(); }
 		internal override View FindViewTraversal(int id) => base.FindViewTraversal(id) ?? Children.Select(c => c.FindViewTraversal(id)).FirstOrDefault(v => v != null);
 		internal override void DispatchAttached(bool attached) { base.DispatchAttached(attached); foreach (var c in Children) c.DispatchAttached(attached); }
+		internal override void DispatchVisibilityChanged(View changedView, ViewStates visibility) { base.DispatchVisibilityChanged(changedView, visibility); foreach (var c in Children) c.DispatchVisibilityChanged(changedView, visibility); }
 		internal override void DispatchConfigurationChanged(Configuration c) { base.DispatchConfigurationChanged(c); foreach (var v in Children) v.DispatchConfigurationChanged(c); }
 
 		public class LayoutParams : Java.Lang.Object
@@ -297,7 +307,7 @@ namespace Android.Views
 		public IMenuItem SetShowAsAction(ShowAsAction actionEnum) => this;
 	}
 
-	/// <summary>A window: its decor view (attached at once) holds the content frame (id android:id/content).</summary>
+	/// <summary>A window: its decor view (attached as the window shows) holds the content frame (id android:id/content).</summary>
 	public class Window : Java.Lang.Object
 	{
 		public Window(Context context)
@@ -306,8 +316,9 @@ namespace Android.Views
 			DecorView = new Widget.FrameLayout(context);
 			Content = new Widget.FrameLayout(context) { Id = Android.Resource.Id.Content };
 			DecorView.AddView(Content);
-			DecorView.DispatchAttached(true);
 		}
+		/// <summary>As the window manager adds the window (after the activity's resume, or as a dialog shows): its views attach.</summary>
+		internal void Attach() => DecorView.DispatchAttached(true);
 		public Context Context { get; }
 		public ViewGroup DecorView { get; }
 		internal ViewGroup Content { get; }
@@ -387,8 +398,13 @@ namespace Android.Views
 namespace Android.Views.Accessibility
 {
 	public enum EventTypes { ViewClicked = 1, ViewFocused = 8, Announcement = 16384 }
-	/// <summary>Accessibility state, which the host sets.</summary>
-	public class AccessibilityManager : Java.Lang.Object { public bool IsEnabled { get; set; } public bool IsTouchExplorationEnabled { get; set; } }
+	/// <summary>Accessibility state. The screen reader (TalkBack) is a device setting that outlives the app: on while the file "talkback" is in the device's data folder (the screen's "talkback on|off" switches it).</summary>
+	public class AccessibilityManager : Java.Lang.Object
+	{
+		internal static string ScreenReaderSetting => System.IO.Path.Combine(Content.Context.DataDirectory, "talkback");
+		public bool IsEnabled { get; set; } = System.IO.File.Exists(ScreenReaderSetting);
+		public bool IsTouchExplorationEnabled { get; set; } = System.IO.File.Exists(ScreenReaderSetting);
+	}
 }
 
 namespace Android.Views.InputMethods

@@ -267,9 +267,10 @@ namespace Android.Widget
 		public bool IsShowing { get; private set; }
 		public void SetMediaPlayer(IMediaPlayerControl player) => Player = player;
 		public virtual void SetAnchorView(View view) => Anchor = view;
-		public virtual void Show() => IsShowing = true;
+		/// <summary>Shows over the anchor's window (added to its root view, as Android adds its panel window); hiding takes it away.</summary>
+		public virtual void Show() { IsShowing = true; if (Parent == null && Anchor?.RootView is ViewGroup root) root.AddView(this); }
 		public void Show(int timeout) => Show();
-		public virtual void Hide() => IsShowing = false;
+		public virtual void Hide() { IsShowing = false; (Parent as ViewGroup)?.RemoveView(this); }
 		public interface IMediaPlayerControl : IJavaObject { int AudioSessionId { get; } int BufferPercentage { get; } int CurrentPosition { get; } int Duration { get; } bool IsPlaying { get; } bool CanPause(); bool CanSeekBackward(); bool CanSeekForward(); void Pause(); void SeekTo(int pos); void Start(); }
 	}
 	/// <summary>Keeps the video it is given and whether it plays; nothing is decoded.</summary>

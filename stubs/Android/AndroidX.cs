@@ -87,9 +87,16 @@ namespace AndroidX.Fragment.App
 	public abstract class FragmentPagerAdapter : ViewPager.Widget.PagerAdapter
 	{
 		public const int BehaviorSetUserVisibleHint = 0, BehaviorResumeOnlyCurrentFragment = 1;
-		readonly FragmentManager _fm; readonly Dictionary<long, Fragment> _made = new();
+		readonly FragmentManager _fm; readonly Dictionary<long, Fragment> _made = new(); readonly int _behavior; Fragment _primary;
 		protected FragmentPagerAdapter(FragmentManager fm) { _fm = fm; }
-		protected FragmentPagerAdapter(FragmentManager fm, int behavior) : this(fm) { }
+		protected FragmentPagerAdapter(FragmentManager fm, int behavior) : this(fm) { _behavior = behavior; }
+		/// <summary>As Android's does unless only the current fragment is resumed: the shown page's fragment alone is told it is visible to the user.</summary>
+		public override void SetPrimaryItem(ViewGroup container, int position, Java.Lang.Object @object)
+		{
+			if (@object is not Fragment f || f == _primary || _behavior == BehaviorResumeOnlyCurrentFragment) return;
+			if (_primary != null) _primary.UserVisibleHint = false;
+			(_primary = f).UserVisibleHint = true;
+		}
 		protected FragmentPagerAdapter(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
 		public abstract Fragment GetItem(int position);
 		public virtual long GetItemId(int position) => position;
@@ -98,6 +105,7 @@ namespace AndroidX.Fragment.App
 		{
 			var id = GetItemId(position);
 			if (!_made.TryGetValue(id, out var f)) _made[id] = f = GetItem(position);
+			if (f != _primary && _behavior != BehaviorResumeOnlyCurrentFragment) f.UserVisibleHint = false;
 			var view = _fm.Add(f, container);
 			if (view != null && view.Parent == null) container.AddView(view);
 			return f;
@@ -129,6 +137,7 @@ namespace AndroidX.ViewPager.Widget
 		public virtual Java.Lang.ICharSequence GetPageTitleFormatted(int position) => null;
 		public virtual Java.Lang.Object InstantiateItem(ViewGroup container, int position) => null;
 		public virtual void DestroyItem(ViewGroup container, int position, Java.Lang.Object @object) { }
+		public virtual void SetPrimaryItem(ViewGroup container, int position, Java.Lang.Object @object) { }
 		public virtual void NotifyDataSetChanged() => Changed?.Invoke();
 	}
 	/// <summary>Makes the pages within OffscreenPageLimit of the current one; selecting a page raises PageSelected.</summary>
@@ -166,6 +175,7 @@ namespace AndroidX.ViewPager.Widget
 			if (_adapter == null) return;
 			foreach (var p in _pages.Where(p => Math.Abs(p.Key - _current) > _limit).ToList()) { _adapter.DestroyItem(this, p.Key, p.Value); _pages.Remove(p.Key); }
 			for (var i = Math.Max(0, _current - _limit); i < Math.Min(_adapter.Count, _current + _limit + 1); i++) if (!_pages.ContainsKey(i)) _pages[i] = _adapter.InstantiateItem(this, i);
+			if (_pages.TryGetValue(_current, out var primary)) _adapter.SetPrimaryItem(this, _current, primary);
 		}
 		public class PageSelectedEventArgs : EventArgs { public PageSelectedEventArgs(int position) { Position = position; } public int Position { get; } }
 	}
@@ -360,9 +370,16 @@ namespace AndroidX.AppCompat.Widget
 	}
 	public class SearchView : LinearLayout
 	{
-		public SearchView(Context context) : base(context) { }
-		public SearchView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+		/// <summary>As AndroidX's does, builds its views from the layout abc_search_view (the app ships it); its text field's action is search.</summary>
+		public SearchView(Context context) : base(context) { Build(context); }
+		public SearchView(Context context, IAttributeSet attrs) : base(context, attrs) { Build(context); }
 		protected SearchView(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
+		void Build(Context context)
+		{
+			if (!Resources.Names.TryGetValue("layout/abc_search_view", out var layout)) return;
+			LayoutInflater.From(context).Inflate(layout, this, true);
+			if (Resources.Names.TryGetValue("id/search_src_text", out var text) && FindViewById(text) is EditText edit) edit.ImeOptions = Android.Views.InputMethods.ImeAction.Search;
+		}
 		public int MaxWidth { get; set; } = int.MaxValue;
 	}
 	public class SwitchCompat : CompoundButton { public SwitchCompat(Context context) : base(context) { } public SwitchCompat(Context context, IAttributeSet attrs) : base(context, attrs) { } }

@@ -1,4 +1,4 @@
-// Stand-in for the Android device's side of MAUI Essentials that Maui.Essentials.cs leaves out: the display, and the share/mail/dialer/speech sheets (handed on as outside intents).
+// Stand-in for the Android device's side of MAUI Essentials that Maui.Essentials.cs leaves out: the display, the share/mail/dialer sheets (handed on as outside intents), speech (shown as text), and the screen reader (off).
 using System.Reflection;
 using Android.Content;
 using Android.Content.Res;
@@ -11,15 +11,17 @@ using System.Threading;
 
 namespace DeviceStandIn
 {
-	/// <summary>A portrait display of Resources.DisplayMetrics; shares, mails and calls go out as intents; speech is silent.</summary>
-	sealed class Essentials : IDeviceDisplay, IShare, IEmail, IPhoneDialer, ITextToSpeech
+	/// <summary>A portrait display of Resources.DisplayMetrics; shares, mails and calls go out as intents; speech is shown as text.</summary>
+	sealed class Essentials : IDeviceDisplay, IShare, IEmail, IPhoneDialer, ITextToSpeech, Microsoft.Maui.Accessibility.ISemanticScreenReader
 	{
-		/// <summary>Makes these the Essentials' current implementations (their SetCurrent is internal).</summary>
+		/// <summary>Makes these the Essentials' current implementations (their SetCurrent or SetDefault is internal).</summary>
 		internal static void Install()
 		{
 			var e = new Essentials();
-			foreach (var owner in new[] { typeof(DeviceDisplay), typeof(Share), typeof(Email), typeof(PhoneDialer), typeof(TextToSpeech) })
-				owner.GetMethod("SetCurrent", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public)?.Invoke(null, new object[] { e });
+			foreach (var owner in new[] { typeof(DeviceDisplay), typeof(Share), typeof(Email), typeof(PhoneDialer), typeof(TextToSpeech), typeof(Microsoft.Maui.Accessibility.SemanticScreenReader) })
+				(owner.GetMethod("SetCurrent", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public) ?? owner.GetMethod("SetDefault", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public))?.Invoke(null, new object[] { e });
+			// The store's review page opens outside the app, as the store app does.
+			Plugin.StoreReview.StoreReviewImplementation.ShowReviewPage = appId => Outside(new Intent(Intent.ActionView, Android.Net.Uri.Parse("market://details?id=" + (appId ?? Android.App.Application.Context.PackageName))));
 		}
 		static void Outside(Intent intent) { lock (Device.External) Device.External.Add(intent); }
 
@@ -38,6 +40,16 @@ namespace DeviceStandIn
 		public void Open(string number) => Outside(new Intent("android.intent.action.DIAL", Android.Net.Uri.Parse("tel:" + number)));
 
 		public Task<IEnumerable<Locale>> GetLocalesAsync() => Task.FromResult(Enumerable.Empty<Locale>());
-		public Task SpeakAsync(string text, SpeechOptions options = null, CancellationToken cancelToken = default) => Task.CompletedTask;
+		/// <summary>What the speech engine has said, in order (the screen shows it).</summary>
+		internal static readonly List<string> Spoken = new();
+		/// <summary>Speaking takes a moment per word; a cancel stops it.</summary>
+		public async Task SpeakAsync(string text, SpeechOptions options = null, CancellationToken cancelToken = default)
+		{
+			lock (Spoken) Spoken.Add(text);
+			await Task.Delay(150 * text.Split(' ', StringSplitOptions.RemoveEmptyEntries).Length, cancelToken);
+		}
+
+		/// <summary>No screen reader runs, so an announcement is heard by nobody.</summary>
+		public void Announce(string text) { }
 	}
 }

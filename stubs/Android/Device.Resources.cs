@@ -33,9 +33,14 @@ namespace DeviceStandIn
 					Resources.Names[$"{type}/{f.Name}"] = (int)f.GetRawConstantValue();
 			}
 			foreach (var (key, id) in Resources.Names) if (key.StartsWith("id/")) IdNames[id] = key[3..];
+			// The platform's own dimension that the app looks up by name (package "android"): the status bar, 24dp.
+			Resources.Values[Resources.Names["dimen/status_bar_height"] = 0x01050000] = 24 * Resources.System.DisplayMetrics.Density;
 			foreach (var file in Directory.GetFiles(Path.Combine(_folder, "values"), "*.xml"))
 				foreach (var e in XDocument.Load(file).Root.Elements())
 					if (Id(e.Name.LocalName, (string)e.Attribute("name")) is int id && !e.HasElements) Resources.Values[id] = Value(e.Name.LocalName, e.Value.Trim());
+			// A file resource's value is its path in the package, as Android answers GetString for it ("res/drawable/x.xml").
+			foreach (var file in Directory.GetDirectories(_folder).Where(d => Path.GetFileName(d) != "values").SelectMany(Directory.GetFiles))
+				if (Id(Path.GetFileName(Path.GetDirectoryName(file)), Path.GetFileNameWithoutExtension(file)) is int id) Resources.Values.TryAdd(id, $"res/{Path.GetFileName(Path.GetDirectoryName(file))}/{Path.GetFileName(file)}");
 			var manifest = XDocument.Load(Path.Combine(appFolder, "AndroidManifest.xml")).Root;
 			Android.App.Application.SetPackageName((string)manifest.Attribute("package"));
 			var code = int.Parse((string)manifest.Attribute(AndroidNs + "versionCode") ?? "1", CultureInfo.InvariantCulture);
@@ -76,7 +81,10 @@ namespace DeviceStandIn
 			try { view = (View)(type.GetConstructor(new[] { typeof(Context), typeof(IAttributeSet) }) is { } c ? c.Invoke(new object[] { context, attrs }) : Activator.CreateInstance(type, context)); }
 			catch (TargetInvocationException x) { throw new InvalidOperationException($"Inflating <{e.Name.LocalName}>: {x.InnerException?.Message}", x.InnerException); }
 			if (Reference((string)e.Attribute(AndroidNs + "id")) is int id) view.Id = id;
+			// As Android does for android:onClick, a tap calls the context's public method of that name with the view.
+			if ((string)e.Attribute(AndroidNs + "onClick") is string handler) { view.Clickable = true; view.Click += (_, _) => context.GetType().GetMethod(handler, new[] { typeof(View) }).Invoke(context, new object[] { view }); }
 			view.LayoutParameters = LayoutParams(parent, e);
+			if (Enum.TryParse<ViewStates>((string)e.Attribute(AndroidNs + "visibility"), true, out var visibility)) view.Visibility = visibility;
 			if (view is LinearLayout linear && (string)e.Attribute(AndroidNs + "orientation") == "vertical") linear.Orientation = Android.Widget.Orientation.Vertical;
 			if (view is TextView text)
 			{

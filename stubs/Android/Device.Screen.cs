@@ -1,4 +1,4 @@
-// Stand-in for the Android device's screen and touch: the front activity's visible views as text lines, and input by view id or text (tap, hold, type, submit, back).
+// Stand-in for the Android device's screen and touch: the front activity's visible views as text lines, and input by view id or text (tap, hold, type, submit, pull, swipe, link, back).
 using System.Collections.Concurrent;
 using Stopwatch = System.Diagnostics.Stopwatch;
 using System.IO;
@@ -7,6 +7,7 @@ using System.Threading;
 using Android.App;
 using Android.Graphics.Drawables;
 using Android.Views;
+using Android.Views.Accessibility;
 using Android.Views.InputMethods;
 using Android.Widget;
 using AndroidX.AppCompat.Widget;
@@ -25,7 +26,7 @@ namespace DeviceStandIn
 		/// <summary>A line of the screen: the name it is found by, what it shows, and what a tap on it does.</summary>
 		public sealed record Line(string Name, string Text, int Depth, object Target);
 
-		const string Help = "commands: tap NAME [n] | hold NAME [n] | type NAME TEXT | submit NAME | home | back | wait NAME [seconds] | screen | quit";
+		const string Help = "commands: tap NAME [n] | hold NAME [n] | type NAME TEXT (a seek bar: a number) | submit NAME | pull NAME [n] | swipe NAME left|right | link URL | talkback on|off | home | back | wait NAME [seconds] | screen | quit";
 
 		/// <summary>The lines of the front window: the top dialog if one shows, else the front activity.</summary>
 		public static List<Line> Lines()
@@ -47,14 +48,15 @@ namespace DeviceStandIn
 			s.AppendLine(" ====");
 			foreach (var l in Lines()) s.Append(' ', l.Depth * 2).Append(l.Name == "" ? "-" : l.Name).Append("  ").AppendLine(l.Text);
 			lock (Toast.Shown) foreach (var t in Toast.Shown.Skip(_seen[0])) s.Append("toast: ").AppendLine(t);
-			lock (Device.External) foreach (var i in Device.External.Skip(_seen[1])) s.Append("opened outside the app: ").Append(i.Action).Append(' ').AppendLine(i.Data?.ToString());
+			lock (Essentials.Spoken) foreach (var t in Essentials.Spoken.Skip(_seen[3])) s.Append("spoken: ").AppendLine(t);
+			lock (Device.External) foreach (var i in Device.External.Skip(_seen[1])) s.Append("opened outside the app: ").Append(i.Action).Append(' ').AppendLine(i.Data?.ToString() ?? i.GetStringExtra(Android.Content.Intent.ExtraText));
 			lock (Device.Errors) foreach (var e in Device.Errors.Skip(_seen[2])) { var inner = e; while (inner.InnerException != null && inner is System.Reflection.TargetInvocationException or AggregateException) inner = inner.InnerException; s.Append("error: ").AppendLine(inner.GetType().Name + ": " + inner.Message); }
 			return s.ToString();
 		}
 
-		/// <summary>How many toasts, outside intents and errors the user has seen (they show until the next input).</summary>
-		static readonly int[] _seen = new int[3];
-		static void Seen() { lock (Toast.Shown) _seen[0] = Toast.Shown.Count; lock (Device.External) _seen[1] = Device.External.Count; lock (Device.Errors) _seen[2] = Device.Errors.Count; }
+		/// <summary>How many toasts, outside intents, errors and spoken texts the user has seen (they show until the next input).</summary>
+		static readonly int[] _seen = new int[4];
+		static void Seen() { lock (Toast.Shown) _seen[0] = Toast.Shown.Count; lock (Device.External) _seen[1] = Device.External.Count; lock (Device.Errors) _seen[2] = Device.Errors.Count; lock (Essentials.Spoken) _seen[3] = Essentials.Spoken.Count; }
 
 		static void Walk(View v, int depth, List<Line> lines)
 		{
@@ -75,7 +77,7 @@ namespace DeviceStandIn
 			{
 				if (toolbar.NavigationIcon != null) lines.Add(new("home", $"navigation {toolbar.NavigationContentDescription}".TrimEnd(), d, "home"));
 				for (var i = 0; toolbar.Menu != null && i < toolbar.Menu.Size(); i++)
-					if (toolbar.Menu.GetItem(i) is { IsVisible: true } item && item.ActionView?.Visibility is null or ViewStates.Visible) lines.Add(new(Name(item.ItemId), "menu " + Describe(item), d, item));
+					if (toolbar.Menu.GetItem(i) is { IsVisible: true } item && item.ActionView?.Visibility is null or ViewStates.Visible) { lines.Add(new(Name(item.ItemId), "menu " + Describe(item), d, item)); if (item.ActionView is ViewGroup actionView) foreach (var c in actionView.Children) Walk(c, d + 1, lines); }
 			}
 			if (v is MauiViewHost host) { WalkMaui(host.Element, d, lines); return; }
 			if (v is not ViewGroup group) return;
@@ -93,27 +95,40 @@ namespace DeviceStandIn
 			else if (v is TextView text && text.Text != "") parts.Add($"\"{text.Text}\"");
 			if (v is CompoundButton check) parts.Add(check.Checked ? "[on]" : "[off]");
 			if (v is ImageView image && image.Drawable != null) parts.Add(image.Drawable is BitmapDrawable { Bitmap: { } b } ? $"[image {b.Width}x{b.Height}]" : "[image]");
-			if (v is ProgressBar { Indeterminate: false } bar and not SeekBar) parts.Add($"[{bar.Progress}/{bar.Max}]");
+			if (v is ProgressBar { Indeterminate: false } bar) parts.Add($"[{bar.Progress}/{bar.Max}]");
+			if (v is MediaController { Player: { } player }) parts.Add(player.IsPlaying ? "[playing]" : "[paused]");
+			if (v is VideoView { VideoUri: { } video } videoView) parts.Add($"[{(videoView.IsPlaying ? "playing" : "paused")} {video}]");
+			if (v is ViewPager { Adapter: { } pages } pager) parts.Add($"[page {pager.CurrentItem + 1}/{pages.Count}]");
+			// A web view shows its HTML as text: what LoadData gave it, or a local file:// page it loaded.
+			if (v is Android.Webkit.WebView web && (web.Data ?? (web.Url is { } u && u.StartsWith("file://") && File.Exists(u[7..]) ? File.ReadAllText(u[7..]) : web.Url)) is { } page) parts.Add("[" + (page == web.Url ? page : string.Join(" ", System.Text.RegularExpressions.Regex.Replace(page, "<(style|script).*?</\\1>|<[^>]*>", " ", System.Text.RegularExpressions.RegexOptions.Singleline).Split((char[])null, StringSplitOptions.RemoveEmptyEntries))) + "]");
+			if (v.GetType().GetProperty("Icon")?.GetValue(v) is string { Length: > 0 } icon) parts.Add($"[icon {icon}]");
 			if (v.ContentDescription is { Length: > 0 } cd && parts.Count == 0) parts.Add($"({cd})");
 			if (v.Selected) parts.Add("*selected*");
 			if (!v.Enabled) parts.Add("(disabled)");
 			return string.Join(" ", parts).Trim();
 		}
 
+		/// <summary>A loaded page as text: its words, each link as its text and then "(link URL)".</summary>
+		static string PageText(string html) => System.Text.RegularExpressions.Regex.Replace(System.Text.RegularExpressions.Regex.Replace(html, "<a [^>]*href=\"([^\"]*)\"[^>]*>(.*?)</a>", "$2 (link $1)", System.Text.RegularExpressions.RegexOptions.Singleline), "(<(style|script).*?</\\2>|<[^<>]*>|\\s)+", " ", System.Text.RegularExpressions.RegexOptions.Singleline).Trim();
+
 		/// <summary>An embedded MAUI view: its labels, buttons and entries.</summary>
 		static void WalkMaui(MauiControls.Element element, int depth, List<Line> lines)
 		{
 			if (element is MauiControls.VisualElement { IsVisible: false }) return;
-			var text = element switch { MauiControls.Label l => l.Text ?? l.FormattedText?.ToString(), MauiControls.Button b => b.Text, MauiControls.Entry e => $"[{e.Text}]", _ => null };
+			var text = element switch { MauiControls.Label l => l.Text ?? l.FormattedText?.ToString(), MauiControls.Button b => b.Text, MauiControls.Entry e => $"[{e.Text}]", MauiControls.WebView { Source: MauiControls.UrlWebViewSource u } w => $"[page {u.Url}{(Microsoft.Maui.Controls.Embedding.EmbeddedHandler.Pages.TryGetValue(w, out var html) ? ": " + PageText(html) : "")}]", MauiControls.WebView { Source: MauiControls.HtmlWebViewSource h } => $"[page {System.Text.RegularExpressions.Regex.Replace(h.Html ?? "", "(<(style|script).*?</\\2>|<[^>]*>|\\s)+", " ", System.Text.RegularExpressions.RegexOptions.Singleline).Trim()}]", _ => null };
 			if (string.IsNullOrEmpty(text) && element is MauiControls.BindableObject o) text = MauiControls.SemanticProperties.GetDescription(o) ?? MauiControls.AutomationProperties.GetName(o);
+			// An icon view or button (the app's own controls) shows its icon's name.
+			if (element.GetType().GetProperty("Icon")?.GetValue(element) is string { Length: > 0 } icon) text = $"{text} [icon {icon}]".Trim();
 			var taps = element is MauiControls.Button || (element as MauiControls.View)?.GestureRecognizers.OfType<MauiControls.TapGestureRecognizer>().Any() == true;
 			var shown = !string.IsNullOrEmpty(text) || taps;
-			if (shown) lines.Add(new(element.AutomationId ?? "", $"{element.GetType().Name} {text}".TrimEnd(), depth++, element));
+			if (shown) lines.Add(new(element.AutomationId ?? element.StyleId ?? "", $"{element.GetType().Name} {text}".TrimEnd(), depth++, element));
+			// An element shown by a renderer (an Android view of the app's) shows that view's lines.
+			if (element.Handler is ViewGroup { } rendered and not MauiViewHost) foreach (var c in rendered.Children) Walk(c, depth, lines);
 			foreach (var child in ((Microsoft.Maui.IVisualTreeElement)element).GetVisualChildren().OfType<MauiControls.Element>()) WalkMaui(child, depth, lines);
 			if (element.GetType().GetProperty("ItemsSource")?.GetValue(element) is System.Collections.IEnumerable items && element.GetType().GetProperty("ItemTemplate")?.GetValue(element) is MauiControls.DataTemplate template)
 			{
 				var made = _items.GetOrCreateValue(element);
-				foreach (var item in items.Cast<object>().ToList())
+				foreach (var item in element is MauiControls.CarouselView carousel ? items.Cast<object>().Skip(carousel.Position).Take(1).ToList() : items.Cast<object>().ToList())
 				{
 					if (!made.TryGetValue(item, out var view))
 					{
@@ -129,10 +144,10 @@ namespace DeviceStandIn
 		/// <summary>The item views made for a MAUI items view, by item (the stand-in's views have no handlers that make them).</summary>
 		static readonly System.Runtime.CompilerServices.ConditionalWeakTable<MauiControls.Element, Dictionary<object, MauiControls.Element>> _items = new();
 
-		/// <summary>The nth line (from 1) whose name or text is the given one.</summary>
+		/// <summary>The nth line (from 1) whose name or text is the given one (a line without a name is also found by its type).</summary>
 		static Line Find(string name, int nth)
 		{
-			var all = Lines().Where(l => l.Name.Equals(name, StringComparison.OrdinalIgnoreCase) || l.Text.Contains($"\"{name}\"", StringComparison.OrdinalIgnoreCase) || l.Text.EndsWith(" " + name, StringComparison.OrdinalIgnoreCase)).ToList();
+			var all = Lines().Where(l => l.Name.Equals(name, StringComparison.OrdinalIgnoreCase) || l.Text.Contains($"\"{name}\"", StringComparison.OrdinalIgnoreCase) || l.Text.EndsWith(" " + name, StringComparison.OrdinalIgnoreCase) || l.Name == "" && (l.Text + " ").StartsWith(name + " ", StringComparison.OrdinalIgnoreCase)).ToList();
 			return nth >= 1 && nth <= all.Count ? all[nth - 1] : throw new ArgumentException($"no '{name}' #{nth} on the screen ({all.Count} found)");
 		}
 
@@ -145,10 +160,35 @@ namespace DeviceStandIn
 			var activity = Device.Current;
 			switch (words[0].ToLowerInvariant())
 			{
-				case "tap" when words.Length > 1: Tap(Find(words[1], Nth()).Target, activity); return null;
+				case "tap" when words.Length > 1: { var name = line.Trim()[3..].Trim(); var cut = name.LastIndexOf(' '); var nth = cut > 0 && int.TryParse(name[(cut + 1)..], out var n) ? n : 0; Tap(Find(nth > 0 ? name[..cut] : name, Math.Max(nth, 1)).Target, activity); return null; }
 				case "hold" when words.Length > 1: if (Find(words[1], Nth()).Target is View h) for (var v = h; v != null && !v.PerformLongClick(); v = v.Parent as View) { } return null;
+				case "type" when words.Length > 1 && Find(words[1], 1).Target is MauiControls.InputView input: input.Text = words.Length > 2 ? words[2] : ""; return null;
+				case "type" when words.Length > 2 && Find(words[1], 1).Target is SeekBar seekBar && int.TryParse(words[2], out var progress): seekBar.Drag(progress); return null;
 				case "type" when words.Length > 1: { if (Find(words[1], 1).Target is not TextView t) return "not a text field"; t.RequestFocus(); t.Text = words.Length > 2 ? words[2] : ""; return null; }
 				case "submit" when words.Length > 1: { if (Find(words[1], 1).Target is not TextView t) return "not a text field"; t.OnEditorAction(t.ImeOptions is ImeAction.Unspecified or ImeAction.None ? ImeAction.Done : t.ImeOptions); return null; }
+				case "pull" when words.Length > 1: for (var v = Find(words[1], Nth()).Target as View; v != null; v = v.Parent as View) if (v is AndroidX.SwipeRefreshLayout.Widget.SwipeRefreshLayout { Enabled: true } pulled) { pulled.PerformRefresh(); return null; } return "nothing to pull there";
+				case "swipe" when words.Length > 1:
+				{
+					// A swipe to the left shows the next page of the pager at or around the named view, to the right the previous one.
+					for (var v = Find(words[1], 1).Target as View; v != null; v = v.Parent as View)
+						if (v is ViewPager pager) { pager.SetCurrentItem(pager.CurrentItem + (words.Length > 2 && words[2] == "right" ? -1 : 1), true); return null; }
+					return "nothing to swipe there";
+				}
+				case "link" when words.Length > 1: // the first web view on the screen follows a link to URL, as a tap on such a link does
+					switch (Lines().Select(l => l.Target).FirstOrDefault(t => t is Android.Webkit.WebView or MauiControls.WebView))
+					{
+						case Android.Webkit.WebView web: web.LoadUrl(words[1]); return null;
+						case MauiControls.WebView web: if (!((IWebView)web).Navigating(WebNavigationEvent.NewPage, words[1])) web.Source = words[1]; return null;
+						default: return "no web view on the screen";
+					}
+				case "talkback" when words.Length > 1 && words[1] is "on" or "off":
+				{
+					// The device's screen reader setting: the running app hears of it where it asks again (a new screen, a rebuilt drawer).
+					if (words[1] == "on") File.WriteAllText(AccessibilityManager.ScreenReaderSetting, "on"); else File.Delete(AccessibilityManager.ScreenReaderSetting);
+					var manager = (AccessibilityManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.AccessibilityService);
+					manager.IsEnabled = manager.IsTouchExplorationEnabled = words[1] == "on";
+					return null;
+				}
 				case "home": Tap("home", activity); return null;
 				case "back":
 					Dialog dialog; lock (Dialog.Showing) dialog = Dialog.Showing.LastOrDefault();
@@ -169,19 +209,37 @@ namespace DeviceStandIn
 				case "home": activity?.OnOptionsItemSelected(new MenuItem(activity, 0, Android.Resource.Id.Home, 0)); break;
 				case IMenuItem item: if (item.ActionView is { } av) av.PerformClick(); else activity?.OnOptionsItemSelected(item); break;
 				case MauiControls.Element element:
-					// The element, or else the first of its descendants, that takes a tap.
-					switch (new[] { element }.Concat(element.GetVisualTreeDescendants().OfType<MauiControls.Element>()).FirstOrDefault(e => e is MauiControls.Button || (e as MauiControls.View)?.GestureRecognizers.OfType<MauiControls.TapGestureRecognizer>().Any() == true))
+					// The element, or else the first of its descendants, or else the nearest of its parents (the touch goes up to a layout's recognizer), that takes a tap.
+					IEnumerable<MauiControls.Element> Parents() { for (var p = element.Parent; p != null; p = p.Parent) yield return p; }
+					switch (new[] { element }.Concat(element.GetVisualTreeDescendants().OfType<MauiControls.Element>()).Concat(Parents()).FirstOrDefault(e => e is MauiControls.Button || (e as MauiControls.View)?.GestureRecognizers.OfType<MauiControls.TapGestureRecognizer>().Any() == true))
 					{
 						case MauiControls.Button button: ((IButton)button).Clicked(); break;
 						case MauiControls.View mv: foreach (var g in mv.GestureRecognizers.OfType<MauiControls.TapGestureRecognizer>()) g.Command?.Execute(g.CommandParameter); break;
+						// Else a view that observes touches itself, as its renderer's platform view passes it the finger's down and up.
+						case null when new[] { element }.Concat(element.GetVisualTreeDescendants().OfType<MauiControls.Element>()).FirstOrDefault(e => e.GetType().GetMethod("OnTouchEnd", Type.EmptyTypes) != null) is { } touched:
+							touched.GetType().GetMethod("OnTouchBegan", Type.EmptyTypes)?.Invoke(touched, null); touched.GetType().GetMethod("OnTouchEnd", Type.EmptyTypes).Invoke(touched, null); break;
 					}
 					break;
 				case View view:
 					for (var v = view; v != null; v = v.Parent as View) if (v.Enabled && v.PerformClick()) return;
+					if (TapThrough(view)) return;
 					view.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Down, 0, 0, 0));
 					view.DispatchTouchEvent(MotionEvent.Obtain(0, 0, MotionEventActions.Up, 0, 0, 0));
 					break;
 			}
+		}
+
+		/// <summary>A tap that no view takes falls through to the zoomable image beneath it (a page's see-through hotzones): at the view's centre, through its parents' translation and scale.</summary>
+		static bool TapThrough(View view)
+		{
+			var lp = view.LayoutParameters as ViewGroup.MarginLayoutParams;
+			float x = (lp?.LeftMargin ?? 0) + Math.Max(lp?.Width ?? 0, 0) / 2f, y = (lp?.TopMargin ?? 0) + Math.Max(lp?.Height ?? 0, 0) / 2f;
+			for (var g = view.Parent as ViewGroup; g != null; g = g.Parent as ViewGroup)
+			{
+				if (g.Children.OfType<XamarinAndroidPhotoViewer.PhotoView>().FirstOrDefault(p => p.Visibility == ViewStates.Visible) is { } photo) { photo.PerformSingleTap(x, y); return true; }
+				(x, y) = (g.TranslationX + x * g.ScaleX, g.TranslationY + y * g.ScaleY);
+			}
+			return false;
 		}
 
 		/// <summary>Runs the main loop with the screen and input until quit, the end of input or no activity is left: prints the screen when it has changed and held still for a moment, and takes the next input line once the screen holds still (or, after "wait NAME", once NAME shows).</summary>

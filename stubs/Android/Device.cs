@@ -38,8 +38,13 @@ namespace DeviceStandIn
 			Context.ActivityStarter = (context, intent, requestCode) => Looper.MainLooper.Post(() => Launch(context as Activity, intent, requestCode), 0);
 		}
 
-		/// <summary>Starts an activity as the launcher does.</summary>
-		public static void Start(Type activity) => Context.ActivityStarter(Application.Context, new Intent(Application.Context, activity) { Action = "android.intent.action.MAIN" }, -1);
+		/// <summary>Starts an activity as the launcher does; or, given a link, as a tapped link opens the app (a VIEW intent with the link as data); or, given a notification's data, as a tapped notification does (its data as extras, with a message id).</summary>
+		public static void Start(Type activity, string link = null, IDictionary<string, string> notification = null)
+		{
+			var intent = new Intent(Application.Context, activity) { Action = link == null ? "android.intent.action.MAIN" : "android.intent.action.VIEW", Data = link == null ? null : Android.Net.Uri.Parse(link) };
+			if (notification != null) { intent.PutExtra("google.message_id", Guid.NewGuid().ToString()); foreach (var (key, value) in notification) intent.PutExtra(key, value); }
+			Context.ActivityStarter(Application.Context, intent, -1);
+		}
 
 		static void Launch(Activity caller, Intent intent, int requestCode)
 		{

@@ -68,7 +68,16 @@ namespace Microsoft.Maui.Controls.Embedding
 		{
 			if (element == null || element.Handler != null) return;
 			var context = (mauiContext as EmbeddedMauiContext)?.Activity ?? global::Android.App.Application.Context;
+			// A renderer the app registered for the element's type (an Android view made with the context) is made as MAUI makes it.
+			if (platformView == null && mauiContext?.Handlers.GetHandlerType(element.GetType()) is { } type && typeof(AView).IsAssignableFrom(type) && type.GetConstructor([typeof(Context)]) is { } renderer)
+			{
+				var handler = (IViewHandler)renderer.Invoke([context]);
+				handler.SetMauiContext(mauiContext);
+				element.Handler = handler;
+				return;
+			}
 			element.Handler = new EmbeddedHandler { MauiContext = mauiContext, PlatformView = platformView ?? new FrameLayout(context) };
+			element.Handler.UpdateValue(nameof(WebView.Source));
 		}
 		public object PlatformView { get; private set; }
 		public IElement VirtualView { get; private set; }
@@ -78,8 +87,20 @@ namespace Microsoft.Maui.Controls.Embedding
 		IView IViewHandler.VirtualView => VirtualView as IView;
 		public void SetMauiContext(IMauiContext mauiContext) => MauiContext = mauiContext;
 		public void SetVirtualView(IElement view) => VirtualView = view;
-		public void UpdateValue(string property) { }
-		public void Invoke(string command, object args = null) { }
+		/// <summary>As a web view's platform view does: a new source loads (an http page is fetched with the source's headers and kept in Pages) and the page then tells that it finished, through the control's public OnPageLoadFinished (what the app's web view handler calls); scripts run nowhere and answer nothing.</summary>
+		public void UpdateValue(string property)
+		{
+			if (property != nameof(WebView.Source) || VirtualView is not WebView { Source: { } source } web) return;
+			void Finished() => web.GetType().GetMethod("OnPageLoadFinished", Type.EmptyTypes)?.Invoke(web, null);
+			if (source is not UrlWebViewSource { Url: { } url } || !url.StartsWith("http")) { Looper.MainLooper.Post(Finished, 0); return; }
+			var request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, url);
+			foreach (var (name, value) in source.GetType().GetProperty("Headers")?.GetValue(source) as IEnumerable<(string, string)> ?? []) request.Headers.TryAddWithoutValidation(name, value);
+			_http.SendAsync(request).ContinueWith(t => t.Result.Content.ReadAsStringAsync().Result).ContinueWith(t => Looper.MainLooper.Post(() => { Pages.AddOrUpdate(web, t.IsCompletedSuccessfully ? t.Result : ""); Finished(); }, 0));
+		}
+		static readonly System.Net.Http.HttpClient _http = new();
+		/// <summary>The HTML each web view has loaded from the network.</summary>
+		internal static readonly System.Runtime.CompilerServices.ConditionalWeakTable<WebView, string> Pages = new();
+		public void Invoke(string command, object args = null) { if (args is EvaluateJavaScriptAsyncRequest script) script.SetResult(null); }
 		public void DisconnectHandler() => VirtualView = null;
 		/// <summary>As a platform view does: a layout measures and arranges its children itself (nothing has a size of its own, so views fill what they are given).</summary>
 		public Microsoft.Maui.Graphics.Size GetDesiredSize(double widthConstraint, double heightConstraint) { (VirtualView as ICrossPlatformLayout)?.CrossPlatformMeasure(widthConstraint, heightConstraint); return new(double.IsInfinity(widthConstraint) ? 0 : widthConstraint, double.IsInfinity(heightConstraint) ? 0 : heightConstraint); }
@@ -127,7 +148,7 @@ namespace Microsoft.Maui.Controls.Handlers.Compatibility
 		bool IViewHandler.HasContainer { get; set; }
 		object IViewHandler.ContainerView => null;
 		IView IViewHandler.VirtualView => Element;
-		Microsoft.Maui.Graphics.Size IViewHandler.GetDesiredSize(double widthConstraint, double heightConstraint) => new(widthConstraint, heightConstraint);
+		Microsoft.Maui.Graphics.Size IViewHandler.GetDesiredSize(double widthConstraint, double heightConstraint) => new(double.IsInfinity(widthConstraint) ? 0 : widthConstraint, double.IsInfinity(heightConstraint) ? 0 : heightConstraint);
 		void IViewHandler.PlatformArrange(Microsoft.Maui.Graphics.Rect frame) => Layout((int)frame.Left, (int)frame.Top, (int)frame.Right, (int)frame.Bottom);
 	}
 }

@@ -79,6 +79,15 @@ namespace CarouselView.Abstractions {
         }
 
         /// <summary>
+        /// As the plugin's renderer does once it shows new items: tells the position shown.
+        /// </summary>
+        protected override void OnPropertyChanged(string propertyName = null) {
+            base.OnPropertyChanged(propertyName);
+            if(propertyName == nameof(ItemsSource) && ItemsSource != null)
+                PositionSelected?.Invoke(this, new PositionSelectedEventArgs { NewValue = Position });
+        }
+
+        /// <summary>
         /// Runs on the current thread's dispatcher; without one (no UI thread) there is no
         /// autoplay. A new interval stops the previous timer.
         /// </summary>

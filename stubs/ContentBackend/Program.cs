@@ -107,13 +107,14 @@ JsonObject CoverJson(JsonObject d, Account a)
     {
         ["id"] = id, ["profile_id"] = profileId, ["token"] = $"edition-{id}", ["title"] = (string)d["title"],
         ["google_product_id"] = (string)d["google_product_id"], ["language"] = (string)d["language"], ["preview"] = (string)d["info"],
-        ["single_purchase_required"] = !(bool)d["free"], ["landscape_single_page"] = false, ["content_feed_enabled"] = false,
+        ["single_purchase_required"] = !(bool)d["free"], ["landscape_single_page"] = false, ["content_feed_enabled"] = d["contents"] != null,
         ["published_at"] = (string)d["published_at"], ["category_ids"] = d["category_ids"].DeepClone(),
         ["_links"] = new JsonObject
         {
             ["cover"] = Link($"{{host}}/files/covers/{id}.jpg"), ["cover_uncut"] = Link($"{{host}}/files/covers/{id}.jpg"),
             ["self"] = Link(api + ".json"), ["database_url"] = Link(api + "/authorize"),
-            ["pdf_url"] = Owns(a, d) ? Link($"{{host}}/files/editions/{id}/edition.pdf") : null
+            ["pdf_url"] = Owns(a, d) ? Link($"{{host}}/files/editions/{id}/edition.pdf") : null,
+            ["contents_url"] = d["contents"] != null ? Link(api + "/contents.json") : null
         }
     };
 }
@@ -124,6 +125,9 @@ IResult CoversPage(HttpContext c, long? category, bool userCovers)
     if (userCovers && a == null) return Error(c, 401, "Unknown token");
     var list = InCategory(covers, "categories", category).Where(d => !userCovers || a.Editions.Contains((long)d["id"])).ToList();
     var held = list.SelectMany(d => d["category_ids"].AsArray().Select(i => (long)i)).ToHashSet();
+    // The user's categories form a tree: each held category brings its parents.
+    foreach (var id in held.ToList())
+        for (var parent = ById(categories["categories"], id)?["parent_id"]; parent != null; parent = ById(categories["categories"], (long)parent)?["parent_id"]) held.Add((long)parent);
     var cats = userCovers ? categories["categories"].Where(x => held.Contains((long)x["id"])).Select(x => WithLinks(x, "editions", "user_editions")) : [];
     return Paged(c, "editions", list.Select(d => CoverJson(d, a)), (int)coverData["per_page"], new JsonArray(cats.ToArray<JsonNode>()));
 }
@@ -133,6 +137,8 @@ string WidgetContent(JsonNode w, long editionId, long widgetId) => (string)w["ty
     "page" => (editionId * 100 + (int)w["page"]).ToString(),
     "image" => $"{{host}}/files/widgets/{widgetId}.jpg",
     "classic" => $"{{host}}/files/widgets/{widgetId}.zip",
+    "audio" => $"{{host}}/files/widgets/{widgetId}.mp3",
+    "video" or "remote_video_intern" => $"{{host}}/files/widgets/{widgetId}.mp4",
     _ => (string)w["content"]
 };
 
@@ -156,7 +162,10 @@ JsonObject EditionJson(JsonObject d, bool preview)
             {
                 ["id"] = pageId * 10 + k + 1, ["x"] = (int)r[0], ["y"] = (int)r[1], ["width"] = (int)r[2], ["height"] = (int)r[3],
                 ["description"] = (string)w["description"] ?? Strip((string)w["content"]), ["content"] = WidgetContent(w, id, pageId * 10 + k + 1),
-                ["type"] = (string)w["type"], ["controls"] = new JsonArray(),
+                ["type"] = (string)w["type"],
+                // The tap area: one control over the widget's rect, with the icon the data names (none: a see-through zone).
+                ["controls"] = new JsonArray(new JsonObject
+                    { ["id"] = pageId * 10 + k + 1, ["x"] = (int)r[0], ["y"] = (int)r[1], ["width"] = (int)r[2], ["height"] = (int)r[3], ["icon"] = (string)w["icon"] }),
                 ["data"] = new JsonObject { ["shared"] = new JsonObject { ["edition_id"] = id, ["page_id"] = pageId, ["page_number"] = i + 1 } }
             });
         }
@@ -302,6 +311,9 @@ app.MapGet("/api/profiles/{p:long}", (HttpContext c, long p) =>
     return Json(c, o);
 });
 app.MapGet("/api/translations.json", (HttpContext c) => Json(c, translations));
+// The chatbot tab's authorization: the chat page for a known user, opened with that user's token.
+app.MapGet("/api/chatbot", (HttpContext c) => accounts.Find(c.Request) is null ? Error(c, 401, "Unknown token")
+    : Json(c, new JsonObject { ["_links"] = new JsonObject { ["chat"] = Link("{host}/files/pages/chat/") }, ["metadata"] = new JsonObject { ["authorization_header"] = c.Request.Headers.Authorization.ToString() } }));
 app.MapGet("/api/promotions.json", (HttpContext c) =>
 {
     var a = accounts.Find(c.Request);
@@ -357,6 +369,50 @@ app.MapGet("/api/editions/{id:long}/authorize", (HttpContext c, long id) =>
 });
 app.MapGet("/api/editions/{id:long}/edition.json", (HttpContext c, long id) =>
     ById(covers, id) is { } d ? Json(c, EditionJson(d, c.Request.Query["grant"] != Grant("edition", id))) : Error(c, 404, "Unknown edition"));
+
+// Contents (content feed): items of an edition by its token, the feed page linking them and each item's page; the web views send the user's token.
+JsonObject ContentJson(JsonObject d, int n)
+{
+    long id = (long)d["id"], itemId = id * 10 + n + 1;
+    var item = d["contents"][n];
+    var page = $"{{host}}/api/editions/edition-{id}/contents/content-{itemId}";
+    return new JsonObject
+    {
+        ["id"] = itemId, ["profile_id"] = profileId, ["edition_id"] = id, ["edition_token"] = $"edition-{id}", ["page_id"] = id * 100 + (int)item["page"],
+        ["position"] = n + 1, ["token"] = $"content-{itemId}", ["headline"] = (string)item["headline"], ["lead"] = (string)item["lead"],
+        ["summary"] = (string)item["summary"], ["audio"] = item["audio"] != null ? $"{{host}}/files/contents/{itemId}.mp3" : null, ["image"] = null,
+        ["_links"] = new JsonObject { ["self"] = Link(page), ["content_view_url"] = Link(page) }
+    };
+}
+JsonObject WithContents(string token) => covers.FirstOrDefault(d => $"edition-{d["id"]}" == token && d["contents"] != null);
+app.MapGet("/api/editions/{id:long}/contents.json", (HttpContext c, long id) =>
+{
+    if (ById(covers, id) is not { } d || d["contents"] == null) return Error(c, 404, "Unknown contents");
+    var api = $"{{host}}/api/editions/edition-{id}";
+    return Json(c, new JsonObject
+    {
+        ["profile_id"] = profileId, ["edition_id"] = id, ["edition_token"] = $"edition-{id}",
+        ["_embedded"] = new JsonObject { ["contents"] = new JsonArray(d["contents"].AsArray().Select((_, n) => (JsonNode)ContentJson(d, n)).ToArray()) },
+        ["_links"] = new JsonObject { ["self"] = Link($"{{host}}/api/editions/{id}/contents.json"), ["feed"] = Link(api + "/feed"), ["template"] = Link(api + "/contents/%TOKEN%") }
+    });
+});
+IResult Html(HttpContext c, string body) => Results.Text(
+    $"<html><head><meta charset=\"utf-8\"></head><body>{body}</body></html>".Replace("{host}", $"{c.Request.Scheme}://{c.Request.Host}"), "text/html", Encoding.UTF8);
+app.MapGet("/api/editions/{token}/feed", (HttpContext c, string token) =>
+{
+    if (accounts.Find(c.Request) == null) return Error(c, 401, "Unknown token");
+    if (WithContents(token) is not { } d) return Results.NotFound();
+    var items = d["contents"].AsArray().Select((_, n) => ContentJson(d, n))
+        .Select(x => $"<li><a href=\"{x["_links"]["content_view_url"]["href"]}\">{x["headline"]}</a> {x["lead"]}</li>");
+    return Html(c, $"<h1>{d["title"]}</h1><ul>{string.Concat(items)}</ul>");
+});
+app.MapGet("/api/editions/{token}/contents/{item}", (HttpContext c, string token, string item) =>
+{
+    if (accounts.Find(c.Request) == null) return Error(c, 401, "Unknown token");
+    if (WithContents(token) is not { } d) return Results.NotFound();
+    var n = d["contents"].AsArray().Select((_, k) => k).FirstOrDefault(k => (string)ContentJson(d, k)["token"] == item, -1);
+    return n < 0 ? Results.NotFound() : Html(c, $"<h1>{d["contents"][n]["headline"]}</h1><p><em>{d["contents"][n]["lead"]}</em></p>{d["contents"][n]["body"]}");
+});
 
 app.MapGet("/api/articles/{id:long}.json", (HttpContext c, long id) =>
     ById(articles, id) is { } d ? Json(c, ArticleJson(d)) : Error(c, 404, "Unknown article"));
@@ -460,13 +516,17 @@ IResult FileAt(HttpContext c, string path)
             : Results.Bytes(Media.Pdf(PageW, PageH, [PageLines(d, (int)n - 1)]), pdf);
     if (Is(@"^editions/(\d+)/edition\.pdf$") && ById(covers, N(1)) is { } e)
         return Results.Bytes(Media.Pdf(PageW, PageH, e["pages"].AsArray().Select((_, i) => PageLines(e, i))), pdf);
-    if (Is(@"^widgets/(\d+)\.(jpg|zip)$") && ById(covers, N(1) / 1000) is { } we
+    if (Is(@"^widgets/(\d+)\.(jpg|zip|mp3|mp4)$") && ById(covers, N(1) / 1000) is { } we
         && we["pages"].AsArray().ElementAtOrDefault((int)(N(1) / 10 % 100) - 1)?["widgets"].AsArray().ElementAtOrDefault((int)(N(1) % 10) - 1) is { } w)
     {
         if ((string)w["type"] == "image" && m.Groups[2].Value == "jpg") return Results.Bytes(Media.Jpeg(48, 36, m.Groups[1].Value, N(1)), jpeg);
+        if ((string)w["type"] == "audio" && m.Groups[2].Value == "mp3") return Results.Bytes(Media.Mp3((int)w["seconds"]), "audio/mpeg");
+        if ((string)w["type"] is "video" or "remote_video_intern" && m.Groups[2].Value == "mp4") return Results.Bytes(Media.Mp4((string)w["description"]), "video/mp4");
         if ((string)w["type"] == "classic" && m.Groups[2].Value == "zip")
             return Results.Bytes(Media.Zip("index.html", $"<html><head><meta charset=\"utf-8\"></head><body>{w["content"]}</body></html>"), "application/zip");
     }
+    if (Is(@"^contents/(\d+)\.mp3$") && ById(covers, N(1) / 10) is { } ce && ce["contents"]?.AsArray().ElementAtOrDefault((int)(N(1) % 10) - 1)?["audio"] is { } seconds)
+        return Results.Bytes(Media.Mp3((int)seconds), "audio/mpeg");
     if (Is(@"^banners/(\d+)\.jpg$") && promotions["promotions"].AsArray().Any(x => (long)x["id"] == N(1)))
         return Results.Bytes(Media.Jpeg(80, 25, m.Groups[1].Value, N(1)), jpeg);
     if (Is(@"^topics/(\d+)\.jpg$") && categories.Values.SelectMany(x => x).Any(x => (long)x["id"] == N(1) && x["topic"] != null))
@@ -477,7 +537,8 @@ IResult FileAt(HttpContext c, string path)
             ? (string)article["body"]
             : $"<h1>{article["title"]}</h1><p>{article["preview"]}</p><p><em>The full article needs a subscription or a purchase.</em></p>", "text/html", Encoding.UTF8);
     if (Is(@"^downloads/(\d+)\.pdf$") && ById(downloads, N(1)) is { } download) return Results.Bytes(KioskPdf(download), pdf);
-    if (Is(@"^pages/(\w+)\.html$") && Path.Combine(AppContext.BaseDirectory, "Data", "html", m.Groups[1].Value + ".html") is var html && File.Exists(html))
+    // A page also answers as a folder ("pages/about/"), as the web-view tab asks for its URL with an ending slash.
+    if (Is(@"^pages/(\w+)(\.html|/)$") && Path.Combine(AppContext.BaseDirectory, "Data", "html", m.Groups[1].Value + ".html") is var html && File.Exists(html))
         return Results.Text(File.ReadAllText(html), "text/html", Encoding.UTF8);
     return Results.NotFound();
 }

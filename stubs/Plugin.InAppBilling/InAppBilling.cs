@@ -53,7 +53,7 @@ namespace Plugin.InAppBilling {
         public Func<string, ItemType, InAppBillingPurchase> CompletePurchase { get; set; }
 
         /// <summary>
-        /// The products the store knows: none, unless a test's own code adds some.
+        /// Products with a known name and price, added by a test's own code.
         /// </summary>
         public List<InAppBillingProduct> Products { get; } = new();
 
@@ -61,8 +61,14 @@ namespace Plugin.InAppBilling {
 
         public Task DisconnectAsync() => Task.CompletedTask;
 
+        /// <summary>
+        /// Every product the app asks for is on sale (as set up in the store's console); one not in
+        /// Products is named by its id, at a price the stand-in does not know.
+        /// </summary>
         public Task<IEnumerable<InAppBillingProduct>> GetProductInfoAsync(ItemType itemType, params string[] productIds) =>
-            Task.FromResult<IEnumerable<InAppBillingProduct>>(Products.Where(x => productIds.Contains(x.ProductId)).ToList());
+            Task.FromResult<IEnumerable<InAppBillingProduct>>(productIds
+                .Select(id => Products.FirstOrDefault(x => x.ProductId == id) ?? new InAppBillingProduct { ProductId = id, Name = id, LocalizedPrice = "?" })
+                .ToList());
 
         public Task<IEnumerable<InAppBillingPurchase>> GetPurchasesAsync(ItemType itemType) {
             lock(purchases)

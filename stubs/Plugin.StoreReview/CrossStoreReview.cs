@@ -1,4 +1,4 @@
-// Stand-in for Plugin.StoreReview: there is no app store here, so a review request and opening the store page show nothing and complete at once.
+// Stand-in for Plugin.StoreReview: there is no app store here, so a review request and opening the store page hand the store page to the platform (ShowReviewPage) and complete at once.
 using Plugin.StoreReview.Abstractions;
 
 namespace Plugin.StoreReview.Abstractions {
@@ -16,9 +16,19 @@ namespace Plugin.StoreReview {
     }
 
     public class StoreReviewImplementation : IStoreReview {
-        public void OpenStoreReviewPage(string appId) {
-        }
+        /// <summary>
+        /// Set by the platform: shows the store's review page of an app (null: of this app). Unset, nothing shows.
+        /// </summary>
+        public static Action<string> ShowReviewPage { get; set; }
 
-        public Task RequestReview(bool testMode) => Task.CompletedTask;
+        public void OpenStoreReviewPage(string appId) => ShowReviewPage?.Invoke(appId);
+
+        /// <summary>
+        /// The store's review flow for this app, shown as its review page.
+        /// </summary>
+        public Task RequestReview(bool testMode) {
+            ShowReviewPage?.Invoke(null);
+            return Task.CompletedTask;
+        }
     }
 }

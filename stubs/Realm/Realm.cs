@@ -110,11 +110,12 @@ namespace Realms
         internal void EndWrite(bool commit)
         {
             var changed = false;
+            var cells = new List<(RealmObjectBase Owner, string Property)>();
             try
             {
                 lock (Sync)
                 {
-                    if (commit) changed = Save();
+                    if (commit) changed = Save(cells);
                     else Rollback();
                 }
             }
@@ -125,6 +126,7 @@ namespace Realms
             }
 
             if (changed) Notify();
+            foreach (var (owner, property) in cells) owner.NotifyChanged(property);
         }
 
         public IQueryable<T> All<T>() where T : RealmObjectBase => new RealmQuery<T>(this, null);
@@ -327,7 +329,7 @@ namespace Realms
 
         /// <summary>Adds objects that were linked after their holder was added, drops links to removed objects,
         /// and writes the file when anything stored has changed.</summary>
-        private bool Save()
+        private bool Save(List<(RealmObjectBase Owner, string Property)> cells)
         {
             foreach (var row in Rows.Where(r => !r.Removed).ToList())
             foreach (var (name, value) in row.Model.Cells(row))
@@ -346,6 +348,11 @@ namespace Realms
             Compact();
             var now = Rows.ToDictionary(r => r.Oid, r => Serialize(r));
             if (now.Count == _saved.Count && now.All(x => _saved.TryGetValue(x.Key, out var s) && s == x.Value)) return false;
+            // Plain objects raise nothing when a property is set: as Realm does for managed objects, the commit tells their listeners what changed.
+            var rows = Rows.ToDictionary(r => r.Oid);
+            foreach (var (oid, json) in now)
+                if (!rows[oid].Model.RowBacked && _saved.TryGetValue(oid, out var old) && old != json && Parse(old) is var before)
+                    cells.AddRange(Parse(json).Properties().Where(p => !JToken.DeepEquals(p.Value, before[p.Name])).Select(p => (rows[oid].Owner, rows[oid].Model.PropertyName(p.Name))));
             _saved = now;
             Mutations++;
             Directory.CreateDirectory(Path.GetDirectoryName(_path)!);

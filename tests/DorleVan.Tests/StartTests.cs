@@ -15,7 +15,7 @@ public class StartTests(AppFixture app)
 
         Assert.All(results, x => Assert.Null(x.Exception));
         Assert.Equal(
-            new[] { TORDENIADataType.Translations, TORDENIADataType.Promotions,
+            new[] { TORDENIADataType.User, TORDENIADataType.ProfileSettings, TORDENIADataType.Translations, TORDENIADataType.Promotions,
              TORDENIADataType.Articles, TORDENIADataType.Covers, TORDENIADataType.UserCovers, TORDENIADataType.KioskFiles }.Order(),
             results.Select(x => x.DataType).Distinct().Order());
         Assert.Equal(100, AppFixture.Get<IAppSettingsRepository>().ProfileSettings.Id);

@@ -92,7 +92,7 @@ public partial class KioskFilesView
             VerticalOptions = LayoutOptions.Start,
             TitleColor = ColorsDictionary.FlapText,
                     BackgroundColor = ColorsDictionary.FlapBackground,
-            ContentView = FilterView.ContentView,
+            ContentView = FilterView,
             Title = ViewModel?.CurrentCategory?.Title?.ToUpper()
         };
             

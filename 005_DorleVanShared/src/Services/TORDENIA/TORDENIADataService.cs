@@ -164,9 +164,10 @@ namespace DorleVan.Shared.Services.TORDENIA
             // then profile settings, then the parallel content updates. Every result flows through
             // error display and logging and is then pushed to DataResults.
             return Observable.Defer(() => CreateOrUpdateAnonymousUser(profileId, profileUrl)
-                                         .SelectMany(_ => HandleMigration())
+                                         .SelectMany(user => HandleMigration()
                                          .SelectMany(_ => UpdateProfileSettingsDeferred(profileUrl))
-                                         .SelectMany(_ => UpdateDataDeferred())
+                                         .SelectMany(profile => UpdateDataDeferred().StartWith(profile))
+                                         .StartWith(user))
                                          .TakeUntil(result => result.Exception.IsApiException(HttpStatusCode.Unauthorized))
                                          .Do(ShowErrorToUserIfNeeded)
                                          .Do(LogResult)

@@ -1,0 +1,134 @@
+using System.Diagnostics;
+using System.Reactive.Linq;
+using System.Reflection;
+using DorleVan.Shared;
+using DorleVan.Shared.Models.Promotions;
+using DorleVan.Shared.Models.Settings;
+using DorleVan.Shared.Models.UserInteraction;
+using DorleVan.Shared.Repositories;
+using DorleVan.Shared.Services.Analytics;
+using DorleVan.Shared.Services.Navigation;
+using DorleVan.Shared.Services.StoreReview;
+using DorleVan.Shared.Services.UserInteraction;
+using DorleVan.Shared.ViewModels;
+using Newtonsoft.Json;
+using NSubstitute;
+using Plugin.StoreReview;
+using ReactiveUI;
+
+namespace DorleVan.Tests;
+
+[Collection("App")]
+public class LinksMiscJobTests(AppFixture app)
+{
+    [Fact]
+    public void Analytics_opt_in_is_asked_once_and_keeps_the_readers_consent()
+    {
+        app.Synced();
+        var settings = AppFixture.Get<IUserSettingsRepository>();
+        var appSettings = Substitute.For<IAppSettingsRepository>();
+        appSettings.BuildSettings.Returns(JsonConvert.DeserializeObject<BuildSettings>("{\"analytics_enabled\":true}"));
+        var optIn = new AnalyticsDialogService(AppFixture.Get<INavigationService>(), app.Root.Dialogs, appSettings, settings);
+        settings.SetShouldShowAnalyticsOptInDialog(true).Wait();
+        app.Root.Dialogs.Answer = x => x.Title == Translations.alert_dialog_analytics_opt_in_title ? UserInteractionResult.NeutralReply : -1;
+        try
+        {
+            optIn.HandleShowOptInDialogAsync().Wait();
+            optIn.HandleShowOptInDialogAsync().Wait();
+
+            Assert.Single(app.Root.Dialogs.Shown, x => x.Title == Translations.alert_dialog_analytics_opt_in_title);
+            Assert.True(settings.IsAnalyticsEnabled().FirstAsync().Wait());
+        }
+        finally
+        {
+            app.Root.Dialogs.Answer = _ => -1;
+            lock (app.Root.Dialogs.Shown) app.Root.Dialogs.Shown.Clear();
+            settings.SetIsAnalyticsEnabled(false).Wait();
+        }
+    }
+
+    [Fact]
+    public void A_crash_log_left_by_a_crash_is_sent_to_the_backend_at_the_next_start()
+    {
+        app.Synced();
+        var folder = Path.Combine(app.Folder, "crashlogs") + Path.DirectorySeparatorChar;
+        Directory.CreateDirectory(folder);
+        var log = Path.Combine(folder, "crashlog_1.json");
+        File.WriteAllText(log, "{\"message\":\"Boom\",\"stack_trace\":\"System.Exception: Boom\",\"platform\":\"android\"}");
+
+        CrashLogger.InitializeAsync(folder).Wait();
+
+        // The file goes only once the backend took it.
+        Assert.False(File.Exists(log));
+    }
+
+    [Fact]
+    public void Start_migrates_the_settings_of_an_older_version()
+    {
+        app.Synced();
+
+        Assert.Equal(1006, AppFixture.Get<IUserSettingsRepository>().GetMigrationVersion().Wait());
+    }
+
+    [Fact]
+    public void A_store_review_is_asked_for_once_after_the_usage_threshold_and_the_rating_banner_opens_the_store_page()
+    {
+        app.Synced();
+        var settings = AppFixture.Get<IUserSettingsRepository>();
+        settings.SetShouldAskForStoreReview(true).Wait();
+        var shown = new List<string>();
+        StoreReviewImplementation.ShowReviewPage = x => { lock (shown) shown.Add(x ?? "this app"); };
+        try
+        {
+            var main = new ViewModelActivator();
+            var review = AppFixture.Get<IStoreReviewService>().InitializeAsync(main);
+            // The main view comes back to the front until the review has been asked for.
+            AppFixture.Eventually(() => { using (main.Activate()) return review.IsCompleted; });
+
+            Assert.Equal(new[] { "this app" }, shown);
+            Assert.False(settings.ShouldAskForStoreReview().FirstAsync().Wait());
+
+            var rating = JsonConvert.DeserializeObject<PromotionItem>("{\"id\":9,\"action\":\"goto_view\",\"target\":\"rating\"}");
+            new PromotionItemViewModel(rating).HandleItemTappedCommand.Execute().Wait();
+            Assert.Equal(new[] { "this app", "org.example.kiosk" }, shown);
+        }
+        finally
+        {
+            StoreReviewImplementation.ShowReviewPage = null;
+        }
+    }
+
+    /// <summary>
+    /// The host opened as a tapped notification and a tapped shared link open it: the notification's
+    /// message shows (38) and the link opens its edition (39); then the drawer shares the app (35) and
+    /// shows the static page (46), and a phone link in the web-view tab goes to the dialer (40).
+    /// </summary>
+    [Fact]
+    public async Task Host_opened_by_a_notification_and_a_link_shows_both_then_shares_the_app_shows_a_static_page_and_dials_a_web_view_link()
+    {
+        string Metadata(string key) => typeof(LinksMiscJobTests).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(x => x.Key == key).Value;
+        var assets = Directory.CreateDirectory(Path.Combine(app.Folder, "links-assets")).FullName;
+        File.WriteAllText(Path.Combine(assets, "build_settings.json"), File.ReadAllText(Metadata("BuildSettings")).Replace("http://127.0.0.1:5071", app.BaseUrl));
+        var link = $"{app.BaseUrl}/l/?link={Uri.EscapeDataString($"{app.BaseUrl}/deeplink?profile_id=100&view=edition&edition_id=1002")}&apn=org.example.kiosk";
+        var start = new ProcessStartInfo("dotnet")
+        {
+            ArgumentList = { Metadata("AndroidHost"), "--data", Path.Combine(app.Folder, "links-data"), "--assets", assets, "--link", link, "--notification", "title=Hello&body=New+issue+out" },
+            RedirectStandardInput = true, RedirectStandardOutput = true
+        };
+
+        using var host = Process.Start(start)!;
+        var screens = host.StandardOutput.ReadToEndAsync();
+        host.StandardInput.Write("wait Hello 60\ntap OK\nwait ButtonPurchase 60\nback\nwait Editions 30\nhome\ntap sharing\nhome\ntap static_html\nwait GoBackIcon 30\nback\n" +
+                                 "tap About\nwait WebView 30\nlink tel:+4940123\nscreen\nquit\n");
+        host.StandardInput.Close();
+        if (!host.WaitForExit(120_000)) host.Kill(true);
+
+        var output = await screens;
+        string Between(string from, string to) => output[output.IndexOf(from, StringComparison.Ordinal)..output.IndexOf(to, StringComparison.Ordinal)];
+        Assert.Contains("textMessage  TextView \"New issue out\"", output[..output.IndexOf("> tap OK", StringComparison.Ordinal)]);
+        Assert.Contains("Label Harbour Weekly 2/2025", Between("> tap OK", "> back"));
+        Assert.Contains($"opened outside the app: android.intent.action.SEND Kiosk: {app.BaseUrl}/l/?link=", Between("> tap sharing", "> tap static_html"));
+        Assert.Matches("==== WebViewActivity ====\nWebView  WebViewPro \\[page .+\\]", Between("> tap static_html", "> tap About"));
+        Assert.Contains("opened outside the app: android.intent.action.DIAL tel:+4940123", output[output.IndexOf("> link tel", StringComparison.Ordinal)..]);
+    }
+}
