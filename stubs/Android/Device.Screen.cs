@@ -258,7 +258,7 @@ namespace DeviceStandIn
 				if (screen != shown && still.ElapsedMilliseconds > 300) { output.Write(screen); output.Flush(); shown = screen; }
 				if (waiting is { } w)
 				{
-					if (Lines().Any(l => l.Name.Equals(w.Name, StringComparison.OrdinalIgnoreCase) || l.Text.Contains($"\"{w.Name}\"", StringComparison.OrdinalIgnoreCase))) { if (screen != shown) { Thread.Sleep(20); continue; } waiting = null; }
+					if (Lines().Any(l => l.Name.Equals(w.Name, StringComparison.OrdinalIgnoreCase) || l.Text.Contains($"\"{w.Name}\"", StringComparison.OrdinalIgnoreCase) || l.Name == "" && l.Text.StartsWith(w.Name + " ", StringComparison.OrdinalIgnoreCase))) { if (screen != shown) { Thread.Sleep(20); continue; } waiting = null; }
 					else if (w.Since.Elapsed.TotalSeconds > w.Seconds) { output.WriteLine($"'{w.Name}' did not show in {w.Seconds} s"); waiting = null; }
 					else { Thread.Sleep(20); continue; }
 				}
