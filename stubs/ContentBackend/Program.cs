@@ -33,6 +33,11 @@ var articles = Sorted(articleData["articles"]);
 var downloads = Sorted(Load("downloads.json"));
 var categories = new[] { "categories", "article_categories", "download_categories" }
     .ToDictionary(k => k, k => profile["_embedded"][k].AsArray().Select(x => x.AsObject()).ToList());
+// The multi-kiosk products: parent profile 300 lists profile 100 and profile 200, which has its own categories and covers.
+var products = Load("products.json");
+var profiles = products["profiles"].AsArray().Select(x => x.AsObject()).Prepend(profile).ToDictionary(x => (long)x["id"]);
+foreach (var (kind, list) in categories) list.AddRange(profiles.Values.Skip(1).SelectMany(x => x["_embedded"][kind].AsArray().Select(y => y.AsObject())));
+covers.AddRange(Sorted(products["covers"]));
 var accounts = new Accounts(Path.Combine(Path.GetTempPath(), "content-backend-accounts.json"));
 var grantKey = RandomNumberGenerator.GetBytes(32);
 var jsonOptions = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
@@ -45,6 +50,8 @@ IResult Json(HttpContext c, JsonNode node, int status = 200) =>
     Results.Text(node.ToJsonString(jsonOptions).Replace("{host}", $"{c.Request.Scheme}://{c.Request.Host}"), "application/json", Encoding.UTF8, status);
 IResult Error(HttpContext c, int status, string message) => Json(c, new JsonObject { ["errors"] = new JsonArray(message) }, status);
 JsonObject ById(IEnumerable<JsonObject> items, long id) => items.FirstOrDefault(x => (long)x["id"] == id);
+// Lists and the profile they name are those of the account behind the request's token (without one, profile 100).
+long ProfileOf(HttpContext c) => accounts.Find(c.Request)?.ProfileId ?? profileId;
 
 HashSet<long> Subtree(string kind, long id)
 {
@@ -74,7 +81,8 @@ JsonObject WithLinks(JsonObject category, params string[] lists)
 IResult Paged(HttpContext c, string key, IEnumerable<JsonObject> items, int perPage, JsonArray embeddedCategories = null)
 {
     var language = c.Request.Query["language"].ToString();
-    var list = items.Where(x => language == "" || (string)x["language"] == language).ToList();
+    var asker = ProfileOf(c);
+    var list = items.Where(x => (long)x["profile_id"] == asker && (language == "" || (string)x["language"] == language)).ToList();
     int page = int.TryParse(c.Request.Query["page"], out var p) && p > 0 ? p : 1;
     int total = Math.Max(1, (list.Count + perPage - 1) / perPage);
     var query = QueryString.Create(c.Request.Query.Where(q => q.Key != "page")
@@ -83,7 +91,7 @@ IResult Paged(HttpContext c, string key, IEnumerable<JsonObject> items, int perP
     if (embeddedCategories != null) embedded["categories"] = embeddedCategories;
     return Json(c, new JsonObject
     {
-        ["profile_id"] = profileId, ["current_page"] = page, ["total_pages"] = total,
+        ["profile_id"] = asker, ["current_page"] = page, ["total_pages"] = total,
         ["_links"] = new JsonObject { ["next"] = page < total ? Link($"{{host}}{c.Request.Path}{query}") : null },
         ["_embedded"] = embedded
     });
@@ -105,7 +113,7 @@ JsonObject CoverJson(JsonObject d, Account a)
     var api = $"{{host}}/api/editions/{id}";
     return new JsonObject
     {
-        ["id"] = id, ["profile_id"] = profileId, ["token"] = $"edition-{id}", ["title"] = (string)d["title"],
+        ["id"] = id, ["profile_id"] = (long?)d["profile_id"] ?? profileId, ["token"] = $"edition-{id}", ["title"] = (string)d["title"],
         ["google_product_id"] = (string)d["google_product_id"], ["language"] = (string)d["language"], ["preview"] = (string)d["info"],
         ["single_purchase_required"] = !(bool)d["free"], ["landscape_single_page"] = false, ["content_feed_enabled"] = d["contents"] != null,
         ["published_at"] = (string)d["published_at"], ["category_ids"] = d["category_ids"].DeepClone(),
@@ -226,7 +234,7 @@ JsonObject FileJson(JsonObject d) => new()
 
 app.MapPost("/api/profiles/{p:long}/account", (HttpContext c, long p) =>
 {
-    if (p != profileId) return Error(c, 404, "Unknown profile");
+    if (!profiles.ContainsKey(p)) return Error(c, 404, "Unknown profile");
     var a = accounts.Create(p);
     return Json(c, UserJson(a, accounts.IssueToken(a)), 201);
 });
@@ -289,11 +297,11 @@ app.MapPatch("/api/account/{field}", (HttpContext c, string field, JsonObject bo
 
 app.MapGet("/api/profiles/{p:long}", (HttpContext c, long p) =>
 {
-    if (p != profileId) return Error(c, 404, "Unknown profile");
-    var o = profile.DeepClone().AsObject();
+    if (!profiles.TryGetValue(p, out var asked)) return Error(c, 404, "Unknown profile");
+    var o = asked.DeepClone().AsObject();
     var embedded = o["_embedded"].AsObject();
     foreach (var (kind, lists) in new[] { ("categories", new[] { "editions", "user_editions" }), ("article_categories", ["articles"]), ("download_categories", ["downloads"]) })
-        embedded[kind] = new JsonArray(categories[kind].Select(x => WithLinks(x, lists)).ToArray<JsonNode>());
+        embedded[kind] = new JsonArray(categories[kind].Where(x => (long)x["profile_id"] == p).Select(x => WithLinks(x, lists)).ToArray<JsonNode>());
     var links = new JsonObject();
     foreach (var (rel, path) in new[]
              {
@@ -318,7 +326,7 @@ app.MapGet("/api/promotions.json", (HttpContext c) =>
 {
     var a = accounts.Find(c.Request);
     var items = new JsonArray();
-    foreach (var pr in promotions["promotions"].AsArray())
+    foreach (var pr in promotions["promotions"].AsArray().Where(_ => ProfileOf(c) == profileId))
     {
         var cover = pr["edition"] is JsonNode e ? ById(covers, (long)e) : null;
         var banner = $"{{host}}/files/banners/{pr["id"]}.jpg";
@@ -332,7 +340,7 @@ app.MapGet("/api/promotions.json", (HttpContext c) =>
             ["open"] = cover == null ? null : CoverJson(cover, a)
         });
     }
-    var o = new JsonObject { ["profile_id"] = profileId, ["_embedded"] = new JsonObject { ["promotions"] = items } };
+    var o = new JsonObject { ["profile_id"] = ProfileOf(c), ["_embedded"] = new JsonObject { ["promotions"] = items } };
     foreach (var key in new[] { "scrolling_interval", "banner_ratio_portrait", "banner_ratio_landscape", "banner_ratio_phone" })
         o[key] = promotions[key].DeepClone();
     return Json(c, o);
@@ -508,6 +516,7 @@ IResult FileAt(HttpContext c, string path)
     long N(int group) => long.Parse(m.Groups[group].Value);
 
     if (path == "logo.jpg") return Results.Bytes(Media.Jpeg(25, 8, profileId.ToString(), 0), jpeg);
+    if (Is(@"^logos/(\d+)\.jpg$") && profiles.ContainsKey(N(1))) return Results.Bytes(Media.Jpeg(25, 8, m.Groups[1].Value, N(1)), jpeg);
     if (Is(@"^covers/(\d+)\.jpg$") && ById(covers, N(1)) != null) return Results.Bytes(Media.Jpeg(40, 56, m.Groups[1].Value, N(1)), jpeg);
     if (Is(@"^editions/(\d+)/pages/(\d+)\.(jpg|pdf)$") && ById(covers, N(1)) is { } d && N(2) / 100 == N(1)
         && N(2) % 100 is var n and > 0 && n <= d["pages"].AsArray().Count)
