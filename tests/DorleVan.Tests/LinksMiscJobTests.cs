@@ -131,4 +131,33 @@ public class LinksMiscJobTests(AppFixture app)
         Assert.Matches("==== WebViewActivity ====\nWebView  WebViewPro \\[page .+\\]", Between("> tap static_html", "> tap About"));
         Assert.Contains("opened outside the app: android.intent.action.DIAL tel:+4940123", output[output.IndexOf("> link tel", StringComparison.Ordinal)..]);
     }
+
+    /// <summary>
+    /// The host started as the multi-kiosk app (build settings naming the parent profile 300) opens the products
+    /// screen with both products (36); choosing the second switches the app to its profile, with its own tabs and covers.
+    /// </summary>
+    [Fact]
+    public async Task Host_started_as_the_multi_kiosk_app_lists_the_products_and_the_second_shows_its_own_covers()
+    {
+        string Metadata(string key) => typeof(LinksMiscJobTests).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(x => x.Key == key).Value;
+        var assets = Directory.CreateDirectory(Path.Combine(app.Folder, "products-assets")).FullName;
+        File.WriteAllText(Path.Combine(assets, "build_settings.json"), File.ReadAllText(Metadata("BuildSettings")).Replace("http://127.0.0.1:5071", app.BaseUrl)
+            .Replace("profiles/100/", "profiles/300/").Replace("\"profile_id\": 100", "\"profile_id\": 300"));
+        var start = new ProcessStartInfo("dotnet") { ArgumentList = { Metadata("AndroidHost"), "--data", Path.Combine(app.Folder, "products-data"), "--assets", assets }, RedirectStandardInput = true, RedirectStandardOutput = true };
+
+        using var host = Process.Start(start)!;
+        var screens = host.StandardOutput.ReadToEndAsync();
+        host.StandardInput.Write("wait BoxView 60\ntap BoxView 2\nwait titleLabel 60\nquit\n");
+        host.StandardInput.Close();
+        if (!host.WaitForExit(120_000)) host.Kill(true);
+
+        var output = await screens;
+        var products = output[..output.IndexOf("> tap BoxView 2", StringComparison.Ordinal)];
+        Assert.Contains("==== ProductsActivity ====\n-  BoxView Harbour Weekly: the island's news every Monday", products);
+        Assert.Contains("-  BoxView Island Sailing: boats, races and tides once a month", products);
+        var second = output[output.IndexOf("> tap BoxView 2", StringComparison.Ordinal)..];
+        Assert.Contains("TextView \"Issues\" *selected*", second);
+        Assert.Contains("titleLabel  TextView \"Island Sailing 2/2025\"", second);
+        Assert.DoesNotContain("Harbour Weekly", second);
+    }
 }
