@@ -1,4 +1,5 @@
 // Stand-in for the Android device: one main looper that the Rx main-thread scheduler and the MAUI dispatcher post to, and the activity stack (start, lifecycle, results, finish, back).
+using System.Globalization;
 using System.IO;
 using System.Reactive.Concurrency;
 using System.Reactive.Disposables;
@@ -30,6 +31,10 @@ namespace DeviceStandIn
 			Context.DataDirectory = Path.GetFullPath(dataDir);
 			// As on Android, the personal folder (where Realm keeps its default file) is the app's files folder.
 			Environment.SetEnvironmentVariable("HOME", Directory.CreateDirectory(Path.Combine(Context.DataDirectory, "files")).FullName);
+			// As Android takes the device's language from the system: from LANG (e.g. de_DE.UTF-8), English where none is set.
+			var language = Environment.GetEnvironmentVariable("LANG")?.Split('.', '@')[0].Replace('_', '-');
+			CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture =
+				CultureInfo.GetCultureInfo(language is null or "" or "C" or "POSIX" ? "en" : language);
 			AssetManager.Root = assetsDir ?? Path.Combine(appFolder, "Assets");
 			AppResources.Load(appFolder, resourceConstant);
 			RxApp.MainThreadScheduler = new LooperScheduler();

@@ -310,7 +310,15 @@ app.MapGet("/api/profiles/{p:long}", (HttpContext c, long p) =>
     o["_embedded"] = embedded;
     return Json(c, o);
 });
-app.MapGet("/api/translations.json", (HttpContext c) => Json(c, translations));
+// The texts of the asker's profile in the language its client sends (the User-Agent's last field: "... (maker, Android 14, en)"); keys the data lacks stay built-in.
+app.MapGet("/api/translations.json", (HttpContext c) =>
+{
+    if (accounts.Find(c.Request) is not { } a) return Error(c, 401, "Unknown token");
+    var locale = c.Request.Headers.UserAgent.ToString().TrimEnd(')').Split(',')[^1].Trim();
+    var o = new JsonObject { ["profile_id"] = a.ProfileId, ["locale"] = locale };
+    foreach (var (key, text) in translations[a.ProfileId.ToString()]?[locale]?.AsObject() ?? new JsonObject()) o[key] = text.DeepClone();
+    return Json(c, o);
+});
 // The chatbot tab's authorization: the chat page for a known user, opened with that user's token.
 app.MapGet("/api/chatbot", (HttpContext c) => accounts.Find(c.Request) is null ? Error(c, 401, "Unknown token")
     : Json(c, new JsonObject { ["_links"] = new JsonObject { ["chat"] = Link("{host}/files/pages/chat/") }, ["metadata"] = new JsonObject { ["authorization_header"] = c.Request.Headers.Authorization.ToString() } }));

@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Globalization;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
@@ -101,9 +102,10 @@ public sealed class AppFixture : IDisposable
     /// <summary>The device's share sheet: what the app hands to it.</summary>
     public static IShare Shares { get; } = Substitute.For<IShare>();
 
-    /// <summary>MAUI Essentials has no device on plain net10.0: a phone on Wi-Fi, portrait.</summary>
+    /// <summary>MAUI Essentials has no device on plain net10.0: a phone on Wi-Fi, portrait, in English (as the device info says).</summary>
     static void PlayDevice(string cacheDirectory)
     {
+        CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.GetCultureInfo("en");
         var connectivity = Substitute.For<IConnectivity>();
         connectivity.NetworkAccess.Returns(NetworkAccess.Internet);
         connectivity.ConnectionProfiles.Returns([ConnectionProfile.WiFi]);

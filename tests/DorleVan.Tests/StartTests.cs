@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.Reflection;
+using DorleVan.Shared;
 using DorleVan.Shared.Models.TORDENIA;
 using DorleVan.Shared.Repositories;
 
@@ -19,6 +20,15 @@ public class StartTests(AppFixture app)
              TORDENIADataType.Articles, TORDENIADataType.Covers, TORDENIADataType.UserCovers, TORDENIADataType.KioskFiles }.Order(),
             results.Select(x => x.DataType).Distinct().Order());
         Assert.Equal(100, AppFixture.Get<IAppSettingsRepository>().ProfileSettings.Id);
+    }
+
+    [Fact]
+    public void Start_shows_the_backends_texts_in_place_of_the_built_in_ones()
+    {
+        app.Synced();
+
+        AppFixture.Eventually(() => Translations.button_text_voucher == "Redeem a voucher");
+        Assert.Equal(Strings.button_text_settings, Translations.button_text_settings);
     }
 
     /// <summary>
