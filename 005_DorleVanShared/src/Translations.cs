@@ -485,8 +485,10 @@ public class Translations
     private void ReApplyTranslationSettings(TranslationSettings settings)
     {
         // Settings is assigned before the signal is raised, so listeners reading the texts in
-        // their handler already see the new values. Fields the server sent as null still fall back
-        // to the defaults through the accessors.
+        // their handler already see the new values. Fields the server sent as null get the
+        // defaults, so readers of Settings itself (the dialogs) see a text for every key.
+        foreach (var property in typeof(TranslationSettings).GetProperties().Where(x => x.PropertyType == typeof(string) && x.CanWrite && x.GetValue(settings) == null))
+            property.SetValue(settings, Strings.GetString(property.Name));
         Settings = settings;
         _translationChangedSubject.OnNext(Unit.Default);
     }
