@@ -99,6 +99,8 @@ namespace DeviceStandIn
 			if (v is MediaController { Player: { } player }) parts.Add(player.IsPlaying ? "[playing]" : "[paused]");
 			if (v is VideoView { VideoUri: { } video } videoView) parts.Add($"[{(videoView.IsPlaying ? "playing" : "paused")} {video}]");
 			if (v is ViewPager { Adapter: { } pages } pager) parts.Add($"[page {pager.CurrentItem + 1}/{pages.Count}]");
+			// A drop-down shows its entries, the selected one in brackets.
+			if (v is Spinner { Adapter: { } entries } spinner) parts.Add(string.Join(" ", Enumerable.Range(0, entries.Count).Select(i => i == spinner.SelectedItemPosition ? $"[{entries.GetItem(i)}]" : $"{entries.GetItem(i)}")));
 			// A web view shows its HTML as text: what LoadData gave it, or a local file:// page it loaded.
 			if (v is Android.Webkit.WebView web && (web.Data ?? (web.Url is { } u && u.StartsWith("file://") && File.Exists(u[7..]) ? File.ReadAllText(u[7..]) : web.Url)) is { } page) parts.Add("[" + (page == web.Url ? page : string.Join(" ", System.Text.RegularExpressions.Regex.Replace(page, "<(style|script).*?</\\1>|<[^>]*>", " ", System.Text.RegularExpressions.RegexOptions.Singleline).Split((char[])null, StringSplitOptions.RemoveEmptyEntries))) + "]");
 			if (v.GetType().GetProperty("Icon")?.GetValue(v) is string { Length: > 0 } icon) parts.Add($"[icon {icon}]");
