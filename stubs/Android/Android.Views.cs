@@ -146,7 +146,8 @@ namespace Android.Views
 		ViewPropertyAnimator _animator;
 		public void ClearAnimation() { }
 		public void StartAnimation(Animations.Animation animation) { }
-		public void AnnounceForAccessibility(string text) => Announcements.Add(text);
+		/// <summary>As on Android, an announcement is made only while an accessibility service (the screen reader) is on.</summary>
+		public void AnnounceForAccessibility(string text) { if (((Context ?? App.Application.Context).GetSystemService(Content.Context.AccessibilityService) as Accessibility.AccessibilityManager)?.IsEnabled == true) lock (Announcements) Announcements.Add(text); }
 		/// <summary>What was announced for accessibility, newest last.</summary>
 		public static readonly List<string> Announcements = new();
 		public virtual void SendAccessibilityEvent(Accessibility.EventTypes eventType) { }

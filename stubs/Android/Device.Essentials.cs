@@ -1,4 +1,4 @@
-// Stand-in for the Android device's side of MAUI Essentials that Maui.Essentials.cs leaves out: the display, the share/mail/dialer sheets (handed on as outside intents), speech (shown as text), and the screen reader (off).
+// Stand-in for the Android device's side of MAUI Essentials that Maui.Essentials.cs leaves out: the display, the share/mail/dialer sheets (handed on as outside intents), speech (shown as text), and announcements to the screen reader.
 using System.Reflection;
 using Android.Content;
 using Android.Content.Res;
@@ -49,7 +49,7 @@ namespace DeviceStandIn
 			await Task.Delay(150 * text.Split(' ', StringSplitOptions.RemoveEmptyEntries).Length, cancelToken);
 		}
 
-		/// <summary>No screen reader runs, so an announcement is heard by nobody.</summary>
-		public void Announce(string text) { }
+		/// <summary>An announcement goes to the screen reader as a view's does (heard only while it is on).</summary>
+		public void Announce(string text) => Device.Current?.Window.DecorView.AnnounceForAccessibility(text);
 	}
 }

@@ -26,7 +26,7 @@ namespace DeviceStandIn
 		/// <summary>A line of the screen: the name it is found by, what it shows, and what a tap on it does.</summary>
 		public sealed record Line(string Name, string Text, int Depth, object Target);
 
-		const string Help = "commands: tap NAME [n] | hold NAME [n] | type NAME TEXT (a seek bar: a number) | submit NAME | pull NAME [n] | swipe NAME left|right | link URL | talkback on|off | home | back | wait NAME [seconds] | screen | quit";
+		const string Help = "commands: tap NAME [n] | hold NAME [n] | type NAME [n] TEXT (a seek bar: a number) | submit NAME | pull NAME [n] | swipe NAME left|right | link URL | talkback on|off | home | back | wait NAME [seconds] | screen | quit";
 
 		/// <summary>The lines of the front window: the top dialog if one shows, else the front activity.</summary>
 		public static List<Line> Lines()
@@ -35,10 +35,12 @@ namespace DeviceStandIn
 			Dialog dialog; lock (Dialog.Showing) dialog = Dialog.Showing.LastOrDefault();
 			if (dialog != null) Walk(dialog.Window.DecorView, 0, lines);
 			else if (Device.Current is { } activity) Walk(activity.Window.DecorView, 0, lines);
+			// A snackbar shows at the bottom of the window; a tap on it runs its action and dismisses it.
+			if (CommunityToolkit.Maui.Alerts.Snackbar.Shown is { } bar) lines.Add(new("snackbar", $"Snackbar \"{bar.Text}\" [{bar.ActionButtonText}]", 0, (Action)(() => { bar.Action?.Invoke(); bar.Dismiss(); })));
 			return lines;
 		}
 
-		/// <summary>The screen as text: the front activity, its lines, and what happened since (toasts, opened links, errors).</summary>
+		/// <summary>The screen as text: the front activity, its lines, and what happened since (toasts, opened links and mails, what was spoken or announced).</summary>
 		public static string Render()
 		{
 			var s = new StringBuilder();
@@ -49,14 +51,14 @@ namespace DeviceStandIn
 			foreach (var l in Lines()) s.Append(' ', l.Depth * 2).Append(l.Name == "" ? "-" : l.Name).Append("  ").AppendLine(l.Text);
 			lock (Toast.Shown) foreach (var t in Toast.Shown.Skip(_seen[0])) s.Append("toast: ").AppendLine(t);
 			lock (Essentials.Spoken) foreach (var t in Essentials.Spoken.Skip(_seen[3])) s.Append("spoken: ").AppendLine(t);
-			lock (Device.External) foreach (var i in Device.External.Skip(_seen[1])) s.Append("opened outside the app: ").Append(i.Action).Append(' ').AppendLine(i.Data?.ToString() ?? i.GetStringExtra(Android.Content.Intent.ExtraText));
-			lock (Device.Errors) foreach (var e in Device.Errors.Skip(_seen[2])) { var inner = e; while (inner.InnerException != null && inner is System.Reflection.TargetInvocationException or AggregateException) inner = inner.InnerException; s.Append("error: ").AppendLine(inner.GetType().Name + ": " + inner.Message); }
+			lock (Device.External) foreach (var i in Device.External.Skip(_seen[1])) s.Append("opened outside the app: ").Append(i.Action).Append(' ').AppendLine((i.Data?.ToString() ?? i.GetStringExtra(Android.Content.Intent.ExtraText)) + (i.GetStringExtra(Android.Content.Intent.ExtraSubject) is { } subject ? $" subject: {subject} body: {i.GetStringExtra(Android.Content.Intent.ExtraText)}" : ""));
+			lock (View.Announcements) foreach (var t in View.Announcements.Skip(_seen[2])) s.Append("announced: ").AppendLine(t);
 			return s.ToString();
 		}
 
-		/// <summary>How many toasts, outside intents, errors and spoken texts the user has seen (they show until the next input).</summary>
+		/// <summary>How many toasts, outside intents, announcements and spoken texts the user has seen (they show until the next input).</summary>
 		static readonly int[] _seen = new int[4];
-		static void Seen() { lock (Toast.Shown) _seen[0] = Toast.Shown.Count; lock (Device.External) _seen[1] = Device.External.Count; lock (Device.Errors) _seen[2] = Device.Errors.Count; lock (Essentials.Spoken) _seen[3] = Essentials.Spoken.Count; }
+		static void Seen() { lock (Toast.Shown) _seen[0] = Toast.Shown.Count; lock (Device.External) _seen[1] = Device.External.Count; lock (View.Announcements) _seen[2] = View.Announcements.Count; lock (Essentials.Spoken) _seen[3] = Essentials.Spoken.Count; }
 
 		static void Walk(View v, int depth, List<Line> lines)
 		{
@@ -94,6 +96,7 @@ namespace DeviceStandIn
 			if (v is EditText edit) parts.Add($"[{edit.Text}]" + (edit.Text == "" && edit.Hint != null ? $" ({edit.Hint})" : ""));
 			else if (v is TextView text && text.Text != "") parts.Add($"\"{text.Text}\"");
 			if (v is CompoundButton check) parts.Add(check.Checked ? "[on]" : "[off]");
+			if (v is Google.Android.Material.TextField.TextInputLayout { Error: { Length: > 0 } error }) parts.Add($"(error: {error})");
 			if (v is ImageView image && image.Drawable != null) parts.Add(image.Drawable is BitmapDrawable { Bitmap: { } b } ? $"[image {b.Width}x{b.Height}]" : "[image]");
 			if (v is ProgressBar { Indeterminate: false } bar) parts.Add($"[{bar.Progress}/{bar.Max}]");
 			if (v is MediaController { Player: { } player }) parts.Add(player.IsPlaying ? "[playing]" : "[paused]");
@@ -114,7 +117,7 @@ namespace DeviceStandIn
 		/// <summary>An embedded MAUI view: its labels, buttons and entries.</summary>
 		static void WalkMaui(MauiControls.Element element, int depth, List<Line> lines)
 		{
-			if (element is MauiControls.VisualElement { IsVisible: false }) return;
+			if (element is MauiControls.VisualElement { IsVisible: false } or MauiControls.VisualElement { Opacity: 0 }) return;
 			var text = element switch { MauiControls.Label l => l.Text ?? l.FormattedText?.ToString(), MauiControls.Button b => b.Text, MauiControls.Entry e => $"[{e.Text}]", MauiControls.WebView { Source: MauiControls.UrlWebViewSource u } w => $"[page {u.Url}{(Microsoft.Maui.Controls.Embedding.EmbeddedHandler.Pages.TryGetValue(w, out var html) ? ": " + PageText(html) : "")}]", MauiControls.WebView { Source: MauiControls.HtmlWebViewSource h } => $"[page {System.Text.RegularExpressions.Regex.Replace(h.Html ?? "", "(<(style|script).*?</\\2>|<[^>]*>|\\s)+", " ", System.Text.RegularExpressions.RegexOptions.Singleline).Trim()}]", _ => null };
 			if (string.IsNullOrEmpty(text) && element is MauiControls.BindableObject o) text = MauiControls.SemanticProperties.GetDescription(o) ?? MauiControls.AutomationProperties.GetName(o);
 			// An icon view or button (the app's own controls) shows its icon's name.
@@ -144,15 +147,24 @@ namespace DeviceStandIn
 		/// <summary>The item views made for a MAUI items view, by item (the stand-in's views have no handlers that make them).</summary>
 		static readonly System.Runtime.CompilerServices.ConditionalWeakTable<MauiControls.Element, Dictionary<object, MauiControls.Element>> _items = new();
 
-		/// <summary>The nth line (from 1) whose name or text is the given one (a line without a name is also found by its type).</summary>
+		/// <summary>Whether a line is found by the name: its name or text is the given one (a line without a name is also found by its type).</summary>
+		static bool Matches(Line l, string name) => l.Name.Equals(name, StringComparison.OrdinalIgnoreCase) || l.Text.Contains($"\"{name}\"", StringComparison.OrdinalIgnoreCase) || l.Text.EndsWith(" " + name, StringComparison.OrdinalIgnoreCase) || l.Name == "" && (l.Text + " ").StartsWith(name + " ", StringComparison.OrdinalIgnoreCase);
+
+		/// <summary>The nth line (from 1) that the name finds.</summary>
 		static Line Find(string name, int nth)
 		{
-			var all = Lines().Where(l => l.Name.Equals(name, StringComparison.OrdinalIgnoreCase) || l.Text.Contains($"\"{name}\"", StringComparison.OrdinalIgnoreCase) || l.Text.EndsWith(" " + name, StringComparison.OrdinalIgnoreCase) || l.Name == "" && (l.Text + " ").StartsWith(name + " ", StringComparison.OrdinalIgnoreCase)).ToList();
-			return nth >= 1 && nth <= all.Count ? all[nth - 1] : throw new ArgumentException($"no '{name}' #{nth} on the screen ({all.Count} found)");
+			var all = Lines().Where(l => Matches(l, name)).ToList();
+			return nth >= 1 && nth <= all.Count ? all[nth - 1] : throw new NotOnScreenException($"no '{name}' #{nth} on the screen ({all.Count} found)");
 		}
+		/// <summary>Input that names nothing on the screen (the app's own exceptions are not caught: they end it, as on Android).</summary>
+		sealed class NotOnScreenException(string message) : Exception(message);
+
+		/// <summary>A name and a number at its end (the nth match, or a wait's seconds), from the words after a command.</summary>
+		static (string Name, double? Number) NameAndNumber(string rest) { var cut = rest.LastIndexOf(' '); return cut > 0 && double.TryParse(rest[(cut + 1)..], out var n) ? (rest[..cut], n) : (rest, null); }
 
 		/// <summary>Runs one input line on the main thread; returns what to tell the user, or null.</summary>
-		public static string Input(string line)
+		public static string Input(string line) => Input(line, 1);
+		static string Input(string line, int nth)
 		{
 			var words = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
 			if (words.Length == 0) return null;
@@ -160,18 +172,31 @@ namespace DeviceStandIn
 			var activity = Device.Current;
 			switch (words[0].ToLowerInvariant())
 			{
-				case "tap" when words.Length > 1: { var name = line.Trim()[3..].Trim(); var cut = name.LastIndexOf(' '); var nth = cut > 0 && int.TryParse(name[(cut + 1)..], out var n) ? n : 0; Tap(Find(nth > 0 ? name[..cut] : name, Math.Max(nth, 1)).Target, activity); return null; }
+				case "tap" when words.Length > 1: { var (name, n) = NameAndNumber(line.Trim()[3..].Trim()); Tap(Find(name, (int)(n ?? 1)).Target, activity); return null; }
 				case "hold" when words.Length > 1: if (Find(words[1], Nth()).Target is View h) for (var v = h; v != null && !v.PerformLongClick(); v = v.Parent as View) { } return null;
-				case "type" when words.Length > 1 && Find(words[1], 1).Target is MauiControls.InputView input: input.Text = words.Length > 2 ? words[2] : ""; return null;
-				case "type" when words.Length > 2 && Find(words[1], 1).Target is SeekBar seekBar && int.TryParse(words[2], out var progress): seekBar.Drag(progress); return null;
-				case "type" when words.Length > 1: { if (Find(words[1], 1).Target is not TextView t) return "not a text field"; t.RequestFocus(); t.Text = words.Length > 2 ? words[2] : ""; return null; }
+				// "type NAME n TEXT" types into the nth match.
+				case "type" when nth == 1 && words.Length > 2 && words[2].Split(' ', 2) is [var first, var rest] && int.TryParse(first, out var nthField): return Input($"type {words[1]} {rest}", nthField);
+				case "type" when words.Length > 1 && Find(words[1], nth).Target is MauiControls.InputView input: input.Text = words.Length > 2 ? words[2] : ""; return null;
+				case "type" when words.Length > 2 && Find(words[1], nth).Target is SeekBar seekBar && int.TryParse(words[2], out var progress): seekBar.Drag(progress); return null;
+				case "type" when words.Length > 1: { if (Find(words[1], nth).Target is not TextView t) return "not a text field"; t.RequestFocus(); t.Text = words.Length > 2 ? words[2] : ""; return null; }
 				case "submit" when words.Length > 1: { if (Find(words[1], 1).Target is not TextView t) return "not a text field"; t.OnEditorAction(t.ImeOptions is ImeAction.Unspecified or ImeAction.None ? ImeAction.Done : t.ImeOptions); return null; }
 				case "pull" when words.Length > 1: for (var v = Find(words[1], Nth()).Target as View; v != null; v = v.Parent as View) if (v is AndroidX.SwipeRefreshLayout.Widget.SwipeRefreshLayout { Enabled: true } pulled) { pulled.PerformRefresh(); return null; } return "nothing to pull there";
 				case "swipe" when words.Length > 1:
 				{
-					// A swipe to the left shows the next page of the pager at or around the named view, to the right the previous one.
-					for (var v = Find(words[1], 1).Target as View; v != null; v = v.Parent as View)
-						if (v is ViewPager pager) { pager.SetCurrentItem(pager.CurrentItem + (words.Length > 2 && words[2] == "right" ? -1 : 1), true); return null; }
+					// A swipe to the left shows the next page of the pager or carousel at or around the named view, to the right the previous one.
+					var step = words.Length > 2 && words[2] == "right" ? -1 : 1;
+					var target = Find(words[1], 1).Target;
+					for (var v = target as View; v != null; v = v.Parent as View)
+						if (v is ViewPager pager) { pager.SetCurrentItem(pager.CurrentItem + step, true); return null; }
+					// A MAUI carousel moves as its platform view does when swiped: to the next or previous item, if there is one.
+					for (var e = target as MauiControls.Element; e != null; e = e.Parent)
+						if (e is MauiControls.CarouselView carousel && carousel.ItemsSource?.Cast<object>().ToList() is { } items)
+						{
+							var position = carousel.Position + step;
+							if (position < 0 || position >= items.Count) return null;
+							carousel.Position = position; carousel.CurrentItem = items[position];
+							return null;
+						}
 					return "nothing to swipe there";
 				}
 				case "link" when words.Length > 1: // the first web view on the screen follows a link to URL, as a tap on such a link does
@@ -209,15 +234,17 @@ namespace DeviceStandIn
 				case "home": activity?.OnOptionsItemSelected(new MenuItem(activity, 0, Android.Resource.Id.Home, 0)); break;
 				case IMenuItem item: if (item.ActionView is { } av) av.PerformClick(); else activity?.OnOptionsItemSelected(item); break;
 				case MauiControls.Element element:
-					// The element, or else the first of its descendants, or else the nearest of its parents (the touch goes up to a layout's recognizer), that takes a tap.
+					// The element, or else the first of its descendants, that takes a tap; or else one of them that observes touches itself; or else the nearest of its parents that takes a tap (the touch goes up to a layout's recognizer).
 					IEnumerable<MauiControls.Element> Parents() { for (var p = element.Parent; p != null; p = p.Parent) yield return p; }
-					switch (new[] { element }.Concat(element.GetVisualTreeDescendants().OfType<MauiControls.Element>()).Concat(Parents()).FirstOrDefault(e => e is MauiControls.Button || (e as MauiControls.View)?.GestureRecognizers.OfType<MauiControls.TapGestureRecognizer>().Any() == true))
+					static bool TakesTap(MauiControls.Element e) => e is MauiControls.Button || (e as MauiControls.View)?.GestureRecognizers.OfType<MauiControls.TapGestureRecognizer>().Any() == true;
+					var own = new[] { element }.Concat(element.GetVisualTreeDescendants().OfType<MauiControls.Element>()).ToList();
+					switch (own.FirstOrDefault(TakesTap) ?? own.FirstOrDefault(e => e.GetType().GetMethod("OnTouchEnd", Type.EmptyTypes) != null) ?? Parents().FirstOrDefault(TakesTap))
 					{
 						case MauiControls.Button button: ((IButton)button).Clicked(); break;
-						case MauiControls.View mv: foreach (var g in mv.GestureRecognizers.OfType<MauiControls.TapGestureRecognizer>()) g.Command?.Execute(g.CommandParameter); break;
-						// Else a view that observes touches itself, as its renderer's platform view passes it the finger's down and up.
-						case null when new[] { element }.Concat(element.GetVisualTreeDescendants().OfType<MauiControls.Element>()).FirstOrDefault(e => e.GetType().GetMethod("OnTouchEnd", Type.EmptyTypes) != null) is { } touched:
-							touched.GetType().GetMethod("OnTouchBegan", Type.EmptyTypes)?.Invoke(touched, null); touched.GetType().GetMethod("OnTouchEnd", Type.EmptyTypes).Invoke(touched, null); break;
+						// A recognizer runs its command and raises Tapped, as MAUI's platform tap does.
+						case MauiControls.View mv when TakesTap(mv): foreach (var g in mv.GestureRecognizers.OfType<MauiControls.TapGestureRecognizer>()) typeof(MauiControls.TapGestureRecognizer).GetMethod("SendTapped", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(g, [mv, null]); break;
+						// A view that observes touches itself, as its renderer's platform view passes it the finger's down and up.
+						case { } touched: touched.GetType().GetMethod("OnTouchBegan", Type.EmptyTypes)?.Invoke(touched, null); touched.GetType().GetMethod("OnTouchEnd", Type.EmptyTypes).Invoke(touched, null); break;
 					}
 					break;
 				case View view:
@@ -258,7 +285,7 @@ namespace DeviceStandIn
 				if (screen != shown && still.ElapsedMilliseconds > 300) { output.Write(screen); output.Flush(); shown = screen; }
 				if (waiting is { } w)
 				{
-					if (Lines().Any(l => l.Name.Equals(w.Name, StringComparison.OrdinalIgnoreCase) || l.Text.Contains($"\"{w.Name}\"", StringComparison.OrdinalIgnoreCase) || l.Name == "" && l.Text.StartsWith(w.Name + " ", StringComparison.OrdinalIgnoreCase))) { if (screen != shown) { Thread.Sleep(20); continue; } waiting = null; }
+					if (Lines().Any(l => Matches(l, w.Name))) { if (screen != shown) { Thread.Sleep(20); continue; } waiting = null; }
 					else if (w.Since.Elapsed.TotalSeconds > w.Seconds) { output.WriteLine($"'{w.Name}' did not show in {w.Seconds} s"); waiting = null; }
 					else { Thread.Sleep(20); continue; }
 				}
@@ -268,9 +295,9 @@ namespace DeviceStandIn
 				Seen();
 				var words = command.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
 				if (words.FirstOrDefault() is "quit" or "exit") break;
-				if (words.FirstOrDefault() == "wait" && words.Length > 1) { waiting = (words[1], Stopwatch.StartNew(), words.Length > 2 && double.TryParse(words[2], out var s) ? s : 30); continue; }
+				if (words.FirstOrDefault() == "wait" && words.Length > 1) { var (name, seconds) = NameAndNumber(command.Trim()[4..].Trim()); waiting = (name, Stopwatch.StartNew(), seconds ?? 30); continue; }
 				try { if (Input(command) is { } reply) { if (reply == "") shown = null; else output.WriteLine(reply); } }
-				catch (Exception e) { output.WriteLine(e is ArgumentException ? e.Message : $"error: {e.GetType().Name}: {e.Message}"); }
+				catch (NotOnScreenException e) { output.WriteLine(e.Message); }
 				still.Restart();
 			}
 		}

@@ -17,8 +17,6 @@ namespace DeviceStandIn
 		static readonly List<(Activity Activity, Activity Caller, int RequestCode)> _stack = new();
 		/// <summary>Intents that no activity of the app handles (a link to open, a mail to write), newest last.</summary>
 		public static readonly List<Intent> External = new();
-		/// <summary>Errors that reached the main loop, newest last.</summary>
-		public static readonly List<Exception> Errors = new();
 
 		/// <summary>The activity in front, or null when none is left.</summary>
 		public static Activity Current { get { lock (_stack) return _stack.Count == 0 ? null : _stack[^1].Activity; } }
@@ -58,14 +56,22 @@ namespace DeviceStandIn
 			previous?.PerformStop();
 		}
 
-		/// <summary>Runs what is due on the main looper and ends the activities that finished; errors are kept in Errors.</summary>
+		/// <summary>Runs what is due on the main looper, ends the activities that finished and lays out the front windows. As on Android, an exception on the main looper is not caught: it ends the app, and the app's unhandled-exception handlers run.</summary>
 		public static void Pump()
 		{
-			while (true)
-			{
-				try { Looper.MainLooper.RunPending(); if (!EndFinished()) return; }
-				catch (Exception e) { lock (Errors) Errors.Add(e); Console.Error.WriteLine($"{DateTime.Now:HH:mm:ss.fff} ERROR [main looper] {e}"); }
-			}
+			do Looper.MainLooper.RunPending(); while (EndFinished());
+			var display = Resources.System.DisplayMetrics;
+			List<Dialog> dialogs; lock (Dialog.Showing) dialogs = Dialog.Showing.ToList();
+			foreach (var window in dialogs.Select(d => d.Window).Prepend(Current?.Window)) if (window != null) LayOut(window.DecorView, display.WidthPixels, display.HeightPixels);
+		}
+
+		/// <summary>A layout pass: a view takes the size its layout parameters fix, else the size its parent gives it (a window fills the display).</summary>
+		static void LayOut(Android.Views.View view, int width, int height)
+		{
+			if (view.Visibility == Android.Views.ViewStates.Gone) return;
+			var p = view.LayoutParameters; int w = p?.Width > 0 ? p.Width : width, h = p?.Height > 0 ? p.Height : height;
+			if (view.Width != w || view.Height != h) view.Layout(view.Left, view.Top, view.Left + w, view.Top + h);
+			if (view is Android.Views.ViewGroup group) foreach (var child in group.Children) LayOut(child, w, h);
 		}
 
 		/// <summary>Ends the finished activities; the one below a finished front activity gets its result and comes back to the front.</summary>

@@ -87,7 +87,7 @@ namespace Microsoft.Maui.Controls.Embedding
 		IView IViewHandler.VirtualView => VirtualView as IView;
 		public void SetMauiContext(IMauiContext mauiContext) => MauiContext = mauiContext;
 		public void SetVirtualView(IElement view) => VirtualView = view;
-		/// <summary>As a web view's platform view does: a new source loads (an http page is fetched with the source's headers and kept in Pages) and the page then tells that it finished, through the control's public OnPageLoadFinished (what the app's web view handler calls); scripts run nowhere and answer nothing.</summary>
+		/// <summary>As a web view's platform view does: a new source loads (an http page is fetched with the source's headers and kept in Pages) and the page then tells that it finished, through the control's public OnPageLoadFinished (what the app's web view handler calls); a page that cannot be fetched first tells that it failed, with Android's error description, through the control's public OnPageLoadFailed (what the app's web view client calls when Android reports a main-frame error); scripts run nowhere and answer nothing.</summary>
 		public void UpdateValue(string property)
 		{
 			if (property != nameof(WebView.Source) || VirtualView is not WebView { Source: { } source } web) return;
@@ -95,7 +95,12 @@ namespace Microsoft.Maui.Controls.Embedding
 			if (source is not UrlWebViewSource { Url: { } url } || !url.StartsWith("http")) { Looper.MainLooper.Post(Finished, 0); return; }
 			var request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, url);
 			foreach (var (name, value) in source.GetType().GetProperty("Headers")?.GetValue(source) as IEnumerable<(string, string)> ?? []) request.Headers.TryAddWithoutValidation(name, value);
-			_http.SendAsync(request).ContinueWith(t => t.Result.Content.ReadAsStringAsync().Result).ContinueWith(t => Looper.MainLooper.Post(() => { Pages.AddOrUpdate(web, t.IsCompletedSuccessfully ? t.Result : ""); Finished(); }, 0));
+			_http.SendAsync(request).ContinueWith(t => t.Result.Content.ReadAsStringAsync().Result).ContinueWith(t => Looper.MainLooper.Post(() =>
+			{
+				Pages.AddOrUpdate(web, t.IsCompletedSuccessfully ? t.Result : "");
+				if (!t.IsCompletedSuccessfully) web.GetType().GetMethod("OnPageLoadFailed", [typeof(string)])?.Invoke(web, [(t.Exception?.GetBaseException() as System.Net.Sockets.SocketException)?.SocketErrorCode switch { System.Net.Sockets.SocketError.ConnectionRefused => "net::ERR_CONNECTION_REFUSED", System.Net.Sockets.SocketError.HostNotFound or System.Net.Sockets.SocketError.TryAgain => "net::ERR_NAME_NOT_RESOLVED", _ => "net::ERR_FAILED" }]);
+				Finished();
+			}, 0));
 		}
 		static readonly System.Net.Http.HttpClient _http = new();
 		/// <summary>The HTML each web view has loaded from the network.</summary>
