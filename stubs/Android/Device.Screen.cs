@@ -114,11 +114,14 @@ namespace DeviceStandIn
 		/// <summary>A loaded page as text: its words, each link as its text and then "(link URL)".</summary>
 		static string PageText(string html) => System.Text.RegularExpressions.Regex.Replace(System.Text.RegularExpressions.Regex.Replace(html, "<a [^>]*href=\"([^\"]*)\"[^>]*>(.*?)</a>", "$2 (link $1)", System.Text.RegularExpressions.RegexOptions.Singleline), "(<(style|script).*?</\\2>|<[^<>]*>|\\s)+", " ", System.Text.RegularExpressions.RegexOptions.Singleline).Trim();
 
+		/// <summary>A page's audio and video elements: each as its kind and source, playing if it plays by itself (autoplay).</summary>
+		static string Media(string html) => string.Concat(System.Text.RegularExpressions.Regex.Matches(html, "<(audio|video)\\b([^>]*)>(.*?)</\\1>", System.Text.RegularExpressions.RegexOptions.Singleline).Select(m => $" [{m.Groups[1].Value} {System.Text.RegularExpressions.Regex.Match(m.Groups[2].Value + m.Groups[3].Value, "src=\"([^\"]*)\"").Groups[1].Value}{(m.Groups[2].Value.Contains("autoplay") ? " playing" : "")}]"));
+
 		/// <summary>An embedded MAUI view: its labels, buttons and entries.</summary>
 		static void WalkMaui(MauiControls.Element element, int depth, List<Line> lines)
 		{
 			if (element is MauiControls.VisualElement { IsVisible: false } or MauiControls.VisualElement { Opacity: 0 }) return;
-			var text = element switch { MauiControls.Label l => l.Text ?? l.FormattedText?.ToString(), MauiControls.Button b => b.Text, MauiControls.Entry e => $"[{e.Text}]", MauiControls.WebView { Source: MauiControls.UrlWebViewSource u } w => $"[page {u.Url}{(Microsoft.Maui.Controls.Embedding.EmbeddedHandler.Pages.TryGetValue(w, out var html) ? ": " + PageText(html) : "")}]", MauiControls.WebView { Source: MauiControls.HtmlWebViewSource h } => $"[page {System.Text.RegularExpressions.Regex.Replace(h.Html ?? "", "(<(style|script).*?</\\2>|<[^>]*>|\\s)+", " ", System.Text.RegularExpressions.RegexOptions.Singleline).Trim()}]", _ => null };
+			var text = element switch { MauiControls.Label l => l.Text ?? l.FormattedText?.ToString(), MauiControls.Button b => b.Text, MauiControls.Entry e => $"[{e.Text}]", MauiControls.WebView { Source: MauiControls.UrlWebViewSource u } w => $"[page {u.Url}{(Microsoft.Maui.Controls.Embedding.EmbeddedHandler.Pages.TryGetValue(w, out var html) ? ": " + PageText(html) : "")}]", MauiControls.WebView { Source: MauiControls.HtmlWebViewSource h } => $"[page {System.Text.RegularExpressions.Regex.Replace(h.Html ?? "", "(<(style|script).*?</\\2>|<[^>]*>|\\s)+", " ", System.Text.RegularExpressions.RegexOptions.Singleline).Trim()}]{Media(h.Html ?? "")}", _ => null };
 			if (string.IsNullOrEmpty(text) && element is MauiControls.BindableObject o) text = MauiControls.SemanticProperties.GetDescription(o) ?? MauiControls.AutomationProperties.GetName(o);
 			// An icon view or button (the app's own controls) shows its icon's name.
 			if (element.GetType().GetProperty("Icon")?.GetValue(element) is string { Length: > 0 } icon) text = $"{text} [icon {icon}]".Trim();
@@ -189,7 +192,7 @@ namespace DeviceStandIn
 					for (var v = target as View; v != null; v = v.Parent as View)
 						if (v is ViewPager pager) { pager.SetCurrentItem(pager.CurrentItem + step, true); return null; }
 					// A MAUI carousel moves as its platform view does when swiped: to the next or previous item, if there is one.
-					for (var e = target as MauiControls.Element; e != null; e = e.Parent)
+					for (var e = target as MauiControls.Element; e != null; e = e.Parent ?? _items.FirstOrDefault(p => p.Value.ContainsValue(e)).Key)
 						if (e is MauiControls.CarouselView carousel && carousel.ItemsSource?.Cast<object>().ToList() is { } items)
 						{
 							var position = carousel.Position + step;
