@@ -51,7 +51,7 @@ namespace DeviceStandIn
 			foreach (var l in Lines()) s.Append(' ', l.Depth * 2).Append(l.Name == "" ? "-" : l.Name).Append("  ").AppendLine(l.Text);
 			lock (Toast.Shown) foreach (var t in Toast.Shown.Skip(_seen[0])) s.Append("toast: ").AppendLine(t);
 			lock (Essentials.Spoken) foreach (var t in Essentials.Spoken.Skip(_seen[3])) s.Append("spoken: ").AppendLine(t);
-			lock (Device.External) foreach (var i in Device.External.Skip(_seen[1])) s.Append("opened outside the app: ").Append(i.Action).Append(' ').AppendLine((i.Data?.ToString() ?? i.GetStringExtra(Android.Content.Intent.ExtraText)) + (i.GetStringExtra(Android.Content.Intent.ExtraSubject) is { } subject ? $" subject: {subject} body: {i.GetStringExtra(Android.Content.Intent.ExtraText)}" : ""));
+			lock (Device.External) foreach (var i in Device.External.Skip(_seen[1])) s.Append("opened outside the app: ").Append(i.Action).Append(' ').AppendLine((i.Data?.ToString() ?? i.GetStringExtra(Android.Content.Intent.ExtraText)) + (i.HasExtra(Android.Content.Intent.ExtraSubject) ? $" subject: {i.GetStringExtra(Android.Content.Intent.ExtraSubject)} body: {i.GetStringExtra(Android.Content.Intent.ExtraText)}" : ""));
 			lock (View.Announcements) foreach (var t in View.Announcements.Skip(_seen[2])) s.Append("announced: ").AppendLine(t);
 			return s.ToString();
 		}
