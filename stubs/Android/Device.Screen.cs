@@ -245,7 +245,7 @@ namespace DeviceStandIn
 					{
 						case MauiControls.Button button: ((IButton)button).Clicked(); break;
 						// A recognizer runs its command and raises Tapped, as MAUI's platform tap does.
-						case MauiControls.View mv when TakesTap(mv): foreach (var g in mv.GestureRecognizers.OfType<MauiControls.TapGestureRecognizer>()) typeof(MauiControls.TapGestureRecognizer).GetMethod("SendTapped", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(g, [mv, null]); break;
+						case MauiControls.View mv when TakesTap(mv): foreach (var g in mv.GestureRecognizers.OfType<MauiControls.TapGestureRecognizer>()) typeof(MauiControls.TapGestureRecognizer).GetMethod("SendTapped", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(g, System.Reflection.BindingFlags.DoNotWrapExceptions, null, [mv, null], null); break;
 						// A view that observes touches itself, as its renderer's platform view passes it the finger's down and up.
 						case { } touched: touched.GetType().GetMethod("OnTouchBegan", Type.EmptyTypes)?.Invoke(touched, null); touched.GetType().GetMethod("OnTouchEnd", Type.EmptyTypes).Invoke(touched, null); break;
 					}

@@ -1,4 +1,4 @@
-// Stand-in for the Android device: one main looper that the Rx main-thread scheduler and the MAUI dispatcher post to, and the activity stack (start, lifecycle, results, finish, back).
+// Stand-in for the Android device: one main looper that the Rx main-thread scheduler and the MAUI dispatcher post to, the activity stack (start, lifecycle, results, finish, back), and a layout pass that sizes the front windows' views.
 using System.IO;
 using System.Reactive.Concurrency;
 using System.Reactive.Disposables;

@@ -98,7 +98,7 @@ namespace Microsoft.Maui.Controls.Embedding
 			_http.SendAsync(request).ContinueWith(t => t.Result.Content.ReadAsStringAsync().Result).ContinueWith(t => Looper.MainLooper.Post(() =>
 			{
 				Pages.AddOrUpdate(web, t.IsCompletedSuccessfully ? t.Result : "");
-				if (!t.IsCompletedSuccessfully) web.GetType().GetMethod("OnPageLoadFailed", [typeof(string)])?.Invoke(web, [(t.Exception?.GetBaseException() as System.Net.Sockets.SocketException)?.SocketErrorCode switch { System.Net.Sockets.SocketError.ConnectionRefused => "net::ERR_CONNECTION_REFUSED", System.Net.Sockets.SocketError.HostNotFound or System.Net.Sockets.SocketError.TryAgain => "net::ERR_NAME_NOT_RESOLVED", _ => "net::ERR_FAILED" }]);
+				if (!t.IsCompletedSuccessfully) web.GetType().GetMethod("OnPageLoadFailed", [typeof(string)])?.Invoke(web, System.Reflection.BindingFlags.DoNotWrapExceptions, null, [(t.Exception?.GetBaseException() as System.Net.Sockets.SocketException)?.SocketErrorCode switch { System.Net.Sockets.SocketError.ConnectionRefused => "net::ERR_CONNECTION_REFUSED", System.Net.Sockets.SocketError.HostNotFound or System.Net.Sockets.SocketError.TryAgain => "net::ERR_NAME_NOT_RESOLVED", _ => "net::ERR_FAILED" }], null);
 				Finished();
 			}, 0));
 		}
