@@ -29,10 +29,11 @@ namespace TreeMenuView.Shared.Models
         }
 
         /// <summary>
-        /// This node or the first descendant (depth first) with the id; throws if there is none.
+        /// The node with the id anywhere in this node's tree: its root or the root's first descendant
+        /// (depth first) with the id; throws if there is none.
         /// </summary>
         public TreeNode<TData, TKey> FindNodeWithId(TKey id) =>
-            IsId(id) ? this : FindChildNodeWithId(id);
+            !IsRoot ? ParentNode.FindNodeWithId(id) : IsId(id) ? this : FindChildNodeWithId(id);
 
         /// <summary>
         /// The first descendant (depth first) with the id; throws if there is none.
