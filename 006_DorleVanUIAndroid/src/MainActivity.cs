@@ -343,9 +343,14 @@ namespace DorleVan.UI.Android
                     .SubscribeSafe(x => Tabs!.AllCaps = x)
                     .DisposeWith(disposables);
 
-                // Jump to tab
+                // Selected tab
+                ViewModel.SelectedTabIndex = Observable.FromEventPattern<ViewPager.PageSelectedEventArgs>(ViewPager, nameof(ViewPager.PageSelected))
+                    .Select(e => e.EventArgs.Position);
+
+                // Jump to tab (kept as the page that SetTabs restores)
                 this.WhenAnyObservable(x => x.ViewModel.JumpToTabIndexes)
                     .ObserveOn(Schedulers.MainScheduler)
+                    .Do(x => _viewPagerIndex = x)
                     .Where(x => ViewPager!.CurrentItem != x)
                     .SubscribeSafe(x => ViewPager!.CurrentItem = x)
                     .DisposeWith(disposables);
@@ -413,8 +418,8 @@ namespace DorleVan.UI.Android
 
         /// <summary>
         /// Assigns the items before re-binding the tab strip so the tabs read the new pages. The
-        /// saved page is restored in a post so that it runs after the pager has taken in the new
-        /// adapter data.
+        /// saved page (or the one a tab jump chose) is restored in a post so that it runs after the
+        /// pager has taken in the new adapter data.
         /// </summary>
         void SetTabs(IList<Tab> tabs)
         {
