@@ -98,6 +98,13 @@ namespace DorleVan.UI.Android
 			return _mauiView.CloseViewAsync(isAnimated);
 		}
 
+		public override void OnBackPressed()
+		{
+			// Back closes through the view, as its close button does, so that the view can clean up
+			// (e.g. a text carousel forgets its page, and the next one opens at its own item).
+			CloseViewAsync().Ignore();
+		}
+
 		#endregion
 	}
 }
