@@ -187,7 +187,7 @@ namespace DorleVan.Shared.ViewModels
 			// Its errors are shown and logged inside the fetch.
 			FetchContentItemsAsync().Ignore();
 
-			_navigationService.NavigateToContentsCarouselView(new ContentItem(content: signal.Widget.Content, editionToken: EditionToken));
+			_navigationService.NavigateToContentsCarouselView(new ContentItem(token: signal.Widget.Content, editionToken: EditionToken));
 		}
 
 		Task FetchContentItemsAsync()
