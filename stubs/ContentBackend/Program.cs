@@ -136,7 +136,7 @@ string WidgetContent(JsonNode w, long editionId, long widgetId) => (string)w["ty
 {
     "page" => (editionId * 100 + (int)w["page"]).ToString(),
     "image" => $"{{host}}/files/widgets/{widgetId}.jpg",
-    "classic" => $"{{host}}/files/widgets/{widgetId}.zip",
+    "classic" or "gallery" => $"{{host}}/files/widgets/{widgetId}.zip",
     "audio" => $"{{host}}/files/widgets/{widgetId}.mp3",
     "video" or "remote_video_intern" => $"{{host}}/files/widgets/{widgetId}.mp4",
     _ => (string)w["content"]
@@ -166,7 +166,10 @@ JsonObject EditionJson(JsonObject d, bool preview)
                 // The tap area: one control over the widget's rect, with the icon the data names (none: a see-through zone).
                 ["controls"] = new JsonArray(new JsonObject
                     { ["id"] = pageId * 10 + k + 1, ["x"] = (int)r[0], ["y"] = (int)r[1], ["width"] = (int)r[2], ["height"] = (int)r[3], ["icon"] = (string)w["icon"] }),
-                ["data"] = new JsonObject { ["shared"] = new JsonObject { ["edition_id"] = id, ["page_id"] = pageId, ["page_number"] = i + 1 } }
+                // A deeplink's data names the edition and page it leads to; every other widget's its own.
+                ["data"] = new JsonObject { ["shared"] = w["edition"] is JsonNode to
+                    ? new JsonObject { ["edition_id"] = (long)to, ["page_id"] = (long)to * 100 + (int)w["page"], ["page_number"] = (int)w["page"] }
+                    : new JsonObject { ["edition_id"] = id, ["page_id"] = pageId, ["page_number"] = i + 1 } }
             });
         }
         var file = $"{{host}}/files/editions/{id}/pages/{pageId}";
@@ -522,7 +525,7 @@ IResult FileAt(HttpContext c, string path)
         if ((string)w["type"] == "image" && m.Groups[2].Value == "jpg") return Results.Bytes(Media.Jpeg(48, 36, m.Groups[1].Value, N(1)), jpeg);
         if ((string)w["type"] == "audio" && m.Groups[2].Value == "mp3") return Results.Bytes(Media.Mp3((int)w["seconds"]), "audio/mpeg");
         if ((string)w["type"] is "video" or "remote_video_intern" && m.Groups[2].Value == "mp4") return Results.Bytes(Media.Mp4((string)w["description"]), "video/mp4");
-        if ((string)w["type"] == "classic" && m.Groups[2].Value == "zip")
+        if ((string)w["type"] is "classic" or "gallery" && m.Groups[2].Value == "zip")
             return Results.Bytes(Media.Zip("index.html", $"<html><head><meta charset=\"utf-8\"></head><body>{w["content"]}</body></html>"), "application/zip");
     }
     if (Is(@"^contents/(\d+)\.mp3$") && ById(covers, N(1) / 10) is { } ce && ce["contents"]?.AsArray().ElementAtOrDefault((int)(N(1) % 10) - 1)?["audio"] is { } seconds)
