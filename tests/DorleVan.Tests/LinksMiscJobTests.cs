@@ -131,4 +131,29 @@ public class LinksMiscJobTests(AppFixture app)
         Assert.Matches("==== WebViewActivity ====\nWebView  WebViewPro \\[page .+\\]", Between("> tap static_html", "> tap About"));
         Assert.Contains("opened outside the app: android.intent.action.DIAL tel:+4940123", output[output.IndexOf("> link tel", StringComparison.Ordinal)..]);
     }
+
+    /// <summary>A link to the Specials category opens the app on the Editions tab, filtered to Specials (39).</summary>
+    [Fact]
+    public async Task Host_opened_by_a_category_link_starts_on_the_editions_tab_with_that_category()
+    {
+        string Metadata(string key) => typeof(LinksMiscJobTests).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(x => x.Key == key).Value;
+        var assets = Directory.CreateDirectory(Path.Combine(app.Folder, "category-link-assets")).FullName;
+        File.WriteAllText(Path.Combine(assets, "build_settings.json"), File.ReadAllText(Metadata("BuildSettings")).Replace("http://127.0.0.1:5071", app.BaseUrl));
+        var link = $"{app.BaseUrl}/l/?link={Uri.EscapeDataString($"{app.BaseUrl}/deeplink?profile_id=100&view=editions&category_id=3")}&apn=org.example.kiosk";
+        var start = new ProcessStartInfo("dotnet")
+        {
+            ArgumentList = { Metadata("AndroidHost"), "--data", Path.Combine(app.Folder, "category-link-data"), "--assets", assets, "--link", link },
+            RedirectStandardInput = true, RedirectStandardOutput = true
+        };
+
+        using var host = Process.Start(start)!;
+        var screens = host.StandardOutput.ReadToEndAsync();
+        host.StandardInput.Write("wait Travel Special 60\nscreen\nquit\n");
+        host.StandardInput.Close();
+        if (!host.WaitForExit(120_000)) host.Kill(true);
+
+        var screen = (await screens).Split("\n> screen").Last();
+        Assert.Contains("TextView \"Editions\" *selected*", screen);
+        Assert.Contains("textTitle  TextView \"SPECIALS\"", screen);
+    }
 }

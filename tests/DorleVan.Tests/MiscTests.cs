@@ -3,6 +3,7 @@ using DorleVan.Shared.Models;
 using DorleVan.Shared.Models.Storage;
 using DorleVan.Shared.Repositories;
 using DorleVan.Shared.Services.Bookmarks;
+using DorleVan.Shared.Services.Categories;
 using DorleVan.Shared.Services.DynamicLink;
 using DorleVan.Shared.Services.Storage;
 using DorleVan.Shared.Services.Web;
@@ -36,6 +37,22 @@ public class MiscTests(AppFixture app)
         topics.ViewHeight = 800;
 
         AppFixture.Eventually(() => topics.TopicViewModels?.Count == 3);
+    }
+
+    [Fact]
+    public void Two_topics_tapped_in_a_row_each_switch_the_editions_to_their_own_category()
+    {
+        app.Synced();
+        var topics = AppFixture.Get<ITopicsViewModel>();
+        topics.ViewHeight = 800;
+        AppFixture.Eventually(() => topics.TopicViewModels?.Count == 3);
+        using var editions = new CoverCategorySelector(1);
+
+        foreach (var (title, id) in new[] { ("Specials", 3L), ("Weekly", 2L) })
+        {
+            topics.TopicViewModels.Single(x => x.Title == title).SetCurrentCategoryCommand.Execute().Wait();
+            AppFixture.Wait(editions.GetCurrentCategory(), x => x.Id == id);
+        }
     }
 
     [Fact]

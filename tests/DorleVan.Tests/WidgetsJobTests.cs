@@ -39,6 +39,22 @@ public class WidgetsJobTests(AppFixture app)
         Assert.Contains("forty stalls", (string)app.Navigated("ContentSummaryView")[0]);
     }
 
+    [Fact]
+    public void A_content_hotzone_opens_the_contents_carousel_on_its_own_item()
+    {
+        var pages = CoversTests.Read(app, 1001).Take(1).Cast<Shared.Models.Editions.Pages.Page>().ToArray();
+        var hotzones = new HotzonesViewModel(pages, 1080, 1920);
+        using var _ = new PageViewModel(pages, hotzones).Activator.Activate();
+        using var __ = hotzones.Activator.Activate();
+        var content = AppFixture.Wait(hotzones.WhenAnyValue(x => x.HotzoneViewModels), x => x.Count > 0).Single(x => x.Widget.Type == "content");
+
+        using var tap = hotzones.SetTappedCenter(Observable.Return(new System.Drawing.PointF(content.Rect.X + 10, content.Rect.Y + 10)));
+
+        var carousel = new ContentsCarouselViewModel(x => new ContentItemViewModel(x), (ContentItem)app.Navigated("ContentsCarouselView")[0], "reader");
+        using var ___ = carousel.Activator.Activate();
+        AppFixture.Eventually(() => carousel.CurrentViewModel?.ContentItem.Headline == "The winter timetable");
+    }
+
     /// <summary>The README's start with the given input; returns the screens, cut at each echoed command.</summary>
     string[] Host(string input)
     {
@@ -63,9 +79,9 @@ public class WidgetsJobTests(AppFixture app)
     public void Host_taps_on_hotzones_open_text_mode_speech_gallery_media_and_html_widget_and_the_feed_opens_its_items()
     {
         var run = Host("wait Editions 60\ntap Editions\nwait titleLabel 60\ntap Harbour Weekly 1/2025\nwait ButtonOpenEdition 60\ntap ButtonOpenEdition\n"
-                       + "wait HotzoneView 60\ntap HotzoneView 2\nwait SpeakIcon 30\ntap SpeakIcon\nscreen\ntap CancelSpeakIcon\ntap CloseIcon\n"
+                       + "wait HotzoneView 60\ntap HotzoneView 5\nwait SpeakIcon 30\ntap SpeakIcon\nscreen\ntap CancelSpeakIcon\ntap CloseIcon\n"
                        + "wait HotzoneView 30\ntap View_Navigation_SearchButton\ntype SearchTextView ferry\nsubmit SearchTextView\nwait SearchResults_ResultsCount 20\nscreen\n"
-                       + "swipe lockedViewPager left\ntap HotzoneView 1\nwait image_view 30\nscreen\nback\nswipe lockedViewPager left\ntap HotzoneView 3\nscreen\ntap HotzoneView 2\nwait VideoView 30\nscreen\nback\nback\n"
+                       + "swipe lockedViewPager left\ntap HotzoneView 3\nwait image_view 30\nscreen\nback\nswipe lockedViewPager left\ntap HotzoneView 3\nscreen\ntap HotzoneView 2\nwait VideoView 30\nscreen\nback\nback\n"
                        + "wait titleLabel 30\ntap Harbour Weekly 1/2025\nwait ButtonOpenContentFeed 60\ntap ButtonOpenContentFeed\nwait WebView 30\nscreen\n"
                        + "link " + app.BaseUrl + "/api/editions/edition-1001/contents/content-10012\nwait WebView 30\nscreen\nback\nback\n"
                        + "wait Editions 30\nhome\ntap voucher\nwait voucherInput 30\ntype voucherInput CUSTOMS-3\ntap Send voucher\nwait go_to_edition_button 30\ntap go_to_edition_button\n"
