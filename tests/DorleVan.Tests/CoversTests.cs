@@ -78,6 +78,22 @@ public class CoversTests(AppFixture app)
     }
 
     [Fact]
+    public void Downloading_an_edition_reports_each_of_its_pages_as_it_lands()
+    {
+        app.Synced();
+        var cover = Cover(1004);
+        Detail(cover).NavigateToReaderCommand.Execute().Wait();
+        var reader = new ReaderViewModel(cover, (EditionAuthorizeResponse)app.Navigated("Reader")[1], "cover_detail");
+        var landed = AppFixture.Get<IDownloadService>().GetDownloadedFiles(1004).Where(x => x.FileType == typeof(Shared.Models.Editions.Pages.Page)).Replay();
+        using var _ = landed.Connect();
+
+        reader.DownloadEditionCommand.Execute().Wait();
+
+        AppFixture.Eventually(() => reader.Pages?.Count == 2);
+        Assert.Equal(reader.Pages.Count, AppFixture.Wait(landed.Take(reader.Pages.Count).Count(), _ => true));
+    }
+
+    [Fact]
     public void Reading_a_free_edition_downloads_every_page_encrypted()
     {
         var pages = Read(app, 1001);

@@ -211,7 +211,8 @@ namespace DorleVan.Shared.Services.Download
         private IObservable<IDownloadableFile> DownloadFile(IDownloadableFile file)
         {
             return Observable.Defer(() => _downloadFileService
-                .DownloadFile(file, byUser: false))
+                .DownloadFile(file, byUser: false)
+                .Do(_downloadedFilesSubject.OnNext))
                 .CatchAndLogException();
         }
 
