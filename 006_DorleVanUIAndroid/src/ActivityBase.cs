@@ -58,8 +58,11 @@ namespace DorleVan.UI.Android
                 {
                     OnViewActivated(disposables);
                     // OnViewModelActivated runs once per activation, as soon as a non-null view
-                    // model exists, which may be later than the view's activation.
+                    // model exists, which may be later than the view's activation. The wait starts
+                    // on the binding scheduler, which sets the view model, so a set cannot fall
+                    // between reading the view model and listening for its change.
                     this.WhenAnyValue(x => x.ViewModel)
+                        .SubscribeOn(Schedulers.BindingScheduler)
                         .WhereNotNull()
                         .FirstAsync()
                         .SubscribeSafe(
