@@ -190,10 +190,11 @@ namespace DorleVan.UI.Android
             {
                 ViewModel.DeviceOrientation = UiUtils.GetDeviceOrientation(this);
                 // The selected position stream starts only after the first non-negative initial
-                // position.
+                // position, to which the pager is then moved.
                 ViewModel.SelectedPagePosition = this.WhenAnyObservable(x => x.ViewModel.InitialPagePosition)
                     .WhereGreaterEqualZero()
                     .FirstAsync()
+                    .Do(x => ViewPager.Post(() => ViewPager.SetCurrentItem(x, false)))
                     .SelectMany(GetSelectedPagePosition);
                 
                 // A vertical swipe either way toggles both navigation bars.

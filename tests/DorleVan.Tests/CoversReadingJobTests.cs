@@ -89,4 +89,15 @@ public class CoversReadingJobTests(AppFixture app)
         Assert.Contains(drawer, x => x.StartsWith("screen") && Shows(x, "close") && Shows(x, "settings"));
         Assert.False(Shows(drawer.Last(x => x.StartsWith("screen")), "settings"));
     }
+
+    /// <summary>On the device: an edition left at its last page opens on that page again.</summary>
+    [Fact]
+    public void Host_reader_reopens_an_edition_on_the_page_it_was_left_at()
+    {
+        var open = "wait titleLabel 60\ntap Harbour Weekly 1/2025\nwait ButtonOpenEdition 60\ntap ButtonOpenEdition\n";
+        var reading = Host(Path.Combine(app.Folder, "reopening-data"), "wait Editions 60\ntap Editions\n" + open + "wait closeButton 60\ntap closeButton\n"
+                                 + "swipe lockedViewPager left\nswipe lockedViewPager left\nback\n" + open + "wait nothing 3\nscreen\n");
+
+        Assert.Contains("lockedViewPager  ObservableViewPager [page 3/3]", reading.Last(x => x.StartsWith("screen")));
+    }
 }
