@@ -29,6 +29,21 @@ public class MiscTests(AppFixture app)
     }
 
     [Fact]
+    public void Two_bookmarks_of_one_edition_both_list_in_the_bookmarks_tab()
+    {
+        var pages = CoversTests.Read(app, 1001);
+        var bookmarks = AppFixture.Get<IBookmarksService>();
+        Assert.True(bookmarks.TogglePageBookmarked(1001, pages[0]).Wait());
+        Assert.True(bookmarks.TogglePageBookmarked(1001, pages[2]).Wait());
+
+        var tab = new BookmarksViewModel();
+
+        AppFixture.Eventually(() => tab.BookmarkGroups?.SingleOrDefault(x => x.Key == 1001)?.Select(x => x.Page.Id).SequenceEqual([pages[0].Id, pages[2].Id]) == true);
+        bookmarks.TogglePageBookmarked(1001, pages[0]).Wait();
+        bookmarks.TogglePageBookmarked(1001, pages[2]).Wait();
+    }
+
+    [Fact]
     public void Topics_tab_shows_a_tile_per_category_topic()
     {
         app.Synced();

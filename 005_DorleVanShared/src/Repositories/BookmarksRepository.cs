@@ -41,9 +41,9 @@ public class BookmarksRepository : ReactiveObject, IBookmarksRepository
 
 	private IOrderedQueryable<Bookmark> CreateBookmarksQueryable()
 	{
-		// Sorted by edition then page, so consumers get bookmarks grouped per edition in page
-		// order.
-		return _realmProvider.Invoke().All<Bookmark>().OrderBy(x => x.EditionId).ThenBy(x => x.Page);
+		// Sorted by edition then by id (the page's id; Realm sorts by stored values only), so
+		// consumers get bookmarks grouped per edition in page-id order.
+		return _realmProvider.Invoke().All<Bookmark>().OrderBy(x => x.EditionId).ThenBy(x => x.Id);
 	}
 
 	public IObservable<IList<Bookmark>> GetBookmarks()
