@@ -24,7 +24,7 @@ namespace DorleVan.UI.Android
                 _selectionIcon.Visibility = ViewStates.Gone;
             }
 
-            _folderSizeLabel.Text = ((long)model.FolderSize).ToFileSize();
+            _folderSizeLabel.Text = ((long)(model.FolderSize * 1024 * 1024)).ToFileSize();
             _folderSizeLabel.Visibility = model.ShowsFolderSize ? ViewStates.Visible : ViewStates.Gone;
             _publishedAtLabel.Visibility = model.ShowsPublishDate ? ViewStates.Visible : ViewStates.Gone;
         }
