@@ -73,7 +73,7 @@ namespace DorleVan.UI.Android
 		public TViewModel ViewModel
 		{
 			get => _viewModel;
-			set => SetField(ref _viewModel, value);
+			set => this.RaiseAndSetIfChanged(ref _viewModel, value);
 		}
 
 		object IViewFor.ViewModel
