@@ -190,11 +190,10 @@ namespace DorleVan.UI.Android
             {
                 ViewModel.DeviceOrientation = UiUtils.GetDeviceOrientation(this);
                 // The selected position stream starts only after the first non-negative initial
-                // position, to which the pager is then moved.
+                // position.
                 ViewModel.SelectedPagePosition = this.WhenAnyObservable(x => x.ViewModel.InitialPagePosition)
                     .WhereGreaterEqualZero()
                     .FirstAsync()
-                    .Do(x => ViewPager.Post(() => ViewPager.SetCurrentItem(x, false)))
                     .SelectMany(GetSelectedPagePosition);
                 
                 // A vertical swipe either way toggles both navigation bars.
@@ -223,6 +222,14 @@ namespace DorleVan.UI.Android
                 this.WhenAnyValue(x => x.ViewModel.Pages)
                     .WhereNotNull()
                     .Subscribe(SetPages)
+                    .DisposeWith(disposables);
+
+                // The initial position comes only once the pages are there; the jump is posted so
+                // it follows their setting into the adapter.
+                ViewModel.InitialPagePosition
+                    .WhereGreaterEqualZero()
+                    .FirstAsync()
+                    .Subscribe(x => ViewPager.Post(() => ViewPager.SetCurrentItem(x, false)))
                     .DisposeWith(disposables);
 
                 this.WhenAnyValue(x => x.ViewModel.JumpedPagePosition)

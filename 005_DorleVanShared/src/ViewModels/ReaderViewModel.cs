@@ -174,10 +174,11 @@ namespace DorleVan.Shared.ViewModels
         private void InitInitialPagePosition(CompositeDisposable disposables)
         {
             // Once the pages have loaded, the edition's stored page index becomes the first page
-            // position shown.
-            this.WhenAnyValue(x => x.CurrentPageIndex)
+            // position shown. The index comes from the repository and the pages are watched from
+            // the main scheduler that sets them, so neither can land between read and listen.
+            _editionsRepository.GetCurrentPageIndexOfEdition(_cover.Id)
                 .WhereGreaterEqualZero()
-                .CombineLatest(this.WhenAnyValue(x => x.Pages).WhereHasItems(), (index, _) => index)
+                .CombineLatest(this.WhenAnyValue(x => x.Pages).SubscribeOn(_mainScheduler).WhereHasItems(), (index, _) => index)
                 .FirstAsync()
                 .Select(TransformPageIndexToPagePosition)
                 .SubscribeSafe(x => _initialPagePositionSubject.OnNext(x))
