@@ -224,6 +224,14 @@ namespace DorleVan.UI.Android
                     .Subscribe(SetPages)
                     .DisposeWith(disposables);
 
+                // The initial position comes only once the pages are there; the jump is posted so
+                // it follows their setting into the adapter.
+                ViewModel.InitialPagePosition
+                    .WhereGreaterEqualZero()
+                    .FirstAsync()
+                    .Subscribe(x => ViewPager.Post(() => ViewPager.SetCurrentItem(x, false)))
+                    .DisposeWith(disposables);
+
                 this.WhenAnyValue(x => x.ViewModel.JumpedPagePosition)
                     .WhereGreaterEqualZero()
                     .Select(x => x + 1)
