@@ -8,7 +8,7 @@ using System.Linq.Expressions;
 namespace Realms
 {
     /// <summary>Results of a query or a model's list that raise CollectionChanged (Reset) after each commit
-    /// that changed the stored data. The object is also an IList&lt;T&gt; (the sender of the event).</summary>
+    /// that changed the stored data (a query: objects of its class or of the classes it links to). The object is also an IList&lt;T&gt; (the sender of the event).</summary>
     public interface IRealmCollection<T> : IReadOnlyList<T>, INotifyCollectionChanged
     {
     }
@@ -37,6 +37,8 @@ namespace Realms
     internal interface INotifier
     {
         void Reset();
+
+        bool Watches(ICollection<string> types);
     }
 
     internal interface IRealmList
@@ -100,6 +102,10 @@ namespace Realms
         }
 
         private IList<T> Writable => _list ?? throw new NotSupportedException("Query results cannot be changed.");
+
+        public bool Watches(ICollection<string> types) =>
+            _list != null || types.Contains(Model.Of(typeof(T)).TypeName)
+            || Model.Of(typeof(T)).Columns.Select(c => c.Item ?? c.Prop.PropertyType).Any(t => typeof(RealmObjectBase).IsAssignableFrom(t) && types.Contains(Model.Of(t).TypeName));
 
         public void Reset()
         {

@@ -111,11 +111,12 @@ namespace Realms
         {
             var changed = false;
             var cells = new List<(RealmObjectBase Owner, string Property)>();
+            var types = new HashSet<string>();
             try
             {
                 lock (Sync)
                 {
-                    if (commit) changed = Save(cells);
+                    if (commit) changed = Save(cells, types);
                     else Rollback();
                 }
             }
@@ -125,7 +126,7 @@ namespace Realms
                 _writeLock.Release();
             }
 
-            if (changed) Notify();
+            if (changed) Notify(types);
             foreach (var (owner, property) in cells) owner.NotifyChanged(property);
         }
 
@@ -329,7 +330,7 @@ namespace Realms
 
         /// <summary>Adds objects that were linked after their holder was added, drops links to removed objects,
         /// and writes the file when anything stored has changed.</summary>
-        private bool Save(List<(RealmObjectBase Owner, string Property)> cells)
+        private bool Save(List<(RealmObjectBase Owner, string Property)> cells, HashSet<string> types)
         {
             foreach (var row in Rows.Where(r => !r.Removed).ToList())
             foreach (var (name, value) in row.Model.Cells(row))
@@ -353,6 +354,9 @@ namespace Realms
             foreach (var (oid, json) in now)
                 if (!rows[oid].Model.RowBacked && _saved.TryGetValue(oid, out var old) && old != json && Parse(old) is var before)
                     cells.AddRange(Parse(json).Properties().Where(p => !JToken.DeepEquals(p.Value, before[p.Name])).Select(p => (rows[oid].Owner, rows[oid].Model.PropertyName(p.Name))));
+            // The classes whose objects were added, changed or removed: only queries over them are told.
+            types.UnionWith(now.Where(x => !_saved.TryGetValue(x.Key, out var s) || s != x.Value).Select(x => rows[x.Key].Model.TypeName));
+            types.UnionWith(_saved.Where(x => !now.ContainsKey(x.Key)).Select(x => (string)Parse(x.Value)["$type"]));
             _saved = now;
             Mutations++;
             Directory.CreateDirectory(Path.GetDirectoryName(_path)!);
@@ -485,12 +489,12 @@ namespace Realms
             }
         }
 
-        private void Notify()
+        private void Notify(HashSet<string> types)
         {
             RealmChanged?.Invoke(this, EventArgs.Empty);
             List<INotifier> live;
             lock (Listening) live = Listening.ToList();
-            live.ForEach(c => c.Reset());
+            live.Where(c => c.Watches(types)).ToList().ForEach(c => c.Reset());
         }
     }
 }

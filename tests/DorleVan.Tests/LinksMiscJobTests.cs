@@ -177,7 +177,7 @@ public class LinksMiscJobTests(AppFixture app)
 
         using var host = Process.Start(start)!;
         var screens = host.StandardOutput.ReadToEndAsync();
-        host.StandardInput.Write("wait Travel Special 60\nscreen\nquit\n");
+        host.StandardInput.Write("wait Travel Special 60\nwait nothing 5\nscreen\nquit\n");
         host.StandardInput.Close();
         if (!host.WaitForExit(120_000)) host.Kill(true);
 
