@@ -66,6 +66,23 @@ namespace System
         }
 
         /// <summary>
+        /// Removes the first item that matches the predicate.
+        /// </summary>
+        public static bool TryRemoveFirst<T>(this IList<T> list, Func<T, bool> predicate)
+        {
+            for (int i = 0; i < list.Count; i++)
+            {
+                if (predicate(list[i]))
+                {
+                    list.RemoveAt(i);
+                    return true;
+                }
+            }
+
+            return false;
+        }
+
+        /// <summary>
         /// Removes the last item that matches the predicate.
         /// </summary>
         public static bool TryRemoveLast<T>(this IList<T> list, Func<T, bool> predicate, out T removed)

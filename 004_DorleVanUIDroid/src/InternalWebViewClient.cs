@@ -2,7 +2,7 @@ using Android.Webkit;
 using Android.Content;
 using Android.Net;
 
-namespace DorleVan.UI.Android
+namespace DorleVan.UI.Droid
 {
 	public class InternalWebViewClient : WebViewClient
 	{

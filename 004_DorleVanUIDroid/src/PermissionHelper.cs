@@ -8,12 +8,12 @@ using Android.Content.PM;
 using DorleVan.Shared.Services.UserInteraction;
 using DorleVan.Shared;
 using DorleVan.Shared.Models.UserInteraction;
-using DorleVan.UI.Android.ViewUtils;
+using DorleVan.UI.Droid.ViewUtils;
 using Splat;
 using Fragment = AndroidX.Fragment.App.Fragment;
 #nullable enable
 
-namespace DorleVan.UI.Android
+namespace DorleVan.UI.Droid
 {
     /// <summary>
     /// Asks for one runtime permission at a time and raises PermissionGrantedEvent or

@@ -1,6 +1,6 @@
 using Android.Content.Res;
 
-namespace DorleVan.UI.Android
+namespace DorleVan.UI.Droid
 {
     public static class
         ResourcesExtensions

@@ -1,4 +1,4 @@
-namespace DorleVan.Shared.Models
+namespace DorleVan.Models
 {
     /// <summary>
     /// Each constant names a place the reader can be opened from.

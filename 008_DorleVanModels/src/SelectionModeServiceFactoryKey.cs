@@ -1,4 +1,4 @@
-namespace DorleVan.Shared.Models
+namespace DorleVan.Models
 {
     public class SelectionModeServiceFactoryKey
     {

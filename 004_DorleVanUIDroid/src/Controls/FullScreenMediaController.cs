@@ -6,8 +6,10 @@ using Android.Runtime;
 using Android.Views;
 using Android.Widget;
 using FFImageLoading;
+using DorleVan.UI.Android;
+using DorleVan.UI.Android.Controls;
 
-namespace DorleVan.UI.Android.Controls
+namespace DorleVan.UI.Droid.Controls
 {
     /// <summary>
     /// Media controller with an expand/shrink button that stretches the video to fill its parent

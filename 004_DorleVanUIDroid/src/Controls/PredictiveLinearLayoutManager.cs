@@ -4,7 +4,7 @@ using AndroidX.RecyclerView.Widget;
 using Android.Runtime;
 using Android.Util;
 
-namespace DorleVan.UI.Android.Controls
+namespace DorleVan.UI.Droid.Controls
 {
     /// <summary>
     /// Linear layout manager that reports support for predictive item animations, so the

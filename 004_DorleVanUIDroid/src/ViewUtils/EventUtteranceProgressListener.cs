@@ -1,7 +1,7 @@
 using System;
 using Android.Speech.Tts;
 
-namespace DorleVan.UI.Android.ViewUtils
+namespace DorleVan.UI.Droid.ViewUtils
 {
     /// <summary>
     /// Turns the per-utterance callbacks into plain events; the utterance id is not passed on.

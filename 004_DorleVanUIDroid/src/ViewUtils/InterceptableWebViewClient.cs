@@ -3,9 +3,10 @@ using Android.Content;
 using Android.Net;
 using Android.Webkit;
 using DorleVan.Shared.Services.Navigation;
+using DorleVan.UI.Android.ViewUtils;
 using Splat;
 
-namespace DorleVan.UI.Android.ViewUtils;
+namespace DorleVan.UI.Droid.ViewUtils;
 
 /// <summary>
 /// This routes link taps in order: the caller's intercept, then mailto, then http, and last the

@@ -5,7 +5,7 @@ using Android.Webkit;
 using DorleVan.Shared.Services.Navigation;
 using Splat;
 
-namespace DorleVan.UI.Android.ViewUtils;
+namespace DorleVan.UI.Droid.ViewUtils;
 
 /// <summary>
 /// This only forwards to the base SSL error handling. The link routing is inherited from

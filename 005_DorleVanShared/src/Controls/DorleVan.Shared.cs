@@ -737,7 +737,7 @@ namespace DorleVan.Shared.Models.Categories
     /// an ICategory&lt;T&gt; reference the setter is not visible, but implementations must still
     /// supply one for IRepositoryItem&lt;long&gt;. A single public get/set property satisfies both.
     /// </summary>
-    public interface ICategory<out T> : IRepositoryItem<System.Int64>, DorleVan.Shared.Models.ITreeMenuCellData<System.Int64>, TreeMenuView.Shared.Models.ITreeNodeData<System.Int64>, global::System.ICanBeCopied<T>
+    public interface ICategory<out T> : IRepositoryItem<System.Int64>, DorleVan.Shared.Models.ITreeMenuCellData<System.Int64>, TreeMenuView.Shared.Models.ITreeNodeData<System.Int64>, global::System.ICanBeCopied<T>, TreeMenuView.Shared.Models.ITreeMenuLeafData<T>
     {
         System.Int64 Id { get; }
         System.Int64 ProfileId { get; }

@@ -80,14 +80,7 @@ namespace DorleVan.Shared.Controls
         private void ApplyColor(Color color)
         {
             // The old tint is removed first, so only one tint transformation is ever in the list.
-            for (var i = 0; i < Transformations.Count; i++)
-            {
-                if (Transformations[i] is TintTransformation)
-                {
-                    Transformations.RemoveAt(i);
-                    break;
-                }
-            }
+            Transformations.TryRemoveFirst(x => x is TintTransformation);
             // Colour channels run from 0 to 1 and are scaled to 0 to 255 with truncation, e.g. 0.5
             // becomes 127.
             Transformations.Add(new TintTransformation((int)(color.Red * 255), (int)(color.Green * 255), (int)(color.Blue * 255), (int)(color.Alpha * 255))

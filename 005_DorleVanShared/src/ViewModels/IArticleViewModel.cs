@@ -15,7 +15,8 @@ namespace DorleVan.Shared.ViewModels
         Article? Article { get; }
 
         /// <summary>
-        /// The function receives a (baseUrl, url) pair and returns whether to intercept.
+        /// The function receives the requested URL and the referring page's URL and returns
+        /// whether to intercept.
         /// </summary>
         Func<(string Url, string Html), bool> ShouldInterceptUrlFunc { get; }
 

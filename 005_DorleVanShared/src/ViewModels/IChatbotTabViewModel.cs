@@ -14,8 +14,8 @@ public interface IChatbotTabViewModel : IReactiveObject, IEnableLogger, IMainTab
     public Microsoft.Maui.Controls.WebViewSource WebViewSource { get; }
 
     /// <summary>
-    /// Gets the scheme and host of a requested URL, either of which may be null, and returns
-    /// whether the app handles it instead of the web view.
+    /// Gets a requested URL and the referring page's URL, and returns whether the app handles
+    /// it instead of the web view.
     /// </summary>
     public Func<(string Url, string InterceptionUrl), bool> ShouldInterceptUrlFunc { get; }
 }

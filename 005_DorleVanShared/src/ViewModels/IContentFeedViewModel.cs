@@ -25,7 +25,7 @@ public interface IContentFeedViewModel : IReactiveObject, IEnableLogger, IDispos
     public bool ShowsBackButton { get; }
 
     /// <summary>
-    /// Receives a possibly null scheme and host; true means the URL is routed to
+    /// Receives the requested URL and the referring page's URL; true means the URL is routed to
     /// HandleUrlInterception rather than loaded.
     /// </summary>
     public Func<(string Url, string FrameName), bool> ShouldInterceptFunc { get; }

@@ -25,7 +25,7 @@ namespace DorleVan.UI.Android.Renderers
     /// selection and background taps back to the element.
     /// </summary>
     public class TreeMenuViewRenderer<TData, TKey> : Microsoft.Maui.Controls.Handlers.Compatibility.ViewRenderer<DorleVan.Shared.Controls.TreeMenuView<TData, TKey>, TreeMenuView.Android.TreeMenuView<TData, TKey>>
-        where TData : ITreeMenuCellData<TKey>
+        where TData : ITreeMenuCellData<TKey>, ITreeMenuLeafData<TData>
     {
         TreeMenuView.Android.TreeMenuView<TData, TKey> _view;
         public TreeMenuViewRenderer(Context context) : base(context)

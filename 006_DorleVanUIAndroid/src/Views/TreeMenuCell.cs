@@ -19,7 +19,7 @@ namespace DorleVan.UI.Android.Views
     /// One row of the tree menu: a centred single-line title with a faint divider, coloured by the
     /// row's relation to the selected node.
     /// </summary>
-    public sealed class TreeMenuCell<TData, TKey> : TreeMenuCell<TData> where TData : ITreeMenuCellData<TKey>
+    public sealed class TreeMenuCell<TData, TKey> : TreeMenuCell<TData> where TData : ITreeMenuCellData<TKey>, ITreeMenuLeafData<TData>
     {
         private TextView _titleLabel;
 

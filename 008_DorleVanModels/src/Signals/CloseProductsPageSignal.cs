@@ -1,4 +1,4 @@
-namespace DorleVan.Shared.Models.Signals
+namespace DorleVan.Models.Signals
 {
     /// <summary>
     /// Carries no data; only its type tells the receiver to close the products page.

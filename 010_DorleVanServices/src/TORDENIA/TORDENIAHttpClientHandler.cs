@@ -5,8 +5,9 @@ using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
+using DorleVan.Shared.Services.TORDENIA;
 
-namespace DorleVan.Shared.Services.TORDENIA
+namespace DorleVan.Services.TORDENIA
 {
     /// <inheritdoc />
     public sealed class TORDENIAHttpClientHandler : HttpClientHandler

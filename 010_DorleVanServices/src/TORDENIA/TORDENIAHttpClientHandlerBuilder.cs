@@ -2,7 +2,7 @@ using System;
 using System.Net.Http;
 using System.Threading.Tasks;
 
-namespace DorleVan.Shared.Services.TORDENIA
+namespace DorleVan.Services.TORDENIA
 {
     /// <summary>
     /// Every setting is optional. Unset strings stay null, and their headers are then omitted. The

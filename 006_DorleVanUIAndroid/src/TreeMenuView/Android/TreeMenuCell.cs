@@ -10,7 +10,7 @@ using Android.Widget;
 namespace TreeMenuView.Android;
 
 public abstract class TreeMenuCell<TData>
-    : FrameLayout, ITreeMenuCell<TData>
+    : FrameLayout, ITreeMenuCell<TData> where TData : ITreeMenuLeafData<TData>
 {
     /// <summary>
     /// The Android runtime uses this constructor to wrap an existing Java instance; without it,

@@ -11,7 +11,7 @@ namespace TreeMenuView.Android;
 /// current node and its children. Tapping a row selects its node; tapping beside the rows raises
 /// BackgroundTouched.
 /// </summary>
-public class TreeMenuView<TData, TKey> : LinearLayout where TData : ITreeNodeData<TKey>
+public class TreeMenuView<TData, TKey> : LinearLayout where TData : ITreeNodeData<TKey>, ITreeMenuLeafData<TData>
 {
     private readonly Func<ViewGroup, int, TreeMenuCell<TData>> _cellFactory;
     private readonly int _itemHeight;
