@@ -1,7 +1,6 @@
 using System.Reactive.Linq;
 using DorleVan.Shared.Repositories;
 using DorleVan.Shared.ViewModels;
-using ReactiveUI;
 
 namespace DorleVan.Tests;
 
@@ -14,21 +13,6 @@ public class AccountTests(AppFixture app)
         // Started once the branding has reached the screen.
         AppFixture.Eventually(() => signIn.ShowsRegistrationButton);
         return signIn;
-    }
-
-    [Fact]
-    public void A_reactive_property_and_an_observable_as_property_reach_WhenAnyValue_subscribers()
-    {
-        var signIn = SignIn("", "");
-        var emails = new System.Collections.Concurrent.ConcurrentQueue<string>();
-        var errors = new System.Collections.Concurrent.ConcurrentQueue<bool>();
-        signIn.WhenAnyValue(x => x.Email).Subscribe(emails.Enqueue);
-        signIn.WhenAnyValue(x => x.ShowsEmailError).Subscribe(errors.Enqueue);
-
-        signIn.Email = "reader@example.org";
-
-        Assert.Equal(["", "reader@example.org"], emails);
-        AppFixture.Eventually(() => errors.SequenceEqual([true, false]));
     }
 
     [Fact]

@@ -7,6 +7,7 @@ using System.Reflection;
 using DorleVan.Shared.Models;
 using DorleVan.Shared.Models.Analytics;
 using DorleVan.UI;
+using Microsoft.Maui.ApplicationModel.Communication;
 using Microsoft.Maui.ApplicationModel.DataTransfer;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Networking;
@@ -85,6 +86,24 @@ public sealed class AppFixture : IDisposable
         return args;
     }
 
+    /// <summary>
+    /// The README's start against this backend: the Android host with its data in the run's folder
+    /// (kept between runs of the same name), the given arguments and input; returns what it wrote.
+    /// </summary>
+    public string Host(string data, string input, params string[] arguments)
+    {
+        var assets = Directory.CreateDirectory(Path.Combine(Folder, "host-assets")).FullName;
+        File.WriteAllText(Path.Combine(assets, "build_settings.json"), File.ReadAllText(Metadata("BuildSettings")).Replace("http://127.0.0.1:5071", BaseUrl));
+        var start = new ProcessStartInfo("dotnet") { ArgumentList = { Metadata("AndroidHost"), "--data", Path.Combine(Folder, data), "--assets", assets }, RedirectStandardInput = true, RedirectStandardOutput = true };
+        arguments.ToList().ForEach(start.ArgumentList.Add);
+        using var host = Process.Start(start)!;
+        var output = host.StandardOutput.ReadToEndAsync();
+        host.StandardInput.Write(input + "quit\n");
+        host.StandardInput.Close();
+        if (!host.WaitForExit(120_000)) host.Kill(true);
+        return output.Result;
+    }
+
     public static void Eventually(Func<bool> condition)
     {
         var watch = Stopwatch.StartNew();
@@ -101,6 +120,9 @@ public sealed class AppFixture : IDisposable
     /// <summary>The device's share sheet: what the app hands to it.</summary>
     public static IShare Shares { get; } = Substitute.For<IShare>();
 
+    /// <summary>The device's mail composer: what the app hands to it.</summary>
+    public static IEmail Mails { get; } = Substitute.For<IEmail>();
+
     /// <summary>MAUI Essentials has no device on plain net10.0: a phone on Wi-Fi, portrait.</summary>
     static void PlayDevice(string cacheDirectory)
     {
@@ -115,7 +137,7 @@ public sealed class AppFixture : IDisposable
         var fileSystem = Substitute.For<IFileSystem>();
         fileSystem.CacheDirectory.Returns(cacheDirectory);
         foreach (var (owner, value) in new (Type, object)[]
-                 { (typeof(Connectivity), connectivity), (typeof(DeviceInfo), device), (typeof(DeviceDisplay), display), (typeof(FileSystem), fileSystem), (typeof(Share), Shares) })
+                 { (typeof(Connectivity), connectivity), (typeof(DeviceInfo), device), (typeof(DeviceDisplay), display), (typeof(FileSystem), fileSystem), (typeof(Share), Shares), (typeof(Email), Mails) })
             (owner.GetMethod("SetCurrent", BindingFlags.Static | BindingFlags.NonPublic) ?? owner.GetMethod("SetDefault", BindingFlags.Static | BindingFlags.NonPublic))!.Invoke(null, [value]);
     }
 

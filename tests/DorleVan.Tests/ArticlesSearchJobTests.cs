@@ -5,6 +5,7 @@ using DorleVan.Shared.Repositories;
 using DorleVan.Shared.Services.Categories;
 using DorleVan.Shared.Utils;
 using DorleVan.Shared.ViewModels;
+using Microsoft.Maui.ApplicationModel.Communication;
 using Microsoft.Maui.ApplicationModel.DataTransfer;
 using NSubstitute;
 using ReactiveUI;
@@ -24,7 +25,7 @@ public class ArticlesSearchJobTests(AppFixture app)
         app.Synced();
         var covers = new CoversViewModel(new CoverCategorySelector(1));
         AppFixture.Eventually(() => covers.CoverViewModels?.Count >= 4);
-        covers.Activator.Activate();
+        using var active = covers.Activator.Activate();
         var selection = covers.SelectionModeService;
         using var _ = selection.ChooseSelectionModeInteraction.RegisterHandler(x => x.SetOutput(SelectionMode.ShareDynamicLink));
         AppFixture.Shares.ClearReceivedCalls();
@@ -40,12 +41,45 @@ public class ArticlesSearchJobTests(AppFixture app)
     }
 
     [Fact]
+    public void A_long_pressed_cover_is_deleted_from_the_device_once_confirmed_and_shared_as_pdf_link_by_mail()
+    {
+        CoversTests.Read(app, 1001);
+        var covers = new CoversViewModel(new CoverCategorySelector(1));
+        AppFixture.Eventually(() => covers.CoverViewModels?.Count >= 4);
+        using var active = covers.Activator.Activate();
+        var selection = covers.SelectionModeService;
+        var mode = SelectionMode.Deletion;
+        using var _ = selection.ChooseSelectionModeInteraction.RegisterHandler(x => x.SetOutput(mode));
+        void LongPressAndAct()
+        {
+            using var held = covers.SetLongClickedCovers(Observable.Return(covers.CoverViewModels.Items.First(x => x.Cover.Id == 1001)));
+            AppFixture.Eventually(() => selection.IsActionEnabled && selection.CurrentMode == mode);
+            selection.ExecuteAction();
+            AppFixture.Eventually(() => selection.CurrentMode == SelectionMode.None);
+        }
+
+        app.Root.Dialogs.Answer = x => x.Title == Shared.Translations.alert_dialog_delete_selected_editions_title ? 0 : -1;
+        try { LongPressAndAct(); }
+        finally { app.Root.Dialogs.Answer = _ => -1; }
+        AppFixture.Eventually(() => !Directory.Exists(FilePaths.GetPathToEdition(1001)));
+
+        mode = SelectionMode.SharePdf;
+        AppFixture.Mails.ClearReceivedCalls();
+        LongPressAndAct();
+        var mail = (EmailMessage)AppFixture.Mails.ReceivedCalls().Single().GetArguments()[0];
+        Assert.Equal($"Harbour Weekly 1/2025:\n{app.BaseUrl}/files/editions/1001/edition.pdf\n\n", mail.Body);
+    }
+
+    [Fact]
     public void Web_view_tab_opens_its_page()
     {
         app.Synced();
         var tab = new WebViewTabViewModel(Tab(TabType.WebView));
 
-        Assert.Contains("About the Harbour Weekly", app.Http.GetStringAsync(tab.Url).Result);
+        Assert.Equal(app.BaseUrl + "/files/pages/about/", tab.Url);
+        Assert.False(tab.ShouldInterceptUrlFunc((app.BaseUrl + "/files/pages/imprint/", tab.Url)));
+        tab.HandlePageLoadFailed();
+        AppFixture.Eventually(() => tab.ShowsErrorMessage && tab.ErrorMessage == Shared.Translations.webview_tab_page_load_failed);
     }
 
     [Fact]

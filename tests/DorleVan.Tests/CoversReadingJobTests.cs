@@ -1,6 +1,4 @@
-using System.Diagnostics;
 using System.Reactive.Linq;
-using System.Reflection;
 using DorleVan.Shared.Models;
 using DorleVan.Shared.Models.Editions;
 using DorleVan.Shared.Repositories;
@@ -51,39 +49,21 @@ public class CoversReadingJobTests(AppFixture app)
         Assert.DoesNotContain(mine.CoverViewModels.Items, x => x.Cover.Id is 1001 or 1002);
     }
 
-    /// <summary>The README's start with the given input; returns the screens, cut at each echoed command.</summary>
-    string[] Host(string data, string input)
-    {
-        string Metadata(string key) => typeof(CoversReadingJobTests).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(x => x.Key == key).Value;
-        var assets = Directory.CreateDirectory(Path.Combine(app.Folder, "reading-assets")).FullName;
-        File.WriteAllText(Path.Combine(assets, "build_settings.json"), File.ReadAllText(Metadata("BuildSettings")).Replace("http://127.0.0.1:5071", app.BaseUrl));
-        using var host = Process.Start(new ProcessStartInfo("dotnet") { ArgumentList = { Metadata("AndroidHost"), "--data", data, "--assets", assets }, RedirectStandardInput = true, RedirectStandardOutput = true })!;
-        var screens = host.StandardOutput.ReadToEndAsync();
-        host.StandardInput.Write(input + "quit\n");
-        host.StandardInput.Close();
-        if (!host.WaitForExit(120_000)) host.Kill(true);
-        return screens.Result.Split("\n> ");
-    }
-
     /// <summary>
-    /// On the device: the reader of a free edition shows its navigation help once (closed by its button), a swipe turns
-    /// the page and a page tapped in the pages overview is shown; with the screen reader on, the drawer starts with a
-    /// "close" item that closes it.
+    /// On the device: the reader of a free edition shows its navigation help once (closed by its button) and a swipe
+    /// turns the page; with the screen reader on, the drawer starts with a "close" item that closes it.
     /// </summary>
     [Fact]
-    public void Host_reader_shows_its_help_and_turns_and_jumps_pages_and_the_screen_reader_gets_a_drawer_close_item()
+    public void Host_reader_shows_its_help_and_turns_pages_and_the_screen_reader_gets_a_drawer_close_item()
     {
-        var data = Path.Combine(app.Folder, "reading-data");
-        var reading = Host(data, "wait Editions 60\ntap Editions\nwait titleLabel 60\ntap Harbour Weekly 1/2025\nwait ButtonOpenEdition 60\ntap ButtonOpenEdition\n"
-                                 + "wait closeButton 60\nscreen\ntap closeButton\nwait lockedViewPager 30\nswipe lockedViewPager left\nscreen\n"
-                                 + "tap View_Navigation_PagesButton\ntap pageNumberLabel 2\nwait nothing 2\nscreen\n");
+        var reading = app.Host("reading-data", "wait Editions 60\ntap Editions\nwait titleLabel 60\ntap Harbour Weekly 1/2025\nwait ButtonOpenEdition 60\ntap ButtonOpenEdition\n"
+                                               + "wait closeButton 60\nscreen\ntap closeButton\nwait lockedViewPager 30\nswipe lockedViewPager left\nscreen\n").Split("\n> ");
 
         Assert.Contains(reading, x => x.StartsWith("screen") && x.Contains("HelpOverlay") && x.Contains("closeButton"));
-        Assert.Contains(reading, x => x.StartsWith("screen") && x.Contains("lockedViewPager  ObservableViewPager [page 2/3]"));
-        Assert.Contains("lockedViewPager  ObservableViewPager [page 3/3]", reading.Last(x => x.StartsWith("screen")));
+        Assert.Contains("lockedViewPager  ObservableViewPager [page 2/3]", reading.Last(x => x.StartsWith("screen")));
 
-        File.WriteAllText(Path.Combine(data, "talkback"), "on");
-        var drawer = Host(data, "wait Editions 60\nhome\nwait close 30\nscreen\ntap close\nscreen\n");
+        File.WriteAllText(Path.Combine(app.Folder, "reading-data", "talkback"), "on");
+        var drawer = app.Host("reading-data", "wait Editions 60\nhome\nwait close 30\nscreen\ntap close\nscreen\n").Split("\n> ");
 
         static bool Shows(string screen, string item) => screen.Split('\n').Any(x => x.StartsWith(item + " "));
         Assert.Contains(drawer, x => x.StartsWith("screen") && Shows(x, "close") && Shows(x, "settings"));

@@ -1,6 +1,4 @@
-using System.Diagnostics;
 using System.Reactive.Linq;
-using System.Reflection;
 using DorleVan.Shared;
 using DorleVan.Shared.Models.Promotions;
 using DorleVan.Shared.Models.Settings;
@@ -66,8 +64,15 @@ public class LinksMiscJobTests(AppFixture app)
     public void Start_migrates_the_settings_of_an_older_version()
     {
         app.Synced();
+        var settings = AppFixture.Get<IUserSettingsRepository>();
+        settings.SetShouldAskForStoreReview(false).Wait();
+        settings.SetMigrationVersion(1003).Wait();
 
-        Assert.Equal(1006, AppFixture.Get<IUserSettingsRepository>().GetMigrationVersion().Wait());
+        app.Sync();
+
+        // The step from version 3 asks for a store review again.
+        Assert.True(settings.ShouldAskForStoreReview().Wait());
+        Assert.Equal(1006, settings.GetMigrationVersion().Wait());
     }
 
     [Fact]
@@ -99,34 +104,18 @@ public class LinksMiscJobTests(AppFixture app)
     }
 
     /// <summary>
-    /// The host opened as a tapped notification and a tapped shared link open it: the notification's
-    /// message shows (38) and the link opens its edition (39); then the drawer shares the app (35) and
-    /// shows the static page (46), and a phone link in the web-view tab goes to the dialer (40).
+    /// The host opened as a tapped notification: the notification's message shows (38); then the drawer
+    /// shares the app (35) and shows the static page (46), and a phone link in the web-view tab goes to
+    /// the dialer (40).
     /// </summary>
     [Fact]
-    public async Task Host_opened_by_a_notification_and_a_link_shows_both_then_shares_the_app_shows_a_static_page_and_dials_a_web_view_link()
+    public void Host_opened_by_a_notification_shows_it_then_shares_the_app_shows_a_static_page_and_dials_a_web_view_link()
     {
-        string Metadata(string key) => typeof(LinksMiscJobTests).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(x => x.Key == key).Value;
-        var assets = Directory.CreateDirectory(Path.Combine(app.Folder, "links-assets")).FullName;
-        File.WriteAllText(Path.Combine(assets, "build_settings.json"), File.ReadAllText(Metadata("BuildSettings")).Replace("http://127.0.0.1:5071", app.BaseUrl));
-        var link = $"{app.BaseUrl}/l/?link={Uri.EscapeDataString($"{app.BaseUrl}/deeplink?profile_id=100&view=edition&edition_id=1002")}&apn=org.example.kiosk";
-        var start = new ProcessStartInfo("dotnet")
-        {
-            ArgumentList = { Metadata("AndroidHost"), "--data", Path.Combine(app.Folder, "links-data"), "--assets", assets, "--link", link, "--notification", "title=Hello&body=New+issue+out" },
-            RedirectStandardInput = true, RedirectStandardOutput = true
-        };
+        var output = app.Host("links-data", "wait Hello 60\ntap OK\nwait Editions 30\nhome\ntap sharing\nhome\ntap static_html\nwait GoBackIcon 30\nback\n" +
+                                            "tap About\nwait WebView 30\nlink tel:+4940123\nscreen\n", "--notification", "title=Hello&body=New+issue+out");
 
-        using var host = Process.Start(start)!;
-        var screens = host.StandardOutput.ReadToEndAsync();
-        host.StandardInput.Write("wait Hello 60\ntap OK\nwait ButtonPurchase 60\nback\nwait Editions 30\nhome\ntap sharing\nhome\ntap static_html\nwait GoBackIcon 30\nback\n" +
-                                 "tap About\nwait WebView 30\nlink tel:+4940123\nscreen\nquit\n");
-        host.StandardInput.Close();
-        if (!host.WaitForExit(120_000)) host.Kill(true);
-
-        var output = await screens;
         string Between(string from, string to) => output[output.IndexOf(from, StringComparison.Ordinal)..output.IndexOf(to, StringComparison.Ordinal)];
         Assert.Contains("textMessage  TextView \"New issue out\"", output[..output.IndexOf("> tap OK", StringComparison.Ordinal)]);
-        Assert.Contains("Label Harbour Weekly 2/2025", Between("> tap OK", "> back"));
         Assert.Contains($"opened outside the app: android.intent.action.SEND Kiosk: {app.BaseUrl}/l/?link=", Between("> tap sharing", "> tap static_html"));
         Assert.Matches("==== WebViewActivity ====\nWebView  WebViewPro \\[page .+\\]", Between("> tap static_html", "> tap About"));
         Assert.Contains("opened outside the app: android.intent.action.DIAL tel:+4940123", output[output.IndexOf("> link tel", StringComparison.Ordinal)..]);

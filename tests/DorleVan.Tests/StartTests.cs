@@ -1,5 +1,3 @@
-using System.Diagnostics;
-using System.Reflection;
 using DorleVan.Shared.Models.TORDENIA;
 using DorleVan.Shared.Repositories;
 
@@ -27,20 +25,10 @@ public class StartTests(AppFixture app)
     /// covers, and a tap on a cover opens its detail activity.
     /// </summary>
     [Fact]
-    public async Task Host_shows_the_tabs_and_the_backends_covers_and_a_cover_tap_opens_its_detail()
+    public void Host_shows_the_tabs_and_the_backends_covers_and_a_cover_tap_opens_its_detail()
     {
-        string Metadata(string key) => typeof(StartTests).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(x => x.Key == key).Value;
-        var assets = Directory.CreateDirectory(Path.Combine(app.Folder, "host-assets")).FullName;
-        File.WriteAllText(Path.Combine(assets, "build_settings.json"), File.ReadAllText(Metadata("BuildSettings")).Replace("http://127.0.0.1:5071", app.BaseUrl));
-        var start = new ProcessStartInfo("dotnet") { ArgumentList = { Metadata("AndroidHost"), "--data", Path.Combine(app.Folder, "host-data"), "--assets", assets }, RedirectStandardInput = true, RedirectStandardOutput = true };
+        var output = app.Host("host-data", "wait Editions 60\ntap Editions\nwait titleLabel 60\ntap titleLabel 2\nwait ButtonPurchase 60\n");
 
-        using var host = Process.Start(start)!;
-        var screens = host.StandardOutput.ReadToEndAsync();
-        host.StandardInput.Write("wait Editions 60\ntap Editions\nwait titleLabel 60\ntap titleLabel 2\nwait ButtonPurchase 60\nquit\n");
-        host.StandardInput.Close();
-        if (!host.WaitForExit(120_000)) host.Kill(true);
-
-        var output = await screens;
         var main = output[..output.IndexOf("> tap titleLabel 2", StringComparison.Ordinal)];
         Assert.Contains("==== MainActivity", main);
         Assert.Contains("TextView \"Editions\" *selected*", main);

@@ -1,6 +1,5 @@
 using System.Net.Http;
 using System.Reactive.Linq;
-using DorleVan.Shared.Models.Billing;
 using DorleVan.Shared.Models.Settings;
 using DorleVan.Shared.Models.UserInteraction;
 using DorleVan.Shared.Repositories;
@@ -20,7 +19,6 @@ using Plugin.Firebase.Analytics;
 using Plugin.Firebase.Android;
 using Plugin.Firebase.CloudMessaging;
 using Plugin.Firebase.DynamicLinks;
-using Plugin.InAppBilling;
 using DeviceInfo = DorleVan.Shared.Models.Device.DeviceInfo;
 
 namespace DorleVan.Tests;
@@ -38,7 +36,7 @@ public sealed class TestCompositionRoot(string buildSettings) : CompositionRoot
     protected override IAccessibilityService CreateAccessibilityService() => Substitute.For<IAccessibilityService>();
 
     protected override IBillingService CreateBillingService() =>
-        new TestBillingService(_inAppBilling.Value, _tordeniaEndpointsService.Value);
+        new UI.Android.Services.Billing.BillingService(_inAppBilling.Value, _tordeniaEndpointsService.Value);
 
     protected override IEncryptionService CreateEncryptionService()
     {
@@ -91,19 +89,6 @@ public sealed class TestCompositionRoot(string buildSettings) : CompositionRoot
 
         public override string Orientation => OrientationPortrait;
         public override string DorleVanVersion => _appVersion;
-    }
-
-    /// <summary>Restores the subscriptions that the store holds (none unless a test buys one).</summary>
-    sealed class TestBillingService(IInAppBilling billing, Shared.Services.TORDENIA.IPMXEndpointsService endpoints)
-        : BillingServiceBase(billing, endpoints)
-    {
-        protected override IObservable<RestoreResult> RestorePurchasesImpl() => RunBillingTask(async () =>
-        {
-            var subscriptions = new List<Shared.Models.Subscriptions.PurchasedSubscription>();
-            foreach (var purchase in await _billing.GetPurchasesAsync(ItemType.Subscription))
-                subscriptions = (await VerifySubscriptionReceipt(new PurchaseReceipt(purchase.OriginalJson, isRestore: true))).ToList();
-            return new RestoreResult(subscriptions);
-        });
     }
 
     /// <summary>No older client left a token on this device.</summary>

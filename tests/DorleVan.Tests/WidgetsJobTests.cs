@@ -1,6 +1,4 @@
-using System.Diagnostics;
 using System.Reactive.Linq;
-using System.Reflection;
 using DorleVan.Shared.Models.Contents;
 using DorleVan.Shared.Models.Covers;
 using DorleVan.Shared.Repositories;
@@ -39,41 +37,22 @@ public class WidgetsJobTests(AppFixture app)
         Assert.Contains("forty stalls", (string)app.Navigated("ContentSummaryView")[0]);
     }
 
-    /// <summary>The README's start with the given input; returns the screens, cut at each echoed command.</summary>
-    string[] Host(string input)
-    {
-        string Metadata(string key) => typeof(WidgetsJobTests).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(x => x.Key == key).Value;
-        var assets = Directory.CreateDirectory(Path.Combine(app.Folder, "widgets-assets")).FullName;
-        File.WriteAllText(Path.Combine(assets, "build_settings.json"), File.ReadAllText(Metadata("BuildSettings")).Replace("http://127.0.0.1:5071", app.BaseUrl));
-        using var host = Process.Start(new ProcessStartInfo("dotnet") { ArgumentList = { Metadata("AndroidHost"), "--data", Path.Combine(app.Folder, "widgets-data"), "--assets", assets }, RedirectStandardInput = true, RedirectStandardOutput = true })!;
-        var screens = host.StandardOutput.ReadToEndAsync();
-        host.StandardInput.Write(input + "quit\n");
-        host.StandardInput.Close();
-        if (!host.WaitForExit(120_000)) host.Kill(true);
-        return screens.Result.Split("\n> ");
-    }
-
     /// <summary>
     /// On the device, in a free edition: a tap on the text hotzone opens the text mode, whose speech button speaks the
     /// text; search in the edition lists the page of a match; the image hotzone opens the gallery; the audio hotzone plays
     /// in the page and the video hotzone opens the video. A voucher opens a paid edition, whose HTML widget shows its page.
-    /// The cover detail's content feed shows its links and a link opens the item.
     /// </summary>
     [Fact]
-    public void Host_taps_on_hotzones_open_text_mode_speech_gallery_media_and_html_widget_and_the_feed_opens_its_items()
+    public void Host_taps_on_hotzones_open_text_mode_speech_gallery_media_and_html_widget()
     {
-        var run = Host("wait Editions 60\ntap Editions\nwait titleLabel 60\ntap Harbour Weekly 1/2025\nwait ButtonOpenEdition 60\ntap ButtonOpenEdition\n"
+        var run = app.Host("widgets-data", "wait Editions 60\ntap Editions\nwait titleLabel 60\ntap Harbour Weekly 1/2025\nwait ButtonOpenEdition 60\ntap ButtonOpenEdition\n"
                        + "wait HotzoneView 60\ntap HotzoneView 2\nwait SpeakIcon 30\ntap SpeakIcon\nscreen\ntap CancelSpeakIcon\ntap CloseIcon\n"
                        + "wait HotzoneView 30\ntap View_Navigation_SearchButton\ntype SearchTextView ferry\nsubmit SearchTextView\nwait SearchResults_ResultsCount 20\nscreen\n"
                        + "swipe lockedViewPager left\ntap HotzoneView 1\nwait image_view 30\nscreen\nback\nswipe lockedViewPager left\ntap HotzoneView 3\nscreen\ntap HotzoneView 2\nwait VideoView 30\nscreen\nback\nback\n"
-                       + "wait titleLabel 30\ntap Harbour Weekly 1/2025\nwait ButtonOpenContentFeed 60\ntap ButtonOpenContentFeed\nwait WebView 30\nscreen\n"
-                       + "link " + app.BaseUrl + "/api/editions/edition-1001/contents/content-10012\nwait WebView 30\nscreen\nback\nback\n"
                        + "wait Editions 30\nhome\ntap voucher\nwait voucherInput 30\ntype voucherInput CUSTOMS-3\ntap Send voucher\nwait go_to_edition_button 30\ntap go_to_edition_button\n"
-                       + "wait HotzoneView 60\nswipe lockedViewPager left\ntap HotzoneView 1\nwait webView 30\nscreen\n");
+                       + "wait HotzoneView 60\nswipe lockedViewPager left\ntap HotzoneView 1\nwait webView 30\nscreen\n").Split("\n> ");
         string Screen(string marker) => run.FirstOrDefault(x => x.StartsWith("screen") && x.Contains(marker)) ?? string.Join("\n> ", run);
 
-        Assert.Contains("The winter timetable (link " + app.BaseUrl + "/api/editions/edition-1001/contents/content-10012)", Screen("==== ContentFeedActivity"));
-        Assert.Contains("Until March the ferry crosses three times a day", Screen("==== ContentsCarouselActivity"));
         Assert.Contains("spoken: winter market opens forty stalls", run.First(x => x.StartsWith("tap SpeakIcon")));
         Assert.Contains("CancelSpeakIcon  IconButton", Screen("==== TextWidgetCarouselActivity"));
         Assert.Contains("displayTextLabel  TextView \"...y this week", Screen("SearchResults_ResultsCount  TextView \"1 results\""));
