@@ -1,5 +1,7 @@
 using System.Reactive.Linq;
+using DorleVan.Shared.Models.TORDENIA;
 using DorleVan.Shared.Repositories;
+using DorleVan.Shared.Services.TORDENIA;
 using DorleVan.Shared.ViewModels;
 
 namespace DorleVan.Tests;
@@ -26,11 +28,15 @@ public class AccountTests(AppFixture app)
         AppFixture.Eventually(() => register.ShowsRegistrationForm);
         var finished = register.FinishViewSignals.FirstAsync().Replay();
         finished.Connect();
+        // The sign-in starts a content sync; the logins below wait for its end, so that they do not race its requests.
+        var synced = AppFixture.Get<IPMXDataService>().CurrentFetchingDataType.SkipWhile(x => x == TORDENIADataType.None).FirstAsync(x => x == TORDENIADataType.None).Replay();
+        synced.Connect();
 
         register.HandleRegisterButtonTapCommand.Execute().Wait();
 
         finished.Timeout(TimeSpan.FromSeconds(10)).Wait();
         Assert.False(AppFixture.Wait(users.IsCurrentUserAnonymous(), _ => true));
+        synced.Timeout(TimeSpan.FromSeconds(20)).Wait();
 
         var wrong = SignIn(email, "wrong");
         wrong.LoginUserCommand.Execute().DefaultIfEmpty().Wait();

@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
@@ -10,7 +11,7 @@ namespace DorleVan.Shared.Services.TORDENIA
 
         public ETagCache()
         {
-            _cache = new Dictionary<string, string>();
+            _cache = new ConcurrentDictionary<string, string>();
         }
 
         public string GetETag(string key)
