@@ -30,8 +30,14 @@ public class ArticlesSearchJobTests(AppFixture app)
         using var _ = selection.ChooseSelectionModeInteraction.RegisterHandler(x => x.SetOutput(SelectionMode.ShareDynamicLink));
         AppFixture.Shares.ClearReceivedCalls();
 
-        using var held = covers.SetLongClickedCovers(Observable.Return(covers.CoverViewModels.Items.First(x => x.Cover.Id == 1006)));
-        AppFixture.Eventually(() => selection.IsActionEnabled && selection.CurrentMode == SelectionMode.ShareDynamicLink);
+        // A long press selects the cover once its cell has taken the new mode (within the quarter second the service waits).
+        AppFixture.Eventually(() =>
+        {
+            using (covers.SetLongClickedCovers(Observable.Return(covers.CoverViewModels.Items.First(x => x.Cover.Id == 1006)))) Thread.Sleep(300);
+            if (selection.IsActionEnabled && selection.CurrentMode == SelectionMode.ShareDynamicLink) return true;
+            selection.Cancel();
+            return false;
+        });
         selection.ExecuteAction();
 
         AppFixture.Eventually(() => AppFixture.Shares.ReceivedCalls().Any());
@@ -52,8 +58,14 @@ public class ArticlesSearchJobTests(AppFixture app)
         using var _ = selection.ChooseSelectionModeInteraction.RegisterHandler(x => x.SetOutput(mode));
         void LongPressAndAct()
         {
-            using var held = covers.SetLongClickedCovers(Observable.Return(covers.CoverViewModels.Items.First(x => x.Cover.Id == 1001)));
-            AppFixture.Eventually(() => selection.IsActionEnabled && selection.CurrentMode == mode);
+            // A long press selects the cover once its cell knows it can (its files on the device are found after the list is shown).
+            AppFixture.Eventually(() =>
+            {
+                using (covers.SetLongClickedCovers(Observable.Return(covers.CoverViewModels.Items.First(x => x.Cover.Id == 1001)))) Thread.Sleep(300);
+                if (selection.IsActionEnabled && selection.CurrentMode == mode) return true;
+                selection.Cancel();
+                return false;
+            });
             selection.ExecuteAction();
             AppFixture.Eventually(() => selection.CurrentMode == SelectionMode.None);
         }
