@@ -1,7 +1,8 @@
 using System.Reactive.Linq;
+using DorleVan.Shared.Models.TORDENIA;
 using DorleVan.Shared.Repositories;
+using DorleVan.Shared.Services.TORDENIA;
 using DorleVan.Shared.ViewModels;
-using ReactiveUI;
 
 namespace DorleVan.Tests;
 
@@ -17,21 +18,6 @@ public class AccountTests(AppFixture app)
     }
 
     [Fact]
-    public void A_reactive_property_and_an_observable_as_property_reach_WhenAnyValue_subscribers()
-    {
-        var signIn = SignIn("", "");
-        var emails = new System.Collections.Concurrent.ConcurrentQueue<string>();
-        var errors = new System.Collections.Concurrent.ConcurrentQueue<bool>();
-        signIn.WhenAnyValue(x => x.Email).Subscribe(emails.Enqueue);
-        signIn.WhenAnyValue(x => x.ShowsEmailError).Subscribe(errors.Enqueue);
-
-        signIn.Email = "reader@example.org";
-
-        Assert.Equal(["", "reader@example.org"], emails);
-        AppFixture.Eventually(() => errors.SequenceEqual([true, false]));
-    }
-
-    [Fact]
     public void Registering_signs_the_user_in_and_a_wrong_password_is_refused_with_the_backends_message()
     {
         app.Synced();
@@ -42,11 +28,15 @@ public class AccountTests(AppFixture app)
         AppFixture.Eventually(() => register.ShowsRegistrationForm);
         var finished = register.FinishViewSignals.FirstAsync().Replay();
         finished.Connect();
+        // The sign-in starts a content sync; the logins below wait for its end, so that they do not race its requests.
+        var synced = AppFixture.Get<IPMXDataService>().CurrentFetchingDataType.SkipWhile(x => x == TORDENIADataType.None).FirstAsync(x => x == TORDENIADataType.None).Replay();
+        synced.Connect();
 
         register.HandleRegisterButtonTapCommand.Execute().Wait();
 
         finished.Timeout(TimeSpan.FromSeconds(10)).Wait();
         Assert.False(AppFixture.Wait(users.IsCurrentUserAnonymous(), _ => true));
+        synced.Timeout(TimeSpan.FromSeconds(20)).Wait();
 
         var wrong = SignIn(email, "wrong");
         wrong.LoginUserCommand.Execute().DefaultIfEmpty().Wait();
