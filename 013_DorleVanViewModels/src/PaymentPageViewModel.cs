@@ -1,10 +1,11 @@
-namespace DorleVan.Shared.ViewModels
+namespace DorleVan.ViewModels
 {
     using DorleVan.Shared.Services.Analytics;
     using DorleVan.Shared.Services.Navigation;
     using DorleVan.Shared.Models.Analytics;
+    using DorleVan.Contracts.ViewModels;
     using DorleVan.Shared.ViewModels;
-    using DorleVan.Shared.Models.Editions.Pages;
+    using DorleVan.Models.Editions.Pages;
     using ReactiveUI;
     using ReactiveUI.Fody.Helpers;
     using Splat;

@@ -1,6 +1,7 @@
-using DorleVan.Shared.Repositories;
+using DorleVan.Contracts.Repositories;
+using DorleVan.Contracts.ViewModels;
 using DorleVan.Shared.ViewModels;
-using DorleVan.Shared.Models.Stories;
+using DorleVan.Models.Stories;
 using DorleVan.Utility.Extensions;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
@@ -13,7 +14,7 @@ using System.Reactive.Linq;
 using Microsoft.Maui.ApplicationModel;
 using TreeMenuView.Shared.Models;
 
-namespace DorleVan.Shared.ViewModels
+namespace DorleVan.ViewModels
 {
     public sealed class StoriesFilterViewModel : ViewModelBase, IStoriesFilterViewModel
     {

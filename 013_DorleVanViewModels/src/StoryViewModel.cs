@@ -12,6 +12,7 @@ using DorleVan.Shared.Repositories;
 using DorleVan.Shared.Services.DynamicLink;
 using DorleVan.Shared.Services.Navigation;
 using DorleVan.Shared.Services.UserInteraction;
+using DorleVan.Contracts.ViewModels;
 using DorleVan.Shared.ViewModels;
 using DorleVan.Shared;
 using DorleVan.Shared.Models.Device;
@@ -21,7 +22,7 @@ using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using Splat;
 
-namespace DorleVan.Shared.ViewModels
+namespace DorleVan.ViewModels
 {
 	public sealed class StoryViewModel : ViewModelBase, IStoryViewModel
 	{

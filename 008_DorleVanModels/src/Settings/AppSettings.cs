@@ -4,10 +4,11 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 
 using DorleVan.Shared.Models.Categories.Topics;
+using DorleVan.Shared.Models.Settings;
 
 using Realms;
 
-namespace DorleVan.Shared.Models.Settings
+namespace DorleVan.Models.Settings
 {
 	[Preserve(AllMembers = true)]
 	public sealed class AppSettings : RealmObject, ICanBeCopied<AppSettings>

@@ -1,11 +1,12 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
+using DorleVan.Shared.Models;
 using DorleVan.Shared.Models.Categories;
 using DorleVan.Shared.Models.Subscriptions;
 using DorleVan.Utility;
 using Realms;
 
-namespace DorleVan.Shared.Models.Settings
+namespace DorleVan.Models.Settings
 {
     /// <summary>
     /// Realm-persisted copy of the server settings. The list properties are getter-only because

@@ -2,8 +2,9 @@ using System;
 using Realms;
 using Newtonsoft.Json;
 using PropertyChanged;
+using DorleVan.Shared.Models;
 
-namespace DorleVan.Shared.Models.Stories
+namespace DorleVan.Models.Stories
 {
     /// <summary>
     /// Realm object for one news story. Its string Id is the key for the repository and for Realm.

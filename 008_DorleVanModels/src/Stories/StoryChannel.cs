@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using PropertyChanged;
 
-namespace DorleVan.Shared.Models.Stories
+namespace DorleVan.Models.Stories
 {
 	/// <summary>
 	/// Wrapper for the JSON answer, which has a single "channel" object.

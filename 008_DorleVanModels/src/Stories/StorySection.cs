@@ -3,8 +3,9 @@ using Newtonsoft.Json;
 using Realms;
 using PropertyChanged;
 using TreeMenuView.Shared.Models;
+using DorleVan.Shared.Models;
 
-namespace DorleVan.Shared.Models.Stories
+namespace DorleVan.Models.Stories
 {
     /// <summary>
     /// Stored by Realm under the primary key Id; ParentId is ignored by both Realm and JSON, so a

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
 
-namespace DorleVan.Shared.Models.Stories
+namespace DorleVan.Models.Stories
 {
     public sealed class StorySectionsContainer
     {

@@ -2,7 +2,7 @@ using System.Threading.Tasks;
 
 using DorleVan.Shared.Models.Billing;
 
-namespace DorleVan.Shared.Services.Billing
+namespace DorleVan.Services.Billing
 {
 	public sealed class VerifyPurchaseAlways
 	{

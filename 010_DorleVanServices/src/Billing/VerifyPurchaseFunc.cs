@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 
 using DorleVan.Shared.Models.Billing;
 
-namespace DorleVan.Shared.Services.Billing
+namespace DorleVan.Services.Billing
 {
 	public class VerifyPurchaseFunc
 	{

@@ -1,7 +1,8 @@
 using System;
 using DorleVan.Shared.Models.Download;
+using DorleVan.Shared.Models.Editions.Pages;
 
-namespace DorleVan.Shared.Models.Editions.Pages
+namespace DorleVan.Models.Editions.Pages
 {
     public class PaymentPage : IPage, IDownloadableFile
     {

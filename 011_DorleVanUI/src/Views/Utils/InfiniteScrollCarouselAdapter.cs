@@ -4,7 +4,7 @@ using System.Linq;
 using CarouselView.Abstractions;
 using DorleVan.Shared.Extensions;
 
-namespace DorleVan.Shared.Views.Utils
+namespace DorleVan.UI.Views.Utils
 {
     public sealed class InfiniteScrollCarouselAdapter<T> : IDisposable where T : ICanBeCopied<T>
     {

@@ -1,10 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Reactive;
-using DorleVan.Shared.Models.Stories;
+using DorleVan.Models.Stories;
 using TreeMenuView.Shared.Models;
 
-namespace DorleVan.Shared.Repositories
+namespace DorleVan.Contracts.Repositories
 {
     public interface IStoriesRepository : IDisposable
     {

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using DorleVan.Shared.Models.Editions.Pages;
 using DorleVan.Shared.Models.Editions.Widgets;
 
-namespace DorleVan.Shared.Repositories
+namespace DorleVan.Contracts.Repositories
 {
     public interface IWidgetControlsRepository
     {

@@ -2,7 +2,7 @@ using System;
 using System.Reactive;
 using ReactiveUI;
 
-namespace DorleVan.Shared.ViewModels
+namespace DorleVan.Contracts.ViewModels
 {
     /// <summary>
     /// Contract for the page shown in place of paid content.

@@ -1,7 +1,7 @@
 using System;
 using ReactiveUI;
 
-namespace DorleVan.Shared.ViewModels
+namespace DorleVan.Contracts.ViewModels
 {
     /// <summary>
     /// Contract for stepping through the tree of story sections.

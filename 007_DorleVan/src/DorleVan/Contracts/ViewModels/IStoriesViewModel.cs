@@ -1,9 +1,10 @@
 using System;
 using System.Collections.Generic;
-using DorleVan.Shared.Models.Stories;
+using DorleVan.Models.Stories;
+using DorleVan.Shared.ViewModels;
 using ReactiveUI;
 
-namespace DorleVan.Shared.ViewModels
+namespace DorleVan.Contracts.ViewModels
 {
     /// <summary>
     /// Contract for the stories tab.

@@ -3,7 +3,7 @@ using System.Reactive;
 using System.Threading.Tasks;
 using ReactiveUI;
 
-namespace DorleVan.Shared.ViewModels
+namespace DorleVan.Contracts.ViewModels
 {
     /// <summary>
     /// Contract for a single story shown in a web view.

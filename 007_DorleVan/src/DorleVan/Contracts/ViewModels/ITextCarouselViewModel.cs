@@ -4,7 +4,7 @@ using System.Reactive;
 
 using ReactiveUI;
 
-namespace DorleVan.Shared.ViewModels
+namespace DorleVan.Contracts.ViewModels
 {
     public interface ITextCarouselViewModel : IReactiveObject, IDisposable, IActivatableViewModel
     {

@@ -2,7 +2,7 @@ using System;
 
 using ReactiveUI;
 
-namespace DorleVan.Shared.ViewModels
+namespace DorleVan.Contracts.ViewModels
 {
     public interface ITextViewModel : IReactiveObject, IDisposable, IActivatableViewModel
     {

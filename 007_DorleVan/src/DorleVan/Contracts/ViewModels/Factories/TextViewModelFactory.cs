@@ -1,6 +1,6 @@
 using DorleVan.Shared.Models.Editions.Widgets;
 
-namespace DorleVan.Shared.ViewModels.Factories
+namespace DorleVan.Contracts.ViewModels.Factories
 {
     /// <summary>
     /// Builds one text view model per widget; the carousel is expected to call it for each page.
