@@ -196,7 +196,6 @@ public class EditionsRepository : ReactiveObject, IEditionsRepository
     private IDisposable SetEditionProperty(long editionId, Action<Edition> propertySetter)
     {
         return GetFirstEdition(editionId)
-            .ObserveOn(_realmScheduler)
             .Do(edition =>
             {
                 try
