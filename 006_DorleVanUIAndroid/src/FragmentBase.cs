@@ -62,6 +62,7 @@ namespace DorleVan.UI.Android
                 {
                     OnViewActivated(disposables);
                     this.WhenAnyValue(x => x.ViewModel)
+                        .SubscribeOn(Schedulers.BindingScheduler)
                         .WhereNotNull()
                         .FirstAsync()
                         .SubscribeSafe(
