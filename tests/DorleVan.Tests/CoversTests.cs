@@ -19,7 +19,8 @@ public class CoversTests(AppFixture app)
     static CoverDetailViewModel Detail(Cover cover)
     {
         var detail = new CoverDetailViewModel(cover);
-        AppFixture.Wait(detail.WhenAnyValue(x => x.ShowsProgressIndicator).SkipWhile(x => !x), x => !x);
+        var authorization = typeof(CoverDetailViewModel).GetProperty("Authorization", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!;
+        AppFixture.Eventually(() => authorization.GetValue(detail) != null && !detail.ShowsProgressIndicator);
         return detail;
     }
 

@@ -28,6 +28,7 @@ public class LinksMiscJobTests(AppFixture app)
         appSettings.BuildSettings.Returns(JsonConvert.DeserializeObject<BuildSettings>("{\"analytics_enabled\":true}"));
         var optIn = new AnalyticsDialogService(AppFixture.Get<INavigationService>(), app.Root.Dialogs, appSettings, settings);
         settings.SetShouldShowAnalyticsOptInDialog(true).Wait();
+        AppFixture.Wait(settings.ShouldShowAnalyticsOptInDialog(), x => x);
         app.Root.Dialogs.Answer = x => x.Title == Translations.alert_dialog_analytics_opt_in_title ? UserInteractionResult.NeutralReply : -1;
         try
         {
