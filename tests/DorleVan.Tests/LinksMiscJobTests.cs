@@ -33,6 +33,7 @@ public class LinksMiscJobTests(AppFixture app)
         try
         {
             optIn.HandleShowOptInDialogAsync().Wait();
+            AppFixture.Wait(settings.ShouldShowAnalyticsOptInDialog(), x => !x);
             optIn.HandleShowOptInDialogAsync().Wait();
 
             Assert.Single(app.Root.Dialogs.Shown, x => x.Title == Translations.alert_dialog_analytics_opt_in_title);
