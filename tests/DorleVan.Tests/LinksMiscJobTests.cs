@@ -146,13 +146,12 @@ public class LinksMiscJobTests(AppFixture app)
     }
 
     /// <summary>
-    /// A link to the Specials category opens the installed app on the Editions tab, filtered to Specials (39). (On the very
-    /// first start the server's translations arrive after the link and rebuild the tab pages, which then show all editions.)
+    /// A link to the Specials category opens a new install on the Editions tab, filtered to Specials (39), though the
+    /// server's translations arrive around the link and rebuild the tab pages.
     /// </summary>
     [Fact]
     public void Host_opened_by_a_category_link_starts_on_the_editions_tab_with_that_category()
     {
-        app.Host("category-link-data", "wait Travel Special 60\n");
         var link = $"{app.BaseUrl}/l/?link={Uri.EscapeDataString($"{app.BaseUrl}/deeplink?profile_id=100&view=editions&category_id=3")}&apn=org.example.kiosk";
 
         var screen = app.Host("category-link-data", "wait Travel Special 60\nwait nothing 5\nscreen\n", "--link", link).Split("\n> screen").Last();

@@ -306,5 +306,15 @@ void InitShowsNoArticlesAvailableTextProperty(CompositeDisposable disposables) =
                                                                                                .NavigateToArticlesCarouselView(x, CurrentCategory.Id))                          
                                                                              .DisposeWith(disposables);
 
+    /// <summary>
+    /// The category selector goes with the view model, so a rebuilt page's selector takes over its
+    /// tab signals.
+    /// </summary>
+    protected override void Dispose(bool disposing)
+    {
+        base.Dispose(disposing);
+        _categorySelector.Dispose();
+    }
+
     #endregion
 }

@@ -619,8 +619,10 @@ namespace DorleVan.Shared.ViewModels
         {
             base.Dispose(disposing);
             // The cover view models are disposed after the base teardown, because they are owned
-            // here and are not disposed by the source list.
+            // here and are not disposed by the source list. So is the category selector (none for
+            // downloaded covers): a rebuilt page's selector takes over its tab signals.
             DisposeCoverViewModels();
+            _categorySelector?.Dispose();
         }
 
         #endregion

@@ -8,6 +8,7 @@ using DorleVan.Shared.Models.Categories;
 using DorleVan.Shared.Models.Signals;
 using DorleVan.Shared.Repositories;
 using DorleVan.Shared.Services.Scheduler;
+using DorleVan.Shared.Utils;
 
 using ReactiveUI;
 
@@ -55,10 +56,12 @@ namespace DorleVan.Shared.Services.Categories
         private void RegisterForMainViewTabSelection()
         {
             // ListenIncludeLatest replays the last signal, so the handler sends an Unknown signal
-            // afterwards to stop a later subscriber from acting on the same request again.
+            // afterwards to stop a later subscriber from acting on the same request again. The
+            // delay runs on the main thread, after the page rebuilds already queued there (new
+            // translations rebuild every tab page), so a rebuilt page's selector still gets it.
             _messageBus.ListenIncludeLatest<SelectMainViewTabSignal>()
                 .Where(x => x != null && x.SelectedTabType == TabType)
-                .Delay(TimeSpan.FromMilliseconds(300), scheduler: _realmScheduler)
+                .Delay(TimeSpan.FromMilliseconds(300), scheduler: Schedulers.MainScheduler)
                 .Do(_ => _messageBus.SendMessage(new SelectMainViewTabSignal(TabType.Unknown, 0)))
                 .SubscribeSafe(x => SetCurrentCategory(x.CategoryId))
                 .DisposeWith(_disposables);
