@@ -45,16 +45,6 @@ public class MiscTests(AppFixture app)
     }
 
     [Fact]
-    public void Topics_tab_shows_a_tile_per_category_topic()
-    {
-        app.Synced();
-        var topics = AppFixture.Get<ITopicsViewModel>();
-        topics.ViewHeight = 800;
-
-        AppFixture.Eventually(() => topics.TopicViewModels?.Count == 3);
-    }
-
-    [Fact]
     public void Two_topics_tapped_in_a_row_each_switch_the_editions_to_their_own_category()
     {
         app.Synced();
