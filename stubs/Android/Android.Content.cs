@@ -1,6 +1,7 @@
 // Stand-in for the Android platform: Android.Content (Context, Intent, shared preferences) and Android.Content.Res/PM.
 using System.Collections.Concurrent;
 using System.IO;
+using System.Xml.Linq;
 using Android.Content.PM;
 using Android.Content.Res;
 using Android.OS;
@@ -90,12 +91,28 @@ namespace Android.Content
 
 	public interface ISharedPreferences : IJavaObject { ISharedPreferencesEditor Edit(); string GetString(string key, string defValue); bool GetBoolean(string key, bool defValue); int GetInt(string key, int defValue); long GetLong(string key, long defValue); bool Contains(string key); }
 	public interface ISharedPreferencesEditor : IJavaObject { ISharedPreferencesEditor PutString(string key, string value); ISharedPreferencesEditor PutBoolean(string key, bool value); ISharedPreferencesEditor PutInt(string key, int value); ISharedPreferencesEditor PutLong(string key, long value); ISharedPreferencesEditor Remove(string key); ISharedPreferencesEditor Clear(); bool Commit(); void Apply(); }
-	/// <summary>In-memory preferences, kept per name for the life of the process.</summary>
+	/// <summary>Preferences kept per name for the life of the process; as on Android, read from DATA/shared_prefs/NAME.xml when first asked for and written back there on Commit/Apply (string, boolean, int and long entries).</summary>
 	sealed class SharedPreferences : Java.Lang.Object, ISharedPreferences
 	{
 		static readonly ConcurrentDictionary<string, SharedPreferences> _all = new();
 		readonly ConcurrentDictionary<string, object> _values = new();
-		internal static SharedPreferences Get(string name) => _all.GetOrAdd(name ?? "", _ => new SharedPreferences());
+		readonly string _file;
+		SharedPreferences(string name)
+		{
+			_file = Path.Combine(Context.DataDirectory, "shared_prefs", name + ".xml");
+			if (File.Exists(_file))
+				foreach (var e in XDocument.Load(_file).Root.Elements())
+					if ((string)e.Attribute("name") is { } key && (e.Name.LocalName switch { "string" => e.Value, "boolean" => (bool?)e.Attribute("value"), "int" => (int?)e.Attribute("value"), "long" => (long?)e.Attribute("value"), _ => (object)null }) is { } value)
+						_values[key] = value;
+		}
+		internal static SharedPreferences Get(string name) => _all.GetOrAdd(name ?? "", n => new SharedPreferences(n));
+		void Save()
+		{
+			Directory.CreateDirectory(Path.GetDirectoryName(_file));
+			File.WriteAllText(_file, "<?xml version='1.0' encoding='utf-8' standalone='yes' ?>\n" + new XElement("map", _values.OrderBy(p => p.Key).Select(p => p.Value is string s
+				? new XElement("string", new XAttribute("name", p.Key), s)
+				: new XElement(p.Value switch { bool => "boolean", int => "int", _ => "long" }, new XAttribute("name", p.Key), new XAttribute("value", p.Value)))) + "\n");
+		}
 		T Read<T>(string key, T def) => _values.TryGetValue(key, out var v) && v is T t ? t : def;
 		public ISharedPreferencesEditor Edit() => new Editor(this);
 		public string GetString(string key, string defValue) => Read(key, defValue);
@@ -114,7 +131,7 @@ namespace Android.Content
 			public ISharedPreferencesEditor PutLong(string key, long value) => Add(d => d[key] = value);
 			public ISharedPreferencesEditor Remove(string key) => Add(d => d.TryRemove(key, out _));
 			public ISharedPreferencesEditor Clear() => Add(d => d.Clear());
-			public bool Commit() { lock (_prefs) _edits.ForEach(e => e(_prefs._values)); _edits.Clear(); return true; }
+			public bool Commit() { lock (_prefs) { _edits.ForEach(e => e(_prefs._values)); _prefs.Save(); } _edits.Clear(); return true; }
 			public void Apply() => Commit();
 		}
 	}
