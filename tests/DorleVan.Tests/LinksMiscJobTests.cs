@@ -10,6 +10,7 @@ using DorleVan.Shared.Services.StoreReview;
 using DorleVan.Shared.Services.UserInteraction;
 using DorleVan.Shared.ViewModels;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using NSubstitute;
 using Plugin.StoreReview;
 using ReactiveUI;
@@ -75,6 +76,23 @@ public class LinksMiscJobTests(AppFixture app)
         // The step from version 3 asks for a store review again.
         Assert.True(settings.ShouldAskForStoreReview().Wait());
         Assert.Equal(1006, settings.GetMigrationVersion().Wait());
+
+        // The host's first start where an older client kept its token (of an account the backend knows) in the default
+        // shared preferences: the migration stores it and removes it from the file; the second start does not try again.
+        var token = (string)JObject.Parse(app.Http.PostAsync(app.BaseUrl + "/api/profiles/100/account", null).Result.Content.ReadAsStringAsync().Result)["auth_token"];
+        var data = Path.Combine(app.Folder, "migration-data");
+        var preferences = Path.Combine(Directory.CreateDirectory(Path.Combine(data, "shared_prefs")).FullName, "com.dorlevan.kiosk_preferences.xml");
+        File.WriteAllText(preferences, $"<?xml version='1.0' encoding='utf-8' standalone='yes' ?>\n<map>\n    <string name=\"auth_token\">{token}</string>\n</map>\n");
+
+        app.Host("migration-data", "wait Editions 60\n");
+
+        Assert.DoesNotContain("Couldn't restore auth token", File.ReadAllText(Path.Combine(data, "log.txt")));
+        Assert.Contains(JObject.Parse(File.ReadAllText(Path.Combine(data, "files", "default.realm")))["objects"], x => (string)x["AuthToken"] == token);
+        Assert.DoesNotContain("auth_token", File.ReadAllText(preferences));
+
+        app.Host("migration-data", "wait Editions 60\n");
+
+        Assert.DoesNotContain("Couldn't restore auth token", File.ReadAllText(Path.Combine(data, "log.txt")));
     }
 
     [Fact]
