@@ -25,7 +25,7 @@ public class StartTests(AppFixture app)
     {
         app.Synced();
 
-        AppFixture.Eventually(() => Translations.button_text_voucher == "Redeem a voucher");
+        AppFixture.Eventually(() => Translations.tab_text_covers == "Editions");
         Assert.Equal(Strings.button_text_settings, Translations.button_text_settings);
     }
 
