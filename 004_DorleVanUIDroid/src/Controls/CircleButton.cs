@@ -14,7 +14,7 @@ namespace DorleVan.UI.Droid.Controls
     /// </summary>
     public class CircleButton : IconView
     {
-        private int _backgroundColor;
+        private int _backgroundColor = (int)Color.White;
         private string _icon;
         private string _iconFont;
 
