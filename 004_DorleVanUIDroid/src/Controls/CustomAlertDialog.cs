@@ -119,7 +119,7 @@ namespace DorleVan.UI.Droid.Controls
         #region Overrides of Dialog
 
         /// <summary>
-        /// Views are added on every call, so calling Show twice adds the inputs and buttons again.
+        /// Views are rebuilt on every call, so calling Show again replaces the inputs and buttons.
         /// </summary>
         public override void Show()
         {
@@ -131,6 +131,8 @@ namespace DorleVan.UI.Droid.Controls
                 _buttonsContainer.LayoutParameters.Width = (int)(300 * _displayMetrics.Density);
             }
             
+            _inputFieldsContainer.RemoveAllViews();
+            _buttonsContainer.RemoveAllViews();
             foreach (var inputFieldConfig in _inputFieldConfigs)
             {
                 _inputFieldsContainer.AddView(CreateInputField(inputFieldConfig));
@@ -230,9 +232,9 @@ namespace DorleVan.UI.Droid.Controls
         public override void OnDetachedFromWindow()
         {
             base.OnDetachedFromWindow();
-            // Once this CompositeDisposable is disposed, anything added to it later is disposed
-            // immediately.
-            _disposables.Dispose();
+            // Clearing disposes the current subscriptions and keeps the container usable for a
+            // later Show.
+            _disposables.Clear();
         }
 
         #endregion
