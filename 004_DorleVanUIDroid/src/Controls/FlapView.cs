@@ -193,7 +193,10 @@ namespace DorleVan.UI.Droid.Controls
                     BringChildToFront(_titleLabel);
                     BringChildToFront(_arrowIcon);
 
-                    _initialHeight = Height;
+                    if (_initialHeight == 0)
+                    {
+                        _initialHeight = Height;
+                    }
                     _contentView.TranslationY = -_initialHeight;
                     this.SetHeight(_flapHeight);
                 });
