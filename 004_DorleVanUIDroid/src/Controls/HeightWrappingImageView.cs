@@ -47,7 +47,8 @@ namespace DorleVan.UI.Droid.Controls
 
         public override void SetImageDrawable(Drawable drawable)
         {
-            LayoutParameters.Height = ViewGroup.LayoutParams.WrapContent;
+            if (LayoutParameters != null)
+                LayoutParameters.Height = ViewGroup.LayoutParams.WrapContent;
             base.SetImageDrawable(drawable);
         }
 
