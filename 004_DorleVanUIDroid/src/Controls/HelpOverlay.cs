@@ -116,7 +116,8 @@ namespace DorleVan.UI.Droid.Controls
 
 			Animate ()
 				.Alpha (1)
-				.TranslationY (0);
+				.TranslationY (0)
+				.SetListener (null);
 
 			return _tcs.Task;
 		}
