@@ -84,7 +84,7 @@ namespace DorleVan.UI.Droid.Controls
             var density = Resources.DisplayMetrics.Density;
 
             _iconView = FindViewById<IconView>(Resource.Id.widget_icon_text_button_icon);
-            _iconView.LayoutParameters.Width = (int) density * 44;
+            _iconView.LayoutParameters.Width = (int) (density * 44);
             // Height is 44dp on phone screens and 32dp otherwise. At density 2 that is 88 or 64
             // px.
             _iconView.LayoutParameters.Height = (int) (density * (UiUtils.IsPhoneScreen(Context) ? 44 : 32));
@@ -123,8 +123,13 @@ namespace DorleVan.UI.Droid.Controls
         public string Icon
         {
             get => _iconView.Icon;
-            // Unlike Text, setting Icon leaves the icon's visibility unchanged.
-            set => _iconView.Icon = value;
+            // Like Text, setting Icon also updates the icon's visibility.
+            set
+            {
+                _icon = value;
+                _iconView.Icon = value;
+                _iconView.Visibility = string.IsNullOrEmpty(value) ? ViewStates.Gone : ViewStates.Visible;
+            }
         }
 
         public string Text
