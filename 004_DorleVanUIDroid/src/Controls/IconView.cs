@@ -136,7 +136,7 @@ namespace DorleVan.UI.Droid.Controls
         {
             base.Dispose(disposing);
 
-            _disposables.Dispose();
+            _disposables?.Dispose();
         }
 
         public override bool Enabled
