@@ -71,8 +71,9 @@ namespace DorleVan.UI.Droid.Controls
 				? (float) viewHeight / drawableHeight
 				: (float) viewWidth / drawableWidth;
 
-			Matrix.SetScale (scale, scale);
-			ImageMatrix = Matrix;
+			var matrix = new Android.Graphics.Matrix ();
+			matrix.SetScale (scale, scale);
+			ImageMatrix = matrix;
 		}
 
 		protected override bool SetFrame (int l, int t, int r, int b)
