@@ -137,7 +137,8 @@ namespace DorleVan.UI.Droid
                                 _cancelDownloadIcon.ImageTintList = coverTextColors;
 
                                 _background.SetBackgroundRipple(ViewUtils.ColorSelectors.KioskCoverBackground);
-                            });
+                            })
+                            .DisposeWith(_disposables);
         }
 
         void SetCoverViews(Cover cover)
