@@ -175,7 +175,7 @@ namespace DorleVan.UI.Droid
 				{
 					if (!IsDisposed)
 					{
-						Animate().Alpha(0).SetDuration(1000);
+						Animate().Alpha(Context.IsVoiceOverRunning() ? 0.001f : 0).SetDuration(1000);
 					}
 				});
 		}
