@@ -565,7 +565,7 @@ namespace DorleVan.UI.Droid
 		public override void OnDestroy()
 		{
 			base.OnDestroy();
-			_audioPlayer?.Pause();
+			StopAudioPlayerIfNeeded();
 			RemoveAudioMediaController();
 			// Dropping the bitmap when the fragment is destroyed releases the page image.
 			EntireImageView?.SetImageBitmapClean(null);
