@@ -50,10 +50,10 @@ namespace DorleVan.UI.Droid
                     NotifyItemChanged(change.Item.CurrentIndex);
                     break;
                 case ListChangeReason.AddRange:
-                    // Treats the range as appended at the end. Example: 10 items after adding 4
-                    // gives a start of 6.
-                    var positionStart = ItemCount - change.Range.Count;
-                    NotifyItemRangeInserted(positionStart == 0 ? -1 : positionStart, change.Range.Count);
+                    // Uses the range's own index; when none is given the range is treated as appended
+                    // at the end. Example: 10 items after adding 4 gives a start of 6.
+                    var positionStart = change.Range.Index >= 0 ? change.Range.Index : ItemCount - change.Range.Count;
+                    NotifyItemRangeInserted(positionStart, change.Range.Count);
                     break;
                 case ListChangeReason.RemoveRange:
                     NotifyItemRangeRemoved(change.Range.Index, change.Range.Count);
