@@ -85,6 +85,7 @@ namespace DorleVan.UI.Droid.Renderers
             if (e.NewElement != null)
             {
                 var newElement = e.NewElement as NestedWebViewPro;
+                _webViewPro = newElement;
                 newElement.EvalRequested += OnEvalRequested;
                 newElement.EvaluateJavaScriptRequested += OnEvaluateJavaScriptRequested;
                 newElement.ReloadRequested += OnReloadRequested;
@@ -151,7 +152,7 @@ namespace DorleVan.UI.Droid.Renderers
 
         void Load()
         {
-            Element.Source?.Load(this);
+            Element?.Source?.Load(this);
         }
 
         protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
