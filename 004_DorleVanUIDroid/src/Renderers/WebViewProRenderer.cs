@@ -30,6 +30,7 @@ namespace DorleVan.UI.Droid.Renderers
         protected override void OnElementChanged(ElementChangedEventArgs<Xamarin.Forms.WebView> e)
         {
             base.OnElementChanged(e);
+            if (e.NewElement == null) return;
             // The cast assumes this renderer is only registered for WebViewPro elements.
             _webViewPro = (WebViewPro)Element;
 
