@@ -66,7 +66,7 @@ namespace DorleVan.UI.Droid.Services.Email
             // from this extra, not only from the URI.
             intent.PutExtra(Intent.ExtraEmail, new[] { mailTo.To });
             intent.PutExtra(Intent.ExtraSubject, mailTo.Subject);
-            intent.PutExtra(Intent.ExtraCc, mailTo.Cc);
+            intent.PutExtra(Intent.ExtraCc, mailTo.Cc?.Split(','));
             intent.PutExtra(Intent.ExtraText, mailTo.Body);
             context.StartActivity(intent);
         }
