@@ -65,11 +65,16 @@ namespace DorleVan.UI.Droid.Source.Adapters
 
         private void SetupImage(ViewHolder holder, Article article)
         {
-            // With no image URL the call is skipped, so a recycled holder keeps the previous
-            // article's image in its ImageView.
+            // With no image URL any pending load is cancelled and the ImageView is cleared, so a
+            // recycled holder does not keep the previous article's image.
             if (!string.IsNullOrEmpty(article.ImageUrl))
             {
                 SetImage(holder, article.ImageUrl);
+            }
+            else
+            {
+                Glide.With(_context).Clear(holder.ImageView);
+                holder.ImageView.SetImageDrawable(null);
             }
         }
 
