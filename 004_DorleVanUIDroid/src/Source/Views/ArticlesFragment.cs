@@ -57,6 +57,7 @@ namespace DorleVan.UI.Droid.Source.Views
 		private WrapXAdapter _wrapAdapter;
 		private RecyclerViewOnScrollListener _scrollListener;
 		private TextView NoArticlesAvailableLabel { get; set; }
+		private CompositeDisposable _viewDisposables;
 
 		protected override IArticlesViewModel CreateViewModel()
 		{
@@ -70,6 +71,7 @@ namespace DorleVan.UI.Droid.Source.Views
 
 		protected override void OnLoadView(CompositeDisposable disposables)
 		{
+			_viewDisposables = disposables;
 			InitViews();
 			InitColors();
 		}
@@ -120,6 +122,7 @@ namespace DorleVan.UI.Droid.Source.Views
 
 			NoArticlesAvailableLabel = ((View)Layout).FindViewById<TextView>(Resource.Id.NoArticlesAvailableLabel);
 			NoArticlesAvailableLabel.Text = Translations.no_articles_available;
+			var viewDisposables = _viewDisposables;
 
 			((View)NoArticlesAvailableLabel).PostDelayed(() =>
 			{
@@ -132,7 +135,8 @@ namespace DorleVan.UI.Droid.Source.Views
 					.Subscribe(y =>
 					{
 						((View)NoArticlesAvailableLabel).TranslationY = ((containerHeight - y) / 2f) - ((View)NoArticlesAvailableLabel).Height / 2f;
-					});
+					})
+					.DisposeWith(viewDisposables);
 			}, 500);
 		}
 
@@ -157,7 +161,8 @@ namespace DorleVan.UI.Droid.Source.Views
 						FilterFlapView.SetTitleColor(ColorsDictionary.FlapText.ToAndroid());
 						FilterView.ReloadData();
 					}
-				});
+				})
+				.DisposeWith(_viewDisposables);
 		}
 
 		protected override void OnViewModelAttached(CompositeDisposable disposables)
@@ -281,6 +286,8 @@ namespace DorleVan.UI.Droid.Source.Views
 			FilterView.RemoveFromParent();
 			FilterFlapView.Dispose();
 			FilterView.Dispose();
+			FilterFlapView = null;
+			FilterView = null;
 		}
 
 		private void SetArticles(IList<Article> articles)
