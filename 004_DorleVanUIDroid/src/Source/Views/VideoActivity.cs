@@ -21,6 +21,7 @@ namespace DorleVan.UI.Droid.Source.Views
         }
 
         public VideoActivity(System.IntPtr handle, Android.Runtime.JniHandleOwnership ownership)
+            : base(handle, ownership)
         {
         }
 
