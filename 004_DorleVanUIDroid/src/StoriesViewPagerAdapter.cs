@@ -19,10 +19,10 @@ namespace DorleVan.UI.Droid
         private IList<Story> _stories;
 
         /// <summary>
-        /// PositionNone makes the base adapter report every page as changed, so
+        /// GetItemPosition returns PositionNone to report every page as changed, so
         /// NotifyDataSetChanged rebuilds all fragments for the new list.
         /// </summary>
-        public StoriesViewPagerAdapter(Context context, FragmentManager fragmentManager) : base(fragmentManager, PositionNone)
+        public StoriesViewPagerAdapter(Context context, FragmentManager fragmentManager) : base(fragmentManager, BehaviorSetUserVisibleHint)
         {
             _context = context;
             _stories = new List<Story>();
@@ -31,6 +31,11 @@ namespace DorleVan.UI.Droid
         public override Fragment GetItem(int position)
         {
             return StoryFragment.InstantiateWithStory(_context, _stories[position]);
+        }
+
+        public override int GetItemPosition(Java.Lang.Object @object)
+        {
+            return PositionNone;
         }
 
         public override int Count => _stories.Count;
