@@ -25,7 +25,8 @@ public class SectionedSpacingItemDecoration : RecyclerView.ItemDecoration
         var adapterPosition = parent.GetChildAdapterPosition(view);
 
         // With no sections, every item takes the header offset, which is bottom spacing only.
-        if (SectionIndexes == null || !SectionIndexes.Any() || SectionIndexes.Contains(adapterPosition))
+        if (SectionIndexes == null || !SectionIndexes.Any() || SectionIndexes.Contains(adapterPosition)
+            || adapterPosition < SectionIndexes[0])
         {
             GetSectionItemOffset(outRect);
             return;
@@ -62,10 +63,9 @@ public class SectionedSpacingItemDecoration : RecyclerView.ItemDecoration
     private int GetSectionIndex(int adapterPosition)
     {
         // This counts the headers that come before the position, minus one. With headers {0, 5,
-        // 9}, position 7 gives section 1. Aggregate seeds with the first element, so this count
-        // holds only when the first header is 0. Aggregate throws if no header precedes the
-        // position.
-        return SectionIndexes.Select(x => x).Where(x => adapterPosition > x).Aggregate((cur, next) => cur + 1);
+        // 9}, position 7 gives section 1. Positions before the first header are handled by the
+        // caller.
+        return SectionIndexes.Count(x => adapterPosition > x) - 1;
     }
 
     private int GetItemsPerSection(int sectionIndex, int itemCount)
@@ -84,8 +84,8 @@ public class SectionedSpacingItemDecoration : RecyclerView.ItemDecoration
     private bool IsInLastRowOfSection(int positionInSection, int itemsPerSection)
     {
         // This compares row indexes using integer division. Example: with 7 items and SpanCount 3,
-        // position 6 is in row 2, which matches 7/3 = 2.
-        return (positionInSection / SpanCount) == (itemsPerSection / SpanCount);
+        // position 6 is in row 2, which matches (7-1)/3 = 2.
+        return (positionInSection / SpanCount) == ((itemsPerSection - 1) / SpanCount);
     }
 
     public int SpanCount { private get; set; }
