@@ -122,8 +122,8 @@ public class CircularProgressButton : Grid
         propertyChanged: (bindable, oldValue, newValue) =>
                 {
                     var ctrl = (CircularProgressButton)bindable;
-                    // ToString on the new value throws if Text is set to null.
-                    ctrl._button.Text = newValue.ToString();
+                    // A null Text clears the button label.
+                    ctrl._button.Text = newValue?.ToString();
                 });
 
     public static readonly BindableProperty ButtonStyleProperty = BindableProperty.Create(
