@@ -111,7 +111,10 @@ public class FlapView : Grid
     {
         // Captures the current content height so the slide hides exactly the rendered content and
         // the next open can restore that same height.
-        ContentHeight = ContentView.Height;
+        if (ContentView.Height > 0)
+        {
+            ContentHeight = ContentView.Height;
+        }
 
         await Task.WhenAll(
             ContentView.TranslateTo(0, -ContentHeight, 300, Easing.SinInOut),
