@@ -19,7 +19,7 @@ public sealed class InverseBoolConverter : IValueConverter
 
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
     {
-        // Returns the value unchanged rather than negated, so two-way bindings do not round-trip.
-        return value;
+        // Negates the value back so two-way bindings round-trip.
+        return !(bool)value;
     }
 }
