@@ -49,5 +49,5 @@ public sealed class AnalyticsEvent
     /// </summary>
     private bool Equals(AnalyticsEvent? other) => other is not null && string.Equals(Name, other.Name) && Type == other.Type && Parameters.DictionaryEquals(other.Parameters);
 
-    public override int GetHashCode() => ((Name?.GetHashCode() ?? 0) * 397 ^ (int)Type) * 397 ^ (Parameters?.GetHashCode() ?? 0);
+    public override int GetHashCode() => ((Name?.GetHashCode() ?? 0) * 397 ^ (int)Type) * 397 ^ (Parameters?.Count ?? 0);
 }
