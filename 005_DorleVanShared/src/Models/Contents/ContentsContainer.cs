@@ -100,8 +100,8 @@ public sealed class ContentsContainer : RealmObject, ICanBeCopied<ContentsContai
     /// </summary>
     public bool IsContentItemUrl(string url)
     {
-        // If TemplateUrl is null the pattern is null, and Regex.IsMatch throws on a null pattern.
+        // If TemplateUrl is null the pattern is null, and no url matches.
         var templateToRegexRand = HttpUtility.UrlDecode(TemplateUrl)?.Replace("%TOKEN%", "(.+)");
-        return Regex.IsMatch(url, templateToRegexRand);
+        return templateToRegexRand != null && Regex.IsMatch(url, templateToRegexRand);
     }
 }
