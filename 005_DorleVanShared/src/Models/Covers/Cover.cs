@@ -85,12 +85,12 @@ namespace DorleVan.Shared.Models.Covers {
         }
 
         /// <summary>
-        /// The two lists go into the tuple as references, so equal covers holding separate but
-        /// equal lists can hash differently. LastOpenedDate is hashed, matching Equals.
+        /// The two lists go into the tuple by their element counts, so equal covers holding separate
+        /// but equal lists hash the same. LastOpenedDate is hashed, matching Equals.
         /// </summary>
         public override int GetHashCode() {
             return (Id, ProfileId, Token, Title, IapProductId, Language, Info, ImageUrl, ImageUncutUrl, EditionAuthorizeUrl, PdfUrl, ContentsUrl, IsSinglePurchaseRequired,
-                IsLandscapeSinglePage, IsContentFeedEnabled, PublishedAt, LastOpenedDate, CategoryIds, SearchResults).GetHashCode();
+                IsLandscapeSinglePage, IsContentFeedEnabled, PublishedAt, LastOpenedDate, CategoryIds?.Count ?? 0, SearchResults?.Count ?? 0).GetHashCode();
         }
 
         public override bool Equals(object? obj) {
