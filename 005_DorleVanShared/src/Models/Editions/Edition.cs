@@ -173,10 +173,9 @@ namespace DorleVan.Shared.Models.Editions
 
         public override int GetHashCode()
         {
-            // The last two fields are nested in an inner tuple because ValueTuple.GetHashCode
-            // takes at most eight elements. Pages adds its list reference to the hash, while
+            // Only the scalar fields compared by Equals are hashed; Pages is left out because
             // Equals compares pages element by element.
-            return (Id, Token, Name, IsPDFEnabled, IsPreview, IsTextModeEnabled, CurrentPageIndex, (JumpedFromPageIndex, Pages)).GetHashCode();
+            return (Id, Token, Name, IsPDFEnabled, IsPreview, IsTextModeEnabled, CurrentPageIndex, JumpedFromPageIndex).GetHashCode();
         }
 
         public override bool Equals(object? obj)
