@@ -136,7 +136,7 @@ namespace DorleVan.Shared.Models.Editions.Widgets
       var hash = 17;
       hash = (hash * 23) + Id.GetHashCode();
       hash = (hash * 23) + EditionId.GetHashCode();
-      hash = (hash * 23) + EditionToken.GetHashCode();
+      hash = (hash * 23) + (EditionToken?.GetHashCode() ?? 0);
       hash = (hash * 23) + IsEditionPreview.GetHashCode();
       hash = (hash * 23) + PagePosition.GetHashCode();
       hash = (hash * 23) + PageId.GetHashCode();
@@ -149,7 +149,7 @@ namespace DorleVan.Shared.Models.Editions.Widgets
       hash = (hash * 23) + Type.GetHashCode();
       // A null DataHolder adds nothing to the hash, unlike the other fields, which each multiply
       // by 23. The hash can overflow and wrap, and that is fine for hashing as long as no checked
-      // context is used. EditionToken, Description, Content and Type must not be null here or this
+      // context is used. Description, Content and Type must not be null here or this
       // throws.
       hash = DataHolder == null ? hash : (hash * 23) + DataHolder.GetHashCode();
       return hash;
