@@ -44,6 +44,7 @@ namespace DorleVan.Shared.Models.Products
 		public bool IsPreview { get; private set; }
 
 		[DoNotNotify]
+		[JsonProperty]
 		public string ConnectedProfileUrl { get; private set; }
 
 		/// <summary>
