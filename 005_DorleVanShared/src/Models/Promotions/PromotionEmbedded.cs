@@ -16,7 +16,7 @@ namespace DorleVan.Shared.Models.Promotions
         public PromotionEmbedded() { }
 
         /// <summary>
-        /// A null argument leaves PromotionItems null, and GetHashCode then throws.
+        /// A null argument leaves PromotionItems null.
         /// </summary>
         public PromotionEmbedded(IList<PromotionItem> promotionItems = null)
         {
@@ -24,10 +24,9 @@ namespace DorleVan.Shared.Models.Promotions
         }
 
         /// <summary>
-        /// Hashes the list reference while Equals compares its elements, so equal instances need
-        /// not hash alike.
+        /// Hashes the list elements, as Equals compares them, so equal instances hash alike.
         /// </summary>
-        public override int GetHashCode() => PromotionItems.GetHashCode();
+        public override int GetHashCode() => (PromotionItems ?? Enumerable.Empty<PromotionItem>()).Aggregate(17, (h, x) => unchecked(h * 31 + (x?.GetHashCode() ?? 0)));
 
         public override bool Equals(object obj)
         {
