@@ -450,7 +450,7 @@ namespace DorleVan.Shared.Models.Settings
                 this.ReaderMaxZoomPhonePortrait, this.ReaderMaxZoomPhoneLandscape, this.ReaderMaxZoomTabletPortrait, this.ReaderMaxZoomTabletLandscape,
                 this.ReviewPopupTimeThreshold, this.BaseUrl, this.HtmlCssTemplate, this.IsPasswordResetEnabled, this.PasswordResetUrl, this.IsExternalRegistrationEnabled,
                 this.ExternalRegistrationUrl, this.IsExternalSubscriptionCancellationEnabled, this.ExternalSubscriptionCancellationUrl, this.FeedbackMailRecipient,
-                this.ShopLogoUrl, this.Tabs, this.ColorSettings)
+                this.ShopLogoUrl, this.Tabs?.Count ?? 0, this.ColorSettings)
                 .GetHashCode();
 
 #pragma warning disable CS8618 // Non-nullable field must contain a value. Can be ignored because the non-nullable types will be set after deserialization.
