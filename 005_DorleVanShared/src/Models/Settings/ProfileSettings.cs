@@ -45,6 +45,10 @@ namespace DorleVan.Shared.Models.Settings
                 else
                 {
                     primaryKey = value;
+                    if (embedded != null)
+                    {
+                        embedded.Id = value;
+                    }
                     RaisePropertyChanged(propertyName: nameof(Id));
                 }
             }
@@ -368,9 +372,8 @@ namespace DorleVan.Shared.Models.Settings
         {
             yield return SelectionMode.Deletion;
 
-            // BrandingSettings is dereferenced without a null check, so a profile without branding
-            // settings throws here once the sequence is enumerated.
-            if (BrandingSettings.IsSharingEnabled && DynamicLinkSettings != null)
+            // A profile without branding settings offers no dynamic link sharing.
+            if (BrandingSettings?.IsSharingEnabled == true && DynamicLinkSettings != null)
             {
                 yield return SelectionMode.ShareDynamicLink;
             }
@@ -413,7 +416,7 @@ namespace DorleVan.Shared.Models.Settings
             set
             {
                 // Null from JSON is ignored; otherwise the embedded object takes this profile's Id
-                // as its primary key, which needs Id to be set first.
+                // as its primary key, and a later Id assignment updates it as well.
                 if (value != null)
                 {
                     Embedded_ = value;
