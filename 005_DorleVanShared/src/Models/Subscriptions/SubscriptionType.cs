@@ -120,10 +120,10 @@ public class SubscriptionType : RealmObject, ICanBeCopied<SubscriptionType>
                                          $"{nameof(IapProductId)}={IapProductId}";
     
     /// <summary>
-    /// The category list is hashed by reference, so two equal plans with different list instances
-    /// may hash differently.
+    /// The category list is left out of the hash, so two equal plans with different list instances
+    /// hash the same.
     /// </summary>
-    public override int GetHashCode() => (Id, ProfileId, Position, Title, Price, DurationUnit, DurationAmount, Currency, IapProductId, CategoryIds).GetHashCode();
+    public override int GetHashCode() => (Id, ProfileId, Position, Title, Price, DurationUnit, DurationAmount, Currency, IapProductId).GetHashCode();
     
     /// <summary>
     /// Equality checks every persisted field plus the category list compared element by element;
