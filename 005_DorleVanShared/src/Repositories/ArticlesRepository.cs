@@ -97,6 +97,7 @@ namespace DorleVan.Shared.Repositories
             // Newest first by PublishedAt; DistinctUntilChangedLists drops emissions whose list
             // content has not changed.
             return this.WhenAnyValue(x => x.CurrentArticles)
+                       .Where(x => x != null)
                        .Select(x => x.OrderByDescending(y => y.PublishedAt)
                                      .ToList())
                        .DistinctUntilChangedLists();
@@ -105,6 +106,7 @@ namespace DorleVan.Shared.Repositories
         public IObservable<IList<Article>> GetArticlesOfCategory(ArticleCategory category)
         {
             return this.WhenAnyValue(x => x.CurrentArticlesPages)
+                       .Where(x => x != null)
                        .CombineLatest(_userSettingsRepository.GetContentLanguage(),
                                       static (pages, language) => Tuple.Create(pages, language))
                        .Select(x => x.Item1.Where(p => IsArticlesPageOfCategory(p, GetArticlesPageIdPrefix(category, x.Item2))))
