@@ -126,7 +126,7 @@ public class BookmarksRepository : ReactiveObject, IBookmarksRepository
 
 	public IObservable<bool> IsPageBookmarked(IPage page)
 	{
-		return GetBookmarks().Select(x => x.Any(b => b.Page.Id == page.Id));
+		return GetBookmarks().Select(x => x.Any(b => b.Page != null && b.Page.Id == page.Id));
 	}
 
 	public IObservable<Unit> DeleteBookmarks(IList<Bookmark> bookmarks)
