@@ -128,6 +128,7 @@ namespace DorleVan.Shared.Repositories
         {
             return this
                 .WhenAnyValue(x => x.CurrentCoversPages)
+                .WhereNotNull()
                 .CombineLatest(_userSettingsRepository.GetContentLanguage(), Tuple.Create)
                 .Select(x => x.Item1.Where(p => IsCoversPageOfCategory(p, GetCoversPageIdPrefix(category, x.Item2, tabType))))
                 .Select(x => x
@@ -395,7 +396,7 @@ namespace DorleVan.Shared.Repositories
         {
             // Matches on profile and category only, across every language and tab. It reads the
             // last snapshot, which may be null before the first load; null gives false.
-            var coverPage = CurrentCoversPages?.FirstOrDefault(x => x.Id.StartsWith($"{category.ProfileId}_{category.Id}") &&
+            var coverPage = CurrentCoversPages?.FirstOrDefault(x => x.Id.StartsWith($"{category.ProfileId}_{category.Id}_") &&
                                                                  x.Covers.Any(y => y.Id == editionId));
             return coverPage?.CurrentPageNumber == 1;
         }
