@@ -101,6 +101,7 @@ public sealed class KioskFilesRepository : ReactiveObject, IKioskFilesRepository
     public IObservable<IList<KioskFile>> GetAllKioskFiles()
     {
         return this.WhenAnyValue(x => x.CurrentKioskFiles)
+            .WhereNotNull()
             .Select(x => x
                 .OrderByDescending(y => y.PublishedAt)
                 .ToList())
@@ -110,6 +111,7 @@ public sealed class KioskFilesRepository : ReactiveObject, IKioskFilesRepository
     public IObservable<IList<KioskFile>> GetKioskFilesOfCategory(KioskFileCategory category)
     {
         return this.WhenAnyValue(x => x.CurrentKioskFilesPages)
+            .WhereNotNull()
             .CombineLatest(_userSettingsRepository.GetContentLanguage(),
                 Tuple.Create)
             .Select(x => x.Item1
