@@ -31,7 +31,7 @@ namespace DorleVan.Shared.Repositories
             // The product stream starts with null so the combination can emit before any product
             // is known; while product is null, a page from any profile whose id contains the
             // language segment matches. With no matching page the result is an empty list.
-            return Observable.Defer(() => Observable.CombineLatest(_userSettingsRepository.GetContentLanguage(),
+            return Observable.Defer(() => Observable.CombineLatest(_userSettingsRepository.GetContentLanguage().ObserveOn(_realmScheduler),
                     _productsRepository.GetCurrentProduct().StartWith((Product)null).ObserveOn(_realmScheduler),
                     GetUserCoversPagesQueryable().AsObservable(),
                     (language, product, pages) => pages.FirstOrDefault(x => (product == null || x.ProfileId == product.ProfileId) && x.Id.Contains($"_{language}_"))?
