@@ -52,10 +52,11 @@ public sealed class WidgetsRepository : IWidgetsRepository, IDisposable
 
 	public IObservable<IList<Widget>> GetWidgetsOfPage(Page page)
 	{
-		// The id is captured up front so the filter does not read the page object on another
+		// The ids are captured up front so the selectors do not read the page object on another
 		// thread.
 		long pageId = page.Id;
-		return _widgetUpdateSignals.StartWith(Unit.Default).Select((Unit _) => GetEdition(page.EditionId))
+		long editionId = page.EditionId;
+		return _widgetUpdateSignals.StartWith(Unit.Default).Select((Unit _) => GetEdition(editionId))
 			.WhereNotNull()
 			.Select((Edition x) => x.Pages.FirstOrDefault((Page y) => y.Id == pageId))
 			.WhereNotNull()
