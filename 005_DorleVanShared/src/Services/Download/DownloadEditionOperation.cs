@@ -103,7 +103,7 @@ namespace DorleVan.Shared.Services.Download
         private void InitDeleteFilesIfCancelled()
         {
             _cancelSubject
-                .Select(_ => _fileService.DeleteFolderAsync(FilePaths.GetPathToEdition(_downloadArgs.EditionId)))
+                .SelectMany(_ => Observable.FromAsync(() => _fileService.DeleteFolderAsync(FilePaths.GetPathToEdition(_downloadArgs.EditionId))))
                 .SubscribeSafe(_ =>
                 {
                     _cancelledSubject.OnNext(Unit.Default);
