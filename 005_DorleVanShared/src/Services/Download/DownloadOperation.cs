@@ -142,11 +142,18 @@ public class DownloadOperation : IDownloadOperation
     }
 
     /// <summary>
-    /// Deletes file.FilePath, while the write and rename use DownloadFilePath(); both names are
-    /// deleted together.
+    /// Deletes file.FilePath and DownloadFilePath(), which the write and rename use; each name is
+    /// deleted with and without the "_dip" suffix.
     /// </summary>
     private Task DeleteFileAsync(IDownloadableFile file) =>
         Task.WhenAll(
-            _fileService.DeleteFileAsync(file.FilePath),
-            _fileService.DeleteFileAsync(file.FilePath + "_dip"));
+            new[]
+                {
+                    file.FilePath,
+                    file.FilePath + "_dip",
+                    file.DownloadFilePath(),
+                    file.DownloadFilePath() + "_dip"
+                }
+                .Distinct()
+                .Select(path => _fileService.DeleteFileAsync(path)));
 }
