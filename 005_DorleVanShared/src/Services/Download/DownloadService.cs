@@ -184,6 +184,11 @@ namespace DorleVan.Shared.Services.Download
                 // Single is valid because the early-exit check above keeps one operation per
                 // edition id; the operation is moved to the head, not recreated.
                 var download = _downloadOperations.Items.Single(x => x.EditionId == editionId);
+                var runningDownload = _downloadOperations.Items.First();
+                if (runningDownload != download)
+                {
+                    runningDownload.SetStateToPending();
+                }
                 TryRemoveDownloadOperation(download);
                 _downloadOperations.Insert(0, download);
                 return;
