@@ -13,7 +13,7 @@ public sealed class EncryptionService : IEncryptionService {
 
   public EncryptionService(IEncryptionKeyProvider encryptionKeyProvider) {
     _keyAsBytes = encryptionKeyProvider.GetKey();
-    // One salt is generated per instance, and every file this instance encrypts reuses it.
+    // One salt is generated per instance for the default key and IV; each encrypted file gets its own salt.
     _salt = GenerateRandomSalt();
     _aes = new RijndaelManaged {
       KeySize = 256,
@@ -40,22 +40,23 @@ public sealed class EncryptionService : IEncryptionService {
   public Stream GetEncryptingStream(string filePath) {
     // The salt is written in clear before the ciphertext so decryption can derive the same key and
     // IV.
+    var salt = GenerateRandomSalt();
     var fileStream = new FileStream(filePath, FileMode.Create); 
-    fileStream.Write(_salt, 0, _salt.Length);
-    return new CryptoStream(fileStream, _aes.CreateEncryptor(), CryptoStreamMode.Write);
+    fileStream.Write(salt, 0, salt.Length);
+    var key = new Rfc2898DeriveBytes(_keyAsBytes, salt, 300);
+    return new CryptoStream(fileStream, _aes.CreateEncryptor(key.GetBytes(_aes.KeySize / 8), key.GetBytes(_aes.BlockSize / 8)), CryptoStreamMode.Write);
   }
 
   /// <summary>
-  /// This overwrites the shared salt, key and IV, so later encryption uses the salt of the last
-  /// decrypted file. Concurrent calls on one instance interfere with each other.
+  /// Key and IV are derived from the salt read from the file, without changing the shared salt,
+  /// key or IV.
   /// </summary>
   public Stream GetDecryptingStream(string filePath) {
     var fileStream = new FileStream(filePath, FileMode.Open); 
-    fileStream.Read(_salt, 0, _salt.Length);
-    var key = new Rfc2898DeriveBytes(_keyAsBytes, _salt, 300);
-    _aes.Key = key.GetBytes(_aes.KeySize / 8);
-    _aes.IV = key.GetBytes(_aes.BlockSize / 8);
-    return new CryptoStream(fileStream, _aes.CreateDecryptor(), CryptoStreamMode.Read);
+    var salt = new byte[_salt.Length];
+    fileStream.Read(salt, 0, salt.Length);
+    var key = new Rfc2898DeriveBytes(_keyAsBytes, salt, 300);
+    return new CryptoStream(fileStream, _aes.CreateDecryptor(key.GetBytes(_aes.KeySize / 8), key.GetBytes(_aes.BlockSize / 8)), CryptoStreamMode.Read);
   }
 
   public byte[] GetDecryptedBytes(string filePath) {
