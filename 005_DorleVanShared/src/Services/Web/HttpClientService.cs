@@ -19,8 +19,9 @@ namespace DorleVan.Shared.Services.Web
 
         public async Task<byte[]> GetBytesAsync(string url, CancellationToken cancellationToken)
         {
-            // Non-success status codes are not checked, so an error body comes back as bytes.
+            // Non-success status codes raise an HttpRequestException instead of returning the error body.
             using var response = await _httpClient.GetAsync(url, cancellationToken);
+            response.EnsureSuccessStatusCode();
             return await response.Content.ReadAsByteArrayAsync();
         }
     }
