@@ -81,10 +81,10 @@ public sealed class ArticlePaymentViewModel : ViewModelBase, IArticlePaymentView
 
     private void InitButtonVisibilitiesProperty(CompositeDisposable disposables)
     {
-        // Zip pairs the n-th sign-in value with the n-th voucher value, so a tuple is emitted only
-        // when both have produced a new value.
+        // CombineLatest pairs the latest sign-in value with the latest voucher value, so a tuple is
+        // emitted whenever either of them produces a new value.
         ShouldShowsSignInButton()
-            .Zip(ShouldShowVoucherButton())
+            .CombineLatest(ShouldShowVoucherButton(), (signIn, voucher) => (signIn, voucher))
             .Select(x => (ShouldShowPurchaseButton(), x.Item1, x.Item2))
             .ToPropertyEx(this, x => x.ButtonVisibilities)
             .DisposeWith(disposables);
