@@ -120,9 +120,8 @@ namespace DorleVan.Shared.ViewModels
 
         private void InitBookmarkGroupsProperty(CompositeDisposable disposables)
         {
-            // Groups are rebuilt on each count change; a change that keeps the count the same does
-            // not regroup.
-            _bookmarkViewModels.CountChanged
+            // Groups are rebuilt on every change of the list, including one that keeps the count.
+            _bookmarkViewModels.Connect().Select((_) => Unit.Default).StartWith(Unit.Default)
                 .Select((_) => _bookmarkViewModels.Items)
                 .Select((x) => x.GroupBy(x => x.Bookmark.EditionId, x => x.Bookmark).ToArray())
                 .ToPropertyEx(this, x => x.BookmarkGroups)
