@@ -167,8 +167,8 @@ public sealed class ContentItemViewModel : ViewModelBase, IContentItemViewModel
 
     private void HandleLinkTap(string url)
     {
-        // ContentsContainer must have emitted before the first tap, otherwise this throws.
-        if (ContentsContainer!.IsContentItemUrl(url))
+        // Until ContentsContainer has emitted, every tapped link is handled as an outside link.
+        if (ContentsContainer?.IsContentItemUrl(url) == true)
         {
             TryNavigateToContentsCarouselView(url);
             return;
