@@ -256,8 +256,8 @@ public sealed class ContentsCarouselViewModel : ViewModelBase, IContentsCarousel
 				.Select(y => _contentItemViewModelFactory(y))
 				.ToList())
 			.Delay(TimeSpan.FromMilliseconds(DeviceInfo.Platform == DevicePlatform.Android ? 500 : 0), _bindingScheduler)
-			.Do(x => CarouselPosition = x
-				.FirstIndexOf(y => y.ContentItem.Token == _selectedContentItem.Token))
+			.Do(x => CarouselPosition = Math.Max(0, x
+				.FirstIndexOf(y => y.ContentItem.Token == _selectedContentItem.Token)))
 			.Do(_ => ShowsProgressIndicator = false)
 			.ToPropertyEx(this, x => x.ViewModels)
 			.DisposeWith(disposables);
