@@ -414,9 +414,9 @@ public sealed class CoverDetailViewModel : ViewModelBase, ICoverDetailViewModel
         _analyticsService.TrackEvent(AnalyticsEvents.OpenReader(Cover.Id, !isDownloaded));
     }
     
-    protected override async void Dispose(bool disposing)
+    protected override void Dispose(bool disposing)
     {
-        await TrackCloseReaderAnalyticsEventsAsync();
+        TrackCloseReaderAnalyticsEventsAsync().Ignore();
 
         base.Dispose(disposing);
     }
