@@ -253,10 +253,10 @@ public sealed class CoverSearchResultsViewModel : ViewModelBase, ICoverSearchRes
 
 	private void HandleAuthorizationCommandInvocation(System.Reactive.Disposables.CompositeDisposable disposables)
 	{
-		// Only text-widget hits are authorized here, and only in the main search, because this is
-		// the single caller of the command. Reader navigation therefore follows a text-widget tap.
+		// Every hit except content results is authorized here, and only in the main search, because this is
+		// the single caller of the command. Reader navigation therefore follows a page or text-widget tap.
 		this.WhenAnyObservable(x => x.ClickedSearchResults)
-			.Where(x => x.IsTextWidgetResult)
+			.Where(x => !x.IsContentResult)
 			.Select(x => x.Id)
 			.InvokeCommand(AuthorizeEditionCommand)
 			.DisposeWith(disposables);
