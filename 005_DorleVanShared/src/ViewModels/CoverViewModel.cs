@@ -133,11 +133,12 @@ namespace DorleVan.Shared.ViewModels
         {
             // Deletion goes through the CancelDownload command, so the running download is stopped
             // and the command's can-execute rule still applies. The folder is deleted once for
-            // each value the cancel emits.
+            // each value the cancel emits, and once when no download was running to cancel.
             string path = FilePaths.GetPathToEdition(Cover.Id);
             return CancelDownload
                 .Execute()
-                .SelectMany(_fileService
+                .DefaultIfEmpty()
+                .SelectMany(_ => _fileService
                     .DeleteFolderAsync(path)
                     .ToObservable());
         }
