@@ -90,11 +90,11 @@ namespace DorleVan.Shared.ViewModels
         private IObservable<Unit> DownloadWidgetIfNeeded(
             bool isFileExisting)
         {
-            // A widget that is not downloadable never emits, so WidgetFilePath stays unset and the
-            // progress indicator stays on while the command runs.
+            // A widget that is not downloadable is not fetched and gets no path; the command ends
+            // without a value, so the progress indicator stops.
             if (!_widget.IsDownloadable)
             {
-                return Observable.Never<Unit>();
+                return Observable.Empty<Unit>();
             }
 
             return isFileExisting
