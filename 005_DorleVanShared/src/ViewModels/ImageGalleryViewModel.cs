@@ -131,6 +131,7 @@ public sealed class ImageGalleryViewModel : ViewModelBase, IImageGalleryViewMode
                     .Where(x => x is not null && CurrentPagePosition == 0)
                     .SelectMany(x => this.WhenAnyValue(x => x.ImageWidgets)
                         .WhereHasItems()
+                        .Take(1)
                         .Select(x => new List<Widget>(x)))
                     .Select(x => x.FindIndex(widget => widget.Id == _widget.Id)),
                 this.WhenAnyObservable(x => x.SelectedPagePosition))
