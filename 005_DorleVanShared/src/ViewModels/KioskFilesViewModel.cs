@@ -186,32 +186,32 @@ namespace DorleVan.Shared.ViewModels
 
         /// <summary>
         /// Diffs by Id against the shown view models. A file whose Id is kept but whose Equals
-        /// differs gets a fresh view model in place of the old one. The lists are built on the
-        /// calling thread, and the collection is changed only on the main scheduler.
+        /// differs gets a fresh view model in place of the old one. The lists are built and the
+        /// collection is changed only on the main scheduler.
         /// </summary>
         private void ApplyKioskFileItemViewModels(IList<KioskFile> newFiles)
         {
-            var oldFiles = KioskFileItemViewModels.Select(x => x.KioskFile).ToList();
-
-            var added = newFiles
-                .Where(n => oldFiles.All(o => o.Id != n.Id))
-                .Select(x => _kioskFileItemViewModelFactory(x))
-                .ToList();
-
-            var removed = oldFiles
-                .Where(o => newFiles.All(n => n.Id != o.Id))
-                .Select(x => _kioskFileItemViewModels.FirstOrDefault(y => y.KioskFile.Id == x.Id))
-                .WhereNotNull()
-                .ToList();
-
-            var updated = newFiles
-                .Where(n => oldFiles.Any(o => n.Id == o.Id && !o.Equals(n)))
-                .Select(x => _kioskFileItemViewModelFactory(x))
-                .ToList();
-
             _mainScheduler.Schedule(
                 () =>
                 {
+                    var oldFiles = KioskFileItemViewModels.Select(x => x.KioskFile).ToList();
+
+                    var added = newFiles
+                        .Where(n => oldFiles.All(o => o.Id != n.Id))
+                        .Select(x => _kioskFileItemViewModelFactory(x))
+                        .ToList();
+
+                    var removed = oldFiles
+                        .Where(o => newFiles.All(n => n.Id != o.Id))
+                        .Select(x => _kioskFileItemViewModels.FirstOrDefault(y => y.KioskFile.Id == x.Id))
+                        .WhereNotNull()
+                        .ToList();
+
+                    var updated = newFiles
+                        .Where(n => oldFiles.Any(o => n.Id == o.Id && !o.Equals(n)))
+                        .Select(x => _kioskFileItemViewModelFactory(x))
+                        .ToList();
+
                     // Removals come first, so the insert positions below are computed against the
                     // entries that stay.
                     removed.ForEach(x => _kioskFileItemViewModels.Remove(x));
@@ -305,7 +305,8 @@ namespace DorleVan.Shared.ViewModels
             this
                 .WhenAnyValue(x => x.CurrentCategory)
                 .WhereNotNull()
-                .SelectMany(x => _kioskFilesRepository.HasNextKioskFilesPage(x))
+                .Select(x => _kioskFilesRepository.HasNextKioskFilesPage(x))
+                .Switch()
                 .ToPropertyEx(this, x => x.HasNextKioskFilesPage)
                 .DisposeWith(disposables);
         }
