@@ -124,8 +124,9 @@ namespace DorleVan.Shared.ViewModels
                 .WhenAnyValue(x => x.CarouselPosition)
                 .StartWith(0)
                 .DistinctUntilChanged()
-                .Where(x => x >= 0 && x < PromotionItemViewModels.Count)
-                .Select(x => AnalyticsEvents.KioskShowPromotionItem(PromotionItemViewModels[x].PromotionItem.Id))
+                .CombineLatest(this.WhenAnyValue(x => x.PromotionItemViewModels), (position, items) => new { position, items })
+                .Where(x => x.items != null && x.position >= 0 && x.position < x.items.Count)
+                .Select(x => AnalyticsEvents.KioskShowPromotionItem(x.items[x.position].PromotionItem.Id))
                 .SubscribeSafe(_analyticsService.TrackEvent)
                 .DisposeWith(disposables);
         }
