@@ -234,8 +234,8 @@ public sealed class PullDownViewModel : ViewModelBase, IPullDownViewModel
     {
         // The jump-back button's visibility is recomputed one second after either a close request
         // or a change to the jump stack; Switch drops the pending timer when a newer signal
-        // arrives. Timer emits 0, so "x > 0" is always false here and visibility rests on the
-        // openedFrom values alone.
+        // arrives. The timer tick is mapped to the jump stack size, so a non-empty stack or one of
+        // the openedFrom values shows the button.
         _closeSignalsSubject
             .AsObservable()
             .Merge(_jumpedFromPageIndexes
@@ -244,7 +244,7 @@ public sealed class PullDownViewModel : ViewModelBase, IPullDownViewModel
                 .Where(x => !x.Any() || x.LastOrDefault() != x.First())
                 .ToSignal())
             .Do(_ => ResetEditionsJumpedFromPageIndex())
-            .Select(_ => Observable.Timer(TimeSpan.FromSeconds(1)))
+            .Select(_ => Observable.Timer(TimeSpan.FromSeconds(1)).Select(t => _jumpedFromPageIndexes.Count))
             .Switch()
             .Select(x => x > 0 || _openedFrom == "content_item" || _openedFrom == "reader" || _openedFrom == "article" || _openedFrom == "text_widget")
             .ToPropertyEx(this, x => x.ShowsJumpBackButton)
