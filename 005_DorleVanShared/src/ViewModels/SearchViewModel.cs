@@ -87,10 +87,10 @@ public sealed class SearchViewModel : ViewModelBase, ISearchViewModel
     public IObservable<string>? SearchQueries { private get; set; }
 
     /// <summary>
-    /// Emits whenever either kind of search changes state; callers see both streams interleaved.
+    /// Emits whenever either kind of search changes state; the value is true while either search runs.
     /// </summary>
-    public IObservable<bool> IsSearching => Observable.Merge(_searchService.IsSearchingArticles,
-        _searchService.IsSearchingCovers);
+    public IObservable<bool> IsSearching => Observable.CombineLatest(_searchService.IsSearchingArticles.StartWith(false),
+        _searchService.IsSearchingCovers.StartWith(false), (articles, covers) => articles || covers).DistinctUntilChanged();
     
     public bool IsTabsAllCaps { [ObservableAsProperty] get; }
 }
