@@ -121,8 +121,8 @@ namespace DorleVan.Shared.ViewModels
         private void InitCurrentViewModelProperty(CompositeDisposable disposables)
         {
             var currentViewModels = Observable
-                .Merge(this.WhenAnyObservable(x => x.SelectedPagePosition).WhereGreaterZero(), this.WhenAnyValue(x => x.InitialPagePosition))
-                .CombineLatest(this.WhenAnyValue(x => x.TextWidgetViewModels), Tuple.Create)
+                .Merge(this.WhenAnyObservable(x => x.SelectedPagePosition).Where(x => x >= 0), this.WhenAnyValue(x => x.InitialPagePosition))
+                .CombineLatest(this.WhenAnyValue(x => x.TextWidgetViewModels).WhereNotNull(), Tuple.Create)
                 .Where(x => x.Item2.Count > x.Item1)
                 .Select(x => x.Item2.ElementAt(x.Item1))
                 .Publish()
