@@ -158,7 +158,7 @@ public sealed class TextWidgetViewModel : ViewModelBase, ITextWidgetViewModel
     }
 
     private void InitImageTagAdaptionsProperty(CompositeDisposable disposables) =>
-        Observable.Return(GetImageTagAdaptions(Widget.Content))
+        Observable.Return(GetImageTagAdaptions(Widget.Content ?? string.Empty))
             .ToPropertyEx(this, x => x.ImageTagAdaptions)
             .DisposeWith(disposables);
 
