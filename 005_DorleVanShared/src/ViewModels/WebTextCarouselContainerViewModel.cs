@@ -210,7 +210,9 @@ public sealed class WebTextCarouselContainerViewModel : ViewModelBase, IWebTextC
             .WhenAnyValue(x => x.CarouselViewModel.CurrentViewModel)
             .WhereNotNull()
             .Throttle(System.TimeSpan.FromSeconds(1), _bindingScheduler)
-            .SelectMany(x => new[] { x.GetEndTimedOpenViewAnalyticsEvent(), x.GetBeginTimedOpenViewAnalyticsEvent() })
+            .Select(x => (Previous: x, Current: x))
+            .Scan((acc, next) => (acc.Current, next.Current))
+            .SelectMany(x => new[] { x.Previous.GetEndTimedOpenViewAnalyticsEvent(), x.Current.GetBeginTimedOpenViewAnalyticsEvent() })
             .Skip(1);
     }
 
