@@ -42,9 +42,9 @@ namespace DorleVan.Shared.Views.Base
         /// </summary>
         public virtual async Task CloseViewAsync(bool isAnimated = true)
         {
-            // Throws when no close action was passed to the constructor, because the default is
+            // The close action is optional, because the constructor's default is
             // null.
-            _closeAction.Invoke(isAnimated);
+            _closeAction?.Invoke(isAnimated);
             if (isAnimated)
             {
                 // The wait has to outlast the platform's close animation so the view stays visible
