@@ -12,6 +12,7 @@ namespace DorleVan.Shared.Views;
 /// </summary>
 public partial class KioskFileItemView
 {
+    private System.IDisposable? _colorSubscription;
     /// <summary>
     /// Standard constructor for the <see cref="KioskFileItemView"/>.
     /// </summary>
@@ -20,6 +21,12 @@ public partial class KioskFileItemView
         InitializeComponent();
 
         InitColors();
+        Loaded += (_, _) => InitColors();
+        Unloaded += (_, _) =>
+        {
+            _colorSubscription?.Dispose();
+            _colorSubscription = null;
+        };
         SetupAccessibility();
     }
 
@@ -28,7 +35,12 @@ public partial class KioskFileItemView
         // StartWith emits once immediately so the colours are applied at construction, then again
         // on each theme change; the StaticResource values in XAML only set the first paint and
         // would not follow later changes.
-        ColorsDictionary.ColorChangedSignals.StartWith(Unit.Default)
+        if (_colorSubscription != null)
+        {
+            return;
+        }
+
+        _colorSubscription = ColorsDictionary.ColorChangedSignals.StartWith(Unit.Default)
             .ObserveOn(Schedulers.MainScheduler)
             .SubscribeSafe(_ =>
             {
