@@ -38,8 +38,6 @@ public partial class KioskFilesView
         InitializeViewModel();
             
         ApplyCollectionViewItemSpan();
-        // Re-evaluates columns on every display change, such as rotation.
-        DeviceDisplay.MainDisplayInfoChanged += ApplyCollectionViewItemSpan;
 
         this.WhenActivated(OnActivated);
     }
@@ -80,6 +78,11 @@ public partial class KioskFilesView
     {
         // A new filter view and flap are built on every show, bound to the same category selector
         // the view model uses.
+        if (FilterFlapView != null && Container.Children.Contains(FilterFlapView))
+        {
+            return;
+        }
+
         FilterView = new KioskFilesFilterView(_categorySelector);
 
         FilterFlapView = new FlapView
@@ -136,6 +139,12 @@ public partial class KioskFilesView
     
     private void OnActivated(CompositeDisposable disposables)
     {
+        ApplyCollectionViewItemSpan();
+        // Re-evaluates columns on every display change, such as rotation.
+        DeviceDisplay.MainDisplayInfoChanged += ApplyCollectionViewItemSpan;
+        Disposable.Create(() => DeviceDisplay.MainDisplayInfoChanged -= ApplyCollectionViewItemSpan)
+            .DisposeWith(disposables);
+        
         // Adds or removes the flap on the main thread whenever ShowsFilterFlapView changes;
         // failures are logged as warnings, not rethrown.
         this.WhenAnyValue(x => x.ViewModel.ShowsFilterFlapView)
