@@ -88,6 +88,8 @@ namespace Bumptech.Glide
 		public RequestManager SetDefaultRequestOptions(RequestOptions options) { _defaults = options; return this; }
 		public RequestBuilder AsDrawable() => new(_defaults);
 		public RequestBuilder Load(string model) => AsDrawable().Load(model);
+		/// <summary>Cancels the view's pending load and empties it.</summary>
+		public void Clear(View view) { RequestBuilder.Pending.Remove(view); (view as ImageView)?.SetImageDrawable(null); }
 	}
 	/// <summary>Loads a file path or http(s) URL off the main thread, reads the image's size, applies the transformations and hands the drawable to the target on the loop.</summary>
 	public sealed class RequestBuilder : Java.Lang.Object
@@ -101,7 +103,8 @@ namespace Bumptech.Glide
 		public RequestBuilder Override(int width, int height) { _options.Width = width; _options.Height = height; return this; }
 		public RequestBuilder Transform(params BitmapTransformation[] transformations) { _transforms.AddRange(transformations); return this; }
 		public RequestBuilder Transition(Load.Resource.Drawable.DrawableTransitionOptions options) => this;
-		public ITarget Into(ImageView view) => Into(new ImageViewTarget(view));
+		internal static readonly System.Runtime.CompilerServices.ConditionalWeakTable<View, object> Pending = new();
+		public ITarget Into(ImageView view) { var request = new object(); Pending.AddOrUpdate(view, request); return Into(new ImageViewTarget(view, request)); }
 		public ITarget Into(ITarget target)
 		{
 			var model = _model; var listener = _listener; var transforms = _transforms.ToList(); var options = _options;
@@ -126,9 +129,10 @@ namespace Bumptech.Glide
 		}
 		sealed class ImageViewTarget : Java.Lang.Object, ITarget
 		{
-			readonly ImageView _view; public ImageViewTarget(ImageView view) { _view = view; }
-			public void OnResourceReady(Java.Lang.Object resource, ITransition transition) => _view.SetImageDrawable(resource as Drawable);
-			public void OnLoadFailed(Drawable errorDrawable) => _view.SetImageDrawable(errorDrawable);
+			readonly ImageView _view; readonly object _request; public ImageViewTarget(ImageView view, object request) { _view = view; _request = request; }
+			bool Current => Pending.TryGetValue(_view, out var request) && request == _request;
+			public void OnResourceReady(Java.Lang.Object resource, ITransition transition) { if (Current) _view.SetImageDrawable(resource as Drawable); }
+			public void OnLoadFailed(Drawable errorDrawable) { if (Current) _view.SetImageDrawable(errorDrawable); }
 		}
 	}
 }

@@ -58,13 +58,18 @@ public sealed partial class ArticlesRecyclerAdapter : RecyclerView.Adapter
     }
     
     /// <summary>
-    /// An item without an image URL keeps whatever image a recycled holder last showed.
+    /// An item without an image URL shows no image, even on a recycled holder.
     /// </summary>
     private void SetupImage(ViewHolder holder, Article article)
     {
         if (!string.IsNullOrEmpty(article.ImageUrl))
         {
             SetImage(holder, article.ImageUrl);
+        }
+        else
+        {
+            Glide.With(_context).Clear(holder.ImageView);
+            holder.ImageView.SetImageDrawable(null);
         }
     }
     
