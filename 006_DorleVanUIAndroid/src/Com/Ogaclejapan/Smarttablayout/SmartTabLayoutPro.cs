@@ -17,6 +17,7 @@ namespace Com.Ogaclejapan.Smarttablayout
         private readonly bool _isCustomFontEnabled;
 
         private bool _allCaps;
+        private bool _isShrinkPending;
         protected SmartTabLayoutPro(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
         {
         }
@@ -43,8 +44,13 @@ namespace Com.Ogaclejapan.Smarttablayout
             {
                 // Stops once the tab fits on one line or the size reaches 10dp, so the recursion
                 // always ends.
+                if (_isShrinkPending)
+                {
+                    return;
+                }
                 if (textView.LineCount > 1 && textView.TextSize > _density * 10)
                 {
+                    _isShrinkPending = true;
                     // Every tab shrinks together, not just the one that wrapped, so all labels
                     // keep the same size.
                     for (var i = 0; i < TabStrip.ChildCount; i++)
@@ -55,11 +61,22 @@ namespace Com.Ogaclejapan.Smarttablayout
                             // Setting textview paint.textSize directly messes with text style
                             // (byte 4 bits). We need to divide the scaled density(!!)
                             tab.SetTextSize(ComplexUnitType.Dip, tab.TextSize / _density - 1f);
-                            // Each shrunk tab schedules its own check, so shrinking repeats one dp
-                            // per layout pass until it fits.
-                            ShrinkTextUntilSingleLine(tab);
                         }
                     }
+                    // One check per tab is scheduled after relayout, and only the first that still
+                    // wraps shrinks again, so shrinking repeats one dp per layout pass until it fits.
+                    textView.Post(() =>
+                    {
+                        _isShrinkPending = false;
+                        for (var i = 0; i < TabStrip.ChildCount; i++)
+                        {
+                            var tab = GetTabAt(i) as TextView;
+                            if (tab != null)
+                            {
+                                ShrinkTextUntilSingleLine(tab);
+                            }
+                        }
+                    });
                 }
             });
         }
