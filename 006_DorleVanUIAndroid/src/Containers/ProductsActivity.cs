@@ -27,7 +27,7 @@ public class ProductsActivity : MauiContainerActivity<IProductsViewModel>
 
     /// <summary>
     /// Colors are applied once at start and again after every color change signal until Finish
-    /// disposes the subscription.
+    /// or OnDestroy disposes the subscription.
     /// </summary>
     protected override void SetStatusAndNavigationBarColor()
     {
@@ -37,12 +37,17 @@ public class ProductsActivity : MauiContainerActivity<IProductsViewModel>
     }
 
     /// <summary>
-    /// The color subscription is disposed only here, so leaving the activity any other way keeps it
-    /// alive.
+    /// The color subscription is disposed here and again when the activity is destroyed.
     /// </summary>
     public override void Finish()
     {
         base.Finish();
         _colorsDisposable?.Dispose();
+    }
+
+    protected override void OnDestroy()
+    {
+        _colorsDisposable?.Dispose();
+        base.OnDestroy();
     }
 }
