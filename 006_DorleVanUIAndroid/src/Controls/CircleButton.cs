@@ -12,7 +12,7 @@ namespace DorleVan.UI.Android.Controls
 	/// </summary>
 	public class CircleButton : IconView
 	{
-		private int _backgroundColor;
+		private int _backgroundColor = (int)Color.White;
 		private string _icon;
 		public CircleButton(global::System.IntPtr handle, global::Android.Runtime.JniHandleOwnership ownership) : base(handle, ownership)
 		{
