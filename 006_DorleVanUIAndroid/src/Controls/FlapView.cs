@@ -174,7 +174,7 @@ public sealed class FlapView : RelativeLayout
                 BringChildToFront(_titleBackgroundView);
                 BringChildToFront(_titleLabel);
                 BringChildToFront(_arrowIcon);
-                _initialHeight = Height;
+                if (_initialHeight == 0 || Height > _flapHeight) _initialHeight = Height;
                 // Content starts hidden above the strip, one full expanded height up.
                 _contentView!.TranslationY = -_initialHeight;
                 this.SetHeight(_flapHeight);
