@@ -84,7 +84,7 @@ public class HelpOverlay : RelativeLayout
         
         // Starts 8 dp lower and rises while fading in.
         TranslationY = 8 * Resources!.DisplayMetrics!.Density;
-        Animate()!.Alpha(1f).TranslationY(0f);
+        Animate()!.Alpha(1f).TranslationY(0f).SetListener(null);
         
         return _tcs.Task;
     }
