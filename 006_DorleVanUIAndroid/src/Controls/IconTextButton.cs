@@ -90,8 +90,13 @@ public class IconTextButton : LinearLayout
     public string? Icon
     {
         get => _iconView!.Icon;
-        // Changing the icon here does not update its visibility, which was fixed in InitIconView.
-        set => _iconView!.Icon = value;
+        // Changing the icon here also updates its visibility, as in InitIconView.
+        set
+        {
+            _icon = value;
+            _iconView!.Icon = value;
+            _iconView.Visibility = string.IsNullOrEmpty(value) ? ViewStates.Gone : ViewStates.Visible;
+        }
     }
 
     public string? Text
