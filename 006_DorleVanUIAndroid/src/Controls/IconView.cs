@@ -107,7 +107,7 @@ public class IconView : ImageView
     protected override void Dispose(bool disposing)
     {
         base.Dispose(disposing);
-        _disposables!.Dispose();
+        _disposables?.Dispose();
     }
 
     public override bool Enabled
