@@ -53,6 +53,7 @@ namespace DorleVan.UI.Android
 			// calling the protected overload gets its own type back.
 			var fragment = InstantiateDefault(context, Class.FromType(typeof(CoversFragment)).Name);
 			fragment._categoryId = categoryId;
+			fragment.Arguments.PutLong(CategoryIdArgumentKey, categoryId);
 
 			return fragment;
 		}
@@ -63,8 +64,8 @@ namespace DorleVan.UI.Android
 			var fragment = (CoversFragment) AndroidX.Fragment.App.Fragment.Instantiate(context, fragmentName);
 
 			var args = new Bundle();
-			// An empty argument bundle is attached up front; the category id is kept in a field,
-			// not in these arguments.
+			// An empty argument bundle is attached up front; the category id is added to these
+			// arguments by the caller.
 			fragment.Arguments = args;
 
 			return fragment;
@@ -85,7 +86,7 @@ namespace DorleVan.UI.Android
 
 				// The category id is read here, so it must be set before the view model is
 				// created; a fragment made another way keeps the default of 0.
-				var coverCategorySelector = new CoverCategorySelector(_categoryId);
+				var coverCategorySelector = new CoverCategorySelector(Arguments?.GetLong(CategoryIdArgumentKey, _categoryId) ?? _categoryId);
 
 				return new CoversViewModel(coverCategorySelector);
 			}
@@ -93,6 +94,7 @@ namespace DorleVan.UI.Android
 
 		protected override void OnLoadView(CompositeDisposable disposables)
 		{
+			_viewDisposables = disposables;
 			InitViews();
 			InitColors();
 		}
@@ -138,6 +140,7 @@ namespace DorleVan.UI.Android
 		{
 
 			int screenHeight = Resources.DisplayMetrics.HeightPixels;
+			var viewDisposables = _viewDisposables;
 
 			NoCoversAvailableLabel = Layout.FindViewById<TextView>(Resource.Id.noCoversAvailableTextView);
 			NoCoversAvailableLabel.Text = DorleVan.Shared.Translations.no_covers_available;
@@ -159,7 +162,7 @@ namespace DorleVan.UI.Android
 						// scroll offset y shrinks the area, e.g. containerHeight 1200, y 200 and
 						// label height 100 give 450.
 						NoCoversAvailableLabel.TranslationY = (containerHeight - y) / 2.0f - NoCoversAvailableLabel.Height / 2.0f;
-					});
+					}).DisposeWith(viewDisposables);
 
 			}, 500);
 		}
@@ -181,7 +184,7 @@ namespace DorleVan.UI.Android
 						FilterFlapView.SetTitleColor(ColorsDictionary.FlapText.ToAndroid());
 						FilterView.ReloadData();
 					}
-				});
+				}).DisposeWith(_viewDisposables);
 		}
 
 		protected override void OnViewModelAttached(CompositeDisposable disposables)
@@ -370,5 +373,7 @@ namespace DorleVan.UI.Android
         private WrapXAdapter _wrapAdapter;
         private RecyclerViewOnScrollListener _scrollListener;
         private long _categoryId;
+        private CompositeDisposable _viewDisposables;
+        private const string CategoryIdArgumentKey = "categoryId";
 	}
 }
