@@ -210,7 +210,8 @@ namespace DorleVan.UI.Android
                     _downloadBar.ProgressTintList = ColorStateList.ValueOf(tc.ToAndroid());
                     _cancelDownloadIcon.ImageTintList = cs;
                     _background.SetBackgroundRipple(ViewUtils.ColorSelectors.KioskCoverBackground);
-                });
+                })
+                .DisposeWith(_disposables);
         }
 
         private void SetCoverViews(Shared.Models.Covers.Cover cover)
