@@ -135,8 +135,11 @@ namespace DorleVan.UI.Android
                 {
                     try
                     {
+                        _disposables.Clear();
+
                         if (_autoCreateViewModel)
                         {
+                            ViewModel?.Dispose();
                             ViewModel = CreateViewModel();
                             OnViewModelAttached(_disposables);
                         }
