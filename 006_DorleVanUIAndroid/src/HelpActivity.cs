@@ -15,7 +15,7 @@ namespace DorleVan.UI.Android
     public sealed class HelpActivity : ModalActivityBase<HelpViewModel>
     {
         public HelpActivity() { }
-        public HelpActivity(IntPtr handle, global::Android.Runtime.JniHandleOwnership ownership) { }
+        public HelpActivity(IntPtr handle, global::Android.Runtime.JniHandleOwnership ownership) : base(handle, ownership) { }
 
         protected override void OnLoadView(CompositeDisposable disposables)
         {
