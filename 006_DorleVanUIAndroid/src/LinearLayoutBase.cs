@@ -118,7 +118,12 @@ namespace DorleVan.UI.Android
 				{
 					if (_autoCreateViewModel)
 					{
+						var previousViewModel = ViewModel;
 						ViewModel = CreateViewModel();
+						if (previousViewModel != null && !ReferenceEquals(previousViewModel, ViewModel))
+						{
+							previousViewModel.Dispose();
+						}
 						OnViewModelAttached(_disposables);
 					}
 					else
