@@ -74,6 +74,8 @@ namespace DorleVan.UI.Android
         
         MainTabsViewPagerAdapter _adapter;
 
+        readonly System.Reactive.Disposables.CompositeDisposable _staticSignalSubscriptions = new System.Reactive.Disposables.CompositeDisposable();
+
         AccelerateInterpolator _accelerateInterpolator;
         DecelerateInterpolator _decelerateInterpolator;
 
@@ -215,7 +217,8 @@ namespace DorleVan.UI.Android
                 .ObserveOn(Schedulers.MainScheduler)
                 .Do(_ => ViewPager!.Adapter!.NotifyDataSetChanged())
                 .Do(_ => Tabs!.SetViewPager(ViewPager))
-                .SubscribeSafe();
+                .SubscribeSafe()
+                .DisposeWith(_staticSignalSubscriptions);
         }
 
         void InitColors()
@@ -251,7 +254,8 @@ namespace DorleVan.UI.Android
                     SetToolbarIconColor(ToolbarSharePdfItem, iconColor);
                     
                     TrySetStatusAndNavigationBarColor();
-                });
+                })
+                .DisposeWith(_staticSignalSubscriptions);
         }
         
         void SetDrawerItemTextColor(ColorStateList color)
@@ -748,7 +752,7 @@ namespace DorleVan.UI.Android
         }
 
         /// <summary>
-        /// Removed from the app bar and the reference cleared, so the next show signal builds a
+        /// Hidden, emptied and the reference cleared, so the next show signal builds a
         /// fresh carousel.
         /// </summary>
         void RemovePromotionCarouselIfNeeded()
@@ -756,7 +760,7 @@ namespace DorleVan.UI.Android
             if (PromotionCarouselContainer != null)
             {
                 PromotionCarouselContainer.Visibility = ViewStates.Gone;
-                AppBarLayout!.RemoveView(PromotionCarouselContainer);
+                PromotionCarouselContainer.RemoveAllViews();
                 PromotionCarouselContainer = null;
             }
         }
@@ -822,7 +826,7 @@ namespace DorleVan.UI.Android
             switch (item.ItemId)
             {
                 case global::Android.Resource.Id.Home:
-                    DrawerLayout!.OpenDrawer(GravityCompat.Start);
+                    HandleMenuIconClick();
                     break;
                 case Resource.Id.search:
                     ViewModel.NavigateToMainSearchViewCommand.Execute().SubscribeSafe();
@@ -854,6 +858,13 @@ namespace DorleVan.UI.Android
             
             // Saves the current page so OnCreate can bring it back after re-creation.
             outState.PutInt(InstanceStateKeyViewPageIndex, ViewPager!.CurrentItem);
+        }
+
+        protected override void OnDestroy()
+        {
+            _staticSignalSubscriptions.Dispose();
+            
+            base.OnDestroy();
         }
 
         AndroidX.AppCompat.Widget.Toolbar? Toolbar { get; set; }
