@@ -19,6 +19,7 @@ namespace DorleVan.UI.Android
         private readonly Activity _activity;
         private IList<Tab> _tabs;
         private FragmentManager _fragmentManager;
+        private long _itemIdBase = DateTime.Now.Ticks;
         
         /// <summary>
         /// Passes PositionNone as the FragmentPagerAdapter behavior flag.
@@ -99,12 +100,12 @@ namespace DorleVan.UI.Android
         }
 
         /// <summary>
-        /// A new time-based id on each call keeps FragmentPagerAdapter from reusing a cached
-        /// fragment after the tabs are replaced.
+        /// A time-based id base, renewed on each data-set change, keeps FragmentPagerAdapter from
+        /// reusing a cached fragment after the tabs are replaced.
         /// </summary>
         public override long GetItemId(int position)
         {
-            return DateTime.Now.Ticks;
+            return _itemIdBase + position;
         }
 
         public override void NotifyDataSetChanged()
@@ -112,6 +113,7 @@ namespace DorleVan.UI.Android
             // Existing fragments are disposed before the pager rebuilds; any failure is logged so
             // the refresh still goes ahead.
             TryDisposeTabViewModels();
+            _itemIdBase = DateTime.Now.Ticks;
             base.NotifyDataSetChanged();
         }
 
