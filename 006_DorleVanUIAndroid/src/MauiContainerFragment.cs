@@ -51,6 +51,7 @@ namespace DorleVan.UI.Android
 
 			if (_mauiView != null)
 			{
+				(_mauiView.Parent as ViewGroup)?.RemoveView(_mauiView);
 				root.AddView(_mauiView);
 			}
 
