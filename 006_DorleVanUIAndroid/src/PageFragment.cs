@@ -329,10 +329,10 @@ namespace DorleVan.UI.Android
       }
       else
       {
-        // StopAudioPlayer expects a live player here. A hide signal with no player playing would
-        // dereference null.
+        // A hide signal may arrive with no player playing, so the player is stopped only if one
+        // exists.
         KeepScreenOn(false);
-        StopAudioPlayer();
+        StopAudioPlayerIfNeeded();
       }
     }
 
@@ -446,8 +446,8 @@ namespace DorleVan.UI.Android
 
     private ZoomedPageRegion CreatePageScreenArgs(ScaleStateChangedEventArgs eventArgs)
     {
-      // A wide image fills the width and is letterboxed top and bottom, so its top offset exceeds
-      // its left offset. Equal offsets count as not wide.
+      // The flag is ZoomedPageRegion's top-aligned case: an image letterboxed left and right (its
+      // left offset exceeds its top offset) fills the height. Equal offsets take the width case.
       bool isWidePageImage = _entireImageTopOffset < _entireImageLeftOffset;
       return new ZoomedPageRegion(
         isWidePageImage,
