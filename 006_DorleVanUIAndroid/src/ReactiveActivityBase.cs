@@ -45,7 +45,7 @@ namespace DorleVan.UI.Android
 		object IViewFor.ViewModel
 		{
 			get => _viewModel;
-			set => _viewModel = (TViewModel)value;
+			set => ViewModel = (TViewModel)value;
 		}
 
 		#endregion
