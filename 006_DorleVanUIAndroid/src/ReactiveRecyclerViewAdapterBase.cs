@@ -47,11 +47,10 @@ public abstract class ReactiveRecyclerViewAdapterBase<TViewModel> : RecyclerView
                 NotifyItemChanged(change.Item.CurrentIndex);
                 break;
             case ListChangeReason.AddRange:
-                // The range is assumed to be appended at the end, so its start index is inferred
-                // from the count after the add. Example: 10 items after adding 4 gives start 6.
-                var orderedIndex = ItemCount - change.Range.Count;
-                // An inferred start of 0, meaning the list was empty before, is passed as -1.
-                NotifyItemRangeInserted(orderedIndex == 0 ? -1 : orderedIndex, change.Range.Count);
+                // The range's own start index is used; when it is unknown (negative), the range was
+                // appended at the end. Example: 10 items after adding 4 gives start 6.
+                var orderedIndex = change.Range.Index >= 0 ? change.Range.Index : ItemCount - change.Range.Count;
+                NotifyItemRangeInserted(orderedIndex, change.Range.Count);
                 break;
             case ListChangeReason.RemoveRange:
                 NotifyItemRangeRemoved(change.Range.Index, change.Range.Count);
