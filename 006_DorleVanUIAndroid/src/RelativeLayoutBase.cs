@@ -162,6 +162,10 @@ public class RelativeLayoutBase<TViewModel> : RelativeLayout, IViewFor<TViewMode
     {
         base.OnAttachedToWindow();
 
+        // Subscriptions from an earlier attach are released before they are made again.
+        _uiDisposables.Clear();
+        _disposables.Clear();
+
         // Runs synchronously on attach, before the view model exists, because creation is deferred
         // to the binding scheduler.
         this.OnLoadView(_uiDisposables);
@@ -185,7 +189,12 @@ public class RelativeLayoutBase<TViewModel> : RelativeLayout, IViewFor<TViewMode
                 {
                     if (_autoCreateViewModel)
                     {
+                        var previousViewModel = this.ViewModel;
                         this.ViewModel = this.CreateViewModel();
+                        if (!ReferenceEquals(previousViewModel, this.ViewModel))
+                        {
+                            previousViewModel?.Dispose();
+                        }
                         // Attachment follows creation directly; a null result from CreateViewModel
                         // is still assigned and attachment still runs.
                         this.OnViewModelAttached(_disposables);
