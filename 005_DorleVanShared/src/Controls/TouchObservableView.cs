@@ -40,5 +40,10 @@ namespace DorleVan.Shared.Controls
                 }
             }
         }
+
+        public void OnTouchCancel()
+        {
+            TouchEnd?.Invoke(this, System.EventArgs.Empty);
+        }
     }
 }

@@ -29,7 +29,7 @@ public class TouchObservableViewRenderer : ViewRenderer<TouchObservableView, Vie
 
     private void OnViewTouch(object sender, View.TouchEventArgs e)
     {
-        // Move and Cancel are ignored. A cancelled gesture therefore never calls OnTouchEnd.
+        // Move is ignored. A cancelled gesture ends the touch without a click.
         switch (e.Event?.Action)
         {
             case MotionEventActions.Down:
@@ -38,6 +38,10 @@ public class TouchObservableViewRenderer : ViewRenderer<TouchObservableView, Vie
 
             case MotionEventActions.Up:
                 Element?.OnTouchEnd();
+                break;
+
+            case MotionEventActions.Cancel:
+                Element?.OnTouchCancel();
                 break;
         }
     }
