@@ -24,7 +24,7 @@ public abstract partial class TransparentMauiContainerActivity<TContentPage> : A
     private TContentPage _page;
 
     protected TransparentMauiContainerActivity() { }
-    protected TransparentMauiContainerActivity(IntPtr handle, JniHandleOwnership ownership) { }
+    protected TransparentMauiContainerActivity(IntPtr handle, JniHandleOwnership ownership) : base(handle, ownership) { }
 
     protected override void OnCreate(Bundle? savedInstanceState)
     {
