@@ -215,6 +215,7 @@ namespace DorleVan.UI.Android
                     var before = initialText[..index];
                     var after = initialText.Substring(lastIndex, initialText.Length - lastIndex);
                     var str = $"{before}<b>{boldText}</b>{after}";
+                    textView.TextFormatted = Html.FromHtml(str, FromHtmlOptions.ModeLegacy);
                 }
             }
         }
@@ -340,8 +341,10 @@ namespace DorleVan.UI.Android
             CancellationToken cancellationToken = default)
         {
             var tcs = new TaskCompletionSource<System.Reactive.Unit>(cancellationToken);
-            // The task completes only when the posted runnable runs on the view's message queue.
-            @this.PostDelayed(() => tcs.SetResult(default), delayMillis);
+            // The task completes when the posted runnable runs on the view's message queue, or is
+            // cancelled when the token is cancelled.
+            var registration = cancellationToken.Register(() => tcs.TrySetCanceled(cancellationToken));
+            @this.PostDelayed(() => { registration.Dispose(); tcs.TrySetResult(default); }, delayMillis);
             return tcs.Task;
         }
 
