@@ -222,6 +222,10 @@ namespace DorleVan.UI.Android.ViewUtils.PDF
                 PdfPages[0].RenderPageBitmap(leftBitmap, -GetPatchX(), -GetPatchY(), scaledWidth, scaledHeight,false ,false);
                 PdfPages[1].RenderPageBitmap(rightBitmap, 0, -GetPatchY(), scaledWidth, scaledHeight, false, false);
                 BitmapUtils.MergeBitmaps(resultBitmap, leftBitmap, rightBitmap, patchOffset);
+                leftBitmap.Recycle();
+                leftBitmap.Dispose();
+                rightBitmap.Recycle();
+                rightBitmap.Dispose();
             }
             else if (patchOffset > 0)
             {
