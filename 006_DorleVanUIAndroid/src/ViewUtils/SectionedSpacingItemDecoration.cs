@@ -26,7 +26,8 @@ public class SectionedSpacingItemDecoration : RecyclerView.ItemDecoration
     {
         var adapterPosition = parent.GetChildAdapterPosition(view);
 
-        if (SectionIndexes == null || !SectionIndexes.Any() || SectionIndexes.Contains(adapterPosition))
+        if (SectionIndexes == null || !SectionIndexes.Any() || SectionIndexes.Contains(adapterPosition)
+            || adapterPosition < SectionIndexes.Min())
         {
             GetSectionItemOffset(outRect);
         }
@@ -63,7 +64,7 @@ public class SectionedSpacingItemDecoration : RecyclerView.ItemDecoration
     {
         // Counts the headers before the position, minus one, to give the index of the item's
         // section. For example, with headers [0,5] and position 7, the result is 1.
-        return SectionIndexes.Select(x => x).Where(x => adapterPosition > x).Aggregate((cur, next) => cur + 1);
+        return SectionIndexes.Count(x => adapterPosition > x) - 1;
     }
 
     private int GetItemsPerSection(int sectionIndex, int itemCount)
