@@ -265,9 +265,8 @@ public static class UiUtils
 
     public static Drawable GetTintedDrawable(this Context context, int drawableResId, Microsoft.Maui.Graphics.Color color)
     {
-        var drawable = context.GetDrawableCompat(drawableResId);
-        // Tints the returned drawable in place, which can affect other users of the same resource
-        // unless it is mutated first.
+        var drawable = context.GetDrawableCompat(drawableResId)?.Mutate();
+        // Mutated first, so the tint does not affect other users of the same resource.
         DrawableCompat.SetTint(drawable, (int)color.ToAndroid());     
         return drawable;
     }
