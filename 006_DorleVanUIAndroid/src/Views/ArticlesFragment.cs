@@ -26,6 +26,7 @@ using Android.Widget;
 using System.Collections.Generic;
 using Android.Content;
 using Android.Runtime;
+using Android.OS;
 using Microsoft.Maui.Controls.Compatibility.Platform.Android;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Platform;
@@ -39,7 +40,9 @@ namespace DorleVan.UI.Android.Views
 		/// build the category selector.
 		/// </summary>
 		long _categoryId;
+		const string CategoryIdKey = "category_id";
 		IArticleCategorySelector _categorySelector;
+		CompositeDisposable _viewDisposables;
 
 		ArticlesRecyclerAdapter _adapter;
 		WrapXAdapter _wrapAdapter;
@@ -56,6 +59,9 @@ namespace DorleVan.UI.Android.Views
 		{
 			var fragment = (ArticlesFragment)Fragment.Instantiate(context, Java.Lang.Class.FromType(typeof(ArticlesFragment)).Name);
 			fragment._categoryId = categoryId;
+			var args = new Bundle();
+			args.PutLong(CategoryIdKey, categoryId);
+			fragment.Arguments = args;
 			return fragment;
 		}
 
@@ -75,12 +81,15 @@ namespace DorleVan.UI.Android.Views
 		{
 			using var perf = LoggerService.Current.GetLogger(GetType()).Perf("Create " + typeof(ArticlesViewModel).FullName);
 
+			if(Arguments != null)
+				_categoryId = Arguments.GetLong(CategoryIdKey, _categoryId);
 			_categorySelector = new ArticleCategorySelector(_categoryId);
 			return new ArticlesViewModel(_categorySelector);
 		}
 
 		protected override void OnLoadView(CompositeDisposable disposables)
 		{
+			_viewDisposables = disposables;
 			InitViews();
 			InitColors();
 		}
@@ -137,6 +146,7 @@ namespace DorleVan.UI.Android.Views
 		void InitNoArticlesAvailableLabel()
 		{
 			var screenHeight = Resources.DisplayMetrics.HeightPixels;
+			var disposables = _viewDisposables;
             NoArticlesAvailableLabel = Layout.FindViewById<TextView>(Resource.Id.NoArticlesAvailableLabel);
             NoArticlesAvailableLabel.Text = Translations.no_articles_available;
 			NoArticlesAvailableLabel.PostDelayed(() =>
@@ -148,7 +158,8 @@ namespace DorleVan.UI.Android.Views
 					   .Listen<CollapsingToolbarScrollSignal>()
 					   .Select(x => x.Y)
 					   .StartWith(0f)
-					   .Subscribe(y => NoArticlesAvailableLabel.TranslationY = (containerHeight - y) / 2 - NoArticlesAvailableLabel.Height / 2f);
+					   .Subscribe(y => NoArticlesAvailableLabel.TranslationY = (containerHeight - y) / 2 - NoArticlesAvailableLabel.Height / 2f)
+					   .DisposeWith(disposables);
 			}, 500L);
 		}
 
@@ -178,7 +189,7 @@ namespace DorleVan.UI.Android.Views
 
 					FilterView.ReloadData();
 				}
-			});
+			}).DisposeWith(_viewDisposables);
 		}
 
 		#endregion
@@ -290,7 +301,7 @@ namespace DorleVan.UI.Android.Views
 
 		/// <summary>
 		/// Handlers are removed before disposing so a disposed flap never receives a close call.
-		/// The properties keep pointing at the disposed views afterwards.
+		/// The properties are cleared afterwards.
 		/// </summary>
 		void RemoveFilterFlapView()
 		{
@@ -300,6 +311,8 @@ namespace DorleVan.UI.Android.Views
 			FilterView.RemoveFromParent();
 			FilterFlapView.Dispose();
 			FilterView.Dispose();
+			FilterFlapView = null;
+			FilterView = null;
 		}
 
 		void SetArticles(IList<Article> articles)
@@ -311,8 +324,8 @@ namespace DorleVan.UI.Android.Views
 
 		protected override void Dispose(bool disposing)
 		{
-			// Even after disposal, the filter view's handlers are removed if the flap was ever
-			// created.
+			// Even after disposal, the filter view's handlers are removed if the flap is still
+			// present.
 			base.Dispose(disposing);
 
 			if(FilterView != null)
