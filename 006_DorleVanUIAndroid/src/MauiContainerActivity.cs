@@ -28,6 +28,14 @@ namespace DorleVan.UI.Android
 
 		#region Constructors
 
+		protected MauiContainerActivity()
+		{
+		}
+
+		protected MauiContainerActivity(IntPtr handle, global::Android.Runtime.JniHandleOwnership ownership) : base(handle, ownership)
+		{
+		}
+
 		protected abstract ContentViewBase<TViewModel> CreateMauiView();
 
 		protected override void OnCreate(Bundle savedInstanceState)

@@ -31,6 +31,7 @@ namespace DorleVan.UI.Android.Views
         }
 
         public ContentFeedActivity(IntPtr handle, global::Android.Runtime.JniHandleOwnership ownership)
+            : base(handle, ownership)
         {
 
         }
