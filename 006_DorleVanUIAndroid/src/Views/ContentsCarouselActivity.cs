@@ -36,6 +36,7 @@ namespace DorleVan.UI.Android.Views
         }
 
         public ContentsCarouselActivity(IntPtr handle, global::Android.Runtime.JniHandleOwnership ownership)
+            : base(handle, ownership)
         {
         }
 
