@@ -51,6 +51,15 @@ namespace DorleVan.UI.Android
             InitActivation();
         }
 
+        protected ActivityBase(IntPtr handle, global::Android.Runtime.JniHandleOwnership ownership) : base(handle, ownership)
+        {
+            _uiDisposables = new CompositeDisposable();
+            _disposables = new CompositeDisposable();
+            _autoCreateViewModel = true;
+            _isActivated = ObservableExtension.IsActivated(this);
+            InitActivation();
+        }
+
         private void InitActivation()
         {
             this.WhenActivated(

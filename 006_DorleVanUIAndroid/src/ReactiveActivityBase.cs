@@ -32,6 +32,10 @@ namespace DorleVan.UI.Android
 		{
 		}
 
+		protected ReactiveActivityBase(IntPtr handle, global::Android.Runtime.JniHandleOwnership ownership) : base(handle, ownership)
+		{
+		}
+
 		#endregion
 
 		#region Public API

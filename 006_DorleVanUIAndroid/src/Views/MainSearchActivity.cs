@@ -240,6 +240,7 @@ namespace DorleVan.UI.Android.Views
         /// <param name="handle"></param>
         /// <param name="ownership"></param>
         public MainSearchActivity(IntPtr handle, global::Android.Runtime.JniHandleOwnership ownership)
+            : base(handle, ownership)
         {
         }
 
