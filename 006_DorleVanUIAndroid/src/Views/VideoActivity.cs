@@ -21,6 +21,7 @@ namespace DorleVan.UI.Android.Views
         }
 
         public VideoActivity(IntPtr handle, global::Android.Runtime.JniHandleOwnership ownership)
+            : base(handle, ownership)
         {
         }
 
