@@ -30,7 +30,7 @@ namespace DorleVan.UI.Android
         {
         }
         
-        public WebViewActivity(IntPtr handle, JniHandleOwnership ownership)
+        public WebViewActivity(IntPtr handle, JniHandleOwnership ownership) : base(handle, ownership)
         {
         }
 
