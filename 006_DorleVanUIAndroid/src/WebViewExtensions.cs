@@ -78,7 +78,7 @@ namespace DorleVan.UI.Android
             }
             else
             {
-                webView.LoadData(style, "text/html", "utf-8");
+                webView.LoadData(global::System.Convert.ToBase64String(global::System.Text.Encoding.UTF8.GetBytes(style)), "text/html; charset=utf-8", "base64");
             }
         }
     }

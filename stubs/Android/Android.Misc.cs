@@ -217,7 +217,7 @@ namespace Android.Webkit
 			if (_index < _history.Count - 1) _history.RemoveRange(_index + 1, _history.Count - _index - 1);
 			_history.Add(url); _index++; Finish(url);
 		}
-		public void LoadData(string data, string mimeType, string encoding) { Data = data; _history.Add("data:" + mimeType); _index = _history.Count - 1; Finish(Url); }
+		public void LoadData(string data, string mimeType, string encoding) { Data = encoding == "base64" ? global::System.Text.Encoding.UTF8.GetString(global::System.Convert.FromBase64String(data)) : data; _history.Add("data:" + mimeType); _index = _history.Count - 1; Finish(Url); }
 		public void LoadDataWithBaseURL(string baseUrl, string data, string mimeType, string encoding, string historyUrl) { Data = data; _history.Add(baseUrl ?? "about:blank"); _index = _history.Count - 1; Finish(Url); }
 		void Finish(string url) { IsLoading = true; WebViewClient?.OnPageStarted(this, url, null); OS.Looper.MainLooper.Post(() => { if (!IsLoading) return; IsLoading = false; WebViewClient?.OnPageFinished(this, url); }, 0); }
 		public void StopLoading() => IsLoading = false;
