@@ -86,7 +86,7 @@ namespace DorleVan.Models.Analytics
                 var hashCode = (Name != null ? Name.GetHashCode() : 0);
                 // The multiplier 397 spreads earlier fields before each new one is mixed in.
                 hashCode = (hashCode * 397) ^ (int)Type;
-                hashCode = (hashCode * 397) ^ (Parameters != null ? Parameters.GetHashCode() : 0);
+                hashCode = (hashCode * 397) ^ (Parameters != null ? Parameters.Count : 0);
                 return hashCode;
             }
         }
