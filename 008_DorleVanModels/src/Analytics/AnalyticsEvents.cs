@@ -677,7 +677,7 @@ namespace DorleVan.Models.Analytics
         {
             var parameters = GetReaderParams(page.EditionId);
             parameters[KeyPageNumber] = GetPageNumberString(page.EditionId, page.Position);
-            parameters[KeyRegion] = $"{region.topLeft.X},{region.topLeft.Y},{region.bottomRight.X},{region.bottomRight.Y}";
+            parameters[KeyRegion] = FormattableString.Invariant($"{region.topLeft.X},{region.topLeft.Y},{region.bottomRight.X},{region.bottomRight.Y}");
 
             return AnalyticsEvent.AsBeginTimed(NameReaderZoomedPageRegion, parameters);
         }
