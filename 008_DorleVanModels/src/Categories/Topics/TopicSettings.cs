@@ -21,7 +21,8 @@ namespace DorleVan.Models.Categories.Topics
         public override bool Equals(object obj)
         {
             return obj is TopicSettings comparee &&
-                   (TopicsPerPage_, IsGradientEnabled, IsGradientTextEnabled) == (comparee.TopicsPerPage_, comparee.IsGradientEnabled, comparee.IsGradientTextEnabled);
+                   object.Equals(TopicsPerPage_, comparee.TopicsPerPage_) &&
+                   (IsGradientEnabled, IsGradientTextEnabled) == (comparee.IsGradientEnabled, comparee.IsGradientTextEnabled);
         }
 
         public override string ToString()
