@@ -59,9 +59,9 @@ namespace DorleVan.Models.Device
         public string UUID => _uuid;
 
         /// <summary>
-        /// This always returns Android, whatever the value of _platform.
+        /// This returns iOS when _platform is ios, otherwise Android.
         /// </summary>
-        public string Environment => EnvironmentAndroid;
+        public string Environment => string.Equals (_platform, PlatformiOS, System.StringComparison.OrdinalIgnoreCase) ? EnvironmentiOS : EnvironmentAndroid;
 
         [JsonIgnore]
         public abstract string Orientation { get; }
