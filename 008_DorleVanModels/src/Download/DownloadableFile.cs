@@ -5,6 +5,14 @@ namespace DorleVan.Models.Download
 {
     public class DownloadableFile : IDownloadableFile
     {
+        private static readonly Random IdRandom = new Random ();
+
+        private static int NextId ()
+        {
+            lock (IdRandom)
+                return IdRandom.Next ();
+        }
+
         public static DownloadableFile Create (IDownloadableFile file) =>
             new DownloadableFile
             {
@@ -32,7 +40,7 @@ namespace DorleVan.Models.Download
                 FileFolderPath = Path.GetDirectoryName (filePath),
                 FilePath = filePath,
                 FileType = fileType,
-                Id = new Random ().Next ()
+                Id = NextId ()
             };
 
         public long Id { get; set; }
