@@ -133,7 +133,7 @@ namespace DorleVan.Models.Editions.Widgets
         {
             get
             {
-                return true;
+                return Type == TypeClassic || Type == TypeGallery;
             }
         }
 
@@ -303,8 +303,8 @@ namespace DorleVan.Models.Editions.Widgets
 
         public override string ToString()
         {
-            return string.Format(string.Format("[Widget: Id={0}, EditionId={1}, PageId={2}, Content={3}, Type={4}",
-                                               Id, EditionId, PageId, Content, Type));
+            return string.Format("[Widget: Id={0}, EditionId={1}, PageId={2}, Content={3}, Type={4}",
+                                               Id, EditionId, PageId, Content, Type);
         }
 
         /// <summary>
