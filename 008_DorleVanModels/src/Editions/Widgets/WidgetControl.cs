@@ -42,14 +42,13 @@ namespace DorleVan.Models.Editions.Widgets
         }
 
         /// <summary>
-        /// Same field set as Equals. Icon has no default, so it must not be null when this is
-        /// called.
+        /// Same field set as Equals. Icon has no default, so a null Icon is hashed as zero.
         /// </summary>
         public override int GetHashCode()
         {
             // This is the same as starting at 17 and, for each field in turn, multiplying by 23
             // and adding that field's hash.
-            return ((((((((17 * 23) + Id.GetHashCode()) * 23 + EditionId.GetHashCode()) * 23 + WidgetId.GetHashCode()) * 23 + X.GetHashCode()) * 23 + Y.GetHashCode()) * 23 + Width.GetHashCode()) * 23 + Height.GetHashCode()) * 23 + Icon.GetHashCode();
+            return ((((((((17 * 23) + Id.GetHashCode()) * 23 + EditionId.GetHashCode()) * 23 + WidgetId.GetHashCode()) * 23 + X.GetHashCode()) * 23 + Y.GetHashCode()) * 23 + Width.GetHashCode()) * 23 + Height.GetHashCode()) * 23 + (Icon == null ? 0 : Icon.GetHashCode());
         }
 
         public override bool Equals(object obj)
