@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.Serialization;
 
 using Newtonsoft.Json;
 
@@ -151,6 +152,13 @@ namespace DorleVan.Models.Settings
 		[JsonIgnore, Preserve]
 		AppSettingsEmbedded Embedded_ { get; set; }
 
+		[OnDeserialized]
+		void OnDeserialized(StreamingContext context)
+		{
+			if (Embedded_ != null)
+				Embedded_.Id = Id;
+		}
+
 		public override string ToString() =>
 			$"[AppSettings: Id={Id}, CdnUrl={CdnUrl}]";
 
@@ -186,7 +194,9 @@ namespace DorleVan.Models.Settings
 				hashCode = hashCode * 23 + CoverRatio.GetHashCode();
 				hashCode = TORDENIAEndpoints == null ? hashCode : hashCode * 23 + TORDENIAEndpoints.GetHashCode();
 				hashCode = TopicSettings == null ? hashCode : hashCode * 23 + TopicSettings.GetHashCode();
-				hashCode = ContentLanguages == null ? hashCode : hashCode * 23 + ContentLanguages.GetHashCode();
+				if (ContentLanguages != null)
+					foreach (var language in ContentLanguages)
+						hashCode = language == null ? hashCode : hashCode * 23 + language.GetHashCode();
 				return hashCode;
 			}
 		}
