@@ -246,7 +246,7 @@ namespace DorleVan.Models.Settings
                 WebViewTabSettings,
                 ColorSettings)
             .Equals
-            (other.IsSignInEnabled,
+            ((other.IsSignInEnabled,
                 other.IsRegistrationEnabled,
                 other.IsLoginFirstEnabled,
                 other.IsSearchEnabled,
@@ -291,7 +291,7 @@ namespace DorleVan.Models.Settings
             other.FeedbackMailRecipient,
                 other.ShopLogoUrl,
                 other.WebViewTabSettings,
-                other.ColorSettings)
+                other.ColorSettings))
             && Tabs.SequenceEqualSafe(other.Tabs);
         }
 
