@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.Serialization;
 using Newtonsoft.Json;
 using DorleVan.Models.Categories;
 using DorleVan.Models.Categories.Topics;
@@ -69,15 +70,15 @@ namespace DorleVan.Models.Settings
 
         [Ignored]
         [JsonIgnore]
-        public IList<CoverCategory> CoverCategories => Embedded_.CoverCategories;
+        public IList<CoverCategory> CoverCategories => Embedded_?.CoverCategories ?? new List<CoverCategory>();
 
         [Ignored]
         [JsonIgnore]
-        public IList<ArticleCategory> ArticleCategories => Embedded_.ArticleCategories;
+        public IList<ArticleCategory> ArticleCategories => Embedded_?.ArticleCategories ?? new List<ArticleCategory>();
 
         [Ignored]
         [JsonIgnore]
-        public IList<KioskFileCategory> KioskFileCategories => Embedded_.KioskFileCategories;
+        public IList<KioskFileCategory> KioskFileCategories => Embedded_?.KioskFileCategories ?? new List<KioskFileCategory>();
 
         [Ignored]
         [JsonProperty("_links")]
@@ -109,12 +110,12 @@ namespace DorleVan.Models.Settings
             set
             {
                 // A null "_embedded" keeps the previous value; with none ever set, the category
-                // getters throw on a null Embedded_.
+                // getters return empty lists.
                 if (value != null)
                 {
                     Embedded_ = value;
                     // Gives the embedded record the same Id as this profile so both share one key.
-                    // If Id is assigned later, the two keys differ.
+                    // If Id is assigned later during deserialization, the key is set again afterwards.
                     Embedded_.Id = Id;
                 }
             }
@@ -123,6 +124,13 @@ namespace DorleVan.Models.Settings
         [JsonIgnore]
         [DoNotNotify]
         private ProfileSettingsEmbedded Embedded_ { get; set; }
+
+        [OnDeserialized]
+        private void OnDeserializedMethod(StreamingContext context)
+        {
+            if (Embedded_ != null)
+                Embedded_.Id = Id;
+        }
 
         [Preserve]
         public ProfileSettings()
@@ -212,11 +220,10 @@ namespace DorleVan.Models.Settings
             && ContentLanguages.SequenceEqualSafe(other.ContentLanguages);
 		
 		/// <summary>
-		/// Hashes ContentLanguages by the list's own hash, not by its items, so two equal settings
-		/// can still hash differently.
+		/// Hashes ContentLanguages by its item count, so two equal settings hash the same.
 		/// </summary>
 		public override int GetHashCode() =>
-			(Id, CdnUrl, IsOnlineSearchEnabled, IsTTSEnabled, IsPdfShareViaEmailEnabled, UseUncutCovers, CoverRatio, ShouldKeepUnpublishedDownloads, ContentLanguages, TORDENIAEndpoints, BrandingSettings, TopicSettings, DynamicLinkSettings).GetHashCode();
+			(Id, CdnUrl, IsOnlineSearchEnabled, IsTTSEnabled, IsPdfShareViaEmailEnabled, UseUncutCovers, CoverRatio, ShouldKeepUnpublishedDownloads, ContentLanguages?.Count, TORDENIAEndpoints, BrandingSettings, TopicSettings, DynamicLinkSettings).GetHashCode();
 			
 			/// <summary>
 			/// Deletion is always offered. The sharing check reads BrandingSettings without a null
