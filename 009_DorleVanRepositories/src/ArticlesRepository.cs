@@ -100,6 +100,7 @@ namespace DorleVan.Repositories
         public IObservable<IList<Article>> GetAllArticles()
         {
             return this.WhenAnyValue(x => x.CurrentArticles)
+                .WhereNotNull()
                 .Select(x => x.OrderByDescending(y => y.PublishedAt).ToList())
                 .DistinctUntilChangedLists();
         }
@@ -107,6 +108,7 @@ namespace DorleVan.Repositories
         public IObservable<IList<Article>> GetArticlesOfCategory(ArticleCategory category)
         {
             return this.WhenAnyValue(x => x.CurrentArticlesPages)
+                .WhereNotNull()
                 .CombineLatest(_userSettingsRepository.GetContentLanguage(), Tuple.Create)
                 .Select(x => x.Item1.Where(p => IsArticlesPageOfCategory(p, GetArticlesPageIdPrefix(category, x.Item2))))
                 .WhereHasItems() //We have to make sure the observables don't emit before Realm returns the first result
