@@ -119,7 +119,8 @@ namespace DorleVan.Repositories
 
 		public void DeleteAllCategories()
 		{
-			_realmProvider.Invoke().RemoveAll<Category>();
+			var realm = _realmProvider.Invoke();
+			realm.Write(() => realm.RemoveAll<Category>());
 		}
 
 		private bool HasCategories()
