@@ -210,6 +210,7 @@ namespace DorleVan.Repositories
         IObservable<TreeNode<CoverCategory, long>> GetConstructedUserCoversCategoryRootNode()
         =>this
           .WhenAnyValue(x=>x.CurrentCategories)
+          .WhereNotNull()
           .Select(x=>x.FirstOrDefault(y=>y.ParentId==-1))
           .SelectMany(x=>x==null?
               _tordeniaEndpointsRepository.IsInitializedSignals
