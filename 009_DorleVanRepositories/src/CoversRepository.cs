@@ -111,6 +111,7 @@ namespace DorleVan.Repositories
 		{
 			return this
 				.WhenAnyValue(x => x.CurrentCoversPages)
+				.WhereNotNull()
 				.CombineLatest(
 					_userSettingsRepository.GetContentLanguage(),
 					Tuple.Create
@@ -157,7 +158,8 @@ namespace DorleVan.Repositories
 					GetEditionDownloadedSignals(),
 					GetEditionDeletedSignals()
 				)
-				.SelectMany(_ => GetAllCovers())
+				.Select(_ => GetAllCovers())
+				.Switch()
 				.SelectMany(covers => covers
 					.ToObservable()
 					.Where(async x => await _fileService.IsExistingFolderAsync(FilePaths.GetPathToEdition(x.Id)))
