@@ -102,7 +102,7 @@ namespace DorleVan.Repositories
             return this
                 .WhenAnyValue(x => x.CurrentCategories)
                 .WhereNotNull()
-                .SelectMany(
+                .Select(
                     x => x.Any()
                         ? Observable.Return(x.ToRootTreeNodes().First())
                         : _tordeniaEndpointsRepository
@@ -117,7 +117,8 @@ namespace DorleVan.Repositories
                                         b => GetFakeRootCategoryNode(b?.ProfileId ?? _buildProfileId())
                                     )
                             )
-                );
+                )
+                .Switch();
         }
 
         /// <summary>
