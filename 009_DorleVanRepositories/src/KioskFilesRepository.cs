@@ -72,12 +72,14 @@ namespace DorleVan.Repositories {
 
         public IObservable<IList<KioskFile>> GetAllKioskFiles() =>
             this.WhenAnyValue(x => x.CurrentKioskFiles)
+                .WhereNotNull()
                 .Select(x => x.OrderByDescending(y => y.PublishedAt).ToList())
                 .DistinctUntilChangedLists();
 
         public IObservable<IList<KioskFile>> GetKioskFilesOfCategory(KioskFileCategory category) =>
             this
                 .WhenAnyValue(x => x.CurrentKioskFilesPages)
+                .WhereNotNull()
                 .CombineLatest(_userSettingsRepository.GetContentLanguage(), Tuple.Create)
                 .Select(x => x.Item1.Where(p => IsKioskFilePageOfCategory(p, GetKioskFilesPageIdPrefix(category, x.Item2))))
                 .WhereHasItems()
