@@ -168,6 +168,7 @@ namespace DorleVan.Repositories
         public IObservable<IList<Story>> GetStories(string sectionId)
         {
             return this.WhenAnyValue(x => x.CurrentStories)
+                .WhereNotNull()
                 .Select(x =>
                 {
                     // The fake root Id stands for all stories, so no section filter is applied.
@@ -201,6 +202,7 @@ namespace DorleVan.Repositories
             // This emits nothing while the story Id is absent, and emits again when the stored
             // story changes.
             return this.WhenAnyValue(x => x.CurrentStories)
+                .WhereNotNull()
                 .DistinctUntilChangedLists()
                 .Select(x => x.FirstOrDefault(s => s.Id == storyId))
                 .WhereNotNull();
