@@ -217,7 +217,7 @@ namespace DorleVan.Repositories
             // cover.
             return _coversRepository.GetDownloadedCovers()
                                     .FirstAsync()
-                                    .SelectMany(x => x.Select(y => _fileService.DeleteFolderAsync(FilePaths.GetPathToEdition(y.Id)).ToObservable()))
+                                    .SelectMany(x => x.Select(y => _fileService.DeleteFolderAsync(FilePaths.GetPathToEdition(y.Id)).ToObservable()).Merge())
                                     .ToSingleSignal();
         }
 
