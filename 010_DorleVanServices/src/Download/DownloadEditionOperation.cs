@@ -52,7 +52,7 @@ namespace DorleVan.Services.Download
 			_stateSubject = new BehaviorSubject<DownloadState>(DownloadState.NotDownloading);
 			_downloadedFilesSubject = new Subject<IDownloadableFile>();
 			_cancelSubject = new Subject<Unit>();
-			_cancelledSubject = new Subject<Unit>();
+			_cancelledSubject = new ReplaySubject<Unit>(1);
 
 			InitProgressProperty();
 			InitDeleteFilesIfCancelled();
@@ -72,7 +72,7 @@ namespace DorleVan.Services.Download
 
 		void InitDeleteFilesIfCancelled() =>
 			_cancelSubject
-				.Select(_ => _fileService.DeleteFolderAsync(FilePaths.GetPathToEdition(_downloadArgs.EditionId))) // Simply delete all folder, no matter how many files are already deleted
+				.SelectMany(_ => Observable.FromAsync(() => _fileService.DeleteFolderAsync(FilePaths.GetPathToEdition(_downloadArgs.EditionId)))) // Simply delete all folder, no matter how many files are already deleted
 				.SubscribeSafe(_ => _cancelledSubject.OnNext(Unit.Default))
 				.DisposeWith(_disposables);
 
