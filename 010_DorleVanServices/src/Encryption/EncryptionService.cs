@@ -50,13 +50,17 @@ namespace DorleVan.Services.Encryption
             var outputFileStream = new FileStream(filePath, FileMode.Create);
             // The salt is stored in plain before the ciphertext; GetDecryptingStream reads these
             // 32 bytes back to rebuild the key.
-            outputFileStream.Write(_salt, 0, _salt.Length);
+            var salt = GenerateRandomSalt();
+            var rfc = new Rfc2898DeriveBytes(_keyAsBytes, salt, 300);
+            var key = rfc.GetBytes(_aes.KeySize / 8);
+            var iv = rfc.GetBytes(_aes.BlockSize / 8);
+            outputFileStream.Write(salt, 0, salt.Length);
 
             // The caller must dispose this stream so the final PKCS7 block is written and the file
             // closed.
             return new CryptoStream(
                 outputFileStream,
-                _aes.CreateEncryptor(),
+                _aes.CreateEncryptor(key, iv),
                 CryptoStreamMode.Write);
         }
 
@@ -69,8 +73,7 @@ namespace DorleVan.Services.Encryption
 
             //Generate the key
             var rfc = new Rfc2898DeriveBytes(_keyAsBytes, _salt, 300);
-            // This also replaces the shared salt and key, so later encrypting streams use this
-            // file's salt.
+            // This also replaces the shared salt and key.
             _aes.Key = rfc.GetBytes(_aes.KeySize / 8);
             _aes.IV = rfc.GetBytes(_aes.BlockSize / 8);
 
