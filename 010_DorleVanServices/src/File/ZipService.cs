@@ -15,9 +15,9 @@ namespace DorleVan.Services.File
         public async Task UnzipFileAsync(IDownloadableFile downloadableFile)
         {
             var folderPath = _fileService.SystemFolderPath + "/" + downloadableFile.FileFolderPath;
-            // Archive name is appended without a separator; contents go into a subfolder named by
+            // Archive name is appended after a separator; contents go into a subfolder named by
             // Id.
-            await UnzipFileAsync(folderPath + downloadableFile.DownloadFileName, folderPath + "/" + downloadableFile.Id);
+            await UnzipFileAsync(folderPath + "/" + downloadableFile.DownloadFileName, folderPath + "/" + downloadableFile.Id);
         }
 
         public async Task UnzipFileAsync(string zipFilePath, string destFolderPath)
