@@ -55,6 +55,6 @@ namespace DorleVan.Services.NetworkState
         /// Cellular or Wi-Fi, whichever the platform lists first; with neither, the enum's default
         /// value.
         /// </summary>
-        public Models.ConnectionType CurrentConnectionType => CrossConnectivity.Current.ConnectionTypes.Where(x => x == ConnectionType.Cellular || x == ConnectionType.WiFi).Select(x => x == ConnectionType.Cellular ? Models.ConnectionType.Cellular : Models.ConnectionType.WiFi).FirstOrDefault();
+        public Models.ConnectionType CurrentConnectionType => (CrossConnectivity.Current.ConnectionTypes ?? Enumerable.Empty<ConnectionType>()).Where(x => x == ConnectionType.Cellular || x == ConnectionType.WiFi).Select(x => x == ConnectionType.Cellular ? Models.ConnectionType.Cellular : Models.ConnectionType.WiFi).FirstOrDefault();
     }
 }
