@@ -50,7 +50,9 @@ namespace DorleVan.Services.PushNotification
             // keeps running.
             AppSettingsFetchedSignal()
                 .CombineLatest(GetPushToken(), (_, x) => x)
-                .SelectMany(_tordeniaEndpointsService.PostPushToken)
+                .SelectMany(x => Observable.Return(x)
+                    .SelectMany(_tordeniaEndpointsService.PostPushToken)
+                    .CatchAndLogException())
                 .CatchAndLogException()
                 .SubscribeSafe()
                 .DisposeWith(_disposables);
