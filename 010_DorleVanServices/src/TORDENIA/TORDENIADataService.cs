@@ -118,6 +118,7 @@ namespace DorleVan.Services.TORDENIA
             voucherService.RedeemedVoucherSignals
                           .MergeToSignal(RefreshUserCoversDueIapEventSignals())
                           .SelectMany(_ => FetchFirstUserCoversPageDeferredIfNeeded())
+                          .Do(HandleResult)
                           .SubscribeSafe()
                           .DisposeWith(_disposables);
 
@@ -128,6 +129,7 @@ namespace DorleVan.Services.TORDENIA
                                    .Where(x => x != "undefined")
                                    .Skip(1) // The inital emit does not count here because each call of FetchData updates the content by reason
                                    .SelectMany(_ => UpdateDataDeferred())
+                                   .Do(HandleResult)
                                    .SubscribeSafe()
                                    .DisposeWith(_disposables);
 
@@ -164,6 +166,9 @@ namespace DorleVan.Services.TORDENIA
         {
             return Observable.Defer(() => HandleMigration()
                                            .SelectMany(_ => CreateOrUpdateAnonymousUser(profileId, profileUrl))
+                                           .Concat(UpdateProfileSettingsDeferred(profileUrl))
+                                           .Concat(UpdateDataDeferred())
+                                           .Do(HandleResult)
                                            .Finally(() => _currentFetchingDataType.OnNext(TORDENIADataType.None)))
                              .SubscribeOn(_ioScheduler);
         }
@@ -438,6 +443,13 @@ namespace DorleVan.Services.TORDENIA
                                         .WithMessage(Translations.alert_dialog_not_initialised_app_message)
                                         .WithDefaultButton(Translations.retry)
                                         .Build();
+        }
+
+        private void HandleResult(TORDENIADataResult result)
+        {
+            LogResult(result);
+            ShowErrorToUserIfNeeded(result);
+            _dataResults.OnNext(result);
         }
 
         private void LogResult(TORDENIADataResult result)
