@@ -27,6 +27,8 @@ public sealed class TextToSpeechService : ITextToSpeechService, IDisposable
         _cancelSubject = new Subject<Unit>();
         _speechCompletedSubject = new Subject<Unit>();
         _thrownExceptionsSubject = new Subject<Exception>();
+        _disposables.Add(_speakCommand.ThrownExceptions.Subscribe(_thrownExceptionsSubject));
+        _disposables.Add(_speakCommand.Subscribe(MaybeFinishedSpeaking));
     }
 
     /// <summary>
