@@ -18,7 +18,7 @@ namespace DorleVan.UI.Controls
             (bindable, oldValue, newValue) =>
             {
                 CircularProgressButton circularProgressButton = (CircularProgressButton) bindable;
-                circularProgressButton._button.Text = newValue.ToString();
+                circularProgressButton._button.Text = newValue?.ToString();
             });
 
         public static readonly BindableProperty ButtonStyleProperty = BindableProperty.Create(
