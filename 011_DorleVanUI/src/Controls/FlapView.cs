@@ -151,7 +151,7 @@ namespace DorleVan.UI.Controls
                 BackgroundColor = Color.Black,
                 Opacity = 0
             };
-            // Any touch on the backdrop closes the panel, even if it is already closed.
+            // Any touch on the backdrop closes the panel if it is open.
             BackgroundView.TouchBegan += HandleBackgroundTouched;
 
             Children.Add(BackgroundView, 0, 1);
@@ -159,6 +159,11 @@ namespace DorleVan.UI.Controls
 
         private async void HandleBackgroundTouched(object sender, EventArgs e)
         {
+            if (ContentView.TranslationY < 0)
+            {
+                return;
+            }
+
             await CloseAsync();
         }
 
