@@ -36,9 +36,9 @@ namespace DorleVan.Shared.Controls
 
         public void OnNodeSelected(TreeNode<TData, TKey> node)
         {
-            // Only the backing field is updated here, so CurrentNodeProperty and anything bound to
-            // it keep their old value.
-            _currentNode = node;
+            // The property is updated here, so CurrentNodeProperty and anything bound to it
+            // receive the new value.
+            CurrentNode = node;
             NodeSelected?.Invoke(this, node);
         }
 
