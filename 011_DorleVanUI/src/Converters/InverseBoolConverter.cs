@@ -14,8 +14,8 @@ namespace DorleVan.UI.Converters
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // ConvertBack returns the value unchanged rather than negated.
-            return value;
+            // ConvertBack negates the value, mirroring Convert.
+            return !(bool)value;
         }
     }
 }
