@@ -51,12 +51,12 @@ namespace DorleVan.UI.Views
 
 		    this.WhenActivated(disposables =>
 			{
-				// StartWith replays the stored position so the view model learns the current
+				// StartWith replays the carousel's current position so the view model learns the current
 				// article before any swipe, and Do keeps the stored value in step with each swipe.
 				ViewModel.SelectedPagePosition = Observable
 					.FromEventPattern<PositionSelectedEventArgs>(Carousel, nameof(Carousel.PositionSelected))
 					.Select(x => x.EventArgs.NewValue)
-					.StartWith(CarouselPosition)
+					.StartWith(Carousel.Position)
 					.Do(x => CarouselPosition = x);
 
 				this
