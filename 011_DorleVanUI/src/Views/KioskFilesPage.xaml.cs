@@ -116,6 +116,11 @@ namespace DorleVan.UI.Views
         /// </summary>
         void AddFilterFlapView()
         {
+            if (FilterFlapView != null)
+            {
+                RemoveFilterFlapView();
+            }
+
             FilterView = new KioskFilesFilterView();
 
             FilterFlapView = new FlapView()
