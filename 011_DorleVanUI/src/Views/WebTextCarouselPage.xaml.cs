@@ -82,12 +82,12 @@ namespace DorleVan.UI.Views
                         .DisposeWith(disposables);
 
                     // WhereGreaterZero drops 0, so a view-model start of 0 never moves the
-                    // carousel. A remembered position other than 0 overrides the view model's
+                    // carousel. A remembered position above 0 overrides the view model's
                     // value.
                     this.WhenAnyValue(x => x.ViewModel.CarouselViewModel.InitialPagePosition).WhereGreaterZero()
                         .ObserveOn(Schedulers.MainScheduler)
                         .SubscribeSafe(x =>
-                            Carousel.Position = CarouselPosition == 0 ? x : CarouselPosition)
+                            Carousel.Position = CarouselPosition <= 0 ? x : CarouselPosition)
                         .DisposeWith(disposables);
 
                     // The 100 ms throttle emits only the last speaking state of a burst. Nothing
