@@ -113,9 +113,10 @@ public sealed class BookmarksViewModel : ViewModelBase, IBookmarksViewModel {
     }
 
     private void InitBookmarkGroupsProperty(System.Reactive.Disposables.CompositeDisposable disposables) {
-        // Groups are rebuilt only when the count changes. A same-size replacement passes the
-        // filter above, yet reuses the old groups.
-        _bookmarkViewModels.CountChanged
+        // Groups are rebuilt whenever the list changes, including a same-size replacement.
+        _bookmarkViewModels.Connect()
+            .Select(_ => Unit.Default)
+            .StartWith(Unit.Default)
             .Select(_ => _bookmarkViewModels.Items)
             .Select(
                 x => x.GroupBy(z => z.Bookmark.EditionId, z => z.Bookmark).ToArray()
