@@ -212,7 +212,7 @@ namespace DorleVan.ViewModels
             // ContentsContainer comes from an observable property, so it is unset until
             // GetContentsContainer first emits; a tap before then reaches this call with no
             // container.
-            if (ContentsContainer.IsContentItemUrl(url)) TryNavigateToContentsCarouselView(url);
+            if (ContentsContainer?.IsContentItemUrl(url) == true) TryNavigateToContentsCarouselView(url);
             else
             {
                 // Links outside this container open in the in-app browser, and each such tap is
