@@ -221,6 +221,7 @@ namespace DorleVan.ViewModels
             // ShowsProgressIndicator is true from the constructor until the first list arrives.
             // After that it follows NavigateToReaderCommand while the reader is being prepared.
             this.WhenAnyObservable(x => x.NavigateToReaderCommand.IsExecuting)
+                .Skip(1)
                 .SubscribeSafe(x => ShowsProgressIndicator = x)
                 .DisposeWith(disposables);
         }
