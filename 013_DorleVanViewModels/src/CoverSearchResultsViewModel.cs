@@ -164,13 +164,15 @@ namespace DorleVan.ViewModels
         }
 
         /// <summary>
-        /// Completes on the first non-null value of the command observable, so it waits for the
-        /// command to exist, not for an authorization result.
+        /// Completes on the first non-null value of the command observable, or faults if the
+        /// command throws first, so it waits for the command to exist, not for an authorization result.
         /// </summary>
         private async Task WaitForEditionAuthorizationAsync() =>
             await this
                 .WhenAnyObservable(x => x.AuthorizeEditionCommand)
                 .WhereNotNull()
+                .Merge(AuthorizeEditionCommand.ThrownExceptions
+                    .SelectMany(e => Observable.Throw<(Cover Cover, EditionAuthorizeResponse EditionAuthorizeResponse)>(e)))
                 .FirstAsync()
                 .ToTask();
 
