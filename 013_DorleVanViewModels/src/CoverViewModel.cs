@@ -114,8 +114,10 @@ namespace DorleVan.ViewModels
         private IObservable<Unit> HandleEditionDeleteFolder()
         {
             string pathToEditionFolder = Models.FilePaths.GetPathToEdition(Cover.Id);
+            // DefaultIfEmpty deletes the folder also when no download was running to cancel.
             return CancelDownload.Execute()
-                                 .SelectMany(_fileService.DeleteFolderAsync(pathToEditionFolder).ToObservable());
+                                 .DefaultIfEmpty()
+                                 .SelectMany(_ => _fileService.DeleteFolderAsync(pathToEditionFolder).ToObservable());
         }
 
         private void InitProperties(CompositeDisposable disposables)
