@@ -71,9 +71,9 @@ namespace DorleVan.ViewModels
 		{
 			if (!_widget.IsDownloadable)
 			{
-				// A widget that cannot be downloaded never completes, so no path is emitted and
-				// the progress indicator stays on while the command runs.
-				return Observable.Never<Unit>();
+				// A widget that cannot be downloaded gets no path; the command ends without a
+				// value, so the progress indicator stops.
+				return Observable.Empty<Unit>();
 			}
 
 			if (isFileExisting)
