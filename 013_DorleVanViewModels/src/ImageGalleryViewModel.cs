@@ -145,6 +145,7 @@ namespace DorleVan.ViewModels
                                                    this
                                                       .WhenAnyValue(x => x.ImageWidgets)
                                                       .WhereHasItems()
+                                                      .Take(1)
                                                       .Select(x => new List<Widget>(x)))
                                        .Select(x => x.FindIndex(widget => widget.Id == _widget.Id));
 
