@@ -107,9 +107,10 @@ namespace DorleVan.ViewModels
 				  .WhereHasItems()
 				  .CombineLatest(
 						this.WhenAnyObservable(x => x.SelectedPagePosition),
-						(x, y) => x[y].Id)
+						(x, y) => x.ElementAtOrDefault(y))
+				  .Where(x => x != null)
 				  .SelectMany(x => new[] { AnalyticsEvents.EndTimedKioskOpenStory(),
-					                       AnalyticsEvents.BeginTimedKioskOpenStory(x) })
+					                       AnalyticsEvents.BeginTimedKioskOpenStory(x.Id) })
 				  .Skip(1);
 
 		public ReactiveCommandBase<Unit, Unit> UpdateStories { get; private set; }
