@@ -133,9 +133,8 @@ namespace DorleVan.ViewModels
 
         private void InitCurrentWidgetProperty(CompositeDisposable disposables)
         {
-            // Paging positions of zero or less are filtered out, so position 0 is reached only
-            // through InitialPosition.
-            IObservable<int> currentPositionObservable = this.WhenAnyObservable(x => x.CurrentPosition).WhereGreaterZero()
+            // Negative paging positions are filtered out; position 0 is a valid page.
+            IObservable<int> currentPositionObservable = this.WhenAnyObservable(x => x.CurrentPosition).Where(x => x >= 0)
                 .Merge(this.WhenAnyValue(x => x.InitialPosition));
 
             IObservable<Widget?> currentWidgetObservable = currentPositionObservable
