@@ -100,23 +100,23 @@ namespace DorleVan.ViewModels
 
         private void InitCurrentViewModelProperty(CompositeDisposable disposables)
         {
-            // Page 0 never gets through, so a swipe back to the first article leaves the current
-            // article unchanged; position 0 is reached only through InitialPagePosition.
+            // Every non-negative page gets through, including a swipe back to the first article.
             var selectedPagePositionObservable = this.WhenAnyObservable(x => x.SelectedPagePosition)
-                .WhereGreaterZero();
+                .Where(x => x >= 0);
 
             var whenSomethingChanged = Observable.Merge(
                 selectedPagePositionObservable,
                 this.WhenAnyValue(x => x.InitialPagePosition));
 
-            // ElementAt takes the raw position, so a position at or past the end of the list
-            // throws inside the pipeline. Publish with RefCount lets CurrentViewModel and
+            // A position at or past the end of the list yields no article and is skipped.
+            // Publish with RefCount lets CurrentViewModel and
             // CurrentWidget share one subscription and one lookup per change.
             var pagePositionAndTextWidgetViewModels = whenSomethingChanged
                 .CombineLatest(
                     this.WhenAnyValue(x => x.TextWidgetViewModels)
                         .WhereHasItems(),
-                    (x, y) => y.ElementAt(x))
+                    (x, y) => y.ElementAtOrDefault(x))
+                .WhereNotNull()
                 .Publish()
                 .RefCount();
 
