@@ -48,8 +48,8 @@ namespace DorleVan.ViewModels
             _appSettingsRepository = appSettingsRepository;
             _mainScheduler = mainScheduler;
 
-            // Reload only signals the view; the command itself changes no state here.
-            ReloadCommand = ReactiveCommand.Create(() => { });
+            // Reload signals the view and clears the previous page load failure.
+            ReloadCommand = ReactiveCommand.Create(() => { HasPageLoadFailed = false; });
 
             Initialize();
         }
@@ -94,12 +94,12 @@ namespace DorleVan.ViewModels
                     .Select(x =>
                         x ? HasPageLoadFailed ? Translations.webview_tab_page_load_failed : string.Empty : Translations.webview_tab_no_network_available);
 
-            // HasPageLoadFailed is never reset here, so only the true value produces a message.
+            // Initial false values are skipped; after a failure, a reset clears the message.
             var pageLoadFailed =
                 this
                     .WhenAnyValue(x => x.HasPageLoadFailed)
-                    .WhereIsTrue()
-                    .Select(_ => Translations.webview_tab_page_load_failed);
+                    .SkipWhile(x => !x)
+                    .Select(x => x ? Translations.webview_tab_page_load_failed : string.Empty);
 
             // Merged so that whichever source fired last decides the message; a later network
             // change can clear a load failure message.
