@@ -82,9 +82,9 @@ public class SectionedSpacingItemDecoration : RecyclerView.ItemDecoration
 
     private bool IsInLastRowOfSection(int positionInSection, int itemsPerSection)
     {
-        // With 4 items and 2 spans, rows are 0..1. Position 3 compares 1 to 4/2=2 and gets normal
-        // spacing.
-        return (positionInSection / SpanCount) == (itemsPerSection / SpanCount);
+        // With 4 items and 2 spans, rows are 0..1. Position 3 compares 1 to (4-1)/2=1 and gets the
+        // last-row spacing.
+        return (positionInSection / SpanCount) == ((itemsPerSection - 1) / SpanCount);
     }
 
     /// <summary>
