@@ -142,6 +142,10 @@ namespace DorleVan.UI.Droid.ViewUtils.PDF
             rightPage.RenderPageBitmap(rightPageBitmap, 0, 0, halfImageWidth, imageHeight, false, false);
 
             BitmapUtils.MergeBitmaps(bitmap, leftPageBitmap, rightPageBitmap);
+            leftPageBitmap.Recycle();
+            leftPageBitmap.Dispose();
+            rightPageBitmap.Recycle();
+            rightPageBitmap.Dispose();
 
             return bitmap;
         }
@@ -179,6 +183,10 @@ namespace DorleVan.UI.Droid.ViewUtils.PDF
                 PdfPages[1].RenderPageBitmap(rightPageBitmap, 0, -GetPatchY(), scaledPageWidth, scaledPageHeight, false, false);
 
                 BitmapUtils.MergeBitmaps(bitmap, leftPageBitmap, rightPageBitmap, bitmapWidthLeftPart);
+                leftPageBitmap.Recycle();
+                leftPageBitmap.Dispose();
+                rightPageBitmap.Recycle();
+                rightPageBitmap.Dispose();
             }
             else if (bitmapWidthLeftPart > 0) //left page
             {

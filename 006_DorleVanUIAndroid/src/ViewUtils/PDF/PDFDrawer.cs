@@ -192,6 +192,10 @@ namespace DorleVan.UI.Android.ViewUtils.PDF
             PdfPages[0].RenderPageBitmap(leftBitmap, 0, 0, halfWidth, scaledPageHeight, false, false);
             PdfPages[1].RenderPageBitmap(rightBitmap, 0, 0, halfWidth, scaledPageHeight, false, false);
             BitmapUtils.MergeBitmaps(resultBitmap, leftBitmap, rightBitmap);
+            leftBitmap.Recycle();
+            leftBitmap.Dispose();
+            rightBitmap.Recycle();
+            rightBitmap.Dispose();
 
             return resultBitmap;
         }
