@@ -402,7 +402,7 @@ public static class UiUtils
         var intent = new AndroidContent.Intent(AndroidContent.Intent.ActionSendto, global::Android.Net.Uri.FromParts("mailto", mailTo.To ?? "", null));
         intent.PutExtra(AndroidContent.Intent.ExtraEmail, new[] { mailTo.To });
         intent.PutExtra(AndroidContent.Intent.ExtraSubject, mailTo.Subject);
-        intent.PutExtra(AndroidContent.Intent.ExtraCc, mailTo.Cc);
+        intent.PutExtra(AndroidContent.Intent.ExtraCc, mailTo.Cc?.Split(','));
         intent.PutExtra(AndroidContent.Intent.ExtraText, mailTo.Body);
         context.StartActivity(intent);
     }
