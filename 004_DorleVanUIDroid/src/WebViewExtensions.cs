@@ -77,7 +77,7 @@ namespace DorleVan.UI.Droid
             }
             else
             {
-                webView.LoadData(htmlContent, "text/html", "utf-8");
+                webView.LoadData(System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(htmlContent)), "text/html; charset=utf-8", "base64");
             }
         }
     }
