@@ -349,7 +349,7 @@ namespace DorleVan.UI.Droid
 			else
 			{
 				KeepScreenOn(false);
-				StopAudioPlayer();
+				StopAudioPlayerIfNeeded();
 			}
 		}
 
