@@ -193,12 +193,12 @@ namespace DorleVan.UI.Android
 				.SetDuration(1000)
 				.WithEndAction(() =>
 				{
-					// The fade back to 0 runs one second later, when the view may already be
-					// disposed.
+					// The fade back to the resting alpha runs one second later, when the view may
+					// already be disposed.
 					if (!IsDisposed)
 					{
 						Animate()
-						    .Alpha(0)
+						    .Alpha(Context.IsVoiceOverRunning() ? 0.001f : 0)
 						    .SetDuration(1000);
 					}
 				});
