@@ -45,8 +45,9 @@ namespace DorleVan.UI.Android.Controls
 					(float)viewHeight / (float)drawableHeight : 
 					(float)viewWidth / (float)drawableWidth;
 		 
-				Matrix.SetScale(scale, scale);
-				ImageMatrix = Matrix;
+				var matrix = new global::Android.Graphics.Matrix();
+				matrix.SetScale(scale, scale);
+				ImageMatrix = matrix;
 			}
 		}
 	 
