@@ -105,8 +105,8 @@ public class CustomAlertDialog : Dialog
     }
 
     /// <summary>
-    /// Show adds views on each call, so showing the same instance twice duplicates every field and
-    /// button.
+    /// Show rebuilds the views on each call, so showing the same instance again replaces every field
+    /// and button.
     /// </summary>
     public override void Show()
     {
@@ -117,6 +117,8 @@ public class CustomAlertDialog : Dialog
             _buttonsContainer.LayoutParameters!.Width = (int)(300 * _displayMetrics.Density);
         }
         
+        _inputFieldsContainer!.RemoveAllViews();
+        _buttonsContainer!.RemoveAllViews();
         foreach (var config in _inputFieldConfigs)
         {
             _inputFieldsContainer!.AddView(CreateInputField(config));
@@ -199,11 +201,12 @@ public class CustomAlertDialog : Dialog
     }
 
     /// <summary>
-    /// Releases the button click subscriptions once the dialog leaves the window.
+    /// Releases the button click subscriptions once the dialog leaves the window; clearing keeps the
+    /// container usable for a later Show.
     /// </summary>
     public override void OnDetachedFromWindow()
     {
         base.OnDetachedFromWindow();
-        _disposables.Dispose();
+        _disposables.Clear();
     }
 }
