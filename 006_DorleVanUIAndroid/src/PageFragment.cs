@@ -567,13 +567,12 @@ namespace DorleVan.UI.Android
     }
 
     /// <summary>
-    /// The player is only paused, not released, here. The bitmap is cleared so the page image can
-    /// be reclaimed.
+    /// The player is released here. The bitmap is cleared so the page image can be reclaimed.
     /// </summary>
     public override void OnDestroy()
     {
       base.OnDestroy();
-      _audioPlayer?.Pause();
+      StopAudioPlayerIfNeeded();
       RemoveAudioMediaController();
       EntireImageView?.SetImageBitmapClean(null);
     }
