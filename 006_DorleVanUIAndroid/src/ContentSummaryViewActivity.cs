@@ -19,7 +19,7 @@ public sealed partial class ContentSummaryViewActivity : TransparentMauiContaine
 
     public ContentSummaryViewActivity()
     { }
-    public ContentSummaryViewActivity(IntPtr handle, JniHandleOwnership ownership)
+    public ContentSummaryViewActivity(IntPtr handle, JniHandleOwnership ownership) : base(handle, ownership)
     { }
 
     protected override PopupPage GetContentPage(Action closeAction)

@@ -19,7 +19,7 @@ public sealed partial class CoverDetailViewActivity : TransparentMauiContainerAc
 
     public CoverDetailViewActivity()
     { }
-    public CoverDetailViewActivity(IntPtr handle, JniHandleOwnership ownership)
+    public CoverDetailViewActivity(IntPtr handle, JniHandleOwnership ownership) : base(handle, ownership)
     { }
 
     protected override PopupPage GetContentPage(Action closeAction)

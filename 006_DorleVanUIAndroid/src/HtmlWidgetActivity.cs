@@ -48,7 +48,7 @@ namespace DorleVan.UI.Android
 		{
 		}
 
-		public HtmlWidgetActivity(IntPtr handle, JniHandleOwnership ownership)
+		public HtmlWidgetActivity(IntPtr handle, JniHandleOwnership ownership) : base(handle, ownership)
 		{
 		}
 

@@ -48,7 +48,7 @@ namespace DorleVan.UI.Android
         {
         }
 
-        public ImageGalleryActivity(IntPtr handle, JniHandleOwnership ownership)
+        public ImageGalleryActivity(IntPtr handle, JniHandleOwnership ownership) : base(handle, ownership)
         {
         }
 

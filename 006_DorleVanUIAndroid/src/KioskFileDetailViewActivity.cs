@@ -17,7 +17,7 @@ namespace DorleVan.UI.Android
         public const string IntentKeyKioskFile = "intent_key_kiosk_file";
 
         public KioskFileDetailViewActivity() { }
-        public KioskFileDetailViewActivity(System.IntPtr handle, global::Android.Runtime.JniHandleOwnership ownership) { }
+        public KioskFileDetailViewActivity(System.IntPtr handle, global::Android.Runtime.JniHandleOwnership ownership) : base(handle, ownership) { }
 
         protected override PopupPage GetContentPage(System.Action closeAction)
         {

@@ -84,7 +84,7 @@ namespace DorleVan.UI.Android
             _messageBus = Locator.Current.GetService<IMessageBus>();
         }
         
-        public MainActivity(IntPtr handle, JniHandleOwnership ownership)
+        public MainActivity(IntPtr handle, JniHandleOwnership ownership) : base(handle, ownership)
         {
             _messageBus = Locator.Current.GetService<IMessageBus>();
         }

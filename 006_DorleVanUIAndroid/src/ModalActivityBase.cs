@@ -24,7 +24,7 @@ namespace DorleVan.UI.Android
 		#endregion
 
 		protected ModalActivityBase() { }
-		protected ModalActivityBase(IntPtr handle, global::Android.Runtime.JniHandleOwnership ownership) { }
+		protected ModalActivityBase(IntPtr handle, global::Android.Runtime.JniHandleOwnership ownership) : base(handle, ownership) { }
 
 		#region Override Methods
 

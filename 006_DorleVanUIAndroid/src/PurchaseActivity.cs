@@ -71,7 +71,7 @@ namespace DorleVan.UI.Android
         /// This constructor is used when the runtime re-creates the managed wrapper from a native
         /// handle.
         /// </summary>
-        public PurchaseActivity(IntPtr handle, global::Android.Runtime.JniHandleOwnership ownership) { }
+        public PurchaseActivity(IntPtr handle, global::Android.Runtime.JniHandleOwnership ownership) : base(handle, ownership) { }
 
         protected override IPurchaseViewModel CreateViewModel()
         {

@@ -37,7 +37,7 @@ namespace DorleVan.UI.Android
         {
         }
 
-        public SettingsActivity(IntPtr handle, JniHandleOwnership ownership)
+        public SettingsActivity(IntPtr handle, JniHandleOwnership ownership) : base(handle, ownership)
         {
         }
 

@@ -18,7 +18,7 @@ public class ProductsActivity : MauiContainerActivity<IProductsViewModel>
     {
     }
 
-    public ProductsActivity(nint handle, JniHandleOwnership ownership)
+    public ProductsActivity(nint handle, JniHandleOwnership ownership) : base(handle, ownership)
     {
     }
 

@@ -45,7 +45,7 @@ namespace DorleVan.UI.Android.Views
 
         }
 
-        public ArticleCarouselActivity(IntPtr handle, JniHandleOwnership ownership)
+        public ArticleCarouselActivity(IntPtr handle, JniHandleOwnership ownership) : base(handle, ownership)
         {
             
         }

@@ -42,7 +42,7 @@ namespace DorleVan.UI.Android.Views
         }
 
 
-        public TextWidgetCarouselActivity(IntPtr handle, global::Android.Runtime.JniHandleOwnership ownership)
+        public TextWidgetCarouselActivity(IntPtr handle, global::Android.Runtime.JniHandleOwnership ownership) : base(handle, ownership)
         {
         }
 
