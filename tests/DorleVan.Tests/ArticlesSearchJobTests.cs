@@ -82,6 +82,19 @@ public class ArticlesSearchJobTests(AppFixture app)
         Assert.Equal($"Harbour Weekly 1/2025:\n{app.BaseUrl}/files/editions/1001/edition.pdf\n\n", mail.Body);
     }
 
+    /// <summary>On the device: while a selection mode runs, the toolbar's cancel icon ends it instead of opening the drawer.</summary>
+    [Fact]
+    public void Host_toolbar_cancel_icon_ends_the_selection_mode()
+    {
+        var screens = app.Host("selection-data", "wait Editions 60\ntap Editions\nwait titleLabel 60\nhold titleLabel 1\nwait ButtonRight 30\ntap ButtonRight\n"
+                                                 + "wait share_deeplink 30\nhome\nwait search 30\nscreen\n").Split("\n> ");
+
+        var last = screens.Last(x => x.StartsWith("screen"));
+        Assert.Contains("home  navigation Toolbar item menu", last);
+        Assert.DoesNotContain("share_deeplink", last);
+        Assert.DoesNotContain("settings", last);
+    }
+
     [Fact]
     public void Web_view_tab_opens_its_page()
     {
