@@ -210,7 +210,7 @@ namespace DorleVan.ViewModels
             _contentsRepository.GetContentItems(_selectedContentItem.EditionToken)
                 .DistinctUntilChangedLists()
                 .Select(x => x.Select(y => _contentItemViewModelFactory(y)).ToList())
-                .Do(x => CarouselPosition = x.FirstIndexOf(y => y.ContentItem.Token == _selectedContentItem.Token))
+                .Do(x => CarouselPosition = Math.Max(0, x.FirstIndexOf(y => y.ContentItem.Token == _selectedContentItem.Token)))
                 .Do(_ => ShowsProgressIndicator = false)
                 .ToPropertyEx(this, x => x.ViewModels)
                 .DisposeWith(disposables);
