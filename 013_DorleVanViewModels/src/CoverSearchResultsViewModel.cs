@@ -244,13 +244,13 @@ namespace DorleVan.ViewModels
         }
 
         /// <summary>
-        /// Text-widget taps pass the edition id to the command; taps made while it is still
+        /// Page and text-widget taps pass the edition id to the command; taps made while it is still
         /// executing are not executed.
         /// </summary>
         private void HandleAuthorizationCommandInvocation(CompositeDisposable disposables) =>
             this
                 .WhenAnyObservable(x => x.ClickedSearchResults)
-                .Where(x => x.IsTextWidgetResult)
+                .Where(x => !x.IsContentResult)
                 .Select(x => x.Id)
                 .InvokeCommand(AuthorizeEditionCommand)
                 .DisposeWith(disposables);
