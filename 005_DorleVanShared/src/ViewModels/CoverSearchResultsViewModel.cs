@@ -191,8 +191,12 @@ public sealed class CoverSearchResultsViewModel : ViewModelBase, ICoverSearchRes
 
 	private async Task WaitForEditionAuthorizationAsync()
 	{
+		// A failed authorization ends the wait with its error, so a later tap's result does not
+		// open the text carousel of this one.
 		await this.WhenAnyObservable(x => x.AuthorizeEditionCommand)
 			.WhereNotNull()
+			.Merge(AuthorizeEditionCommand.ThrownExceptions
+				.SelectMany(e => Observable.Throw<(Cover, EditionAuthorizeResponse?)>(e)))
 			.FirstAsync()
 			.ToTask();
 	}
