@@ -87,11 +87,10 @@ namespace DorleVan.ViewModels
 
         private void InitButtonVisibilitiesProperty(CompositeDisposable disposables)
         {
-            // Zip pairs the n-th sign-in value with the n-th voucher value, so a new tuple is
-            // emitted only after both sources have produced another value; a change on one side
-            // alone waits for the other.
+            // CombineLatest pairs the latest sign-in value with the latest voucher value, so a new
+            // tuple is emitted whenever either source produces a new value.
             ShouldShowsSignInButton()
-                .Zip(
+                .CombineLatest(
                     ShouldShowVoucherButton(),
                     Tuple.Create)
                 .Select(x => (
