@@ -354,13 +354,12 @@ namespace DorleVan.ViewModels
         }
 
         /// <summary>
-        /// This is async void, so the close event is awaited before base disposal, but the caller
-        /// returns as soon as the first await yields. Any exception thrown here cannot be caught by
-        /// the caller.
+        /// The close event is tracked without waiting for it, so base disposal runs at once; an
+        /// exception while tracking is logged.
         /// </summary>
-        protected override async void Dispose(bool disposing)
+        protected override void Dispose(bool disposing)
         {
-            await TrackCloseReaderAnalyticsEventsAsync();
+            TrackCloseReaderAnalyticsEventsAsync().Ignore();
 
             base.Dispose(disposing);
         }
