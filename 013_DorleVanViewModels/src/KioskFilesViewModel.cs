@@ -218,32 +218,32 @@ namespace DorleVan.ViewModels
         /// </summary>
         private void ApplyKioskFileItemViewModels(IList<KioskFile> newFiles)
         {
-            var oldFiles = KioskFileItemViewModels
-                .Select(x => x.KioskFile)
-                .ToList();
-
-            // These queries are lazy. They run inside the scheduled action, not here, so they see
-            // the collection as it is when that action runs.
-            var added = newFiles
-                .Where(n => oldFiles.All(o => o.Id != n.Id))
-                .Select(x => _kioskFileItemViewModelFactory.Invoke(x));
-
-            var removed = oldFiles
-                .Where(o => newFiles.All(n => n.Id != o.Id))
-                .Select(x => _kioskFileItemViewModels.FirstOrDefault(
-                    y => y.KioskFile.Id == x.Id))
-                .WhereNotNull();
-
-            // A file counts as updated when its Id is already shown but it is not Equals to the
-            // shown file. It gets a fresh item view model from the factory.
-            var updated = newFiles
-                .Where(n => oldFiles.Any(o => n.Id == o.Id && !o.Equals(n)))
-                .Select(x => _kioskFileItemViewModelFactory.Invoke(x));
-
             // The collection is bound to the view, so every change to it happens on the main
             // scheduler.
             _mainScheduler.Schedule(() =>
             {
+                var oldFiles = KioskFileItemViewModels
+                    .Select(x => x.KioskFile)
+                    .ToList();
+
+                // The shown files are read inside the scheduled action, so a diff always sees the
+                // changes of the one scheduled before it.
+                var added = newFiles
+                    .Where(n => oldFiles.All(o => o.Id != n.Id))
+                    .Select(x => _kioskFileItemViewModelFactory.Invoke(x));
+
+                var removed = oldFiles
+                    .Where(o => newFiles.All(n => n.Id != o.Id))
+                    .Select(x => _kioskFileItemViewModels.FirstOrDefault(
+                        y => y.KioskFile.Id == x.Id))
+                    .WhereNotNull();
+
+                // A file counts as updated when its Id is already shown but it is not Equals to the
+                // shown file. It gets a fresh item view model from the factory.
+                var updated = newFiles
+                    .Where(n => oldFiles.Any(o => n.Id == o.Id && !o.Equals(n)))
+                    .Select(x => _kioskFileItemViewModelFactory.Invoke(x));
+
                 // Removals run first, so the insert positions below are found among the files that
                 // stay.
                 removed.ForEach(
