@@ -91,10 +91,11 @@ namespace DorleVan.ViewModels
         [Reactive] public IObservable<string> SearchQueries { private get; set; }
 
         /// <summary>
-        /// The two streams are interleaved, not combined, so the latest value comes from whichever
-        /// stream fired last.
+        /// The two streams are combined, so the value is true while either search runs.
         /// </summary>
-        public IObservable<bool> IsSearching => _searchService.IsSearchingArticles.Merge(_searchService.IsSearchingCovers);
+        public IObservable<bool> IsSearching => _searchService.IsSearchingArticles.StartWith(false)
+            .CombineLatest(_searchService.IsSearchingCovers.StartWith(false), (articles, covers) => articles || covers)
+            .DistinctUntilChanged();
 
         public bool IsTabsAllCaps { [ObservableAsProperty] get; }
     }
