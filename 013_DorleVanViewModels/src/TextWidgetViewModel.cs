@@ -158,9 +158,8 @@ namespace DorleVan.ViewModels
 
         private void InitImageTagAdaptionsProperty(CompositeDisposable disposables)
         {
-            // Computed once per activation from the widget content, which is assumed non-null
-            // here.
-            Observable.Return(GetImageTagAdaptions(Widget.Content!))
+            // Computed once per activation from the widget content; no content counts as empty.
+            Observable.Return(GetImageTagAdaptions(Widget.Content ?? string.Empty))
                 .ToPropertyEx(this, x => x.ImageTagAdaptions)
                 .DisposeWith(disposables);
         }
