@@ -182,8 +182,8 @@ namespace DorleVan.ViewModels
                 GetTimedOpenViewAnalyticsEventsDueLifecycle());
 
         /// <summary>
-        /// Each settled page yields the end event for that page, then the begin event for it, so
-        /// the stream is End(A), Begin(A), End(B), Begin(B)... Skip(1) drops the very first End(A),
+        /// Each settled page yields the end event for the page before it, then the begin event for
+        /// it, so the stream is End(A), Begin(A), End(A), Begin(B)... Skip(1) drops the very first End(A),
         /// which has no matching begin. The one second throttle means only a page the reader stays
         /// on for a second is timed, so fast swiping through pages records nothing for the pages
         /// passed over.
@@ -193,7 +193,9 @@ namespace DorleVan.ViewModels
                 .WhenAnyValue(x => x.CarouselViewModel.CurrentViewModel)
                 .WhereNotNull()
                 .Throttle(TimeSpan.FromSeconds(1), RxApp.MainThreadScheduler)
-                .SelectMany(x => new[] {x.GetEndTimedOpenViewAnalyticsEvent(), x.GetBeginTimedOpenViewAnalyticsEvent()})
+                .Select(x => (Previous: x, Current: x))
+                .Scan((acc, next) => (acc.Current, next.Current))
+                .SelectMany(x => new[] {x.Previous.GetEndTimedOpenViewAnalyticsEvent(), x.Current.GetBeginTimedOpenViewAnalyticsEvent()})
                 .Skip(1);
 
         /// <summary>
