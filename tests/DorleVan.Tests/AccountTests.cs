@@ -24,6 +24,9 @@ public class AccountTests(AppFixture app)
         var users = AppFixture.Get<IUsersRepository>();
         var email = $"reader-{Guid.NewGuid():N}@example.org";
         var register = SignIn(email, "secret");
+        // An article's paywall offers sign-in to the anonymous user and stops offering it once signed in.
+        var paywall = new ArticlePaymentViewModel(new Shared.Models.Articles.Article());
+        AppFixture.Eventually(() => paywall.ButtonVisibilities.signInButton);
         register.HandleRegisterButtonTapCommand.Execute().Wait();
         AppFixture.Eventually(() => register.ShowsRegistrationForm);
         var finished = register.FinishViewSignals.FirstAsync().Replay();
@@ -36,6 +39,7 @@ public class AccountTests(AppFixture app)
 
         finished.Timeout(TimeSpan.FromSeconds(10)).Wait();
         Assert.False(AppFixture.Wait(users.IsCurrentUserAnonymous(), _ => true));
+        AppFixture.Eventually(() => !paywall.ButtonVisibilities.signInButton);
         synced.Timeout(TimeSpan.FromSeconds(20)).Wait();
 
         var wrong = SignIn(email, "wrong");
