@@ -22,7 +22,7 @@ namespace DorleVan.Models.Download
                 DownloadFileName = file.DownloadFileName,
                 FileFolderPath = file.FileFolderPath,
                 FilePath = file.FilePath,
-                FileType = file.GetType (),
+                FileType = file.FileType,
                 ShouldEncryptFile = file.ShouldEncryptFile,
                 ShouldUnzipAutomatically = file.ShouldUnzipAutomatically
             };
