@@ -109,8 +109,11 @@ namespace DorleVan.UI.Controls
         public async Task CloseAsync()
         {
             // The height is captured now because it is zeroed after closing. OpenAsync reuses this
-            // value.
-            ContentHeight = ContentView.Height;
+            // value; a closed panel has no height, so it keeps the one captured before.
+            if (ContentView.Height > 0)
+            {
+                ContentHeight = ContentView.Height;
+            }
 
             await Task.WhenAll(
                 ContentView.TranslateTo(0, -ContentHeight, 300, Easing.SinInOut),
