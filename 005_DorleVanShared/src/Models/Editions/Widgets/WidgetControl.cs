@@ -59,8 +59,8 @@ namespace DorleVan.Shared.Models.Editions.Widgets
     public override int GetHashCode()
     {
       // The multiplications can overflow and wrap, and only 17 * 23 is marked unchecked. A null
-      // Icon throws.
-      return (((((((unchecked(17 * 23) + Id.GetHashCode()) * 23 + EditionId.GetHashCode()) * 23 + WidgetId.GetHashCode()) * 23 + X.GetHashCode()) * 23 + Y.GetHashCode()) * 23 + Width.GetHashCode()) * 23 + Height.GetHashCode()) * 23 + Icon.GetHashCode();
+      // Icon is hashed as zero.
+      return (((((((unchecked(17 * 23) + Id.GetHashCode()) * 23 + EditionId.GetHashCode()) * 23 + WidgetId.GetHashCode()) * 23 + X.GetHashCode()) * 23 + Y.GetHashCode()) * 23 + Width.GetHashCode()) * 23 + Height.GetHashCode()) * 23 + (Icon?.GetHashCode() ?? 0);
     }
 
     public override bool Equals(object obj)
