@@ -226,14 +226,14 @@ namespace DorleVan.Models.Settings
 			(Id, CdnUrl, IsOnlineSearchEnabled, IsTTSEnabled, IsPdfShareViaEmailEnabled, UseUncutCovers, CoverRatio, ShouldKeepUnpublishedDownloads, ContentLanguages?.Count, TORDENIAEndpoints, BrandingSettings, TopicSettings, DynamicLinkSettings).GetHashCode();
 			
 			/// <summary>
-			/// Deletion is always offered. The sharing check reads BrandingSettings without a null
-			/// check, so it must be set before this sequence is enumerated.
+			/// Deletion is always offered. A profile without branding settings offers no dynamic
+			/// link sharing.
 			/// </summary>
 			public IEnumerable<SelectionMode> GetCoverSelectionActions()
         {
             yield return SelectionMode.Deletion;
 
-            if (BrandingSettings.IsSharingEnabled && DynamicLinkSettings != null)
+            if (BrandingSettings?.IsSharingEnabled == true && DynamicLinkSettings != null)
                 yield return SelectionMode.ShareDynamicLink;
 
             if (IsPdfShareViaEmailEnabled)
