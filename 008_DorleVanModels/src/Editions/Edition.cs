@@ -141,11 +141,11 @@ namespace DorleVan.Models.Editions
                 nameof(Edition), Id, Name, IsPreview, Pages.Count, CurrentPageIndex);
 
         /// <summary>
-        /// Pages is hashed as a reference while Equals compares its contents, so two equal editions
-        /// can still hash differently.
+        /// Only the scalar fields compared by Equals are hashed; Pages is left out because Equals
+        /// compares its contents.
         /// </summary>
         public override int GetHashCode()
-           => (Id, Token, Name, IsPDFEnabled, IsPreview, IsTextModeEnabled, CurrentPageIndex, JumpedFromPageIndex, Pages).GetHashCode();
+           => (Id, Token, Name, IsPDFEnabled, IsPreview, IsTextModeEnabled, CurrentPageIndex, JumpedFromPageIndex).GetHashCode();
 
         /// <summary>
         /// NumberOfPages is not compared, so editions differing only in it count as equal.
