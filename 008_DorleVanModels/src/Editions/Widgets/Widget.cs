@@ -316,7 +316,7 @@ namespace DorleVan.Models.Editions.Widgets
             int hash = 17;
             hash = hash * 23 + Id.GetHashCode();
             hash = hash * 23 + EditionId.GetHashCode();
-            hash = hash * 23 + EditionToken.GetHashCode();
+            hash = hash * 23 + (EditionToken == null ? 0 : EditionToken.GetHashCode());
             hash = hash * 23 + IsEditionPreview.GetHashCode();
             hash = hash * 23 + PagePosition.GetHashCode();
             hash = hash * 23 + PageId.GetHashCode();
