@@ -781,8 +781,8 @@ public static class AnalyticsEvents
         analyticsParams[KeyPageNumber] = GetPageNumberString(page.EditionId, page.Position);
         // The zoomed region is sent as four comma-separated numbers, in the order top-left X,
         // top-left Y, bottom-right X, bottom-right Y.
-        analyticsParams[KeyRegion] = $"{region.topLeft.X},{region.topLeft.Y},{region.bottomRight.X}" +
-                                     $",{region.bottomRight.Y}";
+        analyticsParams[KeyRegion] = FormattableString.Invariant($"{region.topLeft.X},{region.topLeft.Y},{region.bottomRight.X}") +
+                                     FormattableString.Invariant($",{region.bottomRight.Y}");
         return AnalyticsEvent.AsBeginTimed(NameReaderZoomedPageRegion, analyticsParams);
     }
 
