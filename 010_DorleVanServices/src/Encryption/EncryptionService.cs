@@ -69,17 +69,17 @@ namespace DorleVan.Services.Encryption
             var inputFileStream = new FileStream(filePath, FileMode.Open);
 
             // Read in the salt
-            inputFileStream.Read(_salt, 0, _salt.Length);
+            var salt = new byte[_salt.Length];
+            inputFileStream.Read(salt, 0, salt.Length);
 
-            //Generate the key
-            var rfc = new Rfc2898DeriveBytes(_keyAsBytes, _salt, 300);
-            // This also replaces the shared salt and key.
-            _aes.Key = rfc.GetBytes(_aes.KeySize / 8);
-            _aes.IV = rfc.GetBytes(_aes.BlockSize / 8);
+            //Generate the key; the shared salt, key and IV stay unchanged.
+            var rfc = new Rfc2898DeriveBytes(_keyAsBytes, salt, 300);
+            var key = rfc.GetBytes(_aes.KeySize / 8);
+            var iv = rfc.GetBytes(_aes.BlockSize / 8);
 
             return new CryptoStream(
                 inputFileStream,
-                _aes.CreateDecryptor(),
+                _aes.CreateDecryptor(key, iv),
                 CryptoStreamMode.Read);
         }
 
