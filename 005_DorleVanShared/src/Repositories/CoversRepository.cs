@@ -167,7 +167,8 @@ namespace DorleVan.Shared.Repositories
             return Observables.Unit
                 .Merge(GetEditionDownloadedSignals())
                 .Merge(GetEditionDeletedSignals())
-                .SelectMany(_ => GetAllCovers())
+                .Select(_ => GetAllCovers())
+                .Switch()
                 .SelectMany(covers => covers
                     .ToObservable()
                     .Where(async x => await _fileService.IsExistingFolderAsync(FilePaths.GetPathToEdition(x.Id)))
