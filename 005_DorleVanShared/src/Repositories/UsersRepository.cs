@@ -209,7 +209,7 @@ public sealed class UsersRepository : ReactiveObject, IUsersRepository, IDisposa
 		// Takes only the current list of downloaded covers; the 10 is passed through to
 		// DeleteFolderAsync.
 		return _coversRepository.GetDownloadedCovers().FirstAsync()
-			.SelectMany(x => x.Select(y => _fileService.DeleteFolderAsync(FilePaths.GetPathToEdition(y.Id), 10).ToObservable()))
+			.SelectMany(x => x.Select(y => _fileService.DeleteFolderAsync(FilePaths.GetPathToEdition(y.Id), 10).ToObservable()).Merge())
 			.ToSingleSignal();
 	}
 
