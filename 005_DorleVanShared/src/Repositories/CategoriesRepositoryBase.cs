@@ -63,7 +63,7 @@ public abstract class CategoriesRepositoryBase<T> : ReactiveObject, ICategoriesR
 
 	public IObservable<TreeNode<T, long>> GetCurrentRootNode(long rootCategoryId = 0)
 	{
-		return GetCurrentCategories().WhereNotNull().SelectMany(x =>
+		return GetCurrentCategories().WhereNotNull().Select(x =>
 		{
 			// With no stored categories, wait until endpoints are initialized, then build a
 			// placeholder root for the current product's profile, or the build profile if none.
@@ -79,7 +79,7 @@ public abstract class CategoriesRepositoryBase<T> : ReactiveObject, ICategoriesR
 			return Observable
 				.Defer(() => Observable.Return(x.ToRootTreeNode(rootCategoryId)))
 				.CatchAndLogException();
-		});
+		}).Switch();
 	}
 
 	public IObservable<IList<T>> GetCurrentCategories()
