@@ -56,7 +56,9 @@ namespace DorleVan.Shared.Services.PushNotification
             // CombineLatest posts again for every new distinct token.
             AppSettingsFetchedSignal()
                 .CombineLatest(GetPushToken(), (_, x) => x)
-                .SelectMany(_tordeniaEndpointsService.PostPushToken)
+                .SelectMany(x => Observable.Return(x)
+                    .SelectMany(_tordeniaEndpointsService.PostPushToken)
+                    .CatchAndLogException())
                 .CatchAndLogException()
                 .SubscribeSafe()
                 .DisposeWith(_disposables);
