@@ -104,4 +104,17 @@ public class CoversTests(AppFixture app)
         Assert.False(File.ReadAllBytes(file).AsSpan().StartsWith("%PDF"u8));
         Assert.True(AppFixture.Get<IEncryptionService>().GetDecryptedBytes(file).AsSpan().StartsWith("%PDF"u8));
     }
+
+    [Fact]
+    public void Cancelling_an_edition_download_signals_once_its_folder_is_deleted()
+    {
+        Read(app, 1001);
+        AppFixture.Wait(AppFixture.Get<IDownloadService>().GetDownloadState(1001), x => x == Shared.Models.Download.DownloadState.Inactive);
+        var operation = new DownloadEditionOperation(Shared.Models.Download.DownloadArgs.Create(1001, null), AppFixture.Get<IEditionsRepository>(),
+            AppFixture.Get<Shared.Services.File.IFileService>(), AppFixture.Get<IDownloadFileService>(), 1, System.Reactive.Concurrency.TaskPoolScheduler.Default);
+
+        AppFixture.Wait(operation.Cancel(), _ => true);
+
+        Assert.False(Directory.Exists(FilePaths.GetPathToEdition(1001)));
+    }
 }
