@@ -374,6 +374,6 @@ namespace DorleVan.UI.Android
         private RecyclerViewOnScrollListener _scrollListener;
         private long _categoryId;
         private CompositeDisposable _viewDisposables;
-        private const string CategoryIdArgumentKey = "categoryId";
+        protected const string CategoryIdArgumentKey = "categoryId";
 	}
 }

@@ -36,16 +36,13 @@ namespace DorleVan.UI.Android.Views
         #region Static Methods
 
         /// <summary>
-        /// The category selector must be set before the view model is created, because
-        /// CreateViewModel passes it on. A fragment re-created by the system through the
-        /// constructors never sets it.
+        /// The category id is kept in the arguments, so a fragment re-created by the system still
+        /// has it when CreateViewModel builds the category selector.
         /// </summary>
         public static UserCoversFragment InstantiateDefault(Context context, long categoryId)
         {
             var fragment = (UserCoversFragment)CoversFragment.InstantiateDefault(context, Class.FromType(typeof(UserCoversFragment)).Name);
-            fragment._categorySelector = new CoverCategorySelector(
-                rootCategoryId: categoryId,
-                categoriesRepository: Locator.Current.GetService<UserCoverCategoriesRepository>());
+            fragment.Arguments.PutLong(CategoryIdArgumentKey, categoryId);
 
             return fragment;
         }
@@ -82,6 +79,10 @@ namespace DorleVan.UI.Android.Views
         protected override ICoversViewModel CreateViewModel()
         {
             using var _ = LoggerService.Current.GetLogger(GetType()).Perf($"Create {typeof(UserCoversFragment).FullName}");
+            // A new selector for each view model, as the view model disposes its selector with itself.
+            _categorySelector = new CoverCategorySelector(
+                rootCategoryId: Arguments.GetLong(CategoryIdArgumentKey),
+                categoriesRepository: Locator.Current.GetService<UserCoverCategoriesRepository>());
             return new UserCoversViewModel(_categorySelector);
         }
 
