@@ -32,6 +32,10 @@ namespace DorleVan.UI.Android
 		{
 		}
 
+		protected ReactiveActivityBase(IntPtr handle, global::Android.Runtime.JniHandleOwnership ownership) : base(handle, ownership)
+		{
+		}
+
 		#endregion
 
 		#region Public API
@@ -45,7 +49,7 @@ namespace DorleVan.UI.Android
 		object IViewFor.ViewModel
 		{
 			get => _viewModel;
-			set => _viewModel = (TViewModel)value;
+			set => ViewModel = (TViewModel)value;
 		}
 
 		#endregion

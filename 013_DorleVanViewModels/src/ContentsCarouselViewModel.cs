@@ -210,7 +210,7 @@ namespace DorleVan.ViewModels
             _contentsRepository.GetContentItems(_selectedContentItem.EditionToken)
                 .DistinctUntilChangedLists()
                 .Select(x => x.Select(y => _contentItemViewModelFactory(y)).ToList())
-                .Do(x => CarouselPosition = x.FirstIndexOf(y => y.ContentItem.Token == _selectedContentItem.Token))
+                .Do(x => CarouselPosition = Math.Max(0, x.FirstIndexOf(y => y.ContentItem.Token == _selectedContentItem.Token)))
                 .Do(_ => ShowsProgressIndicator = false)
                 .ToPropertyEx(this, x => x.ViewModels)
                 .DisposeWith(disposables);
@@ -221,6 +221,7 @@ namespace DorleVan.ViewModels
             // ShowsProgressIndicator is true from the constructor until the first list arrives.
             // After that it follows NavigateToReaderCommand while the reader is being prepared.
             this.WhenAnyObservable(x => x.NavigateToReaderCommand.IsExecuting)
+                .Skip(1)
                 .SubscribeSafe(x => ShowsProgressIndicator = x)
                 .DisposeWith(disposables);
         }

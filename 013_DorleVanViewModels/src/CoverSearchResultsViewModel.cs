@@ -164,13 +164,15 @@ namespace DorleVan.ViewModels
         }
 
         /// <summary>
-        /// Completes on the first non-null value of the command observable, so it waits for the
-        /// command to exist, not for an authorization result.
+        /// Completes on the first non-null value of the command observable, or faults if the
+        /// command throws first, so it waits for the command to exist, not for an authorization result.
         /// </summary>
         private async Task WaitForEditionAuthorizationAsync() =>
             await this
                 .WhenAnyObservable(x => x.AuthorizeEditionCommand)
                 .WhereNotNull()
+                .Merge(AuthorizeEditionCommand.ThrownExceptions
+                    .SelectMany(e => Observable.Throw<(Cover Cover, EditionAuthorizeResponse EditionAuthorizeResponse)>(e)))
                 .FirstAsync()
                 .ToTask();
 
@@ -242,13 +244,13 @@ namespace DorleVan.ViewModels
         }
 
         /// <summary>
-        /// Text-widget taps pass the edition id to the command; taps made while it is still
+        /// Page and text-widget taps pass the edition id to the command; taps made while it is still
         /// executing are not executed.
         /// </summary>
         private void HandleAuthorizationCommandInvocation(CompositeDisposable disposables) =>
             this
                 .WhenAnyObservable(x => x.ClickedSearchResults)
-                .Where(x => x.IsTextWidgetResult)
+                .Where(x => !x.IsContentResult)
                 .Select(x => x.Id)
                 .InvokeCommand(AuthorizeEditionCommand)
                 .DisposeWith(disposables);

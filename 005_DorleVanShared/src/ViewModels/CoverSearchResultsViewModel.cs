@@ -191,8 +191,12 @@ public sealed class CoverSearchResultsViewModel : ViewModelBase, ICoverSearchRes
 
 	private async Task WaitForEditionAuthorizationAsync()
 	{
+		// A failed authorization ends the wait with its error, so a later tap's result does not
+		// open the text carousel of this one.
 		await this.WhenAnyObservable(x => x.AuthorizeEditionCommand)
 			.WhereNotNull()
+			.Merge(AuthorizeEditionCommand.ThrownExceptions
+				.SelectMany(e => Observable.Throw<(Cover, EditionAuthorizeResponse?)>(e)))
 			.FirstAsync()
 			.ToTask();
 	}
@@ -253,10 +257,10 @@ public sealed class CoverSearchResultsViewModel : ViewModelBase, ICoverSearchRes
 
 	private void HandleAuthorizationCommandInvocation(System.Reactive.Disposables.CompositeDisposable disposables)
 	{
-		// Only text-widget hits are authorized here, and only in the main search, because this is
-		// the single caller of the command. Reader navigation therefore follows a text-widget tap.
+		// Every hit except content results is authorized here, and only in the main search, because this is
+		// the single caller of the command. Reader navigation therefore follows a page or text-widget tap.
 		this.WhenAnyObservable(x => x.ClickedSearchResults)
-			.Where(x => x.IsTextWidgetResult)
+			.Where(x => !x.IsContentResult)
 			.Select(x => x.Id)
 			.InvokeCommand(AuthorizeEditionCommand)
 			.DisposeWith(disposables);

@@ -265,9 +265,8 @@ public static class UiUtils
 
     public static Drawable GetTintedDrawable(this Context context, int drawableResId, Microsoft.Maui.Graphics.Color color)
     {
-        var drawable = context.GetDrawableCompat(drawableResId);
-        // Tints the returned drawable in place, which can affect other users of the same resource
-        // unless it is mutated first.
+        var drawable = context.GetDrawableCompat(drawableResId)?.Mutate();
+        // Mutated first, so the tint does not affect other users of the same resource.
         DrawableCompat.SetTint(drawable, (int)color.ToAndroid());     
         return drawable;
     }
@@ -403,7 +402,7 @@ public static class UiUtils
         var intent = new AndroidContent.Intent(AndroidContent.Intent.ActionSendto, global::Android.Net.Uri.FromParts("mailto", mailTo.To ?? "", null));
         intent.PutExtra(AndroidContent.Intent.ExtraEmail, new[] { mailTo.To });
         intent.PutExtra(AndroidContent.Intent.ExtraSubject, mailTo.Subject);
-        intent.PutExtra(AndroidContent.Intent.ExtraCc, mailTo.Cc);
+        intent.PutExtra(AndroidContent.Intent.ExtraCc, mailTo.Cc?.Split(','));
         intent.PutExtra(AndroidContent.Intent.ExtraText, mailTo.Body);
         context.StartActivity(intent);
     }

@@ -5,6 +5,14 @@ namespace DorleVan.Models.Download
 {
     public class DownloadableFile : IDownloadableFile
     {
+        private static readonly Random IdRandom = new Random ();
+
+        private static int NextId ()
+        {
+            lock (IdRandom)
+                return IdRandom.Next ();
+        }
+
         public static DownloadableFile Create (IDownloadableFile file) =>
             new DownloadableFile
             {
@@ -14,7 +22,7 @@ namespace DorleVan.Models.Download
                 DownloadFileName = file.DownloadFileName,
                 FileFolderPath = file.FileFolderPath,
                 FilePath = file.FilePath,
-                FileType = file.GetType (),
+                FileType = file.FileType,
                 ShouldEncryptFile = file.ShouldEncryptFile,
                 ShouldUnzipAutomatically = file.ShouldUnzipAutomatically
             };
@@ -32,7 +40,7 @@ namespace DorleVan.Models.Download
                 FileFolderPath = Path.GetDirectoryName (filePath),
                 FilePath = filePath,
                 FileType = fileType,
-                Id = new Random ().Next ()
+                Id = NextId ()
             };
 
         public long Id { get; set; }

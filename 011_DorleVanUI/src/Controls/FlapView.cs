@@ -109,8 +109,11 @@ namespace DorleVan.UI.Controls
         public async Task CloseAsync()
         {
             // The height is captured now because it is zeroed after closing. OpenAsync reuses this
-            // value.
-            ContentHeight = ContentView.Height;
+            // value; a closed panel has no height, so it keeps the one captured before.
+            if (ContentView.Height > 0)
+            {
+                ContentHeight = ContentView.Height;
+            }
 
             await Task.WhenAll(
                 ContentView.TranslateTo(0, -ContentHeight, 300, Easing.SinInOut),
@@ -151,7 +154,7 @@ namespace DorleVan.UI.Controls
                 BackgroundColor = Color.Black,
                 Opacity = 0
             };
-            // Any touch on the backdrop closes the panel, even if it is already closed.
+            // Any touch on the backdrop closes the panel if it is open.
             BackgroundView.TouchBegan += HandleBackgroundTouched;
 
             Children.Add(BackgroundView, 0, 1);
@@ -159,6 +162,11 @@ namespace DorleVan.UI.Controls
 
         private async void HandleBackgroundTouched(object sender, EventArgs e)
         {
+            if (ContentView.TranslationY < 0)
+            {
+                return;
+            }
+
             await CloseAsync();
         }
 

@@ -133,7 +133,7 @@ namespace DorleVan.Models.Editions.Widgets
         {
             get
             {
-                return true;
+                return Type == TypeClassic || Type == TypeGallery;
             }
         }
 
@@ -303,8 +303,8 @@ namespace DorleVan.Models.Editions.Widgets
 
         public override string ToString()
         {
-            return string.Format(string.Format("[Widget: Id={0}, EditionId={1}, PageId={2}, Content={3}, Type={4}",
-                                               Id, EditionId, PageId, Content, Type));
+            return string.Format("[Widget: Id={0}, EditionId={1}, PageId={2}, Content={3}, Type={4}",
+                                               Id, EditionId, PageId, Content, Type);
         }
 
         /// <summary>
@@ -316,7 +316,7 @@ namespace DorleVan.Models.Editions.Widgets
             int hash = 17;
             hash = hash * 23 + Id.GetHashCode();
             hash = hash * 23 + EditionId.GetHashCode();
-            hash = hash * 23 + EditionToken.GetHashCode();
+            hash = hash * 23 + (EditionToken == null ? 0 : EditionToken.GetHashCode());
             hash = hash * 23 + IsEditionPreview.GetHashCode();
             hash = hash * 23 + PagePosition.GetHashCode();
             hash = hash * 23 + PageId.GetHashCode();
