@@ -114,18 +114,18 @@ public sealed class UsersRepository : ReactiveObject, IUsersRepository, IDisposa
 
 	private Unit PersistUser(User user)
 	{
-		Realm val = _realmProvider();
-		using (Transaction val2 = val.BeginWrite())
+		Realm realm = _realmProvider();
+		using (Transaction transaction = realm.BeginWrite())
 		{
 			// Every write of a user also drops all purchased subscriptions, so they must be
 			// fetched again after any account change.
-			val.RemoveAll<PurchasedSubscription>();
+			realm.RemoveAll<PurchasedSubscription>();
 			// Update mode overwrites an existing user with the same primary key instead of
 			// throwing on the duplicate.
-			val.Add<User>(user, true);
-			val2.Commit();
+			realm.Add<User>(user, true);
+			transaction.Commit();
 			// Refresh makes the committed user visible at once to readers of this Realm instance.
-			val.Refresh();
+			realm.Refresh();
 			return Unit.Default;
 		}
 	}
@@ -150,11 +150,11 @@ public sealed class UsersRepository : ReactiveObject, IUsersRepository, IDisposa
 
 	private void RemoveAllUsers()
 	{
-		Realm val = _realmProvider();
-		using Transaction val2 = val.BeginWrite();
-		val.RemoveAll<User>();
-		val2.Commit();
-		val.Refresh();
+		Realm realm = _realmProvider();
+		using Transaction transaction = realm.BeginWrite();
+		realm.RemoveAll<User>();
+		transaction.Commit();
+		realm.Refresh();
 	}
 
 	public IObservable<Unit> RegisterUser(User user)
