@@ -7,7 +7,7 @@ using DorleVan.Shared.ViewModels;
 
 namespace DorleVan.Tests;
 
-/// <summary>Jobs 5, 17, 18, 44 and 45: reading, the downloads and my-editions tabs, help overlays, accessibility.</summary>
+/// <summary>Reading, the downloads and my-editions tabs, help overlays, accessibility.</summary>
 [Collection("App")]
 public class CoversReadingJobTests(AppFixture app)
 {

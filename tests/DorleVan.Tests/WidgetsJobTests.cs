@@ -8,7 +8,7 @@ using ReactiveUI;
 
 namespace DorleVan.Tests;
 
-/// <summary>Jobs 6-11, 14, 15 and 21: hotzones and widgets on a page, the content feed and its items, search in an edition.</summary>
+/// <summary>Hotzones and widgets on a page, the content feed and its items, search in an edition.</summary>
 [Collection("App")]
 public class WidgetsJobTests(AppFixture app)
 {
