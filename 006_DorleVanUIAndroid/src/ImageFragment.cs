@@ -15,6 +15,7 @@ using Genesis.Logging;
 using Java.Lang;
 using Microsoft.Maui.Controls.Compatibility.Platform.Android;
 using Newtonsoft.Json;
+using DorleVan.Shared.Models;
 using DorleVan.Shared.Models.Editions.Widgets;
 using DorleVan.Shared.Services.ReactiveUI;
 using DorleVan.Shared.Services.ReactiveUI.Extensions;
@@ -95,7 +96,7 @@ namespace DorleVan.UI.Android
 			// the result arrives.
 			Observable.FromEventPattern(ImageView, "SingleTapped")
 			          .Do(_ => ViewModel.ApplyCurrentEditionPageIndex())
-			          .Do(_ => FinishWithResultCode(1000)) // close overlay.
+			          .Do(_ => FinishWithResultCode(NavigationResultCode.ImageTapped)) // close overlay.
 			          .SubscribeSafe()
 			          .DisposeWith(disposables);
 		}
