@@ -12,6 +12,7 @@ using DorleVan.Models;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using Splat;
+using DorleVan.Models.Editions;
 
 namespace DorleVan.ViewModels
 {
@@ -22,7 +23,7 @@ namespace DorleVan.ViewModels
         private readonly long _editionId;
 
         public SearchViewModel(
-            long                  editionId = -1,
+            long                  editionId = Edition.IdForAll,
             ISearchService        searchService          = null,
             IAppSettingsRepository appSettingsRepository = null,
             IScheduler            bindingScheduler       = null

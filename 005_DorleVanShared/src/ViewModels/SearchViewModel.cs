@@ -11,6 +11,7 @@ using DorleVan.Shared.Services.Search;
 using ReactiveUI;
 using ReactiveUI.Fody.Helpers;
 using Splat;
+using DorleVan.Shared.Models.Editions;
 
 namespace DorleVan.Shared.ViewModels;
 
@@ -25,7 +26,7 @@ public sealed class SearchViewModel : ViewModelBase, ISearchViewModel
     private readonly long _editionId;
 
     public SearchViewModel(
-        long editionId = -1,
+        long editionId = Edition.IdForAll,
         ISearchService? searchService = null,
         IAppSettingsRepository? appSettingsRepository = null,
         IScheduler? bindingScheduler = null)

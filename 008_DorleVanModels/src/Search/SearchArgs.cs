@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using DorleVan.Models.Editions;
 
 namespace DorleVan.Models.Search
 {
@@ -11,13 +12,13 @@ namespace DorleVan.Models.Search
 		public long EditionId { get; }
 
 		[JsonIgnore]
-		public bool IsEditionSearch => EditionId != -1;
+		public bool IsEditionSearch => EditionId != Edition.IdForAll;
 
 		/// <summary>
 		/// An editionId of -1 marks a search that is not tied to one edition, which makes
 		/// IsEditionSearch false.
 		/// </summary>
-		public SearchArgs(string query, long editionId = -1)
+		public SearchArgs(string query, long editionId = Edition.IdForAll)
 		{
 			Query = query;
 			EditionId = editionId;

@@ -16,6 +16,7 @@ using DorleVan.Localization;
 using DorleVan.Models.Analytics;
 using DorleVan.Models.Covers;
 using DorleVan.Models.Search;
+using DorleVan.Models.Editions;
 
 namespace DorleVan.Services.Search
 {
@@ -241,7 +242,7 @@ namespace DorleVan.Services.Search
         #region ISearchService implementation
 
         public IObservable<Unit> Search(string query,
-                                        long   editionId = -1)
+                                        long   editionId = Edition.IdForAll)
         {
             // Ending any running search first means the new execution never races an older one
             // whose results could land later and overwrite these.

@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using DorleVan.Shared.Models.Editions;
 
 namespace DorleVan.Shared.Models.Search
 {
@@ -10,7 +11,7 @@ namespace DorleVan.Shared.Models.Search
         /// <summary>
         /// The default of -1 means "search across all editions".
         /// </summary>
-        public SearchArgs(string query, long editionId = -1)
+        public SearchArgs(string query, long editionId = Edition.IdForAll)
         {
             Query = query;
             EditionId = editionId;
@@ -23,7 +24,7 @@ namespace DorleVan.Shared.Models.Search
         public long EditionId { get; }
 
         [JsonIgnore]
-        public bool IsEditionSearch => EditionId != -1;
+        public bool IsEditionSearch => EditionId != Edition.IdForAll;
 
         /// <summary>
         /// IsEditionSearch is derived from EditionId, so hashing it adds nothing but stays

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Reactive;
 using DorleVan.Shared.Models.Search;
+using DorleVan.Shared.Models.Editions;
 
 namespace DorleVan.Shared.Services.Search
 {
@@ -13,7 +14,7 @@ namespace DorleVan.Shared.Services.Search
         /// <summary>
         /// editionId defaults to -1 when no edition is given.
         /// </summary>
-        IObservable<Unit> Search(string query, long editionId = -1);
+        IObservable<Unit> Search(string query, long editionId = Edition.IdForAll);
 
         void Cancel();
 

@@ -17,6 +17,7 @@ using DorleVan.Shared.Services.TORDENIA;
 using DorleVan.Shared.Services.UserInteraction;
 
 using ReactiveUI;
+using DorleVan.Shared.Models.Editions;
 
 namespace DorleVan.Shared.Services.Search
 {
@@ -235,7 +236,7 @@ namespace DorleVan.Shared.Services.Search
                 .DisposeWith(_disposables);
         }
 
-        public IObservable<Unit> Search(string query, long editionId = -1) {
+        public IObservable<Unit> Search(string query, long editionId = Edition.IdForAll) {
             // Any search still running is cancelled first, so results from an older query cannot
             // arrive after those of the newer one.
             Cancel();

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Reactive;
 
 using DorleVan.Models.Search;
+using DorleVan.Models.Editions;
 
 namespace DorleVan.Contracts.Services.Search
 {
@@ -14,7 +15,7 @@ namespace DorleVan.Contracts.Services.Search
         /// <summary>
         /// Edition id -1 means no restriction to one edition.
         /// </summary>
-        IObservable<Unit> Search(string query, long editionId = -1);
+        IObservable<Unit> Search(string query, long editionId = Edition.IdForAll);
 
         /// <summary>
         /// Stops the search that is running.
