@@ -258,7 +258,7 @@ namespace DorleVan.Shared.Services.UserInteraction
             TaskCompletionSource<int> tcs, TimeSpan duration)
         {
             await Task.Delay(duration);
-            tcs.TrySetResult(-1);
+            tcs.TrySetResult(DialogButtonIndex.Cancel);
         }
     }
 }

@@ -76,7 +76,7 @@ namespace DorleVan.UI.Android.Services.UserInteraction
         {
             if (!string.IsNullOrEmpty(cancelButtonText))
             {
-                dialog.AddDefaultButton(cancelButtonText, (_, _) => tcs.TrySetResult(-1));
+                dialog.AddDefaultButton(cancelButtonText, (_, _) => tcs.TrySetResult(DialogButtonIndex.Cancel));
             }
         }
 
@@ -100,7 +100,7 @@ namespace DorleVan.UI.Android.Services.UserInteraction
             AddDefaultButtonsToActionSheet(tcs, dialog, contentView, userInfo.DefaultButtonTexts);
 
             dialog.SetContentView(contentView);
-            dialog.SetOnDismissListener(new DialogInterfaceOnDismissListener(_ => tcs.TrySetResult(-1)));
+            dialog.SetOnDismissListener(new DialogInterfaceOnDismissListener(_ => tcs.TrySetResult(DialogButtonIndex.Cancel)));
             dialog.Show();
 
             return tcs.Task;
