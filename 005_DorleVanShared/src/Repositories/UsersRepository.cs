@@ -80,8 +80,7 @@ public sealed class UsersRepository : ReactiveObject, IUsersRepository, IDisposa
 				{
 					// Until a current product is known (the null start value), the first stored
 					// user is taken; afterwards only the user whose ProfileId matches the product.
-					User? user = users.FirstOrDefault((User x) => product == null || x.ProfileId == product.ProfileId);
-					return user;
+					return users.FirstOrDefault((User x) => product == null || x.ProfileId == product.ProfileId);
 				})
 				.WhereNotNull()
 			select users.CreateCopy()).SubscribeOn(_realmScheduler).ToPropertyEx(this, (UsersRepository x) => x.CurrentUser)

@@ -63,8 +63,7 @@ namespace DorleVan.Models.Editions.Widgets
         {
             // Makes an unmanaged copy with the same four fields, the ones Equals and GetHashCode
             // compare.
-            var s = new TextWidgetImage(Id, Token, EditionId, DownloadUrl);
-            return s;
+            return new TextWidgetImage(Id, Token, EditionId, DownloadUrl);
         }
 
         public override string ToString()
