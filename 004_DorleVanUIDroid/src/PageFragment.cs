@@ -446,10 +446,10 @@ namespace DorleVan.UI.Droid
 
 		ZoomedPageRegion CreatePageScreenArgs(PhotoViewAttacher.ScaleStateChangedEventArgs eventArgs)
 		{
-			var isEntireImageAvailable = _entireImageTopOffset < _entireImageLeftOffset;
+			var isTopAligned = _entireImageTopOffset < _entireImageLeftOffset;
 
 			return new ZoomedPageRegion(
-				isEntireImageAvailable, eventArgs.Scale, -eventArgs.X, -eventArgs.Y, EntireImageView.Width, EntireImageView.Height);
+				isTopAligned, eventArgs.Scale, -eventArgs.X, -eventArgs.Y, EntireImageView.Width, EntireImageView.Height);
 		}
 
 		protected virtual void HandleScaleBegin(PhotoViewAttacher.ScaleStateChangedEventArgs args)

@@ -448,9 +448,9 @@ namespace DorleVan.UI.Android
     {
       // The flag is ZoomedPageRegion's top-aligned case: an image letterboxed left and right (its
       // left offset exceeds its top offset) fills the height. Equal offsets take the width case.
-      bool isWidePageImage = _entireImageTopOffset < _entireImageLeftOffset;
+      bool isTopAligned = _entireImageTopOffset < _entireImageLeftOffset;
       return new ZoomedPageRegion(
-        isWidePageImage,
+        isTopAligned,
         eventArgs.Scale,
         -eventArgs.X,
         -eventArgs.Y,
