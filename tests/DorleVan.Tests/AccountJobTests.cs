@@ -36,7 +36,7 @@ public class AccountJobTests(AppFixture app)
         app.Synced();
         var users = AppFixture.Get<IUsersRepository>();
         var email = $"account-{Guid.NewGuid():N}@example.org";
-        users.RegisterUser(new User(email, "secret")).Wait();
+        app.AndSynced(() => users.RegisterUser(new User(email, "secret")).Wait());
         var account = new AccountViewModel();
         AppFixture.Eventually(() => account.Email == email);
         var dialogs = app.Root.Dialogs;
@@ -56,7 +56,7 @@ public class AccountJobTests(AppFixture app)
             dialogs.PromptTexts = ["changed", "changed", "secret"];
             account.ChangePasswordCommand.Execute().Wait();
 
-            account.LogoutUserCommand.Execute().DefaultIfEmpty().Wait();
+            app.AndSynced(() => account.LogoutUserCommand.Execute().DefaultIfEmpty().Wait());
             AppFixture.Wait(users.IsCurrentUserAnonymous(), x => x);
         }
         finally
@@ -64,9 +64,9 @@ public class AccountJobTests(AppFixture app)
             dialogs.Answer = _ => -1;
             dialogs.PromptTexts = null;
         }
-        users.LoginUser(new User("new-" + email, "changed")).Wait();
+        app.AndSynced(() => users.LoginUser(new User("new-" + email, "changed")).Wait());
         AppFixture.Wait(users.IsCurrentUserAnonymous(), x => !x);
-        users.LogoutUser().Wait();
+        app.AndSynced(() => users.LogoutUser().Wait());
     }
 
     [Fact]
@@ -98,7 +98,7 @@ public class AccountJobTests(AppFixture app)
         app.Root.Dialogs.Answer = _ => 0;
         try
         {
-            help.DeleteUserCommand.Execute().DefaultIfEmpty().Wait();
+            app.AndSynced(() => help.DeleteUserCommand.Execute().DefaultIfEmpty().Wait());
         }
         finally
         {

@@ -1,7 +1,5 @@
 using System.Reactive.Linq;
-using DorleVan.Shared.Models.TORDENIA;
 using DorleVan.Shared.Repositories;
-using DorleVan.Shared.Services.TORDENIA;
 using DorleVan.Shared.ViewModels;
 
 namespace DorleVan.Tests;
@@ -31,16 +29,12 @@ public class AccountTests(AppFixture app)
         AppFixture.Eventually(() => register.ShowsRegistrationForm);
         var finished = register.FinishViewSignals.FirstAsync().Replay();
         finished.Connect();
-        // The sign-in starts a content sync; the logins below wait for its end, so that they do not race its requests.
-        var synced = AppFixture.Get<IPMXDataService>().CurrentFetchingDataType.SkipWhile(x => x == TORDENIADataType.None).FirstAsync(x => x == TORDENIADataType.None).Replay();
-        synced.Connect();
 
-        register.HandleRegisterButtonTapCommand.Execute().Wait();
+        app.AndSynced(() => register.HandleRegisterButtonTapCommand.Execute().Wait());
 
         finished.Timeout(TimeSpan.FromSeconds(10)).Wait();
         Assert.False(AppFixture.Wait(users.IsCurrentUserAnonymous(), _ => true));
         AppFixture.Eventually(() => !paywall.ButtonVisibilities.signInButton);
-        synced.Timeout(TimeSpan.FromSeconds(20)).Wait();
 
         var wrong = SignIn(email, "wrong");
         wrong.LoginUserCommand.Execute().DefaultIfEmpty().Wait();
@@ -49,7 +43,7 @@ public class AccountTests(AppFixture app)
         var right = SignIn(email, "secret");
         finished = right.FinishViewSignals.FirstAsync().Replay();
         finished.Connect();
-        right.LoginUserCommand.Execute().Wait();
+        app.AndSynced(() => right.LoginUserCommand.Execute().Wait());
         finished.Timeout(TimeSpan.FromSeconds(10)).Wait();
     }
 }

@@ -105,6 +105,21 @@ public sealed class AppFixture : IDisposable
         return output.Result;
     }
 
+    /// <summary>
+    /// Runs a step that starts a content sync (signing in or out, deleting the account, redeeming a voucher) and waits
+    /// for that sync to end: its user request, still out, would store the user that it asked for over the next step's.
+    /// </summary>
+    public void AndSynced(Action step)
+    {
+        var synced = Root.ResolveTORDENIADataService().CurrentFetchingDataType.SkipWhile(x => x == Shared.Models.TORDENIA.TORDENIADataType.None)
+            .FirstAsync(x => x == Shared.Models.TORDENIA.TORDENIADataType.None).Replay();
+        using (synced.Connect())
+        {
+            step();
+            synced.Timeout(Patience).Wait();
+        }
+    }
+
     public static void Eventually(Func<bool> condition)
     {
         var watch = Stopwatch.StartNew();

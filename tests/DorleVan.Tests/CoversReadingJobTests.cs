@@ -39,7 +39,7 @@ public class CoversReadingJobTests(AppFixture app)
     public void My_editions_tab_lists_an_edition_the_user_holds_by_voucher_and_no_other()
     {
         app.Synced();
-        new VoucherViewModel("kiosk") { VoucherCode = "TRAVEL-5" }.RedeemVoucherCommand.Execute().Wait();
+        app.AndSynced(() => new VoucherViewModel("kiosk") { VoucherCode = "TRAVEL-5" }.RedeemVoucherCommand.Execute().Wait());
 
         var mine = new UserCoversViewModel(new CoverCategorySelector(categoriesRepository: AppFixture.Get<UserCoverCategoriesRepository>()));
         AppFixture.Eventually(() => mine.CurrentCategoryNode != null);

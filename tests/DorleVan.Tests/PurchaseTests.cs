@@ -1,6 +1,7 @@
 using System.Reactive.Linq;
 using DorleVan.Shared.Models.Billing;
 using DorleVan.Shared.Models.Editions;
+using DorleVan.Shared.Models.Voucher;
 using DorleVan.Shared.Repositories;
 using DorleVan.Shared.ViewModels;
 using ReactiveUI;
@@ -16,7 +17,8 @@ public class PurchaseTests(AppFixture app)
         app.Synced();
         var voucher = new VoucherViewModel("kiosk") { VoucherCode = "HARBOUR-3" };
 
-        var details = voucher.RedeemVoucherCommand.Execute().Wait();
+        VoucherDetails details = null;
+        app.AndSynced(() => details = voucher.RedeemVoucherCommand.Execute().Wait());
 
         Assert.Equal(1003, details.Cover.Id);
         voucher.NavigateToReaderCommand.Execute().Wait();
