@@ -22,7 +22,18 @@ namespace System
                         h => results.CollectionChanged -= h)
                     .Select(_ => Unit.Default)
                     .StartWith(Unit.Default)
-                    .Select(_ => (IList<T>)results.ToList());
+                    .Select(_ => (IList<T>)ReadOnce(results));
             });
+
+        /// <summary>
+        /// The results read in one go: ToList reads the count and then the items, and a commit on another
+        /// thread between the two leaves a null in the list or throws.
+        /// </summary>
+        private static List<T> ReadOnce<T>(IEnumerable<T> results)
+        {
+            var list = new List<T>();
+            foreach (var item in results) list.Add(item);
+            return list;
+        }
     }
 }
