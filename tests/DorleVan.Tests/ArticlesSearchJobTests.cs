@@ -103,6 +103,8 @@ public class ArticlesSearchJobTests(AppFixture app)
 
         Assert.Equal(app.BaseUrl + "/files/pages/about/", tab.Url);
         Assert.False(tab.ShouldInterceptUrlFunc((app.BaseUrl + "/files/pages/imprint/", tab.Url)));
+        // A page fails to load once the tab has started (its message is set, empty while online).
+        AppFixture.Eventually(() => tab.ErrorMessage != null);
         tab.HandlePageLoadFailed();
         AppFixture.Eventually(() => tab.ShowsErrorMessage && tab.ErrorMessage == Shared.Translations.webview_tab_page_load_failed);
     }
