@@ -27,6 +27,8 @@ public class AccountTests(AppFixture app)
         AppFixture.Eventually(() => paywall.ButtonVisibilities.signInButton);
         register.HandleRegisterButtonTapCommand.Execute().Wait();
         AppFixture.Eventually(() => register.ShowsRegistrationForm);
+        // The second tap registers only once the form's address and passwords are checked.
+        AppFixture.Wait(register.HandleRegisterButtonTapCommand.CanExecute, x => x);
         var finished = register.FinishViewSignals.FirstAsync().Replay();
         finished.Connect();
 
