@@ -71,11 +71,10 @@ namespace DorleVan.UI.Android
 				var layoutParams = new FrameLayout.LayoutParams((int)System.Math.Max(width, iconSizeDip), (int)System.Math.Max(height, iconSizeDip));
 
 				// Centres the enlarged area on the rect; a 20 wide rect with a 56 dip icon gives
-				// an offset of 18, so the left margin moves 18 left. When the rect is wider than
-				// the icon the offset is negative and the margin moves right even though the width
-				// is not enlarged.
-				var widthOffset = (iconSizeDip - width) / 2;
-				var heightOffset = (iconSizeDip - height) / 2;
+				// an offset of 18, so the left margin moves 18 left. A rect wider than the icon is
+				// not enlarged and keeps its own margin.
+				var widthOffset = System.Math.Max(0, (iconSizeDip - width) / 2);
+				var heightOffset = System.Math.Max(0, (iconSizeDip - height) / 2);
 
 				layoutParams.LeftMargin = (int)(ViewModel.Rect.X - widthOffset);
 				layoutParams.TopMargin = (int)(ViewModel.Rect.Y - heightOffset);

@@ -49,9 +49,9 @@ namespace DorleVan.Repositories
 
 		private IOrderedQueryable<Bookmark> CreateBookmarksQueryable()
 		{
-			// Sorting by edition, then page, keeps each edition's bookmarks in page order, which
-			// the per-edition filter preserves.
-			return _realmProvider.Invoke().All<Bookmark>().OrderBy(x => x.EditionId).ThenBy(x => x.Page);
+			// Sorting by edition, then id (the page's id; Realm sorts by stored values only), keeps
+			// each edition's bookmarks in page-id order, which the per-edition filter preserves.
+			return _realmProvider.Invoke().All<Bookmark>().OrderBy(x => x.EditionId).ThenBy(x => x.Id);
 		}
 
 		[ObservableAsProperty]

@@ -1,4 +1,5 @@
 using DorleVan.Contracts.Repositories;
+using DorleVan.Contracts.Services.Scheduler;
 using DorleVan.Models.Categories;
 using Realms;
 using Splat;
@@ -29,7 +30,7 @@ namespace DorleVan.Repositories
 		{
 			_realmProvider = realmProvider;
 			_tordeniaEndpointsRepository = tordeniaEndpointsRepository ?? Locator.Current.GetService<IPMXEndpointsRepository>()!;
-			_realmScheduler = realmScheduler;
+			_realmScheduler = realmScheduler ?? Locator.Current.GetService<ISchedulerService>().RealmScheduler;
 
 			_categoriesSubject = new BehaviorSubject<IList<Category>>(new List<Category>());
 			_currentCategoryNodeSubject = new BehaviorSubject<TreeNode<Category, long>>(null!);

@@ -223,9 +223,9 @@ namespace DorleVan.Repositories
 		{
 			switch (tab)
 			{
-				case MainViewTab.Available:
+				case MainViewTab.Covers:
 					return _tordeniaEndpointsService.GetCoversPageBy(category, language);
-				case MainViewTab.Local:
+				case MainViewTab.UserCovers:
 					return _tordeniaEndpointsService.GetUserCoversPageBy(category, language);
 				default:
 					return Observable.Throw<CoversPage>(new Exception($"Can't fetch covers for invalid tab: {tab}"));
@@ -277,7 +277,7 @@ namespace DorleVan.Repositories
 					.Return(GetNextCoversPageUrl(idPrefix))
 					.WhereNotNull()
 					.Do(_ => _isFetchingDataSubject.OnNext(true))
-					.SelectMany(x => _tordeniaEndpointsService.Get<CoversPage>(x, tab == MainViewTab.Available))
+					.SelectMany(x => _tordeniaEndpointsService.Get<CoversPage>(x, tab == MainViewTab.Covers))
 					.ObserveOn(_realmScheduler)
 					.Do(x => PersistCoversPage(x, idPrefix))
 					.ToSignal()

@@ -109,5 +109,8 @@ public class AccountJobTests(AppFixture app)
         AppFixture.Wait(users.IsCurrentUserAnonymous(), x => x);
         help.NavigateToHelpOverlayCarouselCommand.Execute().Wait();
         app.Navigated("HelpOverlayCarouselView");
+
+        // The server refuses to delete another profile's account: an error, not a user to store.
+        Assert.ThrowsAny<Exception>(() => AppFixture.Get<Shared.Services.TORDENIA.IPMXEndpointsService>().DeleteUser(app.BaseUrl + "/api/profiles/300.json").Wait());
     }
 }

@@ -116,5 +116,10 @@ public class CoversTests(AppFixture app)
         AppFixture.Wait(operation.Cancel(), _ => true);
 
         Assert.False(Directory.Exists(FilePaths.GetPathToEdition(1001)));
+
+        // A deletion that is done at once still signals to the caller of Cancel.
+        var quick = new DownloadEditionOperation(Shared.Models.Download.DownloadArgs.Create(1001, null), AppFixture.Get<IEditionsRepository>(),
+            NSubstitute.Substitute.For<Shared.Services.File.IFileService>(), AppFixture.Get<IDownloadFileService>(), 1, System.Reactive.Concurrency.TaskPoolScheduler.Default);
+        AppFixture.Wait(quick.Cancel(), _ => true);
     }
 }

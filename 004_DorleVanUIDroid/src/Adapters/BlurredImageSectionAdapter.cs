@@ -54,12 +54,13 @@ namespace DorleVan.UI.Droid.Adapters
 
             protected override void Dispose(bool disposing)
             {
-                base.Dispose(disposing);
                 if (disposing)
                 {
-                    // The item view is disposed together with its holder.
+                    // The item view is disposed together with its holder, and read before the
+                    // holder's handle is released.
                     ItemView?.Dispose();
                 }
+                base.Dispose(disposing);
             }
         }
     }

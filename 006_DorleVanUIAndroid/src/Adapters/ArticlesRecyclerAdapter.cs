@@ -103,6 +103,8 @@ public sealed partial class ArticlesRecyclerAdapter : RecyclerView.Adapter
     
     private sealed class ViewHolder: RecyclerView.ViewHolder
     {
+        private IDisposable? _colorsDisposable;
+
         public ViewHolder(View itemView)
             : base(itemView)
         {
@@ -122,9 +124,8 @@ public sealed partial class ArticlesRecyclerAdapter : RecyclerView.Adapter
         private void InitColors()
         {
             // StartWith applies the colours once at creation, and each later colour change
-            // reapplies them on the main thread. The subscription is never disposed, so it lives
-            // as long as the signal source.
-            ColorsDictionary.ColorChangedSignals.StartWith([System.Reactive.Unit.Default]).ObserveOn(Schedulers.MainScheduler).SubscribeSafe(_ =>
+            // reapplies them on the main thread. The subscription ends when the holder is disposed.
+            _colorsDisposable = ColorsDictionary.ColorChangedSignals.StartWith([System.Reactive.Unit.Default]).ObserveOn(Schedulers.MainScheduler).SubscribeSafe(_ =>
             {
                 var ColorPublishedArticle = ColorsDictionary.KioskArticlePublishDate;
 
@@ -141,6 +142,13 @@ public sealed partial class ArticlesRecyclerAdapter : RecyclerView.Adapter
         public AND.TextView TitleLabel { get; private set; } = null!;
         public AND.TextView ViewCountLabel { get; private set; } = null!;
         public IconView ViewCountIcon { get; private set; } = null!;
+
+        protected override void Dispose(bool disposing)
+        {
+            // Also releases the colour subscription so it does not outlive the view.
+            base.Dispose(disposing);
+            _colorsDisposable?.Dispose();
+        }
     }
 
     /// <summary>

@@ -31,7 +31,7 @@ namespace DorleVan.Models.Analytics
 
         private const string NameKioskOpenNavigation = "kiosk_open_navigation";
         private const string NameKioskShowTopics = "kiosk_show_filter_topics";
-        private const string NameKioskShowStories = "kiosk_show_filter_articles";
+        private const string NameKioskShowStories = "kiosk_show_filter_stories";
         private const string NameKioskShowArticles = "kiosk_show_filter_articles";
         private const string NameKioskShowCovers = "kiosk_show_filter_editions";
         private const string NameKioskShowDownloadedCovers = "kiosk_show_filter_downloaded_editions";

@@ -119,7 +119,7 @@ namespace DorleVan.Services.Download
 
 		IObservable<Unit> DeleteDipFiles(IList<IDownloadableFile> files) =>
 			Observable.FromAsync(() => DeleteDipFilesAsync(files))
-				.CatchAndLogException();
+				.CatchAndLogException(Observables.Unit);
 
 		async Task DeleteDipFilesAsync(IEnumerable<IDownloadableFile> files)
 		{

@@ -263,8 +263,8 @@ namespace DorleVan.Services.DynamicLink
         {
             return _appSettingsRepository
                 .WhenAnyValue(x => x.ProfileSettings)
-                .Where(x => x.Id == profileId)
                 .WhereNotNull()
+                .Where(x => x.Id == profileId)
                 .FirstAsync()
                 .ToTask();
         }

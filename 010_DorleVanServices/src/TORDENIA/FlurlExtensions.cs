@@ -47,5 +47,13 @@ namespace DorleVan.Services.TORDENIA
                 ? ThrowException<TResult>(request, response)
                 : await response.GetJsonAsync<TResult>();
         }
+
+        public static async Task<TResult> DeleteAndReceiveAsync<TResult>(this IFlurlRequest request, CancellationToken cancellationToken)
+        {
+            var response = await request.DeleteAsync(cancellationToken);
+            return response.StatusCode >= 300
+                ? ThrowException<TResult>(request, response)
+                : await response.GetJsonAsync<TResult>();
+        }
     }
 }

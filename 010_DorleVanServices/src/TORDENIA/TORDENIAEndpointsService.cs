@@ -66,8 +66,8 @@ namespace DorleVan.Services.TORDENIA
 		{
 			Flurl.Http.FlurlHttp.Configure(settings =>
 			{
-				// With every status allowed, Flurl does not throw on non-success codes, and the
-				// response body goes straight to JSON deserialization.
+				// With every status allowed, Flurl does not throw on non-success codes; the calls
+				// that return a model check the status themselves (FlurlExtensions).
 				settings.AllowedHttpStatusRange = "*";
 				settings.BeforeCallAsync = x => OnBeforeRequest(x.HttpRequestMessage);
 				settings.AfterCallAsync = x => OnAfterRequest(x.HttpRequestMessage, x.HttpResponseMessage);
@@ -236,12 +236,11 @@ namespace DorleVan.Services.TORDENIA
 		{
 			return DecorateRequest<TResult>(url, async ct =>
 			{
-				var response = await url.WithClient(CreateFlurlClient())
-				                        .WithHeaders(GetDefaultHeaders(), overrideSameNameHeaders: true)
-				                        .WithHeaders(GetAuthorizationHeaders(url, false), overrideSameNameHeaders: true)
-				                        .DeleteAsync(ct);
-				// The body is parsed whatever the status, because all statuses are allowed.
-				return await response.GetJsonAsync<TResult>();
+				// A status of 300 or above throws instead of being parsed as the model.
+				return await url.WithClient(CreateFlurlClient())
+				                .WithHeaders(GetDefaultHeaders(), overrideSameNameHeaders: true)
+				                .WithHeaders(GetAuthorizationHeaders(url, false), overrideSameNameHeaders: true)
+				                .DeleteAndReceiveAsync<TResult>(ct);
 			});
 		}
 

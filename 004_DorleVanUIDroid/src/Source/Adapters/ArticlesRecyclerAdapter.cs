@@ -127,6 +127,8 @@ namespace DorleVan.UI.Droid.Source.Adapters
 
         private sealed class ViewHolder : RecyclerView.ViewHolder
         {
+            private System.IDisposable _colorsDisposable;
+
             /// <summary>
             /// Views must be looked up before the colour subscription runs, since its first
             /// callback sets their colours.
@@ -149,9 +151,8 @@ namespace DorleVan.UI.Droid.Source.Adapters
             private void InitColors()
             {
                 // StartWith emits once immediately so colours apply at creation, then again on
-                // every theme change; the subscription is never disposed and lives as long as the
-                // signal source.
-                ColorsDictionary.ColorChangedSignals
+                // every theme change; the subscription ends when the holder is disposed.
+                _colorsDisposable = ColorsDictionary.ColorChangedSignals
                                 .StartWith(Unit.Default)
                                 .ObserveOn(Schedulers.MainScheduler)
                                 .SubscribeSafe(_ =>
@@ -175,6 +176,13 @@ namespace DorleVan.UI.Droid.Source.Adapters
             public TextView ViewCountLabel { get; private set; }
 
             public IconView ViewCountIcon { get; private set; }
+
+            protected override void Dispose(bool disposing)
+            {
+                // Also releases the colour subscription so it does not outlive the view.
+                base.Dispose(disposing);
+                _colorsDisposable?.Dispose();
+            }
         }
     }
 }

@@ -67,7 +67,7 @@ namespace DorleVan.Shared.Services.Download
             _stateSubject = new BehaviorSubject<DownloadState>(DownloadState.Inactive);
             _downloadedFilesSubject = new Subject<IDownloadableFile>();
             _cancelSubject = new Subject<Unit>();
-            _cancelledSubject = new Subject<Unit>();
+            _cancelledSubject = new ReplaySubject<Unit>(1);
 
             InitProgressProperty();
             InitDeleteFilesIfCancelled();
@@ -224,8 +224,8 @@ namespace DorleVan.Shared.Services.Download
         }
 
         /// <summary>
-        /// Returns the cancelled signal only after sending cancel; since it is a plain Subject, a
-        /// caller subscribing late can miss it.
+        /// Returns the cancelled signal after sending cancel; it replays the last signal, so a caller
+        /// subscribing after a deletion that finished at once still gets it.
         /// </summary>
         public IObservable<Unit> Cancel()
         {

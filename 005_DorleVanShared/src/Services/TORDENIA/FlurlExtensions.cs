@@ -45,7 +45,17 @@ namespace DorleVan.Shared.Services.TORDENIA
                 : await response.GetJsonAsync<TResult>();
         }
 
-       
+        /// <summary>
+        /// Same failure rule as GetAndReceiveAsync, for DELETE.
+        /// </summary>
+        public static async Task<TResult> DeleteAndReceiveAsync<TResult>(this IFlurlRequest request, CancellationToken cancellationToken)
+        {
+            var response = await request.DeleteAsync(cancellationToken);
+
+            return response.StatusCode >= 300
+                ? ThrowException<TResult>(request, response)
+                : await response.GetJsonAsync<TResult>();
+        }
 
         /// <summary>
         /// Same failure rule as GetAndReceiveAsync, for PATCH.

@@ -77,8 +77,8 @@ namespace DorleVan.Shared.Services.TORDENIA
             FlurlHttp.Configure(settings =>
             {
                 // Every HTTP status counts as success here, so Flurl never throws on 4xx, 5xx or
-                // 304 responses. The body that arrives is deserialized as it is, and callers see
-                // no status exception.
+                // 304 responses. The calls that return a model check the status themselves
+                // (FlurlExtensions); the others see no status exception.
                 settings.AllowedHttpStatusRange = "*";
                 settings.BeforeCallAsync = x => OnBeforeRequest(x.HttpRequestMessage);
                 settings.AfterCallAsync = x => OnAfterRequest(x.HttpRequestMessage, x.HttpResponseMessage);
@@ -188,12 +188,12 @@ namespace DorleVan.Shared.Services.TORDENIA
                                                                                                                                                        .PatchAndReceiveAsync<TBody, TResult>(body, ct));
 
         /// <summary>
-        /// The response body is read as JSON after the DELETE completes. Because every status is
-        /// allowed, error bodies reach this deserialization too.
+        /// The response body is read as JSON after the DELETE completes; a status of 300 or above
+        /// throws instead, as for the other calls that return a model.
         /// </summary>
-        private IObservable<TResult> Delete<TResult>(string url) => DecorateRequest(url, async ct => await (await url.WithClient(CreateFlurlClient()).WithHeaders(GetDefaultHeaders())
+        private IObservable<TResult> Delete<TResult>(string url) => DecorateRequest(url, ct => url.WithClient(CreateFlurlClient()).WithHeaders(GetDefaultHeaders())
                                                                                                                                .WithHeaders(GetAuthorizationHeaders(url, false))
-                                                                                                                               .DeleteAsync(ct)).GetJsonAsync<TResult>());
+                                                                                                                               .DeleteAndReceiveAsync<TResult>(ct));
 
         /// <summary>
         /// No authorization headers are sent, because this call creates the user that later
